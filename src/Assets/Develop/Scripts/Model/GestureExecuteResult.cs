@@ -1,0 +1,7 @@
+namespace Selririx.Pocoran.Model
+{
+	public class GestureExecuteResult
+	{
+		public OwnedMessageItem spentMessageItem;
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Selririx.Pocoran.Models
+{
+    [Serializable]
+    public class OutfitScoreResponse
+    {
+        public long score;
+    }
+}

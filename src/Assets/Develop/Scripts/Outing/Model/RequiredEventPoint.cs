@@ -1,0 +1,8 @@
+namespace Selririx.Pocoran.Models
+{
+    public class RequiredEventPoint
+    {
+        public long eventId;
+        public long amount;
+    }
+}

@@ -1,0 +1,13 @@
+using Selririx.Pocoran.Manager;
+using Selririx.Pocoran.Models;
+using Selririx.Tools.Json;
+
+namespace Selririx.Pocoran.Model
+{
+	public class OutfitAlbumCommentScrollData
+	{
+		public OutfitAlbumCommentResult commentInfo;
+
+		public bool IsOwn => commentInfo.senderId == UserSettings.GetId();
+	}
+}

@@ -1,0 +1,28 @@
+using Selririx.Pocoran.Model;
+using Selririx.Pocoran.IAP;
+
+namespace Selririx.Pocoran.Dao
+{
+    public class ApplicationNowDao : DaoBase<ApplicationNowResponse>
+    {
+        override protected string ApiEndpointUrl
+        {
+            get { return "/api/application/now"; }
+        }
+
+        override public bool IsDummy
+        {
+            get { return false; }
+        }
+
+        override protected bool IsGetMethod
+        {
+            get { return true; }
+        }
+
+        override public bool ReqireAuthorization
+        {
+            get{ return Models.UserSettings.CreatedUser(); }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using Selririx.Pocoran.Controllers.Common;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Selririx.Pocoran.Controller
+{
+	public class ImageConfirmPopupController : BasePopup
+	{
+		public Image image;
+
+		public Button button;
+
+		public Text mainText;
+
+		public Text subText;
+
+		public Text underText;
+
+		[SerializeField]
+		private Material grayScale;
+
+		public void SetInfo(string mainText, string subText, Action positiveAction, Action cancelAction = null, Sprite image = null, bool gray = false, string underText = null)
+		{
+			if ((UnityEngine.Object)image != (UnityEngine.Object)null)
+			{
+				this.image.sprite = image;
+				this.image.SetNativeSize();
+			}
+			this.mainText.text = mainText;
+			this.subText.text = subText;
+			if (underText != null)
+			{
+				this.underText.text = underText;
+			}
+			if (cancelAction != null)
+			{
+				SetCoverClickedAction(cancelAction);
+			}
+			SetAction(cancelAction, positiveAction);
+			Open();
+		}
+	}
+}

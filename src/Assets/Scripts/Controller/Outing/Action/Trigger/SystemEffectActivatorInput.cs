@@ -1,0 +1,22 @@
+using UnityEngine;
+using UniRx;
+using UniRx.Triggers;
+using Selririx.Framework;
+
+namespace Selririx.Pocoran.Trigger
+{
+		public class SystemEffectActivatorInput : Selririx.Framework.CustomMonoBehaviour, ISystemEffectActivatorInput
+		{
+
+				#region ISystemEffectActivatorInput implementation
+
+				public IObservable<Unit> OnRequestTriggerAsObservable {
+						get {
+								return GetOrAddComponent<ObservablePointerDownTrigger> (this.gameObject).OnPointerDownAsObservable ().AsUnitObservable ();
+						}
+				}
+
+				#endregion
+		}
+
+}

@@ -1,0 +1,7 @@
+namespace Selririx.Pocoran.Model
+{
+	public class AnnouncementStatus
+	{
+		public bool unread;
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Selririx.Pocoran.Model
+{
+	public class ApplicationNowResponse
+	{
+		public DateTime now;
+	}
+}

@@ -1,0 +1,8 @@
+namespace Selririx.Pocoran.Models
+{
+    public class AdditionalCondition
+    {
+        public int requiredNumberOfAllies;
+        public Requirement requirement;
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Selririx.Pocoran.Models
+{
+    public class FieldObjectRecastResponse
+    {
+        public FieldObjectInstance result;
+        public Requirement requirement;
+    }
+}

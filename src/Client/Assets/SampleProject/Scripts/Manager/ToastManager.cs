@@ -1,0 +1,28 @@
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Selririx.Pocoran.Managers
+{
+    public class ToastManager : Framework.SingletonMonoBehaviour<ToastManager>
+    {
+        public Canvas toastCanvas;
+        public Controllers.Common.BasicToast basicToastPrefab;
+
+        public void Create<T>(T prefab, string text, float second, Action onClosedAction = null, Canvas containerCanvas = null) where T : Controllers.Common.BasicToast
+        {
+            if (containerCanvas != null)
+            {
+                toastCanvas = containerCanvas;
+            }
+
+            Controllers.Common.BasicToast.Create(prefab, text, second, toastCanvas, onClosedAction);
+        }
+
+        public void Create(string text, float second, Action onClosedAction = null, Canvas containerCanvas = null)
+        {
+            Create(basicToastPrefab, text, second, onClosedAction, containerCanvas);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Selririx.Pocoran.Model
+{
+  using System;
+
+  [Serializable]
+  public class OutfitAlbumLockResponse
+  {
+    public OutfitAlbumLockResponse()
+    {
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace Selririx.Pocoran.Model
+{
+  using System;
+
+  [Serializable]
+  public class OutfitAlbumTitleResponse
+  {
+    public string title;
+  }
+}

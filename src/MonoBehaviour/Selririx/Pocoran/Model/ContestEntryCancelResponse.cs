@@ -1,0 +1,9 @@
+using System;
+
+namespace Selririx.Pocoran.Model
+{
+    [System.Serializable]
+    public class ContestEntryCancelResponse
+    {
+    }
+}

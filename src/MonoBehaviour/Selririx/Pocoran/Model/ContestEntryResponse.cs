@@ -1,0 +1,8 @@
+using System;
+namespace Selririx.Pocoran.Model
+{
+    [System.Serializable]
+    public class ContestEntryResponse
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Selririx.Pocoran.Model
+{
+    public class FriendsMessage
+    {
+        public List<string> messages;
+    }
+}

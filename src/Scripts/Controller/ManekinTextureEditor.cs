@@ -1,0 +1,12 @@
+using Spine.Unity;
+
+using UnityEngine;
+
+namespace Selririx.Pocoran.Controller
+{
+    [RequireComponent(typeof(SkeletonAnimation))]
+    public class ManekinTextureEditor : MonoBehaviour
+    {
+
+    }
+}

@@ -1,0 +1,28 @@
+using Selririx.Pocoran.Common;
+using Selririx.Pocoran.Library;
+
+namespace Selririx.Pocoran
+{
+    namespace Dao
+    {
+        public class UserCacheDao : DaoBase<Pocoran.Model.LocalCache[]>
+        {
+            protected override string ApiEndpointUrl
+            {
+                get
+                {
+                    return "/api/users/@me";
+                }
+            }
+
+
+            public override bool ReqireAuthorization
+            {
+                get
+                {
+                    return true;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Selririx.Pocoran.Edit
+{
+    public class NaturalObjectEditor : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Selririx.Pocoran.Utils {
+	public class RecordBase {
+	}
+}

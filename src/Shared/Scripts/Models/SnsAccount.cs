@@ -1,0 +1,10 @@
+namespace Selririx.Pocoran.Models
+{
+    using UnityEngine;
+
+    public class SnsAccount
+    {
+        public string snsServiceCode;
+        public string snsUserId;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Selririx.Pocoran.Models
+{
+    using UnityEngine;
+
+    public class NaturalObjectMaster : ListingScriptableObject<NaturalObjectMasterData>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Selririx.Pocoran.Models
+{
+    using UnityEngine;
+
+    [System.Serializable]
+    public class NormalMotion
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Selririx.Pocoran.Models
+{
+    using UnityEngine;
+
+    public class NormalMotionMaster : ListingScriptableObject<NormalMotion>
+    {
+       
+    }
+}

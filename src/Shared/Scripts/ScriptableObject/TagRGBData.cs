@@ -1,0 +1,18 @@
+namespace Selririx.Pocoran.Models
+{
+    using UnityEngine;
+
+    [System.Serializable]
+    public class TagRGBData
+    {
+        public string key;
+        public int r;
+        public int g;
+        public int b;
+
+        public Color GetColor()
+        {
+            return new Color(r,g,b);
+        }
+    }
+}

@@ -1,0 +1,140 @@
+namespace Selririx.Pocoran.Brains {
+	using DG.Tweening;
+	using Selririx.Framework;
+	using Selririx.Pocoran.Common;
+	using Selririx.Pocoran.Controller;
+	using Selririx.Pocoran.Manager;
+	using Selririx.Pocoran.Manager.Network;
+	using Selririx.Pocoran.Managers;
+	using Selririx.Pocoran.Model;
+	using Selririx.Pocoran.Models;
+	using Selririx.Pocoran.Utils;
+	using System.Collections;
+	using System.Collections.Generic;
+	using UnityEngine;
+	using UnityEngine.UI;
+
+	public class GardenItemBrain : SingletonMonoBehaviour<GardenItemBrain> {
+		PlayMakerFSM fsm;
+
+		public TabGroupController categoryTabs;
+		public TabLineItemContainerController itemContainer;
+		TabGroupCellController selectedCategoryTab = null;
+		public ArrowObjectController arrowItem;
+		public Scrollbar scrollItem;
+		List<long> arranged;
+
+		private string _parent = "all";
+		private string _name = "new";
+		public bool IsIdle {
+			get { return this.fsm.ActiveStateName == "Idle"; }
+		}
+		private bool IsShowArrange {
+			get {
+				if (this.categoryTabs.Current != null) {
+					this.selectedCategoryTab = (this.categoryTabs.Current as TabGroupCellController);
+					return (this.selectedCategoryTab.CurrentIndex.key == "all-arrange");
+				}
+				return false;
+			}
+		}
+
+		#region ガーデンの編集系
+		private void SetContainerPosition(bool show) {
+			float anchoredY = (show) ? 1040 : 304;
+			if (this.categoryTabs.transform.GetComponent<RectTransform>().anchoredPosition.y != anchoredY) {
+				this.categoryTabs.transform.DOKill(false);
+				this.categoryTabs.transform.DOAnchorPos(new Vector2(0f, anchoredY), 0.25f);
+			}
+		}
+
+		public void ReInitialize() {
+			var key = this.itemContainer.GetCurrentKey();
+			var p = key.Split(new[] { '-' }, System.StringSplitOptions.RemoveEmptyEntries);
+			this._parent = p[0];
+			this._name = p[1];
+			StartCoroutine(this.OnInit());
+		}
+
+		public float GetCurrentContainerPosition() {
+			return this.categoryTabs.gameObject.GetComponent<RectTransform>().anchoredPosition.y;
+		}
+		#endregion
+
+		IEnumerator OnInit() {
+			this.gameObject.SetActive(true);
+			this.itemContainer.gameObject.SetActive(false);
+			if (this.categoryTabs.Current) {
+				yield return TapHistoryManager.Instance.ResetHistories();
+			}
+			this.fsm.FsmVariables.FindFsmGameObject("Elements").Value = this.categoryTabs.gameObject;
+			this.arranged = ArrowObjectController.CreateArrangeData();
+			this.arrowItem.Initialize(
+				() => this.scrollItem.gameObject.activeSelf,
+				() => this.scrollItem.value < 0.99f,
+				() => this.scrollItem.value > 0.01f);
+			this.categoryTabs.Initialize();
+			this.itemContainer.onInit += (btn) => {
+				this.fsm.TapItem();
+				OwnedGardenItem ownedGardenItem = btn.GetUnusedGardenItem();
+				if (ownedGardenItem != null) {
+					this.SetContainerPosition(false);
+					ItemModelTerritory master = btn.GetMaster();
+					if (master.IsHouse()) {
+						SingletonMonoBehaviour<GardenEditBrain>.Instance.gardenGroupEditController.ChangeHouse(ownedGardenItem.id, master);
+					}
+					else {
+						SingletonMonoBehaviour<GardenEditBrain>.Instance.gardenGroupEditController.NewCreate(ownedGardenItem.id, master);
+					}
+				}
+				if (Tutorial.IsNewFieldTutorial()) {
+					SingletonMonoBehaviour<Selririx.Pocoran.Manager.TutorialFingerManager>.Instance.RefreshFingerStatus();
+				}
+				this.fsm.GoIdle();
+			};
+			this.categoryTabs.onFirst = () => {
+				var target = this.categoryTabs.tabs.Find(a => a.key == _parent);
+				if (target !=null) {
+					selectedCategoryTab = target as TabGroupCellController;
+					selectedCategoryTab.ShowAndSetTab(this.categoryTabs, string.Format("{0}-{1}", this._parent, this._name));
+				}
+				else {
+					this.categoryTabs.SetTab(this.categoryTabs.tabs[0].key);
+				}
+				this.fsm.GoIdle();
+				this.categoryTabs.onTabChange += (tab) => {
+					var controller = SingletonMonoBehaviour<GardenEditBrain>.Instance.gardenGroupEditController;
+					controller.PutOn();
+					this.SetContainerPosition(true);
+				};
+			};
+
+			yield break;
+		}
+
+		void OnIdle() {
+			// アイテム個数更新のためのリフレッシュ
+			this.Refresh();
+		}
+
+		void CreateArrangingItems() {
+			TabGardenItemController.CreateArrangedData(this.arranged);
+		}
+		public void Refresh() {
+			if(itemContainer.IsInit()) {
+				this.CreateArrangingItems();
+				this.itemContainer.Refresh();
+			}
+		}
+		void Start() {
+			SceneManager.Instance.SetSceneEndCallback(this.FinalizeScene);
+		}
+		void FinalizeScene() {
+			this.categoryTabs.Dispose();
+		}
+
+		void OnDisable() {
+			this.categoryTabs.ReleaseImages();
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+namespace Selririx.Pocoran.Models {
+
+    [Serializable]
+    public class ActionObjectSetting {
+        public Renderer TapRenderer;
+    }
+}
