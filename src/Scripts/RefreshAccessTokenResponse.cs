@@ -2,7 +2,6 @@ namespace Selririx.Pocoran.Model {
 	using UnityEngine;
 
 	using Selririx.Pocoran.Managers;
-	using Selririx.Pocoran.Common.Boot;
 
 	/// <summary>
 	/// リフリフ済みアクセストークン

@@ -4,7 +4,6 @@ using UniRx;
 using Selririx.Framework;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Model;
-using Selririx.Pocoran.Enum;
 using Selririx.Pocoran.Manager;
 
 namespace Selririx.Pocoran.Managers

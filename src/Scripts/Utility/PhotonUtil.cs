@@ -480,9 +480,9 @@ namespace Selririx.Pocoran.Util
         /// </summary>
         /// <param name="viewId">フィルタリング対象のView</param>
         /// <returns>カスタムイベント開始監視</returns>
-        public static IObservable<Tuple<Hashtable, int>> OnRecievedCustomEventAsObservable(int viewId)
+        public static IObservable<System.Tuple<Hashtable, int>> OnRecievedCustomEventAsObservable(int viewId)
         {
-            return Observable.FromEvent<PhotonNetwork.EventCallback, Tuple<Hashtable, int>>(
+            return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<Hashtable, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
                 {
                     if (eventCode == CustomEventCode)
@@ -491,7 +491,7 @@ namespace Selririx.Pocoran.Util
                         int recievedViewId = (int)commonHashtable[(byte)0];
                         if (viewId == recievedViewId)
                         {
-                            h(Tuple.Create(commonHashtable, senderId));
+                            h(System.Tuple.Create(commonHashtable, senderId));
                         }
                     }
                 }),
@@ -506,9 +506,9 @@ namespace Selririx.Pocoran.Util
         /// <typeparam name="T">通信クラス型</typeparam>
         /// <param name="viewId">フィルタリング対象のView</param>
         /// <returns>カスタムイベント開始監視</returns>
-        public static IObservable<Tuple<T, int>> OnRecievedCustomEventAsObservable<T>(int viewId)
+        public static IObservable<System.Tuple<T, int>> OnRecievedCustomEventAsObservable<T>(int viewId)
         {
-            return Observable.FromEvent<PhotonNetwork.EventCallback, Tuple<T, int>>(
+            return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
                 {
                     if (eventCode == CustomEventCode)
@@ -520,7 +520,7 @@ namespace Selririx.Pocoran.Util
                             object messageData = commonHashtable[(byte)3];
                             if (messageData is T)
                             {
-                                h(Tuple.Create((T)messageData, senderId));
+                                h(System.Tuple.Create((T)messageData, senderId));
                             }
                         }
 
@@ -534,9 +534,9 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(2引数)
         /// </summary>
-        public static IObservable<Tuple<T1, T2, int>> OnRecievedCustomEventAsObservable<T1, T2>(int viewId)
+        public static IObservable<System.Tuple<T1, T2, int>> OnRecievedCustomEventAsObservable<T1, T2>(int viewId)
         {
-            return Observable.FromEvent<PhotonNetwork.EventCallback, Tuple<T1, T2, int>>(
+            return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
                 {
                     if (eventCode == CustomEventCode)
@@ -549,7 +549,7 @@ namespace Selririx.Pocoran.Util
                             object messageData2 = commonHashtable[(byte)4];
                             if (messageData1 is T1 && messageData2 is T2)
                             {
-                                h(Tuple.Create((T1)messageData1, (T2)messageData2, senderId));
+                                h(System.Tuple.Create((T1)messageData1, (T2)messageData2, senderId));
                             }
                         }
                     }
@@ -562,9 +562,9 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(3引数)
         /// </summary>
-        public static IObservable<Tuple<T1, T2, T3, int>> OnRecievedCustomEventAsObservable<T1, T2, T3>(int viewId)
+        public static IObservable<System.Tuple<T1, T2, T3, int>> OnRecievedCustomEventAsObservable<T1, T2, T3>(int viewId)
         {
-            return Observable.FromEvent<PhotonNetwork.EventCallback, Tuple<T1, T2, T3, int>>(
+            return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, T3, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
                 {
                     if (eventCode == CustomEventCode)
@@ -578,7 +578,7 @@ namespace Selririx.Pocoran.Util
                             object messageData3 = commonHashtable[(byte)5];
                             if (messageData1 is T1 && messageData2 is T2 && messageData3 is T3)
                             {
-                                h(Tuple.Create((T1)messageData1, (T2)messageData2, (T3)messageData3, senderId));
+                                h(System.Tuple.Create((T1)messageData1, (T2)messageData2, (T3)messageData3, senderId));
                             }
                         }
                     }
@@ -591,9 +591,9 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(4引数)
         /// </summary>
-        public static IObservable<Tuple<T1, T2, T3, T4, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4>(int viewId)
+        public static IObservable<System.Tuple<T1, T2, T3, T4, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4>(int viewId)
         {
-            return Observable.FromEvent<PhotonNetwork.EventCallback, Tuple<T1, T2, T3, T4, int>>(
+            return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, T3, T4, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
                 {
                     if (eventCode == CustomEventCode)
@@ -608,7 +608,7 @@ namespace Selririx.Pocoran.Util
                             object messageData4 = commonHashtable[(byte)6];
                             if (messageData1 is T1 && messageData2 is T2 && messageData3 is T3 && messageData4 is T4)
                             {
-                                h(Tuple.Create((T1)messageData1, (T2)messageData2, (T3)messageData3, (T4)messageData4, senderId));
+                                h(System.Tuple.Create((T1)messageData1, (T2)messageData2, (T3)messageData3, (T4)messageData4, senderId));
                             }
                         }
                     }
@@ -621,9 +621,9 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(5引数)
         /// </summary>
-        public static IObservable<Tuple<T1, T2, T3, T4, T5, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4, T5>(int viewId)
+        public static IObservable<System.Tuple<T1, T2, T3, T4, T5, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4, T5>(int viewId)
         {
-            return Observable.FromEvent<PhotonNetwork.EventCallback, Tuple<T1, T2, T3, T4, T5, int>>(
+            return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, T3, T4, T5, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
                 {
                     if (eventCode == CustomEventCode)
@@ -639,7 +639,7 @@ namespace Selririx.Pocoran.Util
                             object messageData5 = commonHashtable[(byte)7];
                             if (messageData1 is T1 && messageData2 is T2 && messageData3 is T3 && messageData4 is T4 && messageData5 is T5)
                             {
-                                h(Tuple.Create((T1)messageData1, (T2)messageData2, (T3)messageData3, (T4)messageData4, (T5)messageData5, senderId));
+                                h(System.Tuple.Create((T1)messageData1, (T2)messageData2, (T3)messageData3, (T4)messageData4, (T5)messageData5, senderId));
                             }
                         }
                     }
@@ -651,9 +651,9 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(6引数)
         /// </summary>
-        public static IObservable<Tuple<T1, T2, T3, T4, T5, T6, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4, T5, T6>(int viewId)
+        public static IObservable<System.Tuple<T1, T2, T3, T4, T5, T6, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4, T5, T6>(int viewId)
         {
-            return Observable.FromEvent<PhotonNetwork.EventCallback, Tuple<T1, T2, T3, T4, T5, T6, int>>(
+            return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, T3, T4, T5, T6, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
                 {
                     if (eventCode == CustomEventCode)
@@ -670,7 +670,7 @@ namespace Selririx.Pocoran.Util
                             object messageData6 = commonHashtable[(byte)8];
                             if (messageData1 is T1 && messageData2 is T2 && messageData3 is T3 && messageData4 is T4 && messageData5 is T5 && messageData6 is T6)
                             {
-                                h(Tuple.Create((T1)messageData1, (T2)messageData2, (T3)messageData3, (T4)messageData4, (T5)messageData5, (T6)messageData6, senderId));
+                                h(System.Tuple.Create((T1)messageData1, (T2)messageData2, (T3)messageData3, (T4)messageData4, (T5)messageData5, (T6)messageData6, senderId));
                             }
                         }
                     }

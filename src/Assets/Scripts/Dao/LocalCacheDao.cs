@@ -27,9 +27,9 @@ namespace Selririx.Pocoran
                 }
             }
 
-            public void Request(string url, Action<object> onNext, Action<Exception> onError, Action onComplete, Func<bool> term)
+            public void Request(string url, Action<object> onSuccess, Action<Exception> onError, Action onComplete, Func<bool> waitComplete)
             {
-                base.Download(url, new Dictionary<string, string>() , onNext, onError , onComplete, term);
+                base.Download(url, new Dictionary<string, string>() , onSuccess, onError , onComplete, waitComplete);
             }
         }
     }

@@ -319,7 +319,7 @@ namespace Selririx.Pocoran.Managers
         }
 
         #region イベントハンドラ
-        public static UniRx.IObservable<GameLevel> OnLevelUpAsObservable
+        public static System.IObservable<GameLevel> OnLevelUpAsObservable
         {
             get
             {

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Selririx.Framework;
 using Selririx.Pocoran.Controller;
-using Selririx.Pocoran.Loader;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;

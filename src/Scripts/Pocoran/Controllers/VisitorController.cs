@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using Selririx.Framework;
-using Selririx.Framework.Utility;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Controller.Gift;
 using Selririx.Pocoran.Controllers.Common;

@@ -108,7 +108,7 @@ namespace Selririx.Pocoran.Dao
                 }, onError, onCompelte);
         }
 
-        public UniRx.IObservable<WWW> RequestByApiUtilAsObservable()
+        public System.IObservable<WWW> RequestByApiUtilAsObservable()
         {
             var url = GlobalSettings.AuthUrl + ApiEndpointUrl;
 

@@ -3,7 +3,6 @@ namespace Selririx.Pocoran.Models
     using System;
     using UnityEngine;
     using Selririx.Pocoran.Managers;
-    using Selririx.Pocoran.Enums;
     using Selririx.Framework;
     using JsonFx.Json;
     using Selririx.Pocoran.Util;

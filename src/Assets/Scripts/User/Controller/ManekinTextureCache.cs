@@ -4,10 +4,6 @@ using System;
 using Selririx.Framework;
 using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
-using Selririx.Pocoran.Utility;
-using Selririx.Pocoran.Manager.Network;
-using Selririx.Pocoran.Managers.ItemManager;
-using Selririx.Pocoran.Controllers.CanvasManager;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Dao;
 

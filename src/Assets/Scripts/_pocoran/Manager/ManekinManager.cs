@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Selririx.Framework;
-using Selririx.Framework.Util;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Util;
 using Selririx.Pocoran.Manager;

@@ -5,7 +5,6 @@ using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using System.Collections.Generic;
 using Selririx.Pocoran;
-using Selririx.Pocoran.Game;
 namespace Selririx.Pocoran.Manager
 {
 	public class SimpleAssetBundleManager : ApplicationMonoBehaviour<SimpleAssetBundleManager>
@@ -35,7 +34,7 @@ namespace Selririx.Pocoran.Manager
 		/// </summary>
 		/// <returns>The load.</returns>
 		/// <param name="path">Path.</param>
-		public UniRx.IObservable<AssetBundle> Load(string path){
+		public System.IObservable<AssetBundle> Load(string path){
 
 			if (HasBundleData (path)) {
 				// ロード/アンロード情報②：指定した AssetBundle 情報はロード処理済み、ロード事象を発行して終了

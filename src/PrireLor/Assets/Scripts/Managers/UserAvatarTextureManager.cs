@@ -9,8 +9,6 @@ using Selririx.Pocoran.Utils;
 using UniLinq;
 using UnityEngine;
 using Selririx.Pocoran;
-using Selririx.Pocoran.Game;
-using Selririx.Pocoran.Game.Service;
 namespace Selririx.Pocoran.Manager
 {
 	public class UserAvatarTextureManager : Selririx.Framework.ApplicationMonoBehaviour<UserAvatarTextureManager>

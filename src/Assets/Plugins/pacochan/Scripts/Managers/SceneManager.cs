@@ -8,12 +8,8 @@ using Selririx.Pocoran.Brains;
 using Selririx.Pocoran.Utils;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Gateways;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Controllers;
-using Selririx.Pocoran.Controls;
-using Selririx.Pocoran.Define;
-using Selririx.Pocoran.Settings;
 using Selririx.Pocoran.Other;
 
 namespace Selririx.Pocoran.Managers
@@ -282,7 +278,7 @@ namespace Selririx.Pocoran.Managers
         /// ロードのパラメータ assets/Plugins/pacochan/Scripts/SceneManager/SceneParam.cs 
         /// メンバー変数で定義されていない場合は info に入れる
         /// </summary>
-        public void Load(SceneName sceneName, Dictionary<string, object> info, SceneAnimation sceneAnimation, Func<float, bool> loadingOperation)
+        public void Load(SceneName sceneName, Dictionary<string, object> info = null, SceneAnimation sceneAnimation = SceneAnimation.None, Func<float, bool> loadingOperation = null)
         {
             RemoveMatch(sceneName);
 
@@ -299,7 +295,7 @@ namespace Selririx.Pocoran.Managers
             LoadScene(sceneName.ToString(), loadingOperation);
         }
 
-        public void Load(string sceneName, Dictionary<string, object> info, SceneAnimation sceneAnimation, Func<float, bool> loadingOperation)
+        public void Load(string sceneName, Dictionary<string, object> info = null, SceneAnimation sceneAnimation = SceneAnimation.None, Func<float, bool> loadingOperation = null)
         {
             RemoveMatch(sceneName);
 

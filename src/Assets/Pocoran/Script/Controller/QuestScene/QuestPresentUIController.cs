@@ -9,7 +9,6 @@ using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Controllers.Common;
 using DG.Tweening;
-using Selririx.Pocoran.Models.ViewModel;
 using Selririx.Pocoran.Util;
 
 

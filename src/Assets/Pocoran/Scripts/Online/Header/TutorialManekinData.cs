@@ -1,5 +1,4 @@
 using System;
-using Selririx.Pocoran.Framework.Persistence;
 using Selririx.Pocoran.Models;
 using UnityEngine;
 

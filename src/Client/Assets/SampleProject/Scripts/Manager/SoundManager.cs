@@ -13,6 +13,7 @@ namespace Selririx.Pocoran.Managers
             SE,
             JINGLE,
             EVENT_BGM,
+            MENU,
         }
 
         public enum AudioName

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using UniRx;
 using UnityEngine.EventSystems;
 using UniRx.Triggers;
-using Selririx.Pocoran.Maps;
 using Selririx.Pocoran.Controllers.Common;
 
 

@@ -173,7 +173,7 @@ namespace Selririx.Pocoran.Dao
 		/// <param name="data">Data.</param>
 		/// <param name="onComplete">On complete.</param>
 		/// <param name="term">Term.</param>
-		private IEnumerator InnerCache(UniRx.IObserver<T> observer, T data, Action onComplete, Func<bool> term)
+		private IEnumerator InnerCache(System.IObserver<T> observer, T data, Action onComplete, Func<bool> term)
 		{
 			observer.OnNext(data);
 

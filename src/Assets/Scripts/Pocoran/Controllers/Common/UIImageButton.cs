@@ -1,0 +1,9 @@
+namespace Selririx.Pocoran.Controllers.Common
+{
+	/// <summary>
+	/// 画像のボタン
+	/// </summary>
+	public class UIImageButton : UIButtonBase<UIImageButton>
+	{
+	}
+}

@@ -1,0 +1,56 @@
+using UnityEngine;
+using Selririx.Pocoran.Controller;
+using Selririx.Pocoran.Managers;
+
+namespace Selririx.Pocoran.Controllers.Common
+{
+	/// <summary>
+	/// お知らせ印の付くメニューボタン. 押すと sceneName のシーンへ移る
+	/// </summary>
+	public class UINoticeButton : UIButtonBase<UINoticeButton>
+	{
+		/// <summary>お知らせ印</summary>
+		public GameObject notice;
+		/// <summary>特別なお知らせ印</summary>
+		public GameObject specialNotice;
+		/// <summary>押した時に移るシーン</summary>
+		public SceneManager.SceneName sceneName;
+		public NaviComponent navi;
+
+		private bool showNotice;
+		private bool showSpecialNotice;
+
+		public bool ShowNotice
+		{
+			get { return showNotice; }
+			set
+			{
+				showNotice = value;
+				if (notice != null)
+				{
+					notice.SetActive(value);
+				}
+			}
+		}
+
+		public bool ShowSpecialNotice
+		{
+			get { return showSpecialNotice; }
+			set
+			{
+				showSpecialNotice = value;
+				if (specialNotice != null)
+				{
+					specialNotice.SetActive(value);
+				}
+			}
+		}
+
+		/// <summary>このボタンのシーンへ移る</summary>
+		public void LoadScene()
+		{
+			if (sceneName == SceneManager.SceneName.NONE) return;
+			SceneManager.Instance.Load(sceneName, new System.Collections.Generic.Dictionary<string, object>(), SceneManager.SceneAnimation.FadeInOunt);
+		}
+	}
+}

@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+
+namespace Selririx.Pocoran.Utils
+{
+	/// <summary>
+	/// リスト・配列の拡張
+	/// </summary>
+	public static class ListExtensions
+	{
+		public static bool IsNullOrEmpty<T>(this ICollection<T> collection)
+		{
+			return collection == null || collection.Count == 0;
+		}
+
+		public static bool IsNullOrEmpty<T>(this Stack<T> stack)
+		{
+			return stack == null || stack.Count == 0;
+		}
+
+		public static bool IsNullOrEmpty<T>(this Queue<T> queue)
+		{
+			return queue == null || queue.Count == 0;
+		}
+
+		/// <summary>
+		/// まだ含まれていなければ追加する
+		/// </summary>
+		public static bool AddIfNotExists<T>(this List<T> list, T item)
+		{
+			if (list.Contains(item))
+			{
+				return false;
+			}
+			list.Add(item);
+			return true;
+		}
+
+		public static List<T> ToList<T>(IEnumerable<T> source)
+		{
+			return source == null ? new List<T>() : new List<T>(source);
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+namespace Selririx.Framework
+{
+	/// <summary>
+	/// プロジェクト共通の MonoBehaviour
+	/// </summary>
+	public class CustomMonoBehaviour : MonoBehaviour
+	{
+		/// <summary>
+		/// コンポーネントを取得. なければ追加する
+		/// </summary>
+		public T GetOrAddComponent<T>(GameObject target) where T : Component
+		{
+			T component = target.GetComponent<T>();
+			if (component == null)
+			{
+				component = target.AddComponent<T>();
+			}
+			return component;
+		}
+	}
+}

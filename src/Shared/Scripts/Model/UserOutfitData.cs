@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using Selririx.Framework;
+using Selririx.Pocoran.Managers;
+using Selririx.Pocoran.Utils;
+using SQLite4Unity3d;
+
+namespace Selririx.Pocoran.Model
+{
+	/// <summary>
+	/// 着ているアイテム1つ(どのレイヤーを占めるか)
+	/// </summary>
+	[Serializable]
+	public class UserOutfitData : RecordBase
+	{
+		[PrimaryKey]
+		public long ownedIdentifiedItemId;
+		public long itemId;
+		public long avatarId;
+		public bool changeable = true;
+		[Ignore]
+		public List<long> layers = new List<long>();
+		/// <summary>
+		/// DB保存用(カンマ区切りのレイヤー)
+		/// </summary>
+		public string layerIds
+		{
+			get { return layers == null ? null : string.Join(",", layers.ConvertAll(a => a.ToString()).ToArray()); }
+			set { layers = string.IsNullOrEmpty(value) ? new List<long>() : new List<string>(value.Split(',')).ConvertAll(long.Parse); }
+		}
+
+		public ItemModelAvatar GetMaster()
+		{
+			return ApplicationMonoBehaviour<ServerMasterManager>.Instance.GetItemModel<ItemModelAvatar>(itemId);
+		}
+
+		public UserOutfitData CreateCopy()
+		{
+			var copy = (UserOutfitData)MemberwiseClone();
+			copy.layers = layers == null ? null : new List<long>(layers);
+			return copy;
+		}
+	}
+}

@@ -1,0 +1,48 @@
+// Stand-in for the Adjust SDK (com.adjust.sdk: Adjust, AdjustEvent, AdjustConfig): keeps the events it is given in a list;
+// sends nothing.
+using System.Collections.Generic;
+
+namespace com.adjust.sdk
+{
+    public enum AdjustEnvironment { Sandbox, Production }
+    public enum AdjustLogLevel { Verbose = 1, Debug, Info, Warn, Error, Assert, Suppress }
+
+    public class AdjustConfig
+    {
+        public readonly string appToken;
+        public readonly AdjustEnvironment environment;
+        public AdjustLogLevel logLevel = AdjustLogLevel.Info;
+        public AdjustConfig(string appToken, AdjustEnvironment environment) { this.appToken = appToken; this.environment = environment; }
+        public void setLogLevel(AdjustLogLevel level) => logLevel = level;
+    }
+
+    public class AdjustEvent
+    {
+        public readonly string eventToken;
+        public double? revenue;
+        public string currency;
+        public string transactionId;
+        public readonly Dictionary<string, string> callbackParameters = new Dictionary<string, string>();
+        public readonly Dictionary<string, string> partnerParameters = new Dictionary<string, string>();
+
+        public AdjustEvent(string eventToken) { this.eventToken = eventToken; }
+        public void setRevenue(double amount, string currency) { revenue = amount; this.currency = currency; }
+        public void setTransactionId(string transactionId) => this.transactionId = transactionId;
+        public void addCallbackParameter(string key, string value) => callbackParameters[key] = value;
+        public void addPartnerParameter(string key, string value) => partnerParameters[key] = value;
+        public override string ToString() => eventToken + (revenue.HasValue ? " " + revenue + " " + currency : "");
+    }
+
+    public class Adjust
+    {
+        /// <summary>Stand-in only: the events tracked so far, in order.</summary>
+        public static readonly List<AdjustEvent> TrackedEvents = new List<AdjustEvent>();
+        public static AdjustConfig Config { get; private set; }
+        public static bool Enabled { get; private set; } = true;
+
+        public static void start(AdjustConfig adjustConfig) => Config = adjustConfig;
+        public static void trackEvent(AdjustEvent adjustEvent) { if (adjustEvent != null && Enabled) lock (TrackedEvents) TrackedEvents.Add(adjustEvent); }
+        public static void setEnabled(bool enabled) => Enabled = enabled;
+        public static bool isEnabled() => Enabled;
+    }
+}

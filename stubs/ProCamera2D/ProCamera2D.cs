@@ -1,0 +1,64 @@
+// Stand-in for ProCamera2D (Com.LuisPedroFonseca.ProCamera2D: ProCamera2D, BasePC2D, CameraTarget): holds the targets and
+// settings set on it; MoveCameraInstantlyToPosition places the camera object; it does not follow targets by itself.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Com.LuisPedroFonseca.ProCamera2D
+{
+    [System.Serializable]
+    public class CameraTarget
+    {
+        public Transform TargetTransform;
+        public float TargetInfluenceH = 1f;
+        public float TargetInfluenceV = 1f;
+        public float TargetInfluence { set { TargetInfluenceH = value; TargetInfluenceV = value; } }
+        public Vector2 TargetOffset;
+        public Vector3 TargetPosition => TargetTransform != null ? TargetTransform.position : Vector3.zero;
+    }
+
+    public class ProCamera2D : MonoBehaviour
+    {
+        static ProCamera2D instance;
+        public static ProCamera2D Instance { get { if (instance == null) instance = FindObjectOfType<ProCamera2D>(); return instance; } }
+        public static bool Exists => Instance != null;
+
+        public List<CameraTarget> CameraTargets = new List<CameraTarget>();
+        public bool FollowHorizontal = true, FollowVertical = true;
+        public float HorizontalFollowSmoothness = 0.15f, VerticalFollowSmoothness = 0.15f;
+        public Vector2 OverallOffset;
+        public bool IsMoving { get; private set; }
+
+        /// <summary>The camera works (same as the component's enabled).</summary>
+        public bool Enabled { get { return enabled; } set { enabled = value; } }
+
+        void Awake() { if (instance == null) instance = this; }
+
+        public CameraTarget AddCameraTarget(Transform targetTransform, float targetInfluenceH = 1f, float targetInfluenceV = 1f, float duration = 0f, Vector2 targetOffset = default(Vector2))
+        {
+            var t = new CameraTarget { TargetTransform = targetTransform, TargetInfluenceH = targetInfluenceH, TargetInfluenceV = targetInfluenceV, TargetOffset = targetOffset };
+            CameraTargets.Add(t);
+            return t;
+        }
+        public void RemoveCameraTarget(Transform targetTransform, float duration = 0f) => CameraTargets.RemoveAll(t => t.TargetTransform == targetTransform);
+        public void RemoveAllCameraTargets(float duration = 0f) => CameraTargets.Clear();
+        public CameraTarget GetCameraTarget(Transform targetTransform) => CameraTargets.Find(t => t.TargetTransform == targetTransform);
+
+        public void MoveCameraInstantlyToPosition(Vector2 cameraPos)
+        {
+            var p = transform.position;
+            transform.position = new Vector3(cameraPos.x, cameraPos.y, p.z);
+        }
+        public void Reset(bool centerOnTargets = true, bool resetSize = true, bool resetExtensions = true) { }
+        public void CenterOnTargets() { }
+    }
+
+    public abstract class BasePC2D : MonoBehaviour
+    {
+        ProCamera2D pc;
+        public ProCamera2D ProCamera2D
+        {
+            get { if (pc == null) { pc = GetComponent<ProCamera2D>(); if (pc == null) pc = Com.LuisPedroFonseca.ProCamera2D.ProCamera2D.Instance; } return pc; }
+            set { pc = value; }
+        }
+    }
+}

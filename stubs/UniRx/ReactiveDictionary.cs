@@ -1,0 +1,151 @@
+// Replacement for UniRx (ReactiveDictionary, IReadOnlyReactiveDictionary and their events): written from the program's calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UniRx
+{
+    public struct DictionaryAddEvent<TKey, TValue>
+    {
+        public TKey Key { get; private set; }
+        public TValue Value { get; private set; }
+        public DictionaryAddEvent(TKey key, TValue value) : this() { Key = key; Value = value; }
+        public override string ToString() { return "Key:" + Key + " Value:" + Value; }
+    }
+
+    public struct DictionaryRemoveEvent<TKey, TValue>
+    {
+        public TKey Key { get; private set; }
+        public TValue Value { get; private set; }
+        public DictionaryRemoveEvent(TKey key, TValue value) : this() { Key = key; Value = value; }
+        public override string ToString() { return "Key:" + Key + " Value:" + Value; }
+    }
+
+    public struct DictionaryReplaceEvent<TKey, TValue>
+    {
+        public TKey Key { get; private set; }
+        public TValue OldValue { get; private set; }
+        public TValue NewValue { get; private set; }
+        public DictionaryReplaceEvent(TKey key, TValue oldValue, TValue newValue) : this() { Key = key; OldValue = oldValue; NewValue = newValue; }
+    }
+
+    public interface IReadOnlyReactiveDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
+    {
+        int Count { get; }
+        TValue this[TKey index] { get; }
+        bool ContainsKey(TKey key);
+        bool TryGetValue(TKey key, out TValue value);
+        IObservable<DictionaryAddEvent<TKey, TValue>> ObserveAdd();
+        IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false);
+        IObservable<DictionaryRemoveEvent<TKey, TValue>> ObserveRemove();
+        IObservable<DictionaryReplaceEvent<TKey, TValue>> ObserveReplace();
+        IObservable<Unit> ObserveReset();
+    }
+
+    public interface IReactiveDictionary<TKey, TValue> : IReadOnlyReactiveDictionary<TKey, TValue>, IDictionary<TKey, TValue>
+    {
+    }
+
+    [Serializable]
+    public class ReactiveDictionary<TKey, TValue> : IReactiveDictionary<TKey, TValue>, IDisposable
+    {
+        readonly Dictionary<TKey, TValue> inner;
+        [NonSerialized] Subject<int> countChanged;
+        [NonSerialized] Subject<Unit> collectionReset;
+        [NonSerialized] Subject<DictionaryAddEvent<TKey, TValue>> dictionaryAdd;
+        [NonSerialized] Subject<DictionaryRemoveEvent<TKey, TValue>> dictionaryRemove;
+        [NonSerialized] Subject<DictionaryReplaceEvent<TKey, TValue>> dictionaryReplace;
+
+        public ReactiveDictionary() { inner = new Dictionary<TKey, TValue>(); }
+        public ReactiveDictionary(IEqualityComparer<TKey> comparer) { inner = new Dictionary<TKey, TValue>(comparer); }
+        public ReactiveDictionary(Dictionary<TKey, TValue> innerDictionary) { inner = innerDictionary; }
+
+        public TValue this[TKey key]
+        {
+            get { return inner[key]; }
+            set
+            {
+                TValue old;
+                if (inner.TryGetValue(key, out old))
+                {
+                    inner[key] = value;
+                    if (dictionaryReplace != null) dictionaryReplace.OnNext(new DictionaryReplaceEvent<TKey, TValue>(key, old, value));
+                }
+                else
+                {
+                    inner[key] = value;
+                    if (dictionaryAdd != null) dictionaryAdd.OnNext(new DictionaryAddEvent<TKey, TValue>(key, value));
+                    if (countChanged != null) countChanged.OnNext(Count);
+                }
+            }
+        }
+
+        public int Count { get { return inner.Count; } }
+        public Dictionary<TKey, TValue>.KeyCollection Keys { get { return inner.Keys; } }
+        public Dictionary<TKey, TValue>.ValueCollection Values { get { return inner.Values; } }
+        ICollection<TKey> IDictionary<TKey, TValue>.Keys { get { return inner.Keys; } }
+        ICollection<TValue> IDictionary<TKey, TValue>.Values { get { return inner.Values; } }
+        bool ICollection<KeyValuePair<TKey, TValue>>.IsReadOnly { get { return false; } }
+
+        public void Add(TKey key, TValue value)
+        {
+            inner.Add(key, value);
+            if (dictionaryAdd != null) dictionaryAdd.OnNext(new DictionaryAddEvent<TKey, TValue>(key, value));
+            if (countChanged != null) countChanged.OnNext(Count);
+        }
+
+        public void Clear()
+        {
+            var before = Count;
+            inner.Clear();
+            if (collectionReset != null) collectionReset.OnNext(Unit.Default);
+            if (before > 0 && countChanged != null) countChanged.OnNext(Count);
+        }
+
+        public bool Remove(TKey key)
+        {
+            TValue old;
+            if (!inner.TryGetValue(key, out old)) return false;
+            inner.Remove(key);
+            if (dictionaryRemove != null) dictionaryRemove.OnNext(new DictionaryRemoveEvent<TKey, TValue>(key, old));
+            if (countChanged != null) countChanged.OnNext(Count);
+            return true;
+        }
+
+        public bool ContainsKey(TKey key) { return inner.ContainsKey(key); }
+        public bool TryGetValue(TKey key, out TValue value) { return inner.TryGetValue(key, out value); }
+        public Dictionary<TKey, TValue>.Enumerator GetEnumerator() { return inner.GetEnumerator(); }
+        IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator() { return inner.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return inner.GetEnumerator(); }
+
+        void ICollection<KeyValuePair<TKey, TValue>>.Add(KeyValuePair<TKey, TValue> item) { Add(item.Key, item.Value); }
+        bool ICollection<KeyValuePair<TKey, TValue>>.Contains(KeyValuePair<TKey, TValue> item) { return ((ICollection<KeyValuePair<TKey, TValue>>)inner).Contains(item); }
+        void ICollection<KeyValuePair<TKey, TValue>>.CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex) { ((ICollection<KeyValuePair<TKey, TValue>>)inner).CopyTo(array, arrayIndex); }
+        bool ICollection<KeyValuePair<TKey, TValue>>.Remove(KeyValuePair<TKey, TValue> item)
+        {
+            TValue v;
+            if (inner.TryGetValue(item.Key, out v) && EqualityComparer<TValue>.Default.Equals(v, item.Value)) return Remove(item.Key);
+            return false;
+        }
+
+        public IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false)
+        {
+            var s = countChanged ?? (countChanged = new Subject<int>());
+            return notifyCurrentCount ? Observable.Defer(() => Observable.StartWith(s, Count)) : s;
+        }
+
+        public IObservable<Unit> ObserveReset() { return collectionReset ?? (collectionReset = new Subject<Unit>()); }
+        public IObservable<DictionaryAddEvent<TKey, TValue>> ObserveAdd() { return dictionaryAdd ?? (dictionaryAdd = new Subject<DictionaryAddEvent<TKey, TValue>>()); }
+        public IObservable<DictionaryRemoveEvent<TKey, TValue>> ObserveRemove() { return dictionaryRemove ?? (dictionaryRemove = new Subject<DictionaryRemoveEvent<TKey, TValue>>()); }
+        public IObservable<DictionaryReplaceEvent<TKey, TValue>> ObserveReplace() { return dictionaryReplace ?? (dictionaryReplace = new Subject<DictionaryReplaceEvent<TKey, TValue>>()); }
+
+        public void Dispose()
+        {
+            if (countChanged != null) countChanged.OnCompleted();
+            if (collectionReset != null) collectionReset.OnCompleted();
+            if (dictionaryAdd != null) dictionaryAdd.OnCompleted();
+            if (dictionaryRemove != null) dictionaryRemove.OnCompleted();
+            if (dictionaryReplace != null) dictionaryReplace.OnCompleted();
+        }
+    }
+}

@@ -1,0 +1,64 @@
+// Stand-in for the Unity engine (UnityEngine.EventSystems.EventSystem): the scene's event system, holding the selected
+// object. A scene always held one: EventSystem.current finds the live one or builds one kept across scenes.
+// Pointer input comes from StandInPointer.
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        static EventSystem s_Current;
+        public static EventSystem current
+        {
+            get
+            {
+                if (s_Current == null)
+                {
+                    s_Current = FindObjectOfType<EventSystem>();
+                    if (s_Current == null)
+                    {
+                        var go = new GameObject("EventSystem");
+                        DontDestroyOnLoad(go);
+                        s_Current = go.AddComponent<EventSystem>();
+                    }
+                }
+                return s_Current;
+            }
+            set { s_Current = value; }
+        }
+
+        public bool sendNavigationEvents = true;
+        public int pixelDragThreshold = 10;
+        public GameObject firstSelectedGameObject;
+
+        GameObject m_Selected;
+        bool m_SelectionGuard;
+        public GameObject currentSelectedGameObject { get { return m_Selected; } }
+        public GameObject lastSelectedGameObject { get; private set; }
+        public bool alreadySelecting { get { return m_SelectionGuard; } }
+        public bool isFocused { get { return true; } }
+
+        // The object under the pointer while StandInPointer sends a press (UI objects only, as Unity's raycast of the UI).
+        internal GameObject pointerOverObject;
+
+        protected override void OnEnable() { base.OnEnable(); if (s_Current == null) s_Current = this; }
+        protected override void OnDisable() { if (s_Current == this) s_Current = null; base.OnDisable(); }
+
+        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
+
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (m_SelectionGuard) return;
+            if (selected == m_Selected) return;
+            m_SelectionGuard = true;
+            ExecuteEvents.Execute(m_Selected, pointer, ExecuteEvents.deselectHandler);
+            lastSelectedGameObject = m_Selected;
+            m_Selected = selected;
+            ExecuteEvents.Execute(m_Selected, pointer, ExecuteEvents.selectHandler);
+            m_SelectionGuard = false;
+        }
+
+        public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
+        public bool IsPointerOverGameObject(int pointerId) { return pointerOverObject != null; }
+
+        public override string ToString() { return "<b>Selected:</b>" + currentSelectedGameObject; }
+    }
+}

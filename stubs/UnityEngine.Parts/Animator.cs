@@ -1,0 +1,172 @@
+// Stand-in for the Unity engine (UnityEngine.Animator, AnimatorStateInfo, AnimatorClipInfo, RuntimeAnimatorController):
+// holds its parameters and the state last played; the state's time runs on the engine's frames (normalizedTime grows by
+// deltaTime * speed / length, the length being the clip of that name in the controller, else 1 s). There is no state
+// graph: triggers and parameters are only held. Nothing is animated.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+    }
+
+    public class AnimatorOverrideController : RuntimeAnimatorController
+    {
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal int m_Name, m_Path, m_Full;
+        internal float m_NormalizedTime, m_Length, m_Speed;
+        internal bool m_Loop;
+        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_Name || h == m_Full || h == m_Path; }
+        public int fullPathHash { get { return m_Full; } }
+        public int nameHash { get { return m_Path; } }
+        public int shortNameHash { get { return m_Name; } }
+        public float normalizedTime { get { return m_NormalizedTime; } }
+        public float length { get { return m_Length; } }
+        public float speed { get { return m_Speed; } }
+        public float speedMultiplier { get { return 1f; } }
+        public int tagHash { get { return 0; } }
+        public bool loop { get { return m_Loop; } }
+        public bool IsTag(string tag) { return false; }
+    }
+
+    public struct AnimatorClipInfo
+    {
+        internal AnimationClip m_Clip;
+        internal float m_Weight;
+        public AnimationClip clip { get { return m_Clip; } }
+        public float weight { get { return m_Weight; } }
+    }
+
+    public sealed class Animator : Behaviour
+    {
+        readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+        readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
+        readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+        readonly Dictionary<int, string> m_Layers = new Dictionary<int, string>();
+        readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+        string m_State = "";
+        float m_StateTime;
+
+        public float speed { get; set; } = 1f;
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public Avatar avatar { get; set; }
+        public bool applyRootMotion { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public bool isInitialized { get { return true; } }
+        public bool hasBoundPlayables { get { return false; } }
+        public int layerCount { get { return 1; } }
+        public bool keepAnimatorControllerStateOnDisable { get; set; }
+
+        public static int StringToHash(string name)
+        {
+            // a stable hash of the name (Unity uses a CRC32 of it)
+            unchecked
+            {
+                uint crc = 0xffffffff;
+                foreach (var b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
+                {
+                    crc ^= b;
+                    for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+                }
+                return (int)~crc;
+            }
+        }
+
+        public void SetFloat(string name, float value) { m_Floats[StringToHash(name)] = value; }
+        public void SetFloat(int id, float value) { m_Floats[id] = value; }
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
+        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+        public float GetFloat(int id) { float v; return m_Floats.TryGetValue(id, out v) ? v : 0f; }
+        public void SetInteger(string name, int value) { m_Ints[StringToHash(name)] = value; }
+        public void SetInteger(int id, int value) { m_Ints[id] = value; }
+        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+        public int GetInteger(int id) { int v; return m_Ints.TryGetValue(id, out v) ? v : 0; }
+        public void SetBool(string name, bool value) { m_Bools[StringToHash(name)] = value; }
+        public void SetBool(int id, bool value) { m_Bools[id] = value; }
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+        public bool GetBool(int id) { bool v; return m_Bools.TryGetValue(id, out v) && v; }
+        public void SetTrigger(string name) { SetBool(name, true); }
+        public void SetTrigger(int id) { SetBool(id, true); }
+        public void ResetTrigger(string name) { SetBool(name, false); }
+        public void ResetTrigger(int id) { SetBool(id, false); }
+        public bool IsParameterControlledByCurve(string name) { return false; }
+
+        public float GetLayerWeight(int layerIndex) { float w; return m_LayerWeights.TryGetValue(layerIndex, out w) ? w : layerIndex == 0 ? 1f : 0f; }
+        public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
+        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : ""; }
+        public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
+
+        AnimationClip ClipOf(string state)
+        {
+            if (runtimeAnimatorController != null)
+                foreach (var c in runtimeAnimatorController.animationClips) if (c != null && c.name == state) return c;
+            return null;
+        }
+        float StateLength { get { var c = ClipOf(m_State); return c != null && c.length > 0f ? c.length : 1f; } }
+
+        public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
+        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            string name = stateName ?? "";
+            int dot = name.LastIndexOf('.');
+            if (dot >= 0) name = name.Substring(dot + 1);
+            bool same = name == m_State;
+            m_State = name;
+            if (!float.IsNegativeInfinity(normalizedTime)) m_StateTime = normalizedTime * StateLength;
+            else if (!same) m_StateTime = 0f;
+        }
+        public void Play(int stateNameHash) { }
+        public void Play(int stateNameHash, int layer, float normalizedTime) { }
+        public void CrossFade(string stateName, float transitionDuration) { Play(stateName, -1, 0f); }
+        public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer, 0f); }
+        public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(stateName, layer, normalizedTime); }
+        public void CrossFadeInFixedTime(string stateName, float transitionDuration) { Play(stateName, -1, 0f); }
+        public bool HasState(int layerIndex, int stateID) { return true; }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            float len = StateLength;
+            return new AnimatorStateInfo
+            {
+                m_Name = StringToHash(m_State), m_Path = StringToHash("Base Layer." + m_State), m_Full = StringToHash("Base Layer." + m_State),
+                m_NormalizedTime = len > 0f ? m_StateTime / len : 0f, m_Length = len, m_Speed = 1f,
+                m_Loop = ClipOf(m_State) != null && ClipOf(m_State).isLooping
+            };
+        }
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
+        public bool IsInTransition(int layerIndex) { return false; }
+
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
+        {
+            var c = ClipOf(m_State);
+            if (c == null && runtimeAnimatorController != null && runtimeAnimatorController.animationClips.Length > 0 && m_State == "")
+                c = runtimeAnimatorController.animationClips[0];
+            if (c == null) c = new AnimationClip { name = m_State, length = 1f };
+            return new[] { new AnimatorClipInfo { m_Clip = c, m_Weight = 1f } };
+        }
+        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
+
+        public void Rebind() { m_StateTime = 0f; }
+        public void Update(float deltaTime) { m_StateTime += deltaTime * speed; }
+        public void StopPlayback() { }
+        public void StartPlayback() { }
+
+        void Update() { m_StateTime += Time.deltaTime * speed; }
+    }
+
+    public class Avatar : Object
+    {
+        public bool isValid { get { return true; } }
+        public bool isHuman { get { return false; } }
+    }
+}

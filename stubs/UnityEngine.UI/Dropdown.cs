@@ -1,0 +1,82 @@
+// Stand-in for the Unity engine (UnityEngine.UI.Dropdown): holds its options and chosen value, shows the chosen option in
+// its caption and raises onValueChanged when the value changes; no list is drawn.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    {
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField] string m_Text;
+            [SerializeField] Sprite m_Image;
+            public OptionData() { }
+            public OptionData(string text) { m_Text = text; }
+            public OptionData(Sprite image) { m_Image = image; }
+            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
+            public string text { get { return m_Text; } set { m_Text = value; } }
+            public Sprite image { get { return m_Image; } set { m_Image = value; } }
+        }
+
+        [Serializable]
+        public class OptionDataList
+        {
+            [SerializeField] List<OptionData> m_Options = new List<OptionData>();
+            public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
+        }
+
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+        [SerializeField] RectTransform m_Template;
+        [SerializeField] Text m_CaptionText;
+        [SerializeField] Image m_CaptionImage;
+        [SerializeField] Text m_ItemText;
+        [SerializeField] Image m_ItemImage;
+        [SerializeField] int m_Value;
+        [SerializeField] OptionDataList m_Options = new OptionDataList();
+        [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+        public RectTransform template { get { return m_Template; } set { m_Template = value; } }
+        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
+        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
+        public Text itemText { get { return m_ItemText; } set { m_ItemText = value; } }
+        public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; } }
+        public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
+        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+        public int value { get { return m_Value; } set { Set(value, true); } }
+        public void SetValueWithoutNotify(int input) { Set(input, false); }
+
+        void Set(int input, bool sendCallback)
+        {
+            if (input == m_Value || options.Count == 0) return;
+            m_Value = Mathf.Clamp(input, 0, options.Count - 1);
+            RefreshShownValue();
+            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
+        }
+
+        public void RefreshShownValue()
+        {
+            var data = options.Count > 0 ? options[Mathf.Clamp(m_Value, 0, options.Count - 1)] : new OptionData();
+            if (m_CaptionText != null) m_CaptionText.text = data.text ?? string.Empty;
+            if (m_CaptionImage != null) { m_CaptionImage.sprite = data.image; m_CaptionImage.enabled = data.image != null; }
+        }
+
+        public void AddOptions(List<OptionData> newOptions) { options.AddRange(newOptions); RefreshShownValue(); }
+        public void AddOptions(List<string> newOptions) { foreach (var s in newOptions) options.Add(new OptionData(s)); RefreshShownValue(); }
+        public void AddOptions(List<Sprite> newOptions) { foreach (var s in newOptions) options.Add(new OptionData(s)); RefreshShownValue(); }
+        public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
+
+        protected override void Start() { base.Start(); RefreshShownValue(); }
+
+        public void Show() { }
+        public void Hide() { }
+        public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
+        public virtual void OnSubmit(BaseEventData eventData) { Show(); }
+        public virtual void OnCancel(BaseEventData eventData) { Hide(); }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the Unity engine (UnityEngine.UI.Mask, RectMask2D): hold their settings; nothing is clipped or drawn.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public class Mask : UIBehaviour
+    {
+        [SerializeField] bool m_ShowMaskGraphic = true;
+        public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+        public Graphic graphic { get { Graphic g; return TryGetComponent(out g) ? g : null; } }
+        public virtual bool MaskEnabled() { return IsActive() && graphic != null; }
+        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return true; }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class RectMask2D : UIBehaviour
+    {
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+        public Rect canvasRect { get { var rt = rectTransform; return rt != null ? rt.rect : new Rect(); } }
+        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return true; }
+        public void PerformClipping() { }
+    }
+}

@@ -1,0 +1,90 @@
+// Stand-in for the Unity engine (UnityEngine.AssetBundle and its requests): not the engine; a bundle is a named set of
+// blank assets (as Resources gives them, one per name and type). LoadFromFile needs the file to exist, as Unity does.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        internal AssetBundle m_Bundle;
+        public AssetBundle assetBundle { get { return m_Bundle; } }
+        internal override bool Tick() { Finish(); return true; }
+    }
+    public class AssetBundleRequest : AsyncOperation
+    {
+        internal Object m_Asset;
+        internal Object[] m_All;
+        public Object asset { get { return m_Asset; } }
+        public Object[] allAssets { get { return m_All ?? (m_Asset != null ? new[] { m_Asset } : new Object[0]); } }
+        internal override bool Tick() { Finish(); return true; }
+    }
+
+    public sealed class AssetBundle : Object
+    {
+        static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
+        readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>();
+        byte[] m_Data;
+        public bool isStreamedSceneAssetBundle { get { return false; } }
+        public Object mainAsset { get { return LoadAsset(name, typeof(GameObject)); } }
+
+        internal static AssetBundle FromBytes(string name, byte[] data)
+        {
+            var b = new AssetBundle { name = name ?? "", m_Data = data };
+            s_Loaded.Add(b);
+            return b;
+        }
+        public static AssetBundle LoadFromFile(string path) { return LoadFromFile(path, 0, 0); }
+        public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path, crc, 0); }
+        public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
+        {
+            if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
+            return FromBytes(Path.GetFileName(path), File.ReadAllBytes(path));
+        }
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return LoadFromFileAsync(path, 0, 0); }
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path, crc, 0); }
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset)
+        {
+            var r = new AssetBundleCreateRequest { m_Bundle = LoadFromFile(path, crc, offset) }; r.Begin(); return r;
+        }
+        public static AssetBundle LoadFromMemory(byte[] binary) { return FromBytes("memory", binary); }
+        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) { return FromBytes("memory", binary); }
+        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { var r = new AssetBundleCreateRequest { m_Bundle = LoadFromMemory(binary) }; r.Begin(); return r; }
+        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) { return LoadFromMemoryAsync(binary); }
+        public static AssetBundle[] GetAllLoadedAssetBundles() { return s_Loaded.ToArray(); }
+        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in s_Loaded.ToArray()) b.Unload(unloadAllObjects); }
+
+        public bool Contains(string name) { return true; }
+        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
+        public Object LoadAsset(string name, Type type)
+        {
+            if (type == null || type == typeof(Object)) type = typeof(GameObject);
+            bool onPrefab = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+            string key = (onPrefab ? "prefab" : type.FullName) + "|" + name;
+            Object o;
+            if (!m_Assets.TryGetValue(key, out o) || !o) m_Assets[key] = o = Resources.Blank(name ?? "", onPrefab ? typeof(GameObject) : type);
+            if (o != null && typeof(Component).IsAssignableFrom(type)) return ((GameObject)o).GetComponent(type);
+            return o;
+        }
+        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
+        public AssetBundleRequest LoadAssetAsync(string name, Type type) { var r = new AssetBundleRequest { m_Asset = LoadAsset(name, type) }; r.Begin(); return r; }
+        public Object[] LoadAllAssets() { return m_Assets.Values.Where(a => a).ToArray(); }
+        public T[] LoadAllAssets<T>() where T : Object { return m_Assets.Values.OfType<T>().Where(a => a).ToArray(); }
+        public Object[] LoadAllAssets(Type type) { return m_Assets.Values.Where(a => a && type.IsInstanceOfType(a)).ToArray(); }
+        public AssetBundleRequest LoadAllAssetsAsync() { var r = new AssetBundleRequest { m_All = LoadAllAssets() }; r.Begin(); return r; }
+        public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { var r = new AssetBundleRequest { m_All = LoadAllAssets<T>() }; r.Begin(); return r; }
+        public string[] GetAllAssetNames() { return m_Assets.Keys.Select(k => k.Substring(k.IndexOf('|') + 1)).Distinct().ToArray(); }
+        public string[] GetAllScenePaths() { return new string[0]; }
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            s_Loaded.Remove(this);
+            if (unloadAllLoadedObjects) foreach (var a in m_Assets.Values) if (a) DestroyImmediate(a);
+            m_Assets.Clear();
+            m_Destroyed = true;
+        }
+    }
+}

@@ -1,0 +1,131 @@
+// Stand-in only: builds objects "blank" as a scene or prefab would hold them. A component added to a blank object gets
+// its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
+// Component or GameObject fields with a blank child object named after the field (depth-limited), arrays and lists
+// with empty ones, strings with "", [Serializable] classes with new instances (filled the same way).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine.StandIn
+{
+    public static class Blank
+    {
+        public static int MaxDepth = 3;
+        const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
+
+        internal static bool IsCoreBase(Type t)
+        {
+            return t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)
+                || t == typeof(Transform) || t == typeof(RectTransform) || t == typeof(ScriptableObject) || t == typeof(object);
+        }
+        internal static bool IsSerialized(FieldInfo f)
+        {
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+            if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) return false;
+            return SerializableType(f.FieldType, 0);
+        }
+        // Whether Unity would serialize a field of this type (so a scene or prefab would hold its value).
+        internal static bool SerializableType(Type t, int depth)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (depth > 1) return false;
+            if (t.IsArray) return t.GetArrayRank() == 1 && SerializableType(t.GetElementType(), depth + 1);
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return SerializableType(t.GetGenericArguments()[0], depth + 1);
+            if (t.IsInterface || t.IsAbstract || t.IsGenericType || typeof(Delegate).IsAssignableFrom(t) || t.IsPointer) return false;
+            string ns = t.Namespace ?? "";
+            if (ns.StartsWith("System", StringComparison.Ordinal)) return false;
+            if (ns.StartsWith("UnityEngine", StringComparison.Ordinal) && t.IsValueType) return true;
+            return t.IsDefined(typeof(SerializableAttribute), false);
+        }
+        // The serialized fields of a type, base types first.
+        internal static FieldInfo[] SerializedFields(Type type)
+        {
+            FieldInfo[] r;
+            lock (s_Fields)
+                if (s_Fields.TryGetValue(type, out r)) return r;
+            var chain = new List<Type>();
+            for (var t = type; t != null && !IsCoreBase(t); t = t.BaseType) chain.Insert(0, t);
+            r = chain.SelectMany(t => t.GetFields(Flags)).Where(IsSerialized).ToArray();
+            lock (s_Fields) s_Fields[type] = r;
+            return r;
+        }
+
+        internal static Type FindType(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return null;
+            Type t;
+            lock (s_Types)
+                if (s_Types.TryGetValue(name, out t)) return t;
+            foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] ts;
+                try { ts = a.GetTypes(); } catch (ReflectionTypeLoadException e) { ts = e.Types.Where(x => x != null).ToArray(); }
+                t = ts.FirstOrDefault(x => x.FullName == name) ?? ts.FirstOrDefault(x => x.Name == name);
+                if (t != null) break;
+            }
+            lock (s_Types) s_Types[name] = t;
+            return t;
+        }
+
+        // A blank child object of host, in its scene (with a RectTransform under a RectTransform).
+        internal static GameObject MakeChild(GameObject host, string name, int depth)
+        {
+            var g = new GameObject(name);
+            g.m_Blank = true; g.m_BlankDepth = depth;
+            if (host.m_IsAsset) g.MakeAsset();
+            if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
+            g.m_Transform.SetParent(host.m_Transform, false);
+            return g;
+        }
+
+        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); }
+        internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
+
+        static void FillObject(object target, GameObject host, int depth)
+        {
+            foreach (var f in SerializedFields(target.GetType()))
+            {
+                object v = f.GetValue(target);
+                if (v != null && !(v is Object && !(Object)v)) continue;
+                object n = Make(f.FieldType, f.Name, host, depth);
+                if (n != null) f.SetValue(target, n);
+            }
+        }
+
+        static object Make(Type ft, string name, GameObject host, int depth)
+        {
+            if (ft == typeof(string)) return "";
+            if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
+            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
+            if (typeof(Object).IsAssignableFrom(ft))
+            {
+                if (host == null || depth >= MaxDepth || ft.IsAbstract || ft.IsInterface) return null;
+                if (ft == typeof(GameObject)) return MakeChild(host, name, depth + 1);
+                if (typeof(Component).IsAssignableFrom(ft)) return MakeChild(host, name, depth + 1).AddComponent(ft);
+                return null;
+            }
+            if (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && depth < MaxDepth + 2
+                && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                && !typeof(IDictionary).IsAssignableFrom(ft))
+            {
+                object o = Activator.CreateInstance(ft, true);
+                FillObject(o, host, depth + 1);
+                return o;
+            }
+            return null;
+        }
+
+        // Builds a blank root object with the given component (a scene's root); public for the player and tests.
+        public static GameObject BuildRoot(string name, Type component)
+        {
+            var g = new GameObject(name);
+            g.m_Blank = true;
+            if (component != null) g.AddComponent(component);
+            return g;
+        }
+    }
+}

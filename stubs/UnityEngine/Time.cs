@@ -1,0 +1,41 @@
+// Stand-in for the Unity engine (UnityEngine.Time): not the engine; the clock that StandIn.EngineLoop advances by a fixed
+// step each frame (deterministic: real time is not read), for the program's code.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float time { get; internal set; }
+        public static float deltaTime { get; internal set; }
+        public static float unscaledTime { get; internal set; }
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float realtimeSinceStartup { get; internal set; }
+        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
+        internal static float levelLoadTime;
+        public static float smoothDeltaTime { get { return deltaTime; } }
+        public static float fixedTime { get; internal set; }
+        public static float fixedUnscaledTime { get; internal set; }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; internal set; }
+        public static int renderedFrameCount { get { return frameCount; } }
+        public static int captureFramerate { get; set; }
+        public static bool inFixedTimeStep { get; internal set; }
+
+        internal static void Advance(float step)
+        {
+            frameCount++;
+            unscaledDeltaTime = step;
+            unscaledTime += step;
+            realtimeSinceStartup += step;
+            deltaTime = step * timeScale;
+            time += deltaTime;
+        }
+        internal static void Reset()
+        {
+            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = fixedTime = fixedUnscaledTime = levelLoadTime = 0f;
+            fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; captureFramerate = 0;
+        }
+    }
+}
