@@ -31,7 +31,7 @@ namespace Selririx.Pocoran.Dao
 			}
 		}
 
-		public void Request(List<string> paths, Action<BulkCacheResponse[]> onNext, Action<Exception> onError, Action onComplete, Func<bool> term)
+		public void Request(List<string> paths, Action<BulkCacheResponse[]> onNext, Action<Exception> onError, Action onComplete = null, Func<bool> term = null)
 		{
 			string url = GlobalSettings.ApiEndPointUrl + this.ApiEndpointUrl;
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();

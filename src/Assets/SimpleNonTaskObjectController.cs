@@ -54,7 +54,7 @@ namespace Selririx.Pocoran.Controller
 			}
 		}
 
-		public override IObservable<NonTaskObjectBaseController> OnFinishAsObservable 
+		public override System.IObservable<NonTaskObjectBaseController> OnFinishAsObservable 
 		{
 			get 
 			{

@@ -1,5 +1,6 @@
 // Replacement for DOTween (its update loop): every playing tween moves once a frame, on the engine's OnFrame hook,
-// by Time.deltaTime (Time.unscaledDeltaTime after SetUpdate(true)). Tweens whose target object was destroyed are dropped.
+// by Time.deltaTime (Time.unscaledDeltaTime after SetUpdate(true)). Tweens whose target object was destroyed are dropped;
+// a tween whose setter or callback throws is killed with a warning (DOTween's safe mode).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -41,7 +42,8 @@ namespace DG.Tweening
                 try { t.Update(dt); }
                 catch (Exception e)
                 {
-                    if (DOTween.logBehaviour != LogBehaviour.ErrorsOnly || !DOTween.useSafeMode) Debug.LogException(e);
+                    // Safe mode: the failing tween is killed and the frame goes on.
+                    Debug.LogWarning("DOTween: a tween failed and was killed: " + e);
                     t.Kill();
                 }
             }

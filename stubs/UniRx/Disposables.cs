@@ -126,26 +126,4 @@ namespace UniRx
             if (current != null) current.Dispose();
         }
     }
-
-    public sealed class MultipleAssignmentDisposable : ICancelable
-    {
-        IDisposable current;
-        public bool IsDisposed { get; private set; }
-        public IDisposable Disposable
-        {
-            get { return current; }
-            set
-            {
-                if (IsDisposed) { if (value != null) value.Dispose(); return; }
-                current = value;
-            }
-        }
-        public void Dispose()
-        {
-            if (IsDisposed) return;
-            IsDisposed = true;
-            if (current != null) current.Dispose();
-            current = null;
-        }
-    }
 }

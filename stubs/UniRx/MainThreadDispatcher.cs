@@ -18,10 +18,7 @@ namespace UniRx
         internal static readonly FrameList LateUpdateList = new FrameList();
         internal static readonly FrameList FixedUpdateList = new FrameList();
         internal static readonly FrameList EndOfFrameList = new FrameList();
-        static readonly Queue<Action> posted = new Queue<Action>();
         static Subject<bool> onApplicationPause;
-
-        public static bool IsInitialized { get { return hooked; } }
 
         /// <summary>The hidden object that hosts coroutines (made on first use, again after the engine is reset).</summary>
         public static MainThreadDispatcher Instance
@@ -50,11 +47,10 @@ namespace UniRx
             EngineLoop.OnReset += OnReset;
         }
 
-        /// <summary>Runs after the components' Update: posted work, due scheduler work, then the per-frame actions.
+        /// <summary>Runs after the components' Update: due scheduler work, then the per-frame actions.
         /// The engine has no hook between fixed steps, so fixed-update actions run here once a frame.</summary>
         static void OnFrame()
         {
-            RunPosted();
             Scheduler.RunFrame();
             FixedUpdateList.Run();
             UpdateList.Run();
@@ -62,10 +58,10 @@ namespace UniRx
 
         static void OnReset()
         {
-            lock (posted) posted.Clear();
             UpdateList.Clear(); LateUpdateList.Clear(); FixedUpdateList.Clear(); EndOfFrameList.Clear();
             Scheduler.Clear();
             host = null;
+            onApplicationPause = null;
         }
 
         void OnApplicationPause(bool pause)
@@ -73,38 +69,10 @@ namespace UniRx
             if (onApplicationPause != null) onApplicationPause.OnNext(pause);
         }
 
-        static void RunPosted()
-        {
-            int n;
-            lock (posted) n = posted.Count;
-            for (int i = 0; i < n; i++)
-            {
-                Action a;
-                lock (posted) a = posted.Dequeue();
-                try { a(); } catch (Exception ex) { Debug.LogException(ex); }
-            }
-        }
-
-        /// <summary>Runs the action in the next frame's dispatch (from any thread).</summary>
-        public static void Post(Action<object> action, object state)
-        {
-            Initialize();
-            lock (posted) posted.Enqueue(() => action(state));
-        }
-
-        /// <summary>Runs the action now on the frame thread, else posts it.</summary>
-        public static void Send(Action<object> action, object state)
-        {
-            if (!EngineLoop.IsFrameThread) { Post(action, state); return; }
-            try { action(state); } catch (Exception ex) { Debug.LogException(ex); }
-        }
-
         public static new Coroutine StartCoroutine(IEnumerator routine)
         {
             return ((MonoBehaviour)Instance).StartCoroutine(routine);
         }
-
-        public static void SendStartCoroutine(IEnumerator routine) { StartCoroutine(routine); }
 
         internal static void StopRoutine(Coroutine coroutine)
         {
@@ -113,8 +81,6 @@ namespace UniRx
 
         /// <summary>Steps the routine once a frame (its yielded values are not waited on).</summary>
         public static void StartUpdateMicroCoroutine(IEnumerator routine) { MicroCoroutine(routine, FrameCountType.Update); }
-        public static void StartFixedUpdateMicroCoroutine(IEnumerator routine) { MicroCoroutine(routine, FrameCountType.FixedUpdate); }
-        public static void StartEndOfFrameMicroCoroutine(IEnumerator routine) { MicroCoroutine(routine, FrameCountType.EndOfFrame); }
 
         internal static IDisposable MicroCoroutine(IEnumerator routine, FrameCountType type)
         {

@@ -22,16 +22,14 @@ namespace UniRx
             }
         }
 
-        public void TurnOn() { if (!boolValue) Value = true; }
-        public void TurnOff() { if (boolValue) Value = false; }
-        public void SwitchValue() { Value = !Value; }
-
         public IDisposable Subscribe(IObserver<bool> observer) { return boolTrigger.Subscribe(observer); }
     }
 
-    public interface IMessagePublisher { void Publish<T>(T message); }
-    public interface IMessageReceiver { IObservable<T> Receive<T>(); }
-    public interface IMessageBroker : IMessagePublisher, IMessageReceiver { }
+    public interface IMessageBroker
+    {
+        void Publish<T>(T message);
+        IObservable<T> Receive<T>();
+    }
 
     /// <summary>In-memory publish and subscribe by message type.</summary>
     public class MessageBroker : IMessageBroker, IDisposable

@@ -34,19 +34,6 @@ namespace UniRx
         }
 
         public static IObservable<long> EveryUpdate() { return EveryCycle(FrameCountType.Update); }
-        public static IObservable<long> EveryFixedUpdate() { return EveryCycle(FrameCountType.FixedUpdate); }
-        public static IObservable<long> EveryEndOfFrame() { return EveryCycle(FrameCountType.EndOfFrame); }
-        public static IObservable<long> EveryLateUpdate()
-        {
-            return Rx.Create<long>(o =>
-            {
-                long count = 0;
-                int start = Time.frameCount;
-                MainThreadDispatcher.Initialize();
-                return MainThreadDispatcher.LateUpdateList.Add(() => { if (Time.frameCount > start) o.OnNext(count++); });
-            });
-        }
-
         public static IObservable<Unit> NextFrame(FrameCountType frameCountType = FrameCountType.Update)
         {
             return Rx.Create<Unit>(o => AfterFrames(1, frameCountType, () => { o.OnNext(Unit.Default); o.OnCompleted(); }));
@@ -139,14 +126,8 @@ namespace UniRx
             });
         }
 
-        public static IObservable<T> SampleFrame<T>(this IObservable<T> source, int frameCount, FrameCountType frameCountType = FrameCountType.Update)
-        {
-            return Rx.Sample(source, IntervalFrame(frameCount, frameCountType));
-        }
-
         public static IObservable<T> ObserveOnMainThread<T>(this IObservable<T> source) { return Rx.ObserveOn(source, Scheduler.MainThread); }
 
-        public static IObservable<T> SubscribeOnMainThread<T>(this IObservable<T> source) { return Rx.SubscribeOn(source, Scheduler.MainThread); }
 
         // ---- coroutines ----
         /// <summary>Runs the routine as an engine coroutine on the dispatcher; ends it when cancelled.</summary>
@@ -223,22 +204,6 @@ namespace UniRx
             });
         }
 
-        public static IObservable<T> FromCoroutineValue<T>(Func<IEnumerator> coroutine, bool nullAsNextUpdate = true)
-        {
-            return FromCoroutine<T>((o, ct) => Values(coroutine(), o, nullAsNextUpdate));
-        }
-
-        static IEnumerator Values<T>(IEnumerator routine, IObserver<T> observer, bool nullAsNextUpdate)
-        {
-            while (routine.MoveNext())
-            {
-                var current = routine.Current;
-                if (current == null) { if (nullAsNextUpdate) yield return null; }
-                else observer.OnNext((T)current);
-            }
-            observer.OnCompleted();
-        }
-
         public static IObservable<Unit> FromMicroCoroutine(Func<IEnumerator> coroutine, bool publishEveryYield = false, FrameCountType frameCountType = FrameCountType.Update)
         {
             return FromMicroCoroutine<Unit>((o, ct) => WithUnit(coroutine(), o, publishEveryYield), frameCountType);
@@ -296,11 +261,7 @@ namespace UniRx
             return FromCoroutine(() => coroutine, publishEveryYield);
         }
 
-        public static IObservable<Unit> SelectMany<T>(this IObservable<T> source, Func<IEnumerator> coroutine, bool publishEveryYield = false)
-        {
-            return Rx.SelectMany(source, _ => FromCoroutine(coroutine, publishEveryYield));
-        }
-
+        /// <summary>Runs the routine that each value selects; gives a Unit when it ends.</summary>
         public static IObservable<Unit> SelectMany<T>(this IObservable<T> source, Func<T, IEnumerator> selector)
         {
             return Rx.SelectMany(source, x => FromCoroutine(() => selector(x)));
@@ -379,26 +340,6 @@ namespace UniRx
         public static IObservable<T> TakeUntilDestroy<T>(this IObservable<T> source, GameObject target)
         {
             return Rx.TakeUntil(source, Triggers.ObservableTriggerExtensions.OnDestroyAsObservable(target));
-        }
-
-        public static IObservable<T> TakeUntilDisable<T>(this IObservable<T> source, Component target)
-        {
-            return Rx.TakeUntil(source, Triggers.ObservableTriggerExtensions.OnDisableAsObservable(target));
-        }
-
-        public static IObservable<T> TakeUntilDisable<T>(this IObservable<T> source, GameObject target)
-        {
-            return Rx.TakeUntil(source, Triggers.ObservableTriggerExtensions.OnDisableAsObservable(target));
-        }
-
-        public static IObservable<T> RepeatUntilDestroy<T>(this IObservable<T> source, Component target)
-        {
-            return Rx.TakeUntil(RepeatSafe(source), Triggers.ObservableTriggerExtensions.OnDestroyAsObservable(target));
-        }
-
-        public static IObservable<T> RepeatUntilDestroy<T>(this IObservable<T> source, GameObject target)
-        {
-            return Rx.TakeUntil(RepeatSafe(source), Triggers.ObservableTriggerExtensions.OnDestroyAsObservable(target));
         }
     }
 }

@@ -12,43 +12,20 @@ namespace UniRx
     {
         // ---- factories ----
         public static IObservable<T> Create<T>(Func<IObserver<T>, IDisposable> subscribe) { return Rx.Create(subscribe); }
-        public static IObservable<T> Create<T>(Func<IObserver<T>, IDisposable> subscribe, bool isRequiredSubscribeOnCurrentThread) { return Rx.Create(subscribe); }
         public static IObservable<T> Return<T>(T value) { return Rx.Return(value, ImmediateScheduler.Instance); }
-        public static IObservable<Unit> ReturnUnit() { return Return(Unit.Default); }
         public static IObservable<T> Empty<T>() { return Rx.Empty<T>(ImmediateScheduler.Instance); }
-        public static IObservable<T> Empty<T>(T witness) { return Empty<T>(); }
-        public static IObservable<T> Never<T>() { return Rx.Never<T>(); }
         public static IObservable<T> Throw<T>(Exception error) { return Rx.Throw<T>(error, ImmediateScheduler.Instance); }
-        public static IObservable<T> Throw<T>(Exception error, T witness) { return Throw<T>(error); }
-        public static IObservable<T> Defer<T>(Func<IObservable<T>> observableFactory) { return Rx.Defer(observableFactory); }
-        public static IObservable<int> Range(int start, int count) { return Rx.Range(start, count, ImmediateScheduler.Instance); }
-        public static IObservable<T> Repeat<T>(T value) { return Rx.Repeat(value, ImmediateScheduler.Instance); }
-
-        public static IObservable<Unit> Start(Action action) { return Start(action, Scheduler.MainThread); }
-        public static IObservable<Unit> Start(Action action, IScheduler scheduler)
-        {
-            return Rx.Start(() => { action(); return Unit.Default; }, scheduler);
-        }
-        public static IObservable<T> Start<T>(Func<T> function) { return Rx.Start(function, Scheduler.MainThread); }
+        public static IObservable<T> ToObservable<T>(this IEnumerable<T> source) { return Rx.ToObservable(source, CurrentThreadScheduler.Instance); }
 
         // ---- time (main-thread scheduler) ----
         public static IObservable<long> Timer(TimeSpan dueTime) { return Rx.Timer(dueTime, Scheduler.MainThread); }
         public static IObservable<long> Timer(TimeSpan dueTime, TimeSpan period) { return Rx.Timer(dueTime, period, Scheduler.MainThread); }
         public static IObservable<long> Timer(DateTimeOffset dueTime) { return Rx.Timer(dueTime, Scheduler.MainThread); }
-        public static IObservable<long> Timer(TimeSpan dueTime, IScheduler scheduler) { return Rx.Timer(dueTime, scheduler); }
-        public static IObservable<long> Timer(TimeSpan dueTime, TimeSpan period, IScheduler scheduler) { return Rx.Timer(dueTime, period, scheduler); }
         public static IObservable<long> Interval(TimeSpan period) { return Rx.Interval(period, Scheduler.MainThread); }
-        public static IObservable<long> Interval(TimeSpan period, IScheduler scheduler) { return Rx.Interval(period, scheduler); }
 
         public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime) { return Rx.Delay(source, dueTime, Scheduler.MainThread); }
-        public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime, IScheduler scheduler) { return Rx.Delay(source, dueTime, scheduler); }
-        public static IObservable<T> DelaySubscription<T>(this IObservable<T> source, TimeSpan dueTime) { return Rx.DelaySubscription(source, dueTime, Scheduler.MainThread); }
         public static IObservable<T> Throttle<T>(this IObservable<T> source, TimeSpan dueTime) { return Rx.Throttle(source, dueTime, Scheduler.MainThread); }
-        public static IObservable<T> Throttle<T>(this IObservable<T> source, TimeSpan dueTime, IScheduler scheduler) { return Rx.Throttle(source, dueTime, scheduler); }
         public static IObservable<T> Timeout<T>(this IObservable<T> source, TimeSpan dueTime) { return Rx.Timeout(source, dueTime, Scheduler.MainThread); }
-        public static IObservable<T> Timeout<T>(this IObservable<T> source, TimeSpan dueTime, IScheduler scheduler) { return Rx.Timeout(source, dueTime, scheduler); }
-        public static IObservable<T> Sample<T>(this IObservable<T> source, TimeSpan interval) { return Rx.Sample(source, interval, Scheduler.MainThread); }
-        public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, TimeSpan timeSpan) { return Rx.Buffer(source, timeSpan, Scheduler.MainThread); }
 
         /// <summary>Passes a value, then drops the values that come within dueTime after it.</summary>
         public static IObservable<T> ThrottleFirst<T>(this IObservable<T> source, TimeSpan dueTime) { return ThrottleFirst(source, dueTime, Scheduler.MainThread); }
@@ -79,11 +56,6 @@ namespace UniRx
         public static IObservable<T> Concat<T>(this IObservable<IObservable<T>> sources) { return Rx.Concat(sources); }
         public static IObservable<T> Concat<T>(this IObservable<T> first, params IObservable<T>[] seconds) { return Rx.Concat(new[] { first }.Concat(seconds)); }
         public static IObservable<TR> Zip<TL, TRight, TR>(this IObservable<TL> left, IObservable<TRight> right, Func<TL, TRight, TR> selector) { return Rx.Zip(left, right, selector); }
-        public static IObservable<IList<T>> Zip<T>(params IObservable<T>[] sources) { return Rx.Zip(sources); }
-        public static IObservable<TR> CombineLatest<TL, TRight, TR>(this IObservable<TL> left, IObservable<TRight> right, Func<TL, TRight, TR> selector) { return Rx.CombineLatest(left, right, selector); }
-        public static IObservable<IList<T>> CombineLatest<T>(params IObservable<T>[] sources) { return Rx.CombineLatest(sources); }
-        public static IObservable<T> Amb<T>(params IObservable<T>[] sources) { return Rx.Amb(sources); }
-        public static IObservable<T> Amb<T>(this IObservable<T> first, IObservable<T> second) { return Rx.Amb(first, second); }
         public static IObservable<T> Switch<T>(this IObservable<IObservable<T>> sources) { return Rx.Switch(sources); }
 
         /// <summary>Waits for every source to end and gives the last value of each.</summary>
@@ -111,7 +83,6 @@ namespace UniRx
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IEnumerable<TR>> selector) { return Rx.SelectMany(source, selector); }
         public static IObservable<TR> SelectMany<T, TC, TR>(this IObservable<T> source, Func<T, IEnumerable<TC>> collectionSelector, Func<T, TC, TR> resultSelector) { return Rx.SelectMany(source, collectionSelector, resultSelector); }
         public static IObservable<TR> Cast<T, TR>(this IObservable<T> source) { return Rx.Select(source, x => (TR)(object)x); }
-        public static IObservable<TR> OfType<T, TR>(this IObservable<T> source) { return Rx.Select(Rx.Where(source, x => x is TR), x => (TR)(object)x); }
         public static IObservable<Unit> AsUnitObservable<T>(this IObservable<T> source) { return Rx.Select(source, _ => Unit.Default); }
         public static IObservable<T> AsObservable<T>(this IObservable<T> source) { return Rx.AsObservable(source); }
         public static IObservable<T> Distinct<T>(this IObservable<T> source) { return Rx.Distinct(source); }
@@ -121,7 +92,6 @@ namespace UniRx
         public static IObservable<T> DistinctUntilChanged<T, TKey>(this IObservable<T> source, Func<T, TKey> keySelector) { return Rx.DistinctUntilChanged(source, keySelector); }
         public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count) { return Rx.Buffer(source, count); }
         public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count, int skip) { return Rx.Buffer(source, count, skip); }
-        public static IObservable<IList<T>> Buffer<T, TWindowBoundary>(this IObservable<T> source, IObservable<TWindowBoundary> windowBoundaries) { return Rx.Buffer(source, windowBoundaries); }
         public static IObservable<Pair<T>> Pairwise<T>(this IObservable<T> source)
         {
             return Rx.Select(Rx.Where(Rx.Buffer(source, 2, 1), b => b.Count == 2), b => new Pair<T>(b[0], b[1]));
@@ -130,19 +100,14 @@ namespace UniRx
         {
             return Rx.Select(Pairwise(source), p => selector(p.Previous, p.Current));
         }
-        public static IObservable<T> StartWith<T>(this IObservable<T> source, T value) { return Rx.StartWith(source, ImmediateScheduler.Instance, value); }
-        public static IObservable<T> Scan<T>(this IObservable<T> source, Func<T, T, T> accumulator) { return Rx.Scan(source, accumulator); }
-        public static IObservable<TA> Scan<T, TA>(this IObservable<T> source, TA seed, Func<TA, T, TA> accumulator) { return Rx.Scan(source, seed, accumulator); }
 
         // ---- taking and skipping ----
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) { return Rx.Take(source, count); }
-        public static IObservable<T> Take<T>(this IObservable<T> source, TimeSpan duration) { return Rx.Take(source, duration, Scheduler.MainThread); }
         public static IObservable<T> TakeLast<T>(this IObservable<T> source, int count) { return Rx.TakeLast(source, count); }
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.TakeWhile(source, predicate); }
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, int, bool> predicate) { return Rx.TakeWhile(source, predicate); }
         public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) { return Rx.TakeUntil(source, other); }
         public static IObservable<T> Skip<T>(this IObservable<T> source, int count) { return Rx.Skip(source, count); }
-        public static IObservable<T> Skip<T>(this IObservable<T> source, TimeSpan duration) { return Rx.Skip(source, duration, Scheduler.MainThread); }
         public static IObservable<T> SkipWhile<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.SkipWhile(source, predicate); }
         public static IObservable<T> SkipWhile<T>(this IObservable<T> source, Func<T, int, bool> predicate) { return Rx.SkipWhile(source, predicate); }
         public static IObservable<T> SkipUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) { return Rx.SkipUntil(source, other); }
@@ -156,21 +121,14 @@ namespace UniRx
         public static IObservable<T> Last<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.LastAsync(source, predicate); }
         public static IObservable<T> LastOrDefault<T>(this IObservable<T> source) { return Rx.LastOrDefaultAsync(source); }
         public static IObservable<T> LastOrDefault<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.LastOrDefaultAsync(source, predicate); }
-        public static IObservable<T> Single<T>(this IObservable<T> source) { return Rx.SingleAsync(source); }
-        public static IObservable<T> SingleOrDefault<T>(this IObservable<T> source) { return Rx.SingleOrDefaultAsync(source); }
         public static IObservable<T> ElementAt<T>(this IObservable<T> source, int index) { return Rx.ElementAt(source, index); }
-        public static IObservable<T> ElementAtOrDefault<T>(this IObservable<T> source, int index) { return Rx.ElementAtOrDefault(source, index); }
         public static IObservable<T> DefaultIfEmpty<T>(this IObservable<T> source) { return Rx.DefaultIfEmpty(source); }
         public static IObservable<T> DefaultIfEmpty<T>(this IObservable<T> source, T defaultValue) { return Rx.DefaultIfEmpty(source, defaultValue); }
         public static IObservable<bool> IsEmpty<T>(this IObservable<T> source) { return Rx.IsEmpty(source); }
         public static IObservable<bool> All<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.All(source, predicate); }
-        public static IObservable<bool> Any<T>(this IObservable<T> source) { return Rx.Any(source); }
-        public static IObservable<bool> Any<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.Any(source, predicate); }
         public static IObservable<T> Aggregate<T>(this IObservable<T> source, Func<T, T, T> accumulator) { return Rx.Aggregate(source, accumulator); }
         public static IObservable<TA> Aggregate<T, TA>(this IObservable<T> source, TA seed, Func<TA, T, TA> accumulator) { return Rx.Aggregate(source, seed, accumulator); }
         public static IObservable<TR> Aggregate<T, TA, TR>(this IObservable<T> source, TA seed, Func<TA, T, TA> accumulator, Func<TA, TR> resultSelector) { return Rx.Aggregate(source, seed, accumulator, resultSelector); }
-        public static IObservable<T[]> ToArray<T>(this IObservable<T> source) { return Rx.ToArray(source); }
-        public static IObservable<IList<T>> ToList<T>(this IObservable<T> source) { return Rx.ToList(source); }
 
         /// <summary>Takes the last value of the source, then goes on with the observable that it selects.</summary>
         public static IObservable<TR> ContinueWith<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) { return Rx.SelectMany(Rx.TakeLast(source, 1), selector); }
@@ -187,79 +145,39 @@ namespace UniRx
         public static IObservable<T> Do<T>(this IObservable<T> source, IObserver<T> observer) { return Rx.Do(source, observer); }
         public static IObservable<T> DoOnError<T>(this IObservable<T> source, Action<Exception> onError) { return Rx.Do(source, _ => { }, onError); }
         public static IObservable<T> DoOnCompleted<T>(this IObservable<T> source, Action onCompleted) { return Rx.Do(source, _ => { }, onCompleted); }
-        public static IObservable<T> DoOnTerminate<T>(this IObservable<T> source, Action onTerminate) { return Rx.Do(source, _ => { }, _ => onTerminate(), onTerminate); }
         public static IObservable<T> DoOnSubscribe<T>(this IObservable<T> source, Action onSubscribe) { return Rx.Defer(() => { onSubscribe(); return source; }); }
-        public static IObservable<T> DoOnCancel<T>(this IObservable<T> source, Action onCancel)
-        {
-            return Rx.Create<T>(o =>
-            {
-                bool ended = false;
-                var sub = source.Subscribe(o.OnNext, ex => { ended = true; o.OnError(ex); }, () => { ended = true; o.OnCompleted(); });
-                return Disposable.Create(() => { sub.Dispose(); if (!ended) onCancel(); });
-            });
-        }
         public static IObservable<T> Finally<T>(this IObservable<T> source, Action finallyAction) { return Rx.Finally(source, finallyAction); }
         public static IObservable<T> Catch<T, TException>(this IObservable<T> source, Func<TException, IObservable<T>> errorHandler) where TException : Exception { return Rx.Catch(source, errorHandler); }
         public static IObservable<T> Catch<T>(this IObservable<T> source, IObservable<T> second) { return Rx.Catch(source, second); }
-        public static IObservable<T> CatchIgnore<T>(this IObservable<T> source) { return Rx.Catch(source, Rx.Empty<T>()); }
-        public static IObservable<T> CatchIgnore<T, TException>(this IObservable<T> source, Action<TException> errorAction) where TException : Exception
-        {
-            return Rx.Catch<T, TException>(source, ex => { errorAction(ex); return Rx.Empty<T>(); });
-        }
         public static IObservable<T> Retry<T>(this IObservable<T> source) { return Rx.Retry(source); }
         public static IObservable<T> Retry<T>(this IObservable<T> source, int retryCount) { return Rx.Retry(source, retryCount); }
-        public static IObservable<T> OnErrorRetry<T, TException>(this IObservable<T> source, Action<TException> onError, int retryCount, TimeSpan delay) where TException : Exception
-        {
-            return Rx.Defer(() =>
-            {
-                int count = 0;
-                IObservable<T> self = null;
-                self = Rx.Catch<T, TException>(source, ex =>
-                {
-                    onError(ex);
-                    return ++count < retryCount ? Rx.DelaySubscription(self, delay, Scheduler.MainThread) : Rx.Throw<T>(ex);
-                });
-                return self;
-            });
-        }
-
         public static IObservable<T> Repeat<T>(this IObservable<T> source) { return Rx.Repeat(source); }
         public static IObservable<T> Repeat<T>(this IObservable<T> source, int repeatCount) { return Rx.Repeat(source, repeatCount); }
 
         /// <summary>Repeats, but ends when one round ends without a value (no endless loop on a source that ends at once).</summary>
         public static IObservable<T> RepeatSafe<T>(this IObservable<T> source)
         {
-            return Rx.Create<T>(o =>
+            return Rx.Defer(() => Rx.Concat(Rounds(source)));
+        }
+
+        static IEnumerable<IObservable<T>> Rounds<T>(IObservable<T> source)
+        {
+            while (true)
             {
-                var serial = new SerialDisposable();
-                Action subscribe = null;
-                subscribe = () =>
-                {
-                    bool got = false;
-                    serial.Disposable = source.Subscribe(x => { got = true; o.OnNext(x); }, o.OnError, () =>
-                    {
-                        if (got && !serial.IsDisposed) subscribe(); else o.OnCompleted();
-                    });
-                };
-                subscribe();
-                return serial;
-            });
+                bool got = false;
+                yield return Rx.Do(source, _ => got = true);
+                if (!got) yield break;
+            }
         }
 
         // ---- sharing ----
         public static IConnectableObservable<T> Publish<T>(this IObservable<T> source) { return new ConnectableObservable<T>(Rx.Publish(source)); }
         public static IConnectableObservable<T> Publish<T>(this IObservable<T> source, T initialValue) { return new ConnectableObservable<T>(Rx.Publish(source, initialValue)); }
         public static IConnectableObservable<T> PublishLast<T>(this IObservable<T> source) { return new ConnectableObservable<T>(Rx.PublishLast(source)); }
-        public static IConnectableObservable<T> Replay<T>(this IObservable<T> source) { return new ConnectableObservable<T>(Rx.Replay(source)); }
-        public static IConnectableObservable<T> Replay<T>(this IObservable<T> source, int bufferSize) { return new ConnectableObservable<T>(Rx.Replay(source, bufferSize)); }
         public static IConnectableObservable<T> Multicast<T>(this IObservable<T> source, ISubject<T> subject) { return new ConnectableObservable<T>(Rx.Multicast(source, subject)); }
         public static IObservable<T> RefCount<T>(this IConnectableObservable<T> source) { return Rx.RefCount(source); }
-        public static IObservable<T> Share<T>(this IObservable<T> source) { return Rx.RefCount(Rx.Publish(source)); }
 
         // ---- scheduling ----
-        public static IObservable<T> Synchronize<T>(this IObservable<T> source) { return Rx.Synchronize(source); }
-        public static IObservable<T> Synchronize<T>(this IObservable<T> source, object gate) { return Rx.Synchronize(source, gate); }
         public static IObservable<T> SubscribeOn<T>(this IObservable<T> source, IScheduler scheduler) { return Rx.SubscribeOn(source, scheduler); }
-        public static IObservable<T> ObserveOn<T>(this IObservable<T> source, IScheduler scheduler) { return Rx.ObserveOn(source, scheduler); }
     }
 }

@@ -69,10 +69,6 @@ namespace UniRx
             return source.Subscribe(Observer.Create<T>(x => onNext(x, state1, state2), ex => onError(ex, state1, state2), () => onCompleted(state1, state2)));
         }
 
-        public static IDisposable SubscribeWithState3<T, TState1, TState2, TState3>(this IObservable<T> source, TState1 state1, TState2 state2, TState3 state3, Action<T, TState1, TState2, TState3> onNext)
-        {
-            return source.Subscribe(Observer.Create<T>(x => onNext(x, state1, state2, state3), Rethrow, Nop));
-        }
     }
 
     public static class Observer

@@ -68,9 +68,4 @@ namespace UniRx
             if (sourceConnection != null) sourceConnection.Dispose();
         }
     }
-
-    public static class AsyncReactiveCommandExtensions
-    {
-        public static AsyncReactiveCommand ToAsyncReactiveCommand(this IObservable<bool> canExecuteSource) { return new AsyncReactiveCommand(canExecuteSource); }
-    }
 }

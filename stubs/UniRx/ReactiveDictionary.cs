@@ -21,14 +21,6 @@ namespace UniRx
         public override string ToString() { return "Key:" + Key + " Value:" + Value; }
     }
 
-    public struct DictionaryReplaceEvent<TKey, TValue>
-    {
-        public TKey Key { get; private set; }
-        public TValue OldValue { get; private set; }
-        public TValue NewValue { get; private set; }
-        public DictionaryReplaceEvent(TKey key, TValue oldValue, TValue newValue) : this() { Key = key; OldValue = oldValue; NewValue = newValue; }
-    }
-
     public interface IReadOnlyReactiveDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
     {
         int Count { get; }
@@ -38,8 +30,6 @@ namespace UniRx
         IObservable<DictionaryAddEvent<TKey, TValue>> ObserveAdd();
         IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false);
         IObservable<DictionaryRemoveEvent<TKey, TValue>> ObserveRemove();
-        IObservable<DictionaryReplaceEvent<TKey, TValue>> ObserveReplace();
-        IObservable<Unit> ObserveReset();
     }
 
     public interface IReactiveDictionary<TKey, TValue> : IReadOnlyReactiveDictionary<TKey, TValue>, IDictionary<TKey, TValue>
@@ -51,10 +41,8 @@ namespace UniRx
     {
         readonly Dictionary<TKey, TValue> inner;
         [NonSerialized] Subject<int> countChanged;
-        [NonSerialized] Subject<Unit> collectionReset;
         [NonSerialized] Subject<DictionaryAddEvent<TKey, TValue>> dictionaryAdd;
         [NonSerialized] Subject<DictionaryRemoveEvent<TKey, TValue>> dictionaryRemove;
-        [NonSerialized] Subject<DictionaryReplaceEvent<TKey, TValue>> dictionaryReplace;
 
         public ReactiveDictionary() { inner = new Dictionary<TKey, TValue>(); }
         public ReactiveDictionary(IEqualityComparer<TKey> comparer) { inner = new Dictionary<TKey, TValue>(comparer); }
@@ -65,11 +53,9 @@ namespace UniRx
             get { return inner[key]; }
             set
             {
-                TValue old;
-                if (inner.TryGetValue(key, out old))
+                if (inner.ContainsKey(key))
                 {
                     inner[key] = value;
-                    if (dictionaryReplace != null) dictionaryReplace.OnNext(new DictionaryReplaceEvent<TKey, TValue>(key, old, value));
                 }
                 else
                 {
@@ -98,7 +84,6 @@ namespace UniRx
         {
             var before = Count;
             inner.Clear();
-            if (collectionReset != null) collectionReset.OnNext(Unit.Default);
             if (before > 0 && countChanged != null) countChanged.OnNext(Count);
         }
 
@@ -131,21 +116,17 @@ namespace UniRx
         public IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false)
         {
             var s = countChanged ?? (countChanged = new Subject<int>());
-            return notifyCurrentCount ? Observable.Defer(() => Observable.StartWith(s, Count)) : s;
+            return notifyCurrentCount ? System.Reactive.Linq.Observable.Defer(() => System.Reactive.Linq.Observable.StartWith(s, Count)) : s;
         }
 
-        public IObservable<Unit> ObserveReset() { return collectionReset ?? (collectionReset = new Subject<Unit>()); }
         public IObservable<DictionaryAddEvent<TKey, TValue>> ObserveAdd() { return dictionaryAdd ?? (dictionaryAdd = new Subject<DictionaryAddEvent<TKey, TValue>>()); }
         public IObservable<DictionaryRemoveEvent<TKey, TValue>> ObserveRemove() { return dictionaryRemove ?? (dictionaryRemove = new Subject<DictionaryRemoveEvent<TKey, TValue>>()); }
-        public IObservable<DictionaryReplaceEvent<TKey, TValue>> ObserveReplace() { return dictionaryReplace ?? (dictionaryReplace = new Subject<DictionaryReplaceEvent<TKey, TValue>>()); }
 
         public void Dispose()
         {
             if (countChanged != null) countChanged.OnCompleted();
-            if (collectionReset != null) collectionReset.OnCompleted();
             if (dictionaryAdd != null) dictionaryAdd.OnCompleted();
             if (dictionaryRemove != null) dictionaryRemove.OnCompleted();
-            if (dictionaryReplace != null) dictionaryReplace.OnCompleted();
         }
     }
 }

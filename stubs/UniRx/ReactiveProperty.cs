@@ -67,8 +67,6 @@ namespace UniRx
             if (publisher != null) publisher.OnNext(value);
         }
 
-        protected virtual void SetValue(T value) { this.value = value; }
-
         public IDisposable Subscribe(IObserver<T> observer)
         {
             if (isDisposed)
@@ -104,31 +102,14 @@ namespace UniRx
         }
     }
 
-    public class ReadOnlyReactiveProperty<T> : IReadOnlyReactiveProperty<T>, IDisposable
-    {
-        readonly ReactiveProperty<T> inner;
-        public ReadOnlyReactiveProperty(IObservable<T> source) { inner = new ReactiveProperty<T>(source); }
-        public ReadOnlyReactiveProperty(IObservable<T> source, T initialValue) { inner = new ReactiveProperty<T>(source, initialValue); }
-        public T Value { get { return inner.Value; } }
-        public bool HasValue { get { return inner.HasValue; } }
-        public IDisposable Subscribe(IObserver<T> observer) { return inner.Subscribe(observer); }
-        public void Dispose() { inner.Dispose(); }
-        public override string ToString() { return inner.ToString(); }
-    }
-
     [Serializable] public class IntReactiveProperty : ReactiveProperty<int> { public IntReactiveProperty() { } public IntReactiveProperty(int initialValue) : base(initialValue) { } }
     [Serializable] public class LongReactiveProperty : ReactiveProperty<long> { public LongReactiveProperty() { } public LongReactiveProperty(long initialValue) : base(initialValue) { } }
-    [Serializable] public class FloatReactiveProperty : ReactiveProperty<float> { public FloatReactiveProperty() { } public FloatReactiveProperty(float initialValue) : base(initialValue) { } }
-    [Serializable] public class DoubleReactiveProperty : ReactiveProperty<double> { public DoubleReactiveProperty() { } public DoubleReactiveProperty(double initialValue) : base(initialValue) { } }
-    [Serializable] public class BoolReactiveProperty : ReactiveProperty<bool> { public BoolReactiveProperty() { } public BoolReactiveProperty(bool initialValue) : base(initialValue) { } }
     [Serializable] public class StringReactiveProperty : ReactiveProperty<string> { public StringReactiveProperty() { } public StringReactiveProperty(string initialValue) : base(initialValue) { } }
 
     public static class ReactivePropertyExtensions
     {
         public static ReactiveProperty<T> ToReactiveProperty<T>(this IObservable<T> source) { return new ReactiveProperty<T>(source); }
         public static ReactiveProperty<T> ToReactiveProperty<T>(this IObservable<T> source, T initialValue) { return new ReactiveProperty<T>(source, initialValue); }
-        public static ReadOnlyReactiveProperty<T> ToReadOnlyReactiveProperty<T>(this IObservable<T> source) { return new ReadOnlyReactiveProperty<T>(source); }
-        public static ReadOnlyReactiveProperty<T> ToReadOnlyReactiveProperty<T>(this IObservable<T> source, T initialValue) { return new ReadOnlyReactiveProperty<T>(source, initialValue); }
 
         /// <summary>The property's changes only, not the value it holds at subscription.</summary>
         public static IObservable<T> SkipLatestValueOnSubscribe<T>(this IReadOnlyReactiveProperty<T> source)

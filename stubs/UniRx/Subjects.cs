@@ -153,28 +153,4 @@ namespace UniRx
             observer.OnCompleted();
         }
     }
-
-    public sealed class ReplaySubject<T> : SubjectBase<T>
-    {
-        readonly int bufferSize;
-        readonly Queue<T> buffer = new Queue<T>();
-        public ReplaySubject() : this(int.MaxValue) { }
-        public ReplaySubject(int bufferSize) { this.bufferSize = bufferSize; }
-
-        public override void OnNext(T value)
-        {
-            if (isStopped) return;
-            buffer.Enqueue(value);
-            while (buffer.Count > bufferSize) buffer.Dequeue();
-            base.OnNext(value);
-        }
-
-        protected override void OnSubscribeLive(IObserver<T> observer) { foreach (var v in buffer.ToArray()) observer.OnNext(v); }
-
-        protected override void OnSubscribeStopped(IObserver<T> observer)
-        {
-            foreach (var v in buffer.ToArray()) observer.OnNext(v);
-            base.OnSubscribeStopped(observer);
-        }
-    }
 }

@@ -39,26 +39,6 @@ namespace UniRx
             return Rx.Defer(() => Rx.StartWith(changes.AsObservable(), current()));
         }
 
-        public static IDisposable SubscribeToText(this IObservable<string> source, Text text)
-        {
-            return source.Subscribe(Observer.Create<string>(x => text.text = x));
-        }
-
-        public static IDisposable SubscribeToText<T>(this IObservable<T> source, Text text)
-        {
-            return source.Subscribe(Observer.Create<T>(x => text.text = x == null ? string.Empty : x.ToString()));
-        }
-
-        public static IDisposable SubscribeToText<T>(this IObservable<T> source, Text text, Func<T, string> selector)
-        {
-            return source.Subscribe(Observer.Create<T>(x => text.text = selector(x)));
-        }
-
-        public static IDisposable SubscribeToInteractable(this IObservable<bool> source, Selectable selectable)
-        {
-            return source.Subscribe(Observer.Create<bool>(x => selectable.interactable = x));
-        }
-
         public static IObservable<Unit> OnClickAsObservable(this Button button) { return button.onClick.AsObservable(); }
 
         public static IObservable<bool> OnValueChangedAsObservable(this Toggle toggle) { return CurrentThenChanges(() => toggle.isOn, toggle.onValueChanged); }

@@ -25,10 +25,6 @@ namespace UnityEngine.EventSystems
             set { s_Current = value; }
         }
 
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
-        public GameObject firstSelectedGameObject;
-
         GameObject m_Selected;
         bool m_SelectionGuard;
         public GameObject currentSelectedGameObject { get { return m_Selected; } }

@@ -19,21 +19,14 @@ namespace UnityEngine.Events
         protected void AddCall(Delegate d) { if (d != null) calls.Add(d); }
         protected void RemoveCall(Delegate d) { calls.Remove(d); }
         public void RemoveAllListeners() { calls.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
-        public string GetPersistentMethodName(int index) { return string.Empty; }
-        public Object GetPersistentTarget(int index) { return null; }
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
 
         // A copy taken before calling, so that a listener may add or remove listeners.
         protected void InvokeAll(Action<Delegate> call)
         {
             foreach (var d in calls.ToArray()) call(d);
         }
-        internal int ListenerCount { get { return calls.Count; } }
         public override string ToString() { return base.ToString() + " " + GetType().FullName; }
     }
-
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
 
     [Serializable]
     public class UnityEvent : UnityEventBase

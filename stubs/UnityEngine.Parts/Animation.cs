@@ -9,43 +9,18 @@ namespace UnityEngine
 {
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
     public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-    public enum AnimationBlendMode { Blend = 0, Additive = 1 }
-    public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-
-    public sealed class AnimationEvent
-    {
-        public string functionName = "";
-        public float time;
-        public float floatParameter;
-        public int intParameter;
-        public string stringParameter = "";
-        public Object objectReferenceParameter;
-    }
 
     public sealed class AnimationClip : Motion
     {
         internal const float BlankLength = 0.5f;
         float m_Length = BlankLength;
-        readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
 
         public AnimationClip() { }
         public float length { get { return m_Length; } set { m_Length = Mathf.Max(0f, value); } }
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; } = true;
-        public bool empty { get { return false; } }
-        public bool isLooping { get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; } }
-        public Bounds localBounds { get; set; }
-        public AnimationEvent[] events { get { return m_Events.ToArray(); } set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); } }
-        public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
-        public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
-        {
-            if (curve != null && curve.length > 0) m_Length = Mathf.Max(m_Length == BlankLength ? 0f : m_Length, curve[curve.length - 1].time);
-        }
-        public void ClearCurves() { }
         public void SampleAnimation(GameObject go, float time) { }
-        public void EnsureQuaternionContinuity() { }
+        public bool isLooping { get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; } }
     }
 
     public class Motion : Object { }
@@ -62,12 +37,7 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public float length { get { return clip != null ? clip.length : 0f; } }
         public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
-        public float normalizedSpeed { get { return length > 0f ? speed / length : 0f; } set { speed = value * length; } }
         public int layer { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
-        public void AddMixingTransform(Transform mix) { }
-        public void AddMixingTransform(Transform mix, bool recursive) { }
-        public void RemoveMixingTransform(Transform mix) { }
 
         // Moves the state on by dt; false when it has run past its end and stops.
         internal bool Advance(float dt, WrapMode ownerWrap)
@@ -95,9 +65,6 @@ namespace UnityEngine
         public AnimationClip clip { get { return m_Animation; } set { m_Animation = value; } }
         public bool playAutomatically { get { return m_PlayAutomatically; } set { m_PlayAutomatically = value; } }
         public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
-        public bool animatePhysics { get; set; }
-        public AnimationCullingType cullingType { get; set; }
-        public Bounds localBounds { get; set; }
 
         List<AnimationState> States
         {
@@ -153,17 +120,13 @@ namespace UnityEngine
             m_Queue.Add(new KeyValuePair<string, PlayMode>(animation, mode));
             return StateOf(animation);
         }
-        readonly List<KeyValuePair<string, PlayMode>> m_Queue = new List<KeyValuePair<string, PlayMode>>();
+        [System.NonSerialized] readonly List<KeyValuePair<string, PlayMode>> m_Queue = new List<KeyValuePair<string, PlayMode>>();
 
-        public void Blend(string animation) { Play(animation); }
-        public void Blend(string animation, float targetWeight) { Play(animation); }
-        public void Blend(string animation, float targetWeight, float fadeLength) { Play(animation); }
 
         public void Stop() { foreach (var s in States) { s.enabled = false; s.time = 0f; } m_Queue.Clear(); }
         public void Stop(string name) { var s = Find(name); if (s != null) { s.enabled = false; s.time = 0f; } }
         public void Rewind() { foreach (var s in States) s.time = 0f; }
         public void Rewind(string name) { var s = Find(name); if (s != null) s.time = 0f; }
-        public void Sample() { }
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -172,11 +135,6 @@ namespace UnityEngine
             if (old != null) States.Remove(old);
             (m_States ?? States).Add(new AnimationState(newName, clip));
         }
-        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) { AddClip(clip, newName); }
-        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame) { AddClip(clip, newName); }
-        public void RemoveClip(string clipName) { var s = Find(clipName); if (s != null) States.Remove(s); }
-        public void RemoveClip(AnimationClip clip) { States.RemoveAll(s => s.clip == clip); }
-        public int GetClipCount() { return States.Count; }
         public AnimationClip GetClip(string name) { var s = Find(name); return s != null ? s.clip : null; }
         public IEnumerator GetEnumerator() { return States.ToArray().GetEnumerator(); }
 

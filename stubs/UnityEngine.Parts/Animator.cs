@@ -6,17 +6,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-
     public class RuntimeAnimatorController : Object
     {
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
-    }
-
-    public class AnimatorOverrideController : RuntimeAnimatorController
-    {
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -31,10 +23,7 @@ namespace UnityEngine
         public float normalizedTime { get { return m_NormalizedTime; } }
         public float length { get { return m_Length; } }
         public float speed { get { return m_Speed; } }
-        public float speedMultiplier { get { return 1f; } }
-        public int tagHash { get { return 0; } }
         public bool loop { get { return m_Loop; } }
-        public bool IsTag(string tag) { return false; }
     }
 
     public struct AnimatorClipInfo
@@ -47,24 +36,15 @@ namespace UnityEngine
 
     public sealed class Animator : Behaviour
     {
-        readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-        readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
-        readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
-        readonly Dictionary<int, string> m_Layers = new Dictionary<int, string>();
-        readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
-        string m_State = "";
-        float m_StateTime;
+        // run-time state: a copy starts afresh, as in Unity
+        [System.NonSerialized] Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+        [System.NonSerialized] Dictionary<int, int> m_Ints = new Dictionary<int, int>();
+        [System.NonSerialized] Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+        [System.NonSerialized] string m_State = "";
+        [System.NonSerialized] float m_StateTime;
 
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public Avatar avatar { get; set; }
-        public bool applyRootMotion { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public bool isInitialized { get { return true; } }
-        public bool hasBoundPlayables { get { return false; } }
-        public int layerCount { get { return 1; } }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
 
         public static int StringToHash(string name)
         {
@@ -98,12 +78,6 @@ namespace UnityEngine
         public void SetTrigger(int id) { SetBool(id, true); }
         public void ResetTrigger(string name) { SetBool(name, false); }
         public void ResetTrigger(int id) { SetBool(id, false); }
-        public bool IsParameterControlledByCurve(string name) { return false; }
-
-        public float GetLayerWeight(int layerIndex) { float w; return m_LayerWeights.TryGetValue(layerIndex, out w) ? w : layerIndex == 0 ? 1f : 0f; }
-        public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
-        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : ""; }
-        public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
 
         AnimationClip ClipOf(string state)
         {
@@ -125,13 +99,9 @@ namespace UnityEngine
             if (!float.IsNegativeInfinity(normalizedTime)) m_StateTime = normalizedTime * StateLength;
             else if (!same) m_StateTime = 0f;
         }
-        public void Play(int stateNameHash) { }
-        public void Play(int stateNameHash, int layer, float normalizedTime) { }
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName, -1, 0f); }
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer, 0f); }
         public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(stateName, layer, normalizedTime); }
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration) { Play(stateName, -1, 0f); }
-        public bool HasState(int layerIndex, int stateID) { return true; }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
@@ -143,8 +113,6 @@ namespace UnityEngine
                 m_Loop = ClipOf(m_State) != null && ClipOf(m_State).isLooping
             };
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
-        public bool IsInTransition(int layerIndex) { return false; }
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
@@ -154,19 +122,8 @@ namespace UnityEngine
             if (c == null) c = new AnimationClip { name = m_State, length = 1f };
             return new[] { new AnimatorClipInfo { m_Clip = c, m_Weight = 1f } };
         }
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
 
-        public void Rebind() { m_StateTime = 0f; }
-        public void Update(float deltaTime) { m_StateTime += deltaTime * speed; }
-        public void StopPlayback() { }
-        public void StartPlayback() { }
 
         void Update() { m_StateTime += Time.deltaTime * speed; }
-    }
-
-    public class Avatar : Object
-    {
-        public bool isValid { get { return true; } }
-        public bool isHuman { get { return false; } }
     }
 }

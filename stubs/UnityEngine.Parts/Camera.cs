@@ -8,7 +8,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
     public struct Ray
     {
@@ -16,8 +15,28 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
         public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
         public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-        public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
         public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
+    }
+
+    // Bounds.IntersectRay (the callers pass a camera's ray): the slab test of the ray against the box.
+    public static class BoundsRayExtensions
+    {
+        public static bool IntersectRay(this Bounds bounds, Ray ray) { float d; return IntersectRay(bounds, ray, out d); }
+        public static bool IntersectRay(this Bounds bounds, Ray ray, out float distance)
+        {
+            float t0 = float.NegativeInfinity, t1 = float.PositiveInfinity;
+            Vector3 min = bounds.min, max = bounds.max, o = ray.origin, d = ray.direction;
+            distance = 0f;
+            for (int a = 0; a < 3; a++)
+            {
+                if (Mathf.Abs(d[a]) < 1e-8f) { if (o[a] < min[a] || o[a] > max[a]) return false; continue; }
+                float ta = (min[a] - o[a]) / d[a], tb = (max[a] - o[a]) / d[a];
+                t0 = Mathf.Max(t0, Mathf.Min(ta, tb)); t1 = Mathf.Min(t1, Mathf.Max(ta, tb));
+            }
+            if (t0 > t1 || t1 < 0f) return false;
+            distance = Mathf.Max(0f, t0);
+            return true;
+        }
     }
 
     public class RenderTexture : Texture
@@ -26,13 +45,9 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public static RenderTexture active { get; set; }
         public bool Create() { return true; }
         public void Release() { }
         public bool IsCreated() { return true; }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) { return new RenderTexture(width, height, depthBuffer); }
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
 
@@ -42,7 +57,6 @@ namespace UnityEngine
 
         public static Camera current { get { return main; } }
         public static Camera[] allCameras { get { return s_All.Where(c => c != null && c.isActiveAndEnabled).ToArray(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         public static Camera main
         {
@@ -68,16 +82,10 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; } = -1f;
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.30f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public DepthTextureMode depthTextureMode { get; set; }
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
-        public int targetDisplay { get; set; }
 
         public int pixelWidth { get { return Mathf.RoundToInt((targetTexture != null ? targetTexture.width : Screen.width) * rect.width); } }
         public int pixelHeight { get { return Mathf.RoundToInt((targetTexture != null ? targetTexture.height : Screen.height) * rect.height); } }
@@ -91,7 +99,6 @@ namespace UnityEngine
         }
         float m_Aspect = -1f;
         public float aspect { get { return m_Aspect > 0f ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; } set { m_Aspect = value; } }
-        public void ResetAspect() { m_Aspect = -1f; }
 
         void Awake() { if (!s_All.Contains(this)) s_All.Add(this); }
         void OnDestroy() { s_All.Remove(this); }
@@ -144,8 +151,5 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 
         public void Render() { }
-        public void RenderWithShader(Shader shader, string replacementTag) { }
-        public void ResetProjectionMatrix() { }
-        public void ResetWorldToCameraMatrix() { }
     }
 }

@@ -1,14 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine.Canvas, RenderMode, CanvasGroup, CanvasRenderer, ICanvasRaycastFilter):
 // hold what is set on them. A root canvas that is not in world space keeps its rect the size of the screen, centred on
 // it (scaled by scaleFactor), as Unity drives it; nothing is drawn.
-using System;
-
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
-    [Flags]
-    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
 
@@ -26,15 +21,10 @@ namespace UnityEngine
         public float planeDistance { get; set; } = 100f;
         public bool pixelPerfect { get; set; }
         public bool overrideSorting { get; set; }
-        public bool overridePixelPerfect { get; set; }
         public int sortingOrder { get; set; }
-        public int renderOrder { get { return sortingOrder; } }
-        public int targetDisplay { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public float normalizedSortingGridSize { get; set; } = 0.1f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value > 0f ? value : 1f; Drive(); } }
 
         public bool isRootCanvas
@@ -47,15 +37,8 @@ namespace UnityEngine
                 return true;
             }
         }
-        public Canvas rootCanvas
-        {
-            get { var all = GetComponentsInParent<Canvas>(true); return all.Length > 0 ? all[all.Length - 1] : this; }
-        }
-        public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
 
         public static void ForceUpdateCanvases() { var h = willRenderCanvases; if (h != null) h(); }
-        public static Material GetDefaultCanvasMaterial() { return UI.Graphic.defaultGraphicMaterial; }
-        public static Material GetETC1SupportedCanvasMaterial() { return UI.Graphic.defaultGraphicMaterial; }
 
         void Drive()
         {
@@ -98,20 +81,10 @@ namespace UnityEngine
     {
         Color m_Color = Color.white;
         float m_Alpha = 1f;
-        public bool cull { get; set; }
-        public bool hasMoved { get { return false; } }
-        public int absoluteDepth { get { return 0; } }
-        public int materialCount { get; set; }
-        public bool cullTransparentMesh { get; set; }
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() { return m_Color; }
         public void SetAlpha(float alpha) { m_Alpha = alpha; }
         public float GetAlpha() { return m_Alpha; }
-        public void SetMaterial(Material material, int index) { }
-        public void SetMaterial(Material material, Texture texture) { }
-        public void SetTexture(Texture texture) { }
-        public void SetMesh(Mesh mesh) { }
-        public void Clear() { }
     }
 
     public static class RectTransformUtility
@@ -159,24 +132,5 @@ namespace UnityEngine
             return cam.WorldToScreenPoint(worldPoint);
         }
 
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) { return point; }
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) { return rectTransform.rect; }
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            var rts = child.GetComponentsInChildren<RectTransform>();
-            if (rts.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            var corners = new Vector3[4];
-            foreach (var rt in rts)
-            {
-                rt.GetWorldCorners(corners);
-                foreach (var c in corners) { var p = root.InverseTransformPoint(c); min = Vector3.Min(min, p); max = Vector3.Max(max, p); }
-            }
-            var b = new Bounds(min, Vector3.zero);
-            b.Encapsulate(max);
-            return b;
-        }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) { return CalculateRelativeRectTransformBounds(trans, trans); }
     }
 }

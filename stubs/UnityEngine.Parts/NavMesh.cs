@@ -6,7 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
-    public enum ObstacleAvoidanceType { NoObstacleAvoidance = 0, LowQualityObstacleAvoidance = 1, MedQualityObstacleAvoidance = 2, GoodQualityObstacleAvoidance = 3, HighQualityObstacleAvoidance = 4 }
     public enum NavMeshObstacleShape { Capsule = 0, Box = 1 }
 
     public struct NavMeshHit
@@ -23,7 +22,6 @@ namespace UnityEngine
         internal Vector3[] m_Corners = new Vector3[0];
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
         public Vector3[] corners { get { return (Vector3[])m_Corners.Clone(); } }
-        public int GetCornersNonAlloc(Vector3[] results) { int n = Mathf.Min(results.Length, m_Corners.Length); System.Array.Copy(m_Corners, results, n); return n; }
         public void ClearCorners() { m_Corners = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
         public override string ToString() { return "NavMeshPath(" + status + ", " + m_Corners.Length + " corners)"; }
     }
@@ -31,8 +29,6 @@ namespace UnityEngine
     public static class NavMesh
     {
         public const int AllAreas = -1;
-        public static float avoidancePredictionTime { get; set; } = 2f;
-        public static int pathfindingIterationsPerFrame { get; set; } = 100;
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
@@ -46,48 +42,23 @@ namespace UnityEngine
             path.status = NavMeshPathStatus.PathComplete;
             return true;
         }
-
-        public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
-        {
-            hit = new NavMeshHit { position = targetPosition, distance = Vector3.Distance(sourcePosition, targetPosition), hit = false };
-            return false;
-        }
-
-        public static int GetAreaFromName(string areaName) { return areaName == "Walkable" ? 0 : areaName == "Not Walkable" ? 1 : areaName == "Jump" ? 2 : -1; }
     }
 
     public sealed class NavMeshAgent : Behaviour
     {
-        NavMeshPath m_Path = new NavMeshPath();
-        Vector3 m_Destination;
-        bool m_HasPath;
+        [System.NonSerialized] NavMeshPath m_Path = new NavMeshPath();
+        [System.NonSerialized] Vector3 m_Destination;
+        [System.NonSerialized] bool m_HasPath;
 
         public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
         public bool autoBraking { get; set; } = true;
-        public bool autoRepath { get; set; } = true;
-        public bool autoTraverseOffMeshLink { get; set; } = true;
         public bool updatePosition { get; set; } = true;
-        public bool updateRotation { get; set; } = true;
-        public bool updateUpAxis { get; set; } = true;
         public int areaMask { get; set; } = NavMesh.AllAreas;
-        public int avoidancePriority { get; set; } = 50;
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; }
         public bool isStopped { get; set; }
-        public bool isOnNavMesh { get { return true; } }
-        public bool isOnOffMeshLink { get { return false; } }
-        public bool pathPending { get { return false; } }
         public bool hasPath { get { return m_HasPath; } }
-        public NavMeshPathStatus pathStatus { get { return m_Path.status; } }
         public Vector3 velocity { get; set; }
-        public Vector3 desiredVelocity { get { return velocity; } }
         public Vector3 nextPosition { get { return transform.position; } set { transform.position = value; } }
-        public Vector3 steeringTarget { get { return m_HasPath ? m_Destination : transform.position; } }
         public float remainingDistance { get { return m_HasPath ? Vector3.Distance(transform.position, m_Destination) : 0f; } }
 
         public Vector3 destination { get { return m_HasPath ? m_Destination : transform.position; } set { SetDestination(value); } }
@@ -125,8 +96,6 @@ namespace UnityEngine
         public void Move(Vector3 offset) { transform.position += offset; }
         public void Stop() { isStopped = true; velocity = Vector3.zero; }
         public void Resume() { isStopped = false; }
-        public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit) { hit = new NavMeshHit { position = transform.position, hit = false }; return false; }
-        public void CompleteOffMeshLink() { }
 
         void Update()
         {
@@ -152,10 +121,6 @@ namespace UnityEngine
         public float height { get; set; } = 1f;
         public float radius { get; set; } = 0.5f;
         public Vector3 velocity { get; set; }
-        public bool carving { get; set; }
-        public bool carveOnlyStationary { get; set; } = true;
-        public float carvingMoveThreshold { get; set; } = 0.1f;
-        public float carvingTimeToStationary { get; set; } = 0.5f;
         public NavMeshObstacleShape shape { get; set; } = NavMeshObstacleShape.Capsule;
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;

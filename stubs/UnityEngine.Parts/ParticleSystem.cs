@@ -19,7 +19,6 @@ namespace UnityEngine
             public float constant { get { return constantMax; } set { constantMax = value; constantMin = value; } }
             public float constantMin { get; set; }
             public float constantMax { get; set; }
-            public float curveMultiplier { get; set; }
             public MinMaxCurve(float constant) : this() { this.constant = constant; }
             public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
             public float Evaluate(float time) { return constantMax; }
@@ -52,22 +51,15 @@ namespace UnityEngine
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
-            public Vector3 animatedVelocity { get { return Vector3.zero; } }
-            public Vector3 axisOfRotation { get; set; }
             public float rotation { get; set; }
-            public Vector3 rotation3D { get; set; }
             public float angularVelocity { get; set; }
             public float startSize { get; set; }
-            public Vector3 startSize3D { get; set; }
             public Color32 startColor { get; set; }
             public Color32 color { get { return startColor; } set { startColor = value; } }
             public float size { get { return startSize; } set { startSize = value; } }
-            public uint randomSeed { get; set; }
             public float remainingLifetime { get; set; }
             public float lifetime { get { return remainingLifetime; } set { remainingLifetime = value; } }
             public float startLifetime { get; set; }
-            public float GetCurrentSize(ParticleSystem system) { return startSize; }
-            public Color32 GetCurrentColor(ParticleSystem system) { return startColor; }
         }
 
         // The modules are views on the system, as in Unity: setting through them sets the system.
@@ -82,13 +74,10 @@ namespace UnityEngine
             public MinMaxCurve startDelay { get { return m_S.m_StartDelay; } set { m_S.m_StartDelay = value; } }
             public MinMaxCurve startSpeed { get { return m_S.m_StartSpeed; } set { m_S.m_StartSpeed = value; } }
             public MinMaxCurve startSize { get { return m_S.m_StartSize; } set { m_S.m_StartSize = value; } }
-            public MinMaxCurve startRotation { get; set; }
             public MinMaxCurve gravityModifier { get { return m_S.gravityModifier; } set { m_S.gravityModifier = value.constant; } }
             public MinMaxGradient startColor { get { return m_S.startColor; } set { m_S.startColor = value.color; } }
             public int maxParticles { get { return m_S.maxParticles; } set { m_S.maxParticles = value; } }
-            public float simulationSpeed { get { return m_S.playbackSpeed; } set { m_S.playbackSpeed = value; } }
             public ParticleSystemSimulationSpace simulationSpace { get { return m_S.simulationSpace; } set { m_S.simulationSpace = value; } }
-            public bool prewarm { get; set; }
         }
 
         public struct EmissionModule
@@ -98,10 +87,8 @@ namespace UnityEngine
             public bool enabled { get { return m_S.m_EmissionEnabled; } set { m_S.m_EmissionEnabled = value; } }
             public MinMaxCurve rateOverTime { get { return m_S.emissionRate; } set { m_S.emissionRate = value.constant; } }
             public MinMaxCurve rate { get { return rateOverTime; } set { rateOverTime = value; } }
-            public int burstCount { get { return m_S.m_Bursts.Length; } set { Array.Resize(ref m_S.m_Bursts, value); } }
             public void SetBursts(Burst[] bursts) { m_S.m_Bursts = (Burst[])(bursts ?? new Burst[0]).Clone(); }
             public void SetBursts(Burst[] bursts, int size) { m_S.m_Bursts = new Burst[size]; Array.Copy(bursts, m_S.m_Bursts, size); }
-            public int GetBursts(Burst[] bursts) { int n = Math.Min(bursts.Length, m_S.m_Bursts.Length); Array.Copy(m_S.m_Bursts, bursts, n); return n; }
         }
 
         float m_Duration = 5f;
@@ -127,15 +114,11 @@ namespace UnityEngine
         public float gravityModifier { get; set; }
         public int maxParticles { get; set; } = 1000;
         public float emissionRate { get; set; } = 10f;
-        public bool enableEmission { get { return m_EmissionEnabled; } set { m_EmissionEnabled = value; } }
         public float playbackSpeed { get; set; } = 1f;
         public ParticleSystemSimulationSpace simulationSpace { get; set; }
-        public uint randomSeed { get; set; }
-        public bool useAutoRandomSeed { get; set; } = true;
         public float time { get; set; }
         public int particleCount { get { return 0; } }
         public bool isPlaying { get { return m_Playing; } }
-        public bool isEmitting { get { return m_Emitting; } }
         public bool isStopped { get { return !m_Playing && !IsAlive(false); } }
         public bool isPaused { get; private set; }
 
@@ -167,11 +150,6 @@ namespace UnityEngine
         public void Pause(bool withChildren) { foreach (var p in With(withChildren)) if (p.m_Playing) { p.m_Playing = false; p.isPaused = true; } }
         public void Clear() { Clear(true); }
         public void Clear(bool withChildren) { foreach (var p in With(withChildren)) p.m_EmitEnd = p.m_Emitting ? p.m_EmitEnd : float.NegativeInfinity; }
-        public void Simulate(float t) { Simulate(t, true, true); }
-        public void Simulate(float t, bool withChildren) { Simulate(t, withChildren, true); }
-        public void Simulate(float t, bool withChildren, bool restart) { foreach (var p in With(withChildren)) { if (restart) p.time = 0f; p.time += t; p.isPaused = true; p.m_Playing = false; } }
-        public void Emit(int count) { }
-        public void Emit(Particle particle) { }
         public bool IsAlive() { return IsAlive(true); }
         public bool IsAlive(bool withChildren)
         {

@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public float density { get; set; } = 1f;
-        public bool usedByEffector { get; set; }
         public Rigidbody2D attachedRigidbody { get { var r = GetComponentsInParent<Rigidbody2D>(); return r.Length > 0 ? r[0] : null; } }
 
         // Whether a point in the collider's local space (offset removed) is inside the shape.
@@ -83,19 +81,6 @@ namespace UnityEngine
         }
         public Vector2[] GetPath(int index) { return (Vector2[])m_Paths[index].Clone(); }
         public void SetPath(int index, Vector2[] points) { pathCount = Mathf.Max(pathCount, index + 1); m_Paths[index] = points ?? new Vector2[0]; }
-        public int GetTotalPointCount() { return m_Paths.Sum(p => p.Length); }
-        public void CreatePrimitive(int sides) { CreatePrimitive(sides, Vector2.one, Vector2.zero); }
-        public void CreatePrimitive(int sides, Vector2 scale) { CreatePrimitive(sides, scale, Vector2.zero); }
-        public void CreatePrimitive(int sides, Vector2 scale, Vector2 offset)
-        {
-            var pts = new Vector2[sides];
-            for (int i = 0; i < sides; i++)
-            {
-                float a = 2f * Mathf.PI * i / sides;
-                pts[i] = new Vector2(Mathf.Cos(a) * 0.5f * scale.x, Mathf.Sin(a) * 0.5f * scale.y) + offset;
-            }
-            m_Paths = new List<Vector2[]> { pts };
-        }
 
         internal override bool ContainsLocal(Vector2 p)
         {
@@ -120,7 +105,6 @@ namespace UnityEngine
 
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
     public enum ForceMode2D { Force = 0, Impulse = 1 }
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
 
     public sealed class Rigidbody2D : Component
     {
@@ -129,24 +113,14 @@ namespace UnityEngine
         public float gravityScale { get; set; } = 1f;
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get { return bodyType == RigidbodyType2D.Kinematic; } set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } }
         public RigidbodyType2D bodyType { get; set; }
         public bool simulated { get; set; } = true;
-        public bool freezeRotation { get; set; }
-        public bool useFullKinematicContacts { get; set; }
-        public RigidbodyInterpolation2D interpolation { get; set; }
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
         public float rotation { get { return transform.eulerAngles.z; } set { transform.eulerAngles = new Vector3(0f, 0f, value); } }
         public void MovePosition(Vector2 position) { this.position = position; }
-        public void MoveRotation(float angle) { rotation = angle; }
         public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
         public void AddForce(Vector2 force, ForceMode2D mode) { if (mode == ForceMode2D.Impulse && mass > 0f) velocity += force / mass; }
-        public void AddTorque(float torque) { }
-        public void Sleep() { }
-        public void WakeUp() { }
-        public bool IsSleeping() { return false; }
-        public bool IsAwake() { return true; }
     }
 
     public struct RaycastHit2D
@@ -166,11 +140,7 @@ namespace UnityEngine
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool queriesStartInColliders { get; set; } = true;
 
         static bool InMask(Collider2D c, int mask) { return (mask & (1 << c.gameObject.layer)) != 0; }
 
@@ -188,14 +158,6 @@ namespace UnityEngine
         public static Collider2D[] OverlapPointAll(Vector2 point) { return OverlapPointAll(point, DefaultRaycastLayers); }
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask) { return OverlapPointAll(point, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask, float minDepth, float maxDepth) { return At(point, layerMask, minDepth, maxDepth).ToArray(); }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius) { return OverlapCircle(point, radius, DefaultRaycastLayers); }
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) { return OverlapCircleAll(point, radius, layerMask).FirstOrDefault(); }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return OverlapCircleAll(point, radius, DefaultRaycastLayers); }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
-        {
-            return Collider2D.Live().Where(c => InMask(c, layerMask) && (c.OverlapPoint(point) || Vector2.Distance(c.bounds.ClosestPointXY(point), point) <= radius)).ToArray();
-        }
 
         // A ray along the plane: tested at short steps up to its distance (at most 1000 units); a ray with no extent in
         // the plane (say a camera's ray straight into the screen) tests its origin.
@@ -243,7 +205,5 @@ namespace UnityEngine
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits.ToArray();
         }
-
-        static Vector2 ClosestPointXY(this Bounds b, Vector2 p) { return new Vector2(Mathf.Clamp(p.x, b.min.x, b.max.x), Mathf.Clamp(p.y, b.min.y, b.max.y)); }
     }
 }

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-    public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
-    public enum LineAlignment { View = 0, Local = 1, TransformZ = 1 }
 
     public class Renderer : Component
     {
@@ -21,8 +19,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value ?? "Default"; sortingLayerID = m_SortingLayerName == "Default" ? 0 : m_SortingLayerName.GetHashCode() & 0x7fffffff; } }
         public int sortingLayerID { get; set; }
-        public bool receiveShadows { get; set; }
-        public int lightmapIndex { get; set; } = -1;
 
         protected virtual Material DefaultMaterial() { return new Material(Shader.Find("Sprites-Default")); }
 
@@ -31,7 +27,6 @@ namespace UnityEngine
             get { return m_Shared.Length > 0 ? m_Shared[0] : null; }
             set { m_Shared = new[] { value }; m_Instances = null; }
         }
-        public Material[] sharedMaterials { get { return (Material[])m_Shared.Clone(); } set { m_Shared = value ?? new Material[0]; m_Instances = null; } }
 
         public Material material
         {
@@ -78,7 +73,6 @@ namespace UnityEngine
         public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
-        public SpriteMaskInteraction maskInteraction { get; set; }
         protected override Bounds LocalBounds()
         {
             if (sprite == null) return new Bounds(Vector3.zero, Vector3.zero);
@@ -90,12 +84,10 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     public sealed class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
     }
 
     public sealed class LineRenderer : Renderer
@@ -105,24 +97,17 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public LineAlignment alignment { get; set; }
-        public int numCornerVertices { get; set; }
-        public int numCapVertices { get; set; }
 
         public int positionCount
         {
             get { return m_Positions.Count; }
             set { while (m_Positions.Count < value) m_Positions.Add(Vector3.zero); if (m_Positions.Count > value) m_Positions.RemoveRange(value, m_Positions.Count - value); }
         }
-        public int numPositions { get { return positionCount; } set { positionCount = value; } }
         public void SetVertexCount(int count) { positionCount = count; }
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
-        public void SetPositions(Vector3[] positions) { for (int i = 0; i < positions.Length && i < m_Positions.Count; i++) m_Positions[i] = positions[i]; }
-        public int GetPositions(Vector3[] positions) { int n = Mathf.Min(positions.Length, m_Positions.Count); for (int i = 0; i < n; i++) positions[i] = m_Positions[i]; return n; }
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }
@@ -134,9 +119,6 @@ namespace UnityEngine
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool emitting { get; set; } = true;
-        public bool autodestruct { get; set; }
-        public float minVertexDistance { get; set; } = 0.1f;
         public void Clear() { }
     }
 
@@ -146,16 +128,11 @@ namespace UnityEngine
     {
         public ParticleSystemRenderMode renderMode { get; set; }
         public Mesh mesh { get; set; }
-        public float lengthScale { get; set; } = 2f;
-        public float velocityScale { get; set; }
-        public float maxParticleSize { get; set; } = 0.5f;
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-
     public sealed class SortingGroup : Behaviour
     {
         public string sortingLayerName { get; set; } = "Default";

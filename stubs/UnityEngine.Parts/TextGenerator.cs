@@ -32,16 +32,12 @@ namespace UnityEngine
     {
         static readonly Regex s_Tags = new Regex("</?(b|i|size|color|material|quad)(=[^>]*)?>");
         readonly List<string> m_Lines = new List<string>();
-        int m_CharacterCount;
         Rect m_Extents;
 
         public TextGenerator() { }
         public TextGenerator(int initialCapacity) { }
 
         public int lineCount { get { return m_Lines.Count; } }
-        public int characterCount { get { return m_CharacterCount; } }
-        public int characterCountVisible { get { return m_CharacterCount; } }
-        public Rect rectExtents { get { return m_Extents; } }
         public int fontSizeUsedForBestFit { get; private set; }
 
         static float Advance(char c, int size) { return c < 0x80 ? size * 0.5f : size; }
@@ -82,7 +78,6 @@ namespace UnityEngine
         {
             m_Lines.Clear();
             m_Lines.AddRange(Lines(str, settings));
-            m_CharacterCount = (str ?? string.Empty).Length;
             float w = 0f;
             foreach (var l in m_Lines) w = Mathf.Max(w, Width(l, settings.fontSize));
             m_Extents = new Rect(0f, 0f, w, m_Lines.Count * LineHeight(settings));
@@ -90,7 +85,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool PopulateWithErrors(string str, TextGenerationSettings settings, GameObject context) { return Populate(str, settings); }
 
         public float GetPreferredWidth(string str, TextGenerationSettings settings)
         {
@@ -105,7 +99,6 @@ namespace UnityEngine
             return m_Extents.height;
         }
 
-        public void Invalidate() { m_Lines.Clear(); m_CharacterCount = 0; }
     }
 }
 
@@ -128,8 +121,6 @@ namespace UnityEngine
         public int bottom { get; set; }
         public int horizontal { get { return left + right; } }
         public int vertical { get { return top + bottom; } }
-        public Rect Add(Rect rect) { return new Rect(rect.x - left, rect.y - bottom, rect.width + horizontal, rect.height + vertical); }
-        public Rect Remove(Rect rect) { return new Rect(rect.x + left, rect.y + bottom, rect.width - horizontal, rect.height - vertical); }
         public override string ToString() { return string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom); }
     }
 }

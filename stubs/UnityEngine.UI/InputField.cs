@@ -11,9 +11,7 @@ namespace UnityEngine.UI
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
@@ -21,15 +19,11 @@ namespace UnityEngine.UI
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] ContentType m_ContentType = ContentType.Standard;
         [SerializeField] InputType m_InputType = InputType.Standard;
-        [SerializeField] char m_AsteriskChar = '*';
         [SerializeField] TouchScreenKeyboardType m_KeyboardType = TouchScreenKeyboardType.Default;
         [SerializeField] LineType m_LineType = LineType.SingleLine;
-        [SerializeField] bool m_HideMobileInput;
-        [SerializeField] CharacterValidation m_CharacterValidation = CharacterValidation.None;
         [SerializeField] int m_CharacterLimit;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] OnValidateInput m_OnValidateInput;
         [SerializeField] bool m_ReadOnly;
         [SerializeField] protected string m_Text = string.Empty;
 
@@ -40,26 +34,17 @@ namespace UnityEngine.UI
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; if (value == ContentType.Password) m_InputType = InputType.Password; } }
         public InputType inputType { get { return m_InputType; } set { m_InputType = value; } }
-        public char asteriskChar { get { return m_AsteriskChar; } set { m_AsteriskChar = value; UpdateLabel(); } }
         public TouchScreenKeyboardType keyboardType { get { return m_KeyboardType; } set { m_KeyboardType = value; } }
         public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
-        public bool multiLine { get { return m_LineType != LineType.SingleLine; } }
-        public bool shouldHideMobileInput { get { return m_HideMobileInput; } set { m_HideMobileInput = value; } }
-        public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         [Obsolete("onValueChange has been renamed to onValueChanged")]
         public OnChangeEvent onValueChange { get { return onValueChanged; } set { onValueChanged = value; } }
-        public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
         public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
         public bool isFocused { get { return m_Focused; } }
         public bool wasCanceled { get; private set; }
         public int caretPosition { get { return m_Caret; } set { m_Caret = Mathf.Clamp(value, 0, text.Length); } }
-        public int selectionAnchorPosition { get { return m_Caret; } set { caretPosition = value; } }
-        public int selectionFocusPosition { get { return m_Caret; } set { caretPosition = value; } }
-        public Color caretColor { get; set; }
-        public Color selectionColor { get; set; }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
         public void SetTextWithoutNotify(string input) { SetText(input, false); }
@@ -79,13 +64,11 @@ namespace UnityEngine.UI
         protected void UpdateLabel()
         {
             if (m_TextComponent != null)
-                m_TextComponent.text = m_InputType == InputType.Password ? new string(m_AsteriskChar, m_Text.Length) : m_Text;
+                m_TextComponent.text = m_InputType == InputType.Password ? new string('*', m_Text.Length) : m_Text;
             if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
         }
 
         public void ForceLabelUpdate() { UpdateLabel(); }
-        public void MoveTextEnd(bool shift) { m_Caret = m_Text.Length; }
-        public void MoveTextStart(bool shift) { m_Caret = 0; }
 
         protected override void OnEnable() { base.OnEnable(); UpdateLabel(); }
         protected override void OnDisable() { m_Focused = false; base.OnDisable(); }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.UI layouts: LayoutGroup, Horizontal/Vertical/GridLayoutGroup, LayoutElement,
-// ContentSizeFitter, LayoutRebuilder, LayoutUtility): hold their settings; preferred sizes are summed from the children
-// (a LayoutElement's values, else a Text's measure, else the child's rect); a ContentSizeFitter sizes its rect to the
-// preferred size at the end of each frame and on a forced rebuild. Children are not moved.
+// ContentSizeFitter, LayoutUtility): hold their settings; preferred sizes are summed from the children (a LayoutElement's
+// values, else a Text's measure, else the child's rect); a ContentSizeFitter sizes its rect to the preferred size at the
+// end of each frame. Children are not moved.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -57,12 +57,8 @@ namespace UnityEngine.UI
             if (v < 0f) v = axis == 0 ? rect.rect.width : rect.rect.height;
             return Mathf.Max(GetMinSize(rect, axis), v);
         }
-        public static float GetMinWidth(RectTransform rect) { return GetMinSize(rect, 0); }
-        public static float GetMinHeight(RectTransform rect) { return GetMinSize(rect, 1); }
         public static float GetPreferredWidth(RectTransform rect) { return GetPreferredSize(rect, 0); }
         public static float GetPreferredHeight(RectTransform rect) { return GetPreferredSize(rect, 1); }
-        public static float GetFlexibleWidth(RectTransform rect) { return 0f; }
-        public static float GetFlexibleHeight(RectTransform rect) { return 0f; }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -103,28 +99,16 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get { return Measure(1, true); } }
         public virtual float flexibleHeight { get { return -1f; } }
         public virtual int layoutPriority { get { return 0; } }
-
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
-        protected void SetDirty() { }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         [SerializeField] protected float m_Spacing;
         [SerializeField] protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true;
-        [SerializeField] protected bool m_ChildControlWidth = true, m_ChildControlHeight = true;
-        [SerializeField] protected bool m_ChildScaleWidth, m_ChildScaleHeight;
 
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
         public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
-        public bool childScaleWidth { get { return m_ChildScaleWidth; } set { m_ChildScaleWidth = value; } }
-        public bool childScaleHeight { get { return m_ChildScaleHeight; } set { m_ChildScaleHeight = value; } }
 
         protected abstract bool isVertical { get; }
 
@@ -148,19 +132,13 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
         public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
 
-        [SerializeField] protected Corner m_StartCorner = Corner.UpperLeft;
-        [SerializeField] protected Axis m_StartAxis = Axis.Horizontal;
         [SerializeField] protected Vector2 m_CellSize = new Vector2(100f, 100f);
         [SerializeField] protected Vector2 m_Spacing = Vector2.zero;
         [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
         [SerializeField] protected int m_ConstraintCount = 2;
 
-        public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-        public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
         public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
@@ -209,16 +187,5 @@ namespace UnityEngine.UI
         }
 
         void LateUpdate() { SetLayoutHorizontal(); SetLayoutVertical(); }
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-        {
-            if (layoutRoot == null) return;
-            var fitters = layoutRoot.GetComponentsInChildren<ContentSizeFitter>();
-            for (int i = fitters.Length - 1; i >= 0; i--) { fitters[i].SetLayoutHorizontal(); fitters[i].SetLayoutVertical(); }
-        }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_ShowMaskGraphic = true;
         public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Graphic graphic { get { Graphic g; return TryGetComponent(out g) ? g : null; } }
-        public virtual bool MaskEnabled() { return IsActive() && graphic != null; }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return true; }
     }
 
@@ -18,8 +16,6 @@ namespace UnityEngine.UI
     public class RectMask2D : UIBehaviour
     {
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Rect canvasRect { get { var rt = rectTransform; return rt != null ? rt.rect : new Rect(); } }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return true; }
-        public void PerformClipping() { }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.UI.Selectable, ColorBlock, SpriteState, Navigation, AnimationTriggers): the
+// Stand-in for the Unity engine (UnityEngine.UI.Selectable, ColorBlock, Navigation): the
 // base of the UI controls; holds interactable (also off under a CanvasGroup that is not interactable), takes the selection
 // on a pointer press; draws nothing.
 using System;
@@ -32,34 +32,11 @@ namespace UnityEngine.UI
     }
 
     [Serializable]
-    public struct SpriteState
-    {
-        public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
-        public Sprite selectedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
-    }
-
-    [Serializable]
     public struct Navigation
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode { get; set; }
-        public Selectable selectOnUp { get; set; }
-        public Selectable selectOnDown { get; set; }
-        public Selectable selectOnLeft { get; set; }
-        public Selectable selectOnRight { get; set; }
         public static Navigation defaultNavigation { get { return new Navigation { mode = Mode.Automatic }; } }
-    }
-
-    [Serializable]
-    public class AnimationTriggers
-    {
-        public string normalTrigger = "Normal";
-        public string highlightedTrigger = "Highlighted";
-        public string pressedTrigger = "Pressed";
-        public string selectedTrigger = "Selected";
-        public string disabledTrigger = "Disabled";
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -67,22 +44,15 @@ namespace UnityEngine.UI
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
-        static readonly List<Selectable> s_List = new List<Selectable>();
-        public static List<Selectable> allSelectables { get { return s_List; } }
-
         [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] Transition m_Transition = Transition.ColorTint;
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] SpriteState m_SpriteState;
-        [SerializeField] AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
 
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
         public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-        public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
-        public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 
         // Unset, it is the Graphic on the same object, as the editor sets it when the control is made.
@@ -92,7 +62,6 @@ namespace UnityEngine.UI
             set { m_TargetGraphic = value; }
         }
         public Image image { get { return targetGraphic as Image; } set { m_TargetGraphic = value; } }
-        public Animator animator { get { Animator a; return TryGetComponent(out a) ? a : null; } }
 
         protected bool isPointerInside { get; set; }
         protected bool isPointerDown { get; set; }
@@ -110,19 +79,13 @@ namespace UnityEngine.UI
             return true;
         }
 
-        protected override void OnEnable() { base.OnEnable(); s_List.Add(this); }
-        protected override void OnDisable() { s_List.Remove(this); isPointerDown = false; isPointerInside = false; hasSelection = false; base.OnDisable(); }
+        protected override void OnDisable() { isPointerDown = false; isPointerInside = false; hasSelection = false; base.OnDisable(); }
 
         public virtual void Select()
         {
             if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
-
-        public Selectable FindSelectableOnLeft() { return m_Navigation.selectOnLeft; }
-        public Selectable FindSelectableOnRight() { return m_Navigation.selectOnRight; }
-        public Selectable FindSelectableOnUp() { return m_Navigation.selectOnUp; }
-        public Selectable FindSelectableOnDown() { return m_Navigation.selectOnDown; }
 
         public virtual void OnMove(AxisEventData eventData) { }
 

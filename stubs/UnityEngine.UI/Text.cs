@@ -31,12 +31,7 @@ namespace UnityEngine.UI
         public bool resizeTextForBestFit { get { return m_BestFit; } set { m_BestFit = value; } }
         public int resizeTextMinSize { get { return m_MinSize; } set { m_MinSize = value; } }
         public int resizeTextMaxSize { get { return m_MaxSize; } set { m_MaxSize = value; } }
-        public float pixelsPerUnit { get { return 1f; } }
         public override Texture mainTexture { get { return m_Font != null ? m_Font.material != null ? m_Font.material.mainTexture : null : null; } }
-
-        TextGenerator m_Cached;
-        public TextGenerator cachedTextGenerator { get { if (m_Cached == null) m_Cached = new TextGenerator(); m_Cached.Populate(text, GetGenerationSettings(rectSize)); return m_Cached; } }
-        public TextGenerator cachedTextGeneratorForLayout { get { return new TextGenerator(); } }
 
         Vector2 rectSize { get { return rectTransform != null ? rectTransform.rect.size : Vector2.zero; } }
 
@@ -53,16 +48,10 @@ namespace UnityEngine.UI
 
         public virtual float preferredWidth { get { return new TextGenerator().GetPreferredWidth(text, GetGenerationSettings(Vector2.zero)); } }
         public virtual float preferredHeight { get { return new TextGenerator().GetPreferredHeight(text, GetGenerationSettings(new Vector2(rectSize.x, 0f))); } }
-        public virtual float minWidth { get { return 0f; } }
-        public virtual float minHeight { get { return 0f; } }
-        public virtual float flexibleWidth { get { return -1f; } }
-        public virtual float flexibleHeight { get { return -1f; } }
 
         public override void SetNativeSize()
         {
             if (rectTransform != null) rectTransform.sizeDelta = new Vector2(preferredWidth, preferredHeight);
         }
-
-        public void FontTextureChanged() { }
     }
 }

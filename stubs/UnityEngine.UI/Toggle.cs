@@ -10,10 +10,8 @@ namespace UnityEngine.UI
 {
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -75,7 +73,7 @@ namespace UnityEngine.UI
         [SerializeField] bool m_AllowSwitchOff;
         public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
 
-        readonly List<Toggle> m_Toggles = new List<Toggle>();
+        [NonSerialized] readonly List<Toggle> m_Toggles = new List<Toggle>();
 
         public void NotifyToggleOn(Toggle toggle) { NotifyToggleOn(toggle, true); }
         public void NotifyToggleOn(Toggle toggle, bool sendCallback)
@@ -90,7 +88,6 @@ namespace UnityEngine.UI
         public void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
         public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
         public bool AnyTogglesOn() { return m_Toggles.Any(t => t.isOn); }
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t.isOn); }
         public void SetAllTogglesOff() { SetAllTogglesOff(true); }
         public void SetAllTogglesOff(bool sendCallback)
         {

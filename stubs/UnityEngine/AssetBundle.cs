@@ -1,5 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine.AssetBundle and its requests): not the engine; a bundle is a named set of
 // blank assets (as Resources gives them, one per name and type). LoadFromFile needs the file to exist, as Unity does.
+// Stand-in convention: a bundle file that is text lists its assets, one "name" or "name:TypeName" a line (the type
+// defaults to GameObject, '#' starts a comment); those are what LoadAllAssets and GetAllAssetNames give. LoadAsset gives
+// any asked name.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,7 +37,27 @@ namespace UnityEngine
         {
             var b = new AssetBundle { name = name ?? "", m_Data = data };
             s_Loaded.Add(b);
+            foreach (var e in Manifest(data))
+            {
+                var t = e.Value == null ? typeof(GameObject) : StandIn.Blank.FindType(e.Value);
+                if (t != null && typeof(Object).IsAssignableFrom(t)) b.LoadAsset(e.Key, t);
+                else Debug.LogWarning("AssetBundle " + name + ": unknown type " + e.Value);
+            }
             return b;
+        }
+        static IEnumerable<KeyValuePair<string, string>> Manifest(byte[] data)
+        {
+            if (data == null || data.Length == 0 || data.Length > 1 << 20 || Array.IndexOf(data, (byte)0) >= 0) yield break;
+            string text;
+            try { text = new System.Text.UTF8Encoding(false, true).GetString(data); } catch (Exception) { yield break; }
+            foreach (var raw in text.Split('\n'))
+            {
+                var line = raw.Trim();
+                int hash = line.IndexOf('#'); if (hash >= 0) line = line.Substring(0, hash).Trim();
+                if (line.Length == 0) continue;
+                int colon = line.LastIndexOf(':');
+                yield return colon > 0 ? new KeyValuePair<string, string>(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim()) : new KeyValuePair<string, string>(line, null);
+            }
         }
         public static AssetBundle LoadFromFile(string path) { return LoadFromFile(path, 0, 0); }
         public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path, crc, 0); }
@@ -81,7 +104,7 @@ namespace UnityEngine
         public string[] GetAllScenePaths() { return new string[0]; }
         public void Unload(bool unloadAllLoadedObjects)
         {
-            s_Loaded.Remove(this);
+            StandIn.Life.RemoveRef(s_Loaded, this);
             if (unloadAllLoadedObjects) foreach (var a in m_Assets.Values) if (a) DestroyImmediate(a);
             m_Assets.Clear();
             m_Destroyed = true;

@@ -35,6 +35,7 @@ namespace UnityEngine
             EngineLoop.Register(this);
             m_Transform = new Transform();
             AttachTransform(m_Transform);
+            EngineLoop.Register(m_Transform);
             if (components != null) foreach (var t in components) AddComponent(t);
         }
         internal static GameObject CreateAsset(string name)

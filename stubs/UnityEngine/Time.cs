@@ -4,8 +4,10 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
+        // inside FixedUpdate, time and deltaTime read as fixedTime and fixedDeltaTime, as in Unity
+        static float s_Time, s_Delta;
+        public static float time { get { return inFixedTimeStep ? fixedTime : s_Time; } internal set { s_Time = value; } }
+        public static float deltaTime { get { return inFixedTimeStep ? fixedDeltaTime : s_Delta; } internal set { s_Delta = value; } }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
@@ -29,12 +31,13 @@ namespace UnityEngine
             unscaledDeltaTime = step;
             unscaledTime += step;
             realtimeSinceStartup += step;
-            deltaTime = step * timeScale;
-            time += deltaTime;
+            s_Delta = step * timeScale;
+            s_Time += s_Delta;
         }
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = fixedTime = fixedUnscaledTime = levelLoadTime = 0f;
+            inFixedTimeStep = false;
+            s_Time = s_Delta = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = fixedTime = fixedUnscaledTime = levelLoadTime = 0f;
             fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; captureFramerate = 0;
         }
     }

@@ -37,7 +37,7 @@ namespace UnityEngine
             if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot make a Transform its own descendant"); return; }
             Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
             bool wasActive = m_GameObject.activeInHierarchy;
-            if (m_Parent != null) m_Parent.m_Children.Remove(this);
+            if (m_Parent != null) Life.RemoveRef(m_Parent.m_Children, this);
             m_Parent = p;
             if (p != null)
             {
@@ -80,11 +80,11 @@ namespace UnityEngine
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
         public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
 
-        public int GetSiblingIndex() { return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : Life.RootIndex(this); }
+        public int GetSiblingIndex() { return m_Parent != null ? Life.IndexOfRef(m_Parent.m_Children, this) : Life.RootIndex(this); }
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null) return;
-            var l = m_Parent.m_Children; l.Remove(this);
+            var l = m_Parent.m_Children; Life.RemoveRef(l, this);
             l.Insert(Mathf.Clamp(index, 0, l.Count), this);
             Life.ParentChanged(this);
         }

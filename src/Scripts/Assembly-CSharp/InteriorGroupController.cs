@@ -11,6 +11,7 @@ using Selririx.Pocoran.Utils;
 using UnityEngine;
 using System.Collections.Generic;
 using Selririx.Pocoran.Dao;
+using Selririx.Pocoran.Model;
 
 namespace Selririx.Pocoran.Controller
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers;
-using Selririx.Pocoran.Extension;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;

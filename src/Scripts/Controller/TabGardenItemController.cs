@@ -16,7 +16,7 @@ namespace Selririx.Pocoran.Controller
     
     public class TabGardenItemController : TabBaseItemController
     {
-        public static Dictionary<String, List<Dictionary<String, Object>>> itemArgs = new Dictionary<String, List<Dictionary<String, Object>>>();
+        public static Dictionary<String, List<Dictionary<String, object>>> itemArgs = new Dictionary<String, List<Dictionary<String, object>>>();
 
         private long itemId;
         private List<long> ownedIdentifiedItemIds;
@@ -82,7 +82,7 @@ namespace Selririx.Pocoran.Controller
 
             foreach (var kv in datas)
             {
-                var dict = new Dictionary<String, Object>();
+                var dict = new Dictionary<String, object>();
                 dict[ItemIdColumn] = kv.Value.itemId;
                 dict[IdColumn] = kv.Value.ownedIdentifiedItemId;
                 dict[ArrangedColumn] = arranged;
@@ -102,7 +102,7 @@ namespace Selririx.Pocoran.Controller
 
         public static void CreateArrangedData(List<long> arranged)
         {
-            Dictionary<String, List<Dictionary<String, Object>>> argsDic = new Dictionary<String, List<Dictionary<String, Object>>>();
+            Dictionary<String, List<Dictionary<String, object>>> argsDic = new Dictionary<String, List<Dictionary<String, object>>>();
             argsDic.Add(ArrangedKey, new List<Dictionary<string, object>>());
 
             foreach(KeyValuePair<long, Data> kv in datas) {
@@ -110,7 +110,7 @@ namespace Selririx.Pocoran.Controller
                     continue;
                 }
 
-                var dict = new Dictionary<String, Object>();
+                var dict = new Dictionary<String, object>();
                 dict[ItemIdColumn] = kv.Value.itemId;
                 dict[IdColumn] = kv.Value.ownedIdentifiedItemId;
                 dict[ArrangedColumn] = arranged;
@@ -125,7 +125,7 @@ namespace Selririx.Pocoran.Controller
                 argsDic[arrangedCategory].Add(dict);
             }
 
-            foreach(KeyValuePair<String, List<Dictionary<String, Object>>> kv in argsDic) {
+            foreach(KeyValuePair<String, List<Dictionary<String, object>>> kv in argsDic) {
                 if (!itemArgs.ContainsKey(kv.Key)) {
                     itemArgs[kv.Key] = new List<Dictionary<string, object>>();
                 }
@@ -135,11 +135,11 @@ namespace Selririx.Pocoran.Controller
         }
 
 
-        private static void AddDictionary(String key, Dictionary<String, Object> dict)
+        private static void AddDictionary(String key, Dictionary<String, object> dict)
         {
             if (!itemArgs.ContainsKey(key))
             {
-                itemArgs[key] = new List<Dictionary<String, Object>>();
+                itemArgs[key] = new List<Dictionary<String, object>>();
             }
             itemArgs[key].Add(dict);
         }

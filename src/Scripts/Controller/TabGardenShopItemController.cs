@@ -21,11 +21,11 @@ namespace Selririx.Pocoran.Controller
         /// <summary>
         /// index categoly : cont
         /// </summary>
-        public static Dictionary<String, List<Dictionary<String, Object>>> itemArgs = new Dictionary<String, List<Dictionary<String, Object>>>();
+        public static Dictionary<String, List<Dictionary<String, object>>> itemArgs = new Dictionary<String, List<Dictionary<String, object>>>();
         /// <summary>
         /// recommend item list
         /// </summary>
-        public static List<Dictionary<String, Object>> recommendItemArgs = new List<Dictionary<String, Object>>();
+        public static List<Dictionary<String, object>> recommendItemArgs = new List<Dictionary<String, object>>();
         /// <summary>
         /// new level flag key
         /// </summary>
@@ -53,7 +53,7 @@ namespace Selririx.Pocoran.Controller
                 List<GardenShopItem> flowerShopItems = building.FindAll (a => a.IsFlowerBed ());
                 int lenItem = flowerShopItems.Count;
                 for (int i = 0; i < lenItem; i++){
-                    Dictionary<String, Object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(flowerShopItems[i]);
+                    Dictionary<String, object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(flowerShopItems[i]);
                     AddDictionary (AllKey, dict);
                 }
             }
@@ -65,7 +65,7 @@ namespace Selririx.Pocoran.Controller
                     maxEnableBuyingRequireMentLv = requreLv;
                 }
 
-                Dictionary<String, Object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(building[i]);
+                Dictionary<String, object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(building[i]);
                 if (!building[i].IsFlowerBed ()) {
                     AddDictionary (AllKey, dict);
                     AddDictionary (BuildingKey, dict);
@@ -79,7 +79,7 @@ namespace Selririx.Pocoran.Controller
                     maxEnableBuyingRequireMentLv = requreLv;
                 }
 
-                Dictionary<String, Object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(upgranding[i]);
+                Dictionary<String, object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(upgranding[i]);
                 AddDictionary (AllKey, dict);
                 AddDictionary (UpgrandingKey, dict);
             }
@@ -90,7 +90,7 @@ namespace Selririx.Pocoran.Controller
                 if (maxEnableBuyingRequireMentLv < requreLv && requreLv <= currentUserLv) {
                     maxEnableBuyingRequireMentLv = requreLv;
                 }
-                Dictionary<String, Object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(athletics[i]);
+                Dictionary<String, object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(athletics[i]);
                 AddDictionary (AllKey, dict);
                 AddDictionary (AthleticsKey, dict);
             }
@@ -104,7 +104,7 @@ namespace Selririx.Pocoran.Controller
 
                 eventItemIds.AddIfNotExists (events[i].itemId);
 
-                Dictionary<String, Object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(events[i]);
+                Dictionary<String, object> dict = TabShopItemController<GardenShopItem>.CreateDictionary(events[i]);
                 AddDictionary (EventKey, dict);
                 AddDictionary (AllKey, dict);
             }
@@ -140,10 +140,10 @@ namespace Selririx.Pocoran.Controller
             newLevel = maxEnableBuyingRequireMentLv;
         }
 
-        private static void AddDictionary (String category, Dictionary<String, Object> dict) {
+        private static void AddDictionary (String category, Dictionary<String, object> dict) {
             String key = category;
             if (!itemArgs.ContainsKey (key)) {
-                itemArgs [key] = new List<Dictionary<String, Object>> ();
+                itemArgs [key] = new List<Dictionary<String, object>> ();
             }
             itemArgs [key].Add (dict);
         }

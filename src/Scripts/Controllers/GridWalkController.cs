@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Selririx.Framework;
 using Selririx.Pocoran.Common;
-using Selririx.Pocoran.Config;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;

@@ -17,7 +17,7 @@ namespace Selririx.Pocoran
 		public class BlockedUserDao
 		{
 			private static readonly string url = GlobalSettings.ApiEndPointUrl + "/api/users/@me/friends/blocked";
-			public IObservable<BlockedUser> GetBlockedUserList()
+			public System.IObservable<BlockedUser> GetBlockedUserList()
 			{
 				return ApiUtil.GetWWW(url).Select(www => JsonUtility.FromJson<Envelope<BlockedUser>>(www.text).entry);
 			} 

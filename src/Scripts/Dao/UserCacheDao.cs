@@ -1,5 +1,4 @@
 using Selririx.Pocoran.Common;
-using Selririx.Pocoran.Library;
 
 namespace Selririx.Pocoran
 {

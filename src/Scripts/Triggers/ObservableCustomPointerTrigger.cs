@@ -110,47 +110,47 @@ namespace Selririx.Pocoran.Triggers
 			}
 		}
 
-		public UniRx.IObservable<PointerEventData> OnPointerClickEventAsObservable()
+		public System.IObservable<PointerEventData> OnPointerClickEventAsObservable()
 		{
 			return onPointerClick ?? (onPointerClick = new Subject<PointerEventData>());
 		}
 
-		public UniRx.IObservable<PointerEventData> OnPointerDownAsObservable()
+		public System.IObservable<PointerEventData> OnPointerDownAsObservable()
 		{
 			return onPointerDown ?? (onPointerDown = new Subject<PointerEventData>());
 		}
 
-		public UniRx.IObservable<PointerEventData> OnPointerUpAsObservable()
+		public System.IObservable<PointerEventData> OnPointerUpAsObservable()
 		{
 			return onPointerUp ?? (onPointerUp = new Subject<PointerEventData>());
 		}
 
-		public UniRx.IObservable<PointerEventData> OnLongPointerDownAsObservable()
+		public System.IObservable<PointerEventData> OnLongPointerDownAsObservable()
 		{
 			return onLongPointerDown ?? (onLongPointerDown = new Subject<PointerEventData>());
 		}
 
-		public UniRx.IObservable<PointerEventData> OnDragEventAsObservable()
+		public System.IObservable<PointerEventData> OnDragEventAsObservable()
 		{
 			return onDrag ?? (onDrag = new Subject<PointerEventData>());
 		}
 
-		public UniRx.IObservable<PointerEventData> OnBeginDragEventAsObservable()
+		public System.IObservable<PointerEventData> OnBeginDragEventAsObservable()
 		{
 			return onBeginDrag ?? (onBeginDrag = new Subject<PointerEventData>());
 		}
 
-		public UniRx.IObservable<PointerEventData> OnEndDragEventAsObservable()
+		public System.IObservable<PointerEventData> OnEndDragEventAsObservable()
 		{
 			return onEndDrag ?? (onEndDrag = new Subject<PointerEventData>());
 		}
 
-		public UniRx.IObservable<Vector2> OnFlickEventAsObservable()
+		public System.IObservable<Vector2> OnFlickEventAsObservable()
 		{
 			return onFlick ?? (onFlick = new Subject<Vector2>());
 		}
 
-		public UniRx.IObservable<Vector2> OnEndDragNonFlickAsObservable()
+		public System.IObservable<Vector2> OnEndDragNonFlickAsObservable()
 		{
 			return onEndDragNonFlick ?? (onEndDragNonFlick = new Subject<Vector2>());
 		}

@@ -116,7 +116,7 @@ namespace Selririx.Pocoran.Util
 
             //フィールドシーンに遷移
             SceneManager sceneManager = ApplicationMonoBehaviour<SceneManager>.Instance;
-            sceneManager.Load("field", sceneParam, SceneManager.SceneAnimation.NONE, p => p > 0.89f);
+            sceneManager.Load("field", sceneParam, SceneManager.SceneAnimation.None, p => p > 0.89f);
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace Selririx.Pocoran.Util
         /// </summary>
         /// <param name="viewId">フィルタリング対象のView</param>
         /// <returns>カスタムイベント開始監視</returns>
-        public static IObservable<System.Tuple<Hashtable, int>> OnRecievedCustomEventAsObservable(int viewId)
+        public static System.IObservable<System.Tuple<Hashtable, int>> OnRecievedCustomEventAsObservable(int viewId)
         {
             return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<Hashtable, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
@@ -506,7 +506,7 @@ namespace Selririx.Pocoran.Util
         /// <typeparam name="T">通信クラス型</typeparam>
         /// <param name="viewId">フィルタリング対象のView</param>
         /// <returns>カスタムイベント開始監視</returns>
-        public static IObservable<System.Tuple<T, int>> OnRecievedCustomEventAsObservable<T>(int viewId)
+        public static System.IObservable<System.Tuple<T, int>> OnRecievedCustomEventAsObservable<T>(int viewId)
         {
             return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
@@ -534,7 +534,7 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(2引数)
         /// </summary>
-        public static IObservable<System.Tuple<T1, T2, int>> OnRecievedCustomEventAsObservable<T1, T2>(int viewId)
+        public static System.IObservable<System.Tuple<T1, T2, int>> OnRecievedCustomEventAsObservable<T1, T2>(int viewId)
         {
             return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
@@ -562,7 +562,7 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(3引数)
         /// </summary>
-        public static IObservable<System.Tuple<T1, T2, T3, int>> OnRecievedCustomEventAsObservable<T1, T2, T3>(int viewId)
+        public static System.IObservable<System.Tuple<T1, T2, T3, int>> OnRecievedCustomEventAsObservable<T1, T2, T3>(int viewId)
         {
             return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, T3, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
@@ -591,7 +591,7 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(4引数)
         /// </summary>
-        public static IObservable<System.Tuple<T1, T2, T3, T4, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4>(int viewId)
+        public static System.IObservable<System.Tuple<T1, T2, T3, T4, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4>(int viewId)
         {
             return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, T3, T4, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
@@ -621,7 +621,7 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(5引数)
         /// </summary>
-        public static IObservable<System.Tuple<T1, T2, T3, T4, T5, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4, T5>(int viewId)
+        public static System.IObservable<System.Tuple<T1, T2, T3, T4, T5, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4, T5>(int viewId)
         {
             return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, T3, T4, T5, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>
@@ -651,7 +651,7 @@ namespace Selririx.Pocoran.Util
         /// <summary>
         /// カスタムイベントを受けた場合に呼び出し(6引数)
         /// </summary>
-        public static IObservable<System.Tuple<T1, T2, T3, T4, T5, T6, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4, T5, T6>(int viewId)
+        public static System.IObservable<System.Tuple<T1, T2, T3, T4, T5, T6, int>> OnRecievedCustomEventAsObservable<T1, T2, T3, T4, T5, T6>(int viewId)
         {
             return Observable.FromEvent<PhotonNetwork.EventCallback, System.Tuple<T1, T2, T3, T4, T5, T6, int>>(
                 h => new PhotonNetwork.EventCallback((byte eventCode, object content, int senderId) =>

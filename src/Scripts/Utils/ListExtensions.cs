@@ -12,6 +12,11 @@ namespace Selririx.Pocoran.Utils
 			return collection == null || collection.Count == 0;
 		}
 
+		public static bool IsNullOrEmpty(this string text)
+		{
+			return string.IsNullOrEmpty(text);
+		}
+
 		public static bool IsNullOrEmpty<T>(this Stack<T> stack)
 		{
 			return stack == null || stack.Count == 0;

@@ -66,30 +66,6 @@ namespace UniRx.Triggers
             return GetOrAddComponent<ObservableFixedUpdateTrigger>(component.gameObject).FixedUpdateAsObservable();
         }
 
-        public static IObservable<Unit> OnEnableAsObservable(this GameObject gameObject)
-        {
-            if (gameObject == null) return Observable.Empty<Unit>();
-            return GetOrAddComponent<ObservableEnableTrigger>(gameObject).OnEnableAsObservable();
-        }
-
-        public static IObservable<Unit> OnEnableAsObservable(this Component component)
-        {
-            if (Dead(component)) return Observable.Empty<Unit>();
-            return GetOrAddComponent<ObservableEnableTrigger>(component.gameObject).OnEnableAsObservable();
-        }
-
-        public static IObservable<Unit> OnDisableAsObservable(this GameObject gameObject)
-        {
-            if (gameObject == null) return Observable.Empty<Unit>();
-            return GetOrAddComponent<ObservableEnableTrigger>(gameObject).OnDisableAsObservable();
-        }
-
-        public static IObservable<Unit> OnDisableAsObservable(this Component component)
-        {
-            if (Dead(component)) return Observable.Empty<Unit>();
-            return GetOrAddComponent<ObservableEnableTrigger>(component.gameObject).OnDisableAsObservable();
-        }
-
         public static IObservable<Unit> OnRectTransformDimensionsChangeAsObservable(this Component component)
         {
             if (Dead(component)) return Observable.Empty<Unit>();

@@ -86,7 +86,8 @@ namespace UnityEngine.SceneManagement
         internal static void ProcessPending()
         {
             var p = s_Pending.ToArray(); s_Pending.Clear();
-            foreach (var a in p) a();
+            foreach (var a in p)
+                try { a(); } catch (Exception e) { Debug.LogException(e); }
         }
 
         // ---- Unity API ----

@@ -67,7 +67,7 @@ namespace UnityEngine.StandIn
                 Component n;
                 if (c is Transform)
                 {
-                    if (c is RectTransform) g.AttachTransform(new RectTransform());
+                    if (c is RectTransform) Life.ReplaceTransform(g, typeof(RectTransform));
                     n = g.m_Transform;
                 }
                 else

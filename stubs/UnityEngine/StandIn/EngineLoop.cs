@@ -35,8 +35,8 @@ namespace UnityEngine.StandIn
         // ---- registry ----
         internal static void Register(GameObject g) { s_GameObjects.Add(g); }
         internal static void Register(Component c) { s_Components.Add(c); }
-        internal static void Unregister(GameObject g) { s_GameObjects.Remove(g); foreach (var c in g.m_Components) s_Components.Remove(c); }
-        internal static void Unregister(Component c) { s_Components.Remove(c); }
+        internal static void Unregister(GameObject g) { Life.RemoveRef(s_GameObjects, g); foreach (var c in g.m_Components) Life.RemoveRef(s_Components, c); }
+        internal static void Unregister(Component c) { Life.RemoveRef(s_Components, c); }
         public static GameObject[] LiveGameObjects() { return s_GameObjects.Where(g => !g.m_Destroyed).ToArray(); }
         public static Component[] LiveComponents() { return s_Components.Where(c => !c.m_Destroyed).ToArray(); }
 
@@ -78,7 +78,7 @@ namespace UnityEngine.StandIn
                     try { done = op.Tick(); } catch (Exception e) { Debug.LogException(e); done = true; }
                     if (done) s_Operations.Remove(op);
                 }
-                while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
+                while (Time.fixedTime + Time.fixedDeltaTime <= Time.time && Time.fixedDeltaTime > 0f)
                 {
                     Time.fixedTime += Time.fixedDeltaTime;
                     Time.fixedUnscaledTime += Time.fixedDeltaTime;
@@ -126,7 +126,7 @@ namespace UnityEngine.StandIn
         {
             if (s_DestroyQueue.Count == 0) return;
             var due = s_DestroyQueue.Where(p => p.Value <= Time.time).ToList();
-            foreach (var p in due) s_DestroyQueue.Remove(p);
+            s_DestroyQueue.RemoveAll(p => p.Value <= Time.time);
             foreach (var p in due) Life.DestroyNow(p.Key);
         }
 

@@ -141,10 +141,10 @@ namespace UnityEngine.StandIn
             {
                 if (c is Transform) { Debug.LogError("Destroying the Transform component is not permitted. Destroy the GameObject instead."); return; }
                 EndComponent(c);
-                if (c.m_GameObject != null) c.m_GameObject.m_Components.Remove(c);
+                if (c.m_GameObject != null) RemoveRef(c.m_GameObject.m_Components, c);
                 return;
             }
-            if (o is ScriptableObject) { CallByName(o, "OnDisable"); CallByName(o, "OnDestroy"); ScriptableObject.s_Live.Remove((ScriptableObject)o); }
+            if (o is ScriptableObject) { CallByName(o, "OnDisable"); CallByName(o, "OnDestroy"); RemoveRef(ScriptableObject.s_Live, (ScriptableObject)o); }
             o.m_Destroyed = true;
         }
         static void EndComponent(Component c)
@@ -162,7 +162,7 @@ namespace UnityEngine.StandIn
             foreach (var x in all) foreach (var c in x.m_Components.ToArray()) CallDisable(c);
             foreach (var x in all) foreach (var c in x.m_Components.ToArray()) if (!c.m_Destroyed) EndComponent(c);
             var t = g.m_Transform;
-            if (t.m_Parent != null) t.m_Parent.m_Children.Remove(t);
+            if (t.m_Parent != null) RemoveRef(t.m_Parent.m_Children, t);
             foreach (var x in all) { x.m_Destroyed = true; EngineLoop.Unregister(x); }
         }
 
@@ -188,6 +188,10 @@ namespace UnityEngine.StandIn
             return any;
         }
 
+        // List removal by reference: Unity's equality makes all destroyed objects equal to each other (and to null).
+        internal static int IndexOfRef<T>(List<T> l, T x) where T : class { for (int i = 0; i < l.Count; i++) if (ReferenceEquals(l[i], x)) return i; return -1; }
+        internal static bool RemoveRef<T>(List<T> l, T x) where T : class { int i = IndexOfRef(l, x); if (i >= 0) l.RemoveAt(i); return i >= 0; }
+
         // ---- transforms ----
         // AddComponent<RectTransform> on an object with a plain Transform replaces it, keeping place and hierarchy.
         internal static Transform ReplaceTransform(GameObject g, Type type)
@@ -196,7 +200,7 @@ namespace UnityEngine.StandIn
             var nt = (Transform)Activator.CreateInstance(type, true);
             nt.m_LocalPosition = old.m_LocalPosition; nt.m_LocalRotation = old.m_LocalRotation; nt.m_LocalScale = old.m_LocalScale;
             nt.m_Parent = old.m_Parent;
-            if (old.m_Parent != null) { var l = old.m_Parent.m_Children; l[l.IndexOf(old)] = nt; }
+            if (old.m_Parent != null) { var l = old.m_Parent.m_Children; l[IndexOfRef(l, old)] = nt; }
             nt.m_Children = old.m_Children;
             foreach (var ch in nt.m_Children) ch.m_Parent = nt;
             old.m_Children = new List<Transform>(); old.m_Parent = null;

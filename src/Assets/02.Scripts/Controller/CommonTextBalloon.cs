@@ -88,7 +88,7 @@ namespace Selririx.Pocoran.Controller
 
         #region ObservableProperty
 
-        public IObservable<UnityEngine.EventSystems.PointerEventData> OnTapAsObservable {
+        public System.IObservable<UnityEngine.EventSystems.PointerEventData> OnTapAsObservable {
             get {
                 return messageArea.OnPointerDownAsObservable ();
             }

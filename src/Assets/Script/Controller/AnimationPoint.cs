@@ -47,7 +47,7 @@ namespace Selririx.Pocoran.Controller{
 		/// <value>The end point.</value>
 		public GameObject endPoint;
 
-		public UniRx.IObservable<PointerEventData>  OnLongPointerDownAsObservable  => pointCollider.OnLongPointerDownAsObservable(); 
+		public System.IObservable<PointerEventData>  OnLongPointerDownAsObservable  => pointCollider.OnLongPointerDownAsObservable(); 
 
 		/// <summary>
 		/// 初期化

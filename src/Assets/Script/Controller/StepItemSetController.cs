@@ -8,7 +8,7 @@ namespace Selririx.Pocoran.Controller
 {
     public class StepItemSetController : Selririx.Framework.CustomMonoBehaviour, ISwitchNotifier
     {
-        public IObservable<bool> OnSwitchAsObservable
+        public System.IObservable<bool> OnSwitchAsObservable
         {
             get
             {
@@ -73,7 +73,7 @@ namespace Selririx.Pocoran.Controller
             return stepItems.Select(x => x.AssignedResult).ToList();
         }
 
-        public IObservable<StepItemController> SelectedAsObservable()
+        public System.IObservable<StepItemController> SelectedAsObservable()
         {
             return stepItems.Select(x => x.OnTapAsObservable())
                 .Merge()

@@ -19,7 +19,7 @@ namespace Selririx.Pocoran.Controller
 
 		public Mode mode = Mode.Normal;
 
-		public static IObservable<AssetBundle> loadMaterial;
+		public static System.IObservable<AssetBundle> loadMaterial;
 
 		#region Properties
 		public SpriteRenderer Renderer {

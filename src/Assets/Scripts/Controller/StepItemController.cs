@@ -37,13 +37,13 @@ namespace Selririx.Pocoran.Controller
         [SerializeField]
         private StepResultCase assignedResult = StepResultCase.Hit;
 
-        public IObservable<StepItemController> OnTapAsObservable()
+        public System.IObservable<StepItemController> OnTapAsObservable()
         {
             return renderer.OnRendererUpAsObservable()
                 .Select(_ => this);
         }
 
-        public IObservable<StepItemController> SelectAsObservable()
+        public System.IObservable<StepItemController> SelectAsObservable()
         {
             var currentAction = GetCurrentAction();
             return currentAction == null ? Observable.Return(this) : currentAction.ToObservable().Select(_ => this);

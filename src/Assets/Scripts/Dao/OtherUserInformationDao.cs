@@ -17,7 +17,7 @@ namespace Selririx.Pocoran.Dao
 
     public override bool ReqireAuthorization { get { return true; } }
 
-    public void GetProfile(long userId, Action<OtherUserInformation> onNext, Action<Exception> onError, Action onComplete)
+    public void GetProfile(long userId, Action<OtherUserInformation> onNext, Action<Exception> onError, Action onComplete = null)
     {
       Download(
         string.Format(GetUrl(), userId),

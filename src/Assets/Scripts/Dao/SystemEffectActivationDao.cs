@@ -19,12 +19,12 @@ namespace Selririx.Pocoran
                 }
             }
 
-            public static IObservable<SystemEffectActivation> GetWWW(string kind)
+            public static System.IObservable<SystemEffectActivation> GetWWW(string kind)
             {
                 return ApiUtil.GetWWWErrorHandling(string.Format(ApiEndPointUrl, kind))
                     .Select(x => JsonReader.Deserialize<Envelope<SystemEffectActivation>>(x.text).entry);
             }
-            public static IObservable<Envelope<SystemEffectActivation>> PostWWW(string kind)
+            public static System.IObservable<Envelope<SystemEffectActivation>> PostWWW(string kind)
             {
                 var form = new WWWForm();
                 form.AddField("kind", kind);

@@ -38,7 +38,7 @@ namespace Selririx.Pocoran.Dao
         /// <summary>
         /// 乱数の初期化情報を取得する
         /// </summary>
-        public void GetInitInfo(long fieldId, Action<FieldInitInfoResult> onNext, Action<Exception> onError, Action onComplete)
+        public void GetInitInfo(long fieldId, Action<FieldInitInfoResult> onNext, Action<Exception> onError, Action onComplete = null)
         {
             Download(string.Format(GetUrl(), fieldId), new Dictionary<string, string>(), onNext, onError, onComplete);
         }

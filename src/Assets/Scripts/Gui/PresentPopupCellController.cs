@@ -1,7 +1,6 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Services;
 using Selririx.Pocoran.Utils;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,10 +5,8 @@ namespace Selririx.Pocoran.Manager
 	using Controllers.Common;
 	using Framework;
 	using Models;
-	using Analytics;
 	using Pocoran.Util;
 	using Model;
-	using Daos;
 	using Managers;
 	using System.Collections.Generic;
 

@@ -28,7 +28,7 @@ namespace Selririx.Pocoran.Models
 		/// <summary>商品マスタ取得 Categorized</summary>
 		public ItemModelCategorized GetItemModelCategorized()
 		{
-			if (GetItemType() == ItemModel.ItemKind.Wear) {
+			if (GetItemType() == ItemModel.ItemKind.Avatar) {
 				return ServerMasterManager.Instance.GetItemModel<ItemModelCategorized>(prizeItemId);
 			}
 			return null;

@@ -8,7 +8,6 @@ using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Util;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.CacheClasses;
 
 // ColomeNativePluginの機能を呼ぶためのストレートなメソッドとプロパティ定義
 // 親クラスに関係なく常に一箇所に同じコードを配置しておくこと

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers.Common;
-using Selririx.Pocoran.Controllers.PlayMaker;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Utils;

@@ -1,10 +1,8 @@
 using DG.Tweening;
 using Selririx.Framework;
-using Selririx.Pocoran.Actions;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Manager;
-using Selririx.Pocoran.Manager.Storages;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Utils;

@@ -43,7 +43,7 @@ namespace Selririx.Pocoran.Controllers.Config
 		/// セルをタップしたときのイベントを返す。
 		/// </summary>
 		/// <returns>セルをタップしたときのイベント。</returns>
-		public IObservable<ConfigCell.CellName> OnClickCellAsObservable()
+		public System.IObservable<ConfigCell.CellName> OnClickCellAsObservable()
 		{
 			return Observable.Merge (this.cells.Select (cell => 
 				cell.button.OnClickAsObservable ().Select(_ => cell.name)));

@@ -10,7 +10,7 @@ namespace Selririx.Pocoran
 	/// アバターのテクスチャ画像(種類ごと)。読み込んだ画像を持ち、保存指定なら端末にも残す
 	/// </summary>
 	[Serializable]
-	public class UserAvatarTexture
+	public class UserAvatarTexture : RecordBase
 	{
 		public long avatarId;
 		public string kind;

@@ -39,6 +39,14 @@ namespace Selririx.Pocoran.Models
 		}
 
 		/// <summary>
+		/// 着ているアイテムのマスタID
+		/// </summary>
+		public List<long> GetEquipedItemId()
+		{
+			return items.ConvertAll(a => a.itemId);
+		}
+
+		/// <summary>
 		/// 同じアイテムを着ているか(アバターは問わない)
 		/// </summary>
 		public bool CheckSameItem(UserOutfit other)

@@ -15,6 +15,8 @@ namespace Selririx.Pocoran.Models
 	[Serializable]
 	public class UserStatus : RecordBase, ISerializationCallbackReceiver
 	{
+		private const string StoredWeeklyLikeCountKey = "stored_weekly_like_count";
+
 		[PrimaryKey]
 		public long userAccountId;
 		public long diamond;
@@ -41,6 +43,25 @@ namespace Selririx.Pocoran.Models
 				return master.GetLikeLevelByCount(weeklyLikeCount);
 			}
 			return model;
+		}
+
+		/// <summary>
+		/// 前回確認した週間いいね数(好感度レベルが上がったかの判定用)
+		/// </summary>
+		public static long StoredWeeklyLikeCount
+		{
+			get { return long.Parse(PlayerPrefs.GetString(StoredWeeklyLikeCountKey, "0")); }
+			set
+			{
+				PlayerPrefs.SetString(StoredWeeklyLikeCountKey, value.ToString());
+				PlayerPrefs.Save();
+			}
+		}
+
+		public static void ClearStoredWeeklyLikeCount()
+		{
+			PlayerPrefs.DeleteKey(StoredWeeklyLikeCountKey);
+			PlayerPrefs.Save();
 		}
 
 		public void OnBeforeSerialize()

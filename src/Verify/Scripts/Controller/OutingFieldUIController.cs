@@ -18,7 +18,7 @@ namespace Selririx.Pocoran.Controllers.Outing
 		public Image fieldImage;
 
         public Model.Field data;
-        public IObservable<Model.Field> OnPointerClickObservable {
+        public System.IObservable<Model.Field> OnPointerClickObservable {
             get;
             private set;
         }

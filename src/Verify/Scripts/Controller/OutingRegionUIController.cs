@@ -18,7 +18,7 @@ namespace Selririx.Pocoran.Controllers.Outing
 		public Image image;
 		public List<OutingFieldUIController> fieldUIList;
 
-        public IObservable<Model.Field> OnSelectAsObservable;
+        public System.IObservable<Model.Field> OnSelectAsObservable;
         public void Initialize(Model.FieldRegion region)
         {
             name = region.name;

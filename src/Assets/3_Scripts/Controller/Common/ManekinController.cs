@@ -86,7 +86,7 @@ namespace Selririx.Pocoran.Controller
         {
             DestroyManekin();
 
-            Scene currentScene = SceneManager.GetActiveScene();
+            Scene currentScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
             Debug.Log("Destory Manekin in " + currentScene.name);
         }
 

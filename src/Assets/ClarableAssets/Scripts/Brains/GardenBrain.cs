@@ -12,8 +12,6 @@ using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Utils;
 using Selririx.Pocoran.Util;
-using MonoMVC.Component;
-using PlayMaker;
 using Selririx.Pocoran.Controller;
 
 namespace Selririx.Pocoran.Brains

@@ -46,7 +46,7 @@ namespace Selririx.Pocoran.Controllers
 		private SpriteRenderer manekinShadow;
 
 		[SerializeField]
-		private Animation likeAnimationPrefab;
+		private UnityEngine.Animation likeAnimationPrefab;
 
 		[SerializeField]
 		private Collider2D profilePopupCollider;

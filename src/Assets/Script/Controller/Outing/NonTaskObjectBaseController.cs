@@ -14,7 +14,7 @@ namespace Selririx.Pocoran.Controllers.Outing
 		/// 終了時に通知.
 		/// </summary>
 		/// <value>The on finish as observable.</value>
-		public virtual IObservable<NonTaskObjectBaseController> OnFinishAsObservable
+		public virtual System.IObservable<NonTaskObjectBaseController> OnFinishAsObservable
 		{
 			get;
 			protected set;

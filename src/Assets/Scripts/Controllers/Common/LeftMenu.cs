@@ -7,7 +7,6 @@ using Selririx.Pocoran.Utils;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
-using Selririx.Pocoran.Extensions;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Dao;

@@ -18,9 +18,9 @@ namespace Selririx.Pocoran.Controller {
 		public Button friendApprovalButton;
 		public Button friendRefuseButton;
 
-		public IObservable<UserProfile> OnTapThumbnailAsObservable { get; private set; }
-		public IObservable<ProfileWithThumbnail> OnTapApprovalButtonAsObservable { get; private set; }
-		public IObservable<ProfileWithThumbnail> OnTapRefuseButtonAsObservable { get; private set; }
+		public System.IObservable<UserProfile> OnTapThumbnailAsObservable { get; private set; }
+		public System.IObservable<ProfileWithThumbnail> OnTapApprovalButtonAsObservable { get; private set; }
+		public System.IObservable<ProfileWithThumbnail> OnTapRefuseButtonAsObservable { get; private set; }
 
 		private ProfileWithThumbnail profileWithThumbnail;
 

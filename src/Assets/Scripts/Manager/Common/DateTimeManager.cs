@@ -35,7 +35,7 @@ namespace Selririx.Pocoran.Manager
 		}
 
 		/// <summary>サーバーから時刻を取得し直して返す</summary>
-		public void GetTime(Action<DateTime> onNext, Action<Exception> onError, Action onComplete = null, Func<bool> term = null)
+		public void GetTime(Action<DateTime> onNext, Action<Exception> onError = null, Action onComplete = null, Func<bool> term = null)
 		{
 			new ApplicationNowDao().Download((ApplicationNowResponse response) =>
 			{

@@ -9,13 +9,7 @@ using System;
 using Selririx.Framework;
 using Selririx.Pocoran.Dao;
 using UniRx;
-using Selririx.Platform;
-using Selririx.Pocoran.Utility;
-using Selririx.Pocoran.Extensions;
-using Selririx.Pocoran.Manager.Network;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Controllers.CanvasManager;
-using Selririx.Pocoran.Configurations;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Managers;
 

@@ -14,6 +14,14 @@ namespace Selririx.Pocoran.Manager
         private static bool isAlreadyOuting;
         private static bool isTutorial;
 
+        /// <summary>
+        /// チュートリアルのストーリーID
+        /// </summary>
+        public static class TutorialID
+        {
+            public const long AvatarEdit = 101;
+        }
+
         public enum Operator
         {
             Equal,

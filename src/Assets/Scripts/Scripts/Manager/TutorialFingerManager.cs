@@ -218,7 +218,7 @@ namespace Selririx.Pocoran.Manager
                 var val = key.Replace(EventKeyTutorial, string.Empty);
                 if (val.Contains("update"))
                 {
-                    var scene = SceneManager.GetActiveScene();
+                    var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
                     if (scene.name == "field")
                     {
                         SingletonMonoBehaviour<OutingBrain>.Instance.UpdateTutorial();

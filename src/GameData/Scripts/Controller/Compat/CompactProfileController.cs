@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UniRx;
 
 using Selririx.Pocoran.Manager;
-using Selririx.Pocoran.Usecase;
 using Selririx.Pocoran.Utils;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;

@@ -1,14 +1,14 @@
 using System;
 using System.Collections;
 using Selririx.Framework;
-using Selririx.Melvera.Common;
-using Selririx.Melvera.Controller;
-using Selririx.Melvera.Controllers.Common;
-using Selririx.Melvera.Controllers.Config;
-using Selririx.Melvera.Manager;
-using Selririx.Melvera.Managers;
+using Selririx.Pocoran.Common;
+using Selririx.Pocoran.Controller;
+using Selririx.Pocoran.Controllers.Common;
+using Selririx.Pocoran.Controllers.Config;
+using Selririx.Pocoran.Manager;
+using Selririx.Pocoran.Managers;
 using UnityEngine;
-namespace Selririx.Melvera.Brains
+namespace Selririx.Pocoran.Brains
 {
     public class ConfigPopupController : MonoBehaviour
     {

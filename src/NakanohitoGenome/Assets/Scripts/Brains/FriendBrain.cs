@@ -2,7 +2,7 @@ using Selririx.Framework;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Selririx.Melvera.Brains
+namespace Selririx.Pocoran.Brains
 {
     public class FriendBrain : SingletonMonoBehaviour<FriendBrain>
     {

@@ -5,22 +5,22 @@ using System.IO;
 using System.Linq;
 using DG.Tweening;
 using Selririx.Framework;
-using Selririx.Melvera.Controller;
+using Selririx.Pocoran.Controller;
 using UnityEngine;
 using UnityEngine.UI;
-using Selririx.Melvera.Dao;
-using Selririx.Melvera.Controllers.Common;
-using Selririx.Melvera.Managers;
-using Selririx.Melvera.Manager;
-using Selririx.Melvera.Models;
-using Selririx.Melvera.Util;
-using Selririx.Melvera.Model;
-using Selririx.Melvera.Common;
-using Selririx.Melvera.Utils;
+using Selririx.Pocoran.Dao;
+using Selririx.Pocoran.Controllers.Common;
+using Selririx.Pocoran.Managers;
+using Selririx.Pocoran.Manager;
+using Selririx.Pocoran.Models;
+using Selririx.Pocoran.Util;
+using Selririx.Pocoran.Model;
+using Selririx.Pocoran.Common;
+using Selririx.Pocoran.Utils;
 using UniRx;
 using UniRx.Triggers;
 
-namespace Selririx.Melvera.Brains
+namespace Selririx.Pocoran.Brains
 {
     public class ShopTopBrain : BaseBrain<ShopTopBrain>
     {

@@ -15,7 +15,7 @@ namespace Selririx.Pocoran.Manager
 	}
 
 		// 指定したAssetBundleデータのUnload
-		public void Remove(string path,bool unloadAllLoadedObjects){
+		public void Remove(string path,bool unloadAllLoadedObjects = true){
 			if (bundles.ContainsKey (path)) {
 				bundles [path].UnloadAssetBundle (unloadAllLoadedObjects);
 			}

@@ -17,17 +17,17 @@ namespace Selririx.Pocoran.Controller
 		private Subject<EventData> onActionEnterEvent = new Subject<EventData> ();
 		private Subject<EventData> onActionLeaveEvent = new Subject<EventData> ();
 
-		public override UniRx.IObservable<NonTaskObjectBaseController> OnFinishAsObservable
+		public override System.IObservable<NonTaskObjectBaseController> OnFinishAsObservable
 		{
 			get { return onFinish; }
 		}
 
-		public UniRx.IObservable<EventData> OnActionEnterAsObservable
+		public System.IObservable<EventData> OnActionEnterAsObservable
 		{
 			get { return onActionEnterEvent; }
 		}
 
-		public UniRx.IObservable<EventData> OnActionLeaveAsObservable
+		public System.IObservable<EventData> OnActionLeaveAsObservable
 		{
 			get { return onActionLeaveEvent; }
 		}

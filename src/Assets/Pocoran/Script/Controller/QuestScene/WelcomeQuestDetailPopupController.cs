@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Models.ViewModel;
 
 namespace Selririx.Pocoran.Controller
 {

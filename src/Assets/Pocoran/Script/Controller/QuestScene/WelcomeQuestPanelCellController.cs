@@ -198,5 +198,48 @@ namespace Selririx.Pocoran.Controller
             PlayAnimation = false;
             imgStatus.SetEnable( false );
         }
+    
+        /// <summary>
+        /// 押された時にこのクエストを渡す(続けて設定できるよう自分を返す)
+        /// </summary>
+        public WelcomeQuestPanelCellController Init( Action<QuestModel> onClicked )
+        {
+            this.SetAction( cell => {
+                if ( onClicked != null )
+                {
+                    onClicked( cell.info );
+                }
+            } );
+            return this;
+        }
+
+        /// <summary>
+        /// クエストを設定する
+        /// </summary>
+        public WelcomeQuestPanelCellController SetQuest( QuestModel quest )
+        {
+            SetInfo( quest, newQuestOrder );
+            return this;
+        }
+
+        /// <summary>
+        /// まだ挑戦できないクエストは薄く表示する
+        /// </summary>
+        public WelcomeQuestPanelCellController SetQuestNameAlpha()
+        {
+            var group = GetOrAddComponent<CanvasGroup>( gameObject );
+            bool isOpen = info != null && ( info.GetQuestStatus() == QuestModel.Status.Clear || info.GetQuestStatus() == QuestModel.Status.Try || info.order == newQuestOrder );
+            group.alpha = isOpen ? 1f : 0.5f;
+            return this;
+        }
+
+        /// <summary>
+        /// delay 秒後に開く演出(小さい所から元の大きさへ)
+        /// </summary>
+        public void AnimationOpen( float delay )
+        {
+            transform.localScale = Vector3.zero;
+            transform.DOScale( Vector3.one, 0.3f ).SetDelay( delay ).SetEase( Ease.OutBack );
+        }
     }
 }

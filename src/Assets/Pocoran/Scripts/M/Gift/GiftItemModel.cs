@@ -1,7 +1,3 @@
-using Selririx.Pocoran.ClientMasterExtention;
-using Selririx.Pocoran.GachaSeriesExtention;
-using Selririx.Pocoran.ItemModelExtention;
-using Selririx.Pocoran.ItemStockExtention;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Utils;

@@ -19,6 +19,9 @@ namespace Selririx.Pocoran.Controllers.Common
 		/// <summary>閉じ終わった時に実行するアクション</summary>
 		protected Action onClickedAction;
 
+		/// <summary>閉じて消える直前に呼ぶ</summary>
+		protected Action onBeforeDestroyAction;
+
 		private PlayMakerFSM _fsm;
 		private Action[] actions = new Action[0];
 		private Action coverClickedAction;
@@ -125,6 +128,10 @@ namespace Selririx.Pocoran.Controllers.Common
 			ReleaseCover();
 			Dispose();
 			Action action = onClickedAction;
+			if (onBeforeDestroyAction != null)
+			{
+				onBeforeDestroyAction();
+			}
 			OnEnd();
 			if (action != null)
 			{

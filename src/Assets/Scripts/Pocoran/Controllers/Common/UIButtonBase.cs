@@ -24,6 +24,25 @@ namespace Selririx.Pocoran.Controllers.Common
 
 		public Func<bool> enableFunc;
 
+		private PlayMakerFSM _fsm;
+
+		/// <summary>ボタンの状態(見た目)の FSM</summary>
+		public PlayMakerFSM fsm
+		{
+			get
+			{
+				if (_fsm == null)
+				{
+					_fsm = GetComponent<PlayMakerFSM>();
+					if (_fsm == null)
+					{
+						_fsm = gameObject.AddComponent<PlayMakerFSM>();
+					}
+				}
+				return _fsm;
+			}
+		}
+
 		public void OnPointerClick(PointerEventData eventData)
 		{
 			Click();
@@ -51,7 +70,7 @@ namespace Selririx.Pocoran.Controllers.Common
 		protected abstract void InvokeAction();
 
 		/// <summary>押された時のアクションを設定する(型は SetAction が合わせる)</summary>
-		internal abstract void SetBaseAction(Action<UIButtonBase> action);
+		public abstract void SetBaseAction(Action<UIButtonBase> action);
 
 		/// <summary>アクションを外す</summary>
 		public virtual void Dispose()

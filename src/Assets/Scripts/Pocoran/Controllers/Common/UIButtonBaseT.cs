@@ -28,7 +28,7 @@ namespace Selririx.Pocoran.Controllers.Common
 			onClicked.OnNext(self);
 		}
 
-		internal override void SetBaseAction(Action<UIButtonBase> action)
+		public override void SetBaseAction(Action<UIButtonBase> action)
 		{
 			if (action == null)
 			{

@@ -66,19 +66,19 @@ public abstract class MatchingGameSystem : Selririx.Framework.CustomMonoBehaviou
     protected UniRx.Subject<PhotonPlayer> onSpawn = new UniRx.Subject<PhotonPlayer>();
     protected UniRx.AsyncSubject<UniRx.Unit> onInitialized = new UniRx.AsyncSubject<UniRx.Unit>();
 
-    public UniRx.IObservable<MatchingGameSystem> OnStartGameAsObservable {
+    public System.IObservable<MatchingGameSystem> OnStartGameAsObservable {
         get { return onStartGame; }
     }
 
-    public UniRx.IObservable<MatchingGameSystem> OnEndGameAsObservable {
+    public System.IObservable<MatchingGameSystem> OnEndGameAsObservable {
         get { return onEndGame; }
     }
 
-    public UniRx.IObservable<PhotonPlayer> OnSpawnAsObservable {
+    public System.IObservable<PhotonPlayer> OnSpawnAsObservable {
         get { return onSpawn; }
     }
 
-    public UniRx.IObservable<UniRx.Unit> OnInitializedAsObservable {
+    public System.IObservable<UniRx.Unit> OnInitializedAsObservable {
         get { return onInitialized; }
     }
 
@@ -123,7 +123,7 @@ public abstract class MatchingGameSystem : Selririx.Framework.CustomMonoBehaviou
     /// <summary>
     /// ゲーム情報を取得する
     /// </summary>
-    public static UniRx.IObservable<MatchingGameSystem> GetGame( int id ) {
+    public static System.IObservable<MatchingGameSystem> GetGame( int id ) {
         if ( Games.ContainsKey( id ) ) {
             return Observable.Return( Games[id] );
         }
@@ -135,7 +135,7 @@ public abstract class MatchingGameSystem : Selririx.Framework.CustomMonoBehaviou
     /// <summary>
     /// ゲームのスタート時にイベントを登録する
     /// </summary>
-    public static UniRx.IObservable<MatchingGameSystem> OnStartGameById( int id ) {
+    public static System.IObservable<MatchingGameSystem> OnStartGameById( int id ) {
         if ( Games.ContainsKey( id ) ) {
             return Games[id].OnStartGameAsObservable;
         }
@@ -147,7 +147,7 @@ public abstract class MatchingGameSystem : Selririx.Framework.CustomMonoBehaviou
     /// <summary>
     /// ゲームの終了時にイベントを登録する
     /// </summary>
-    public static UniRx.IObservable<MatchingGameSystem> OnEndGameById( int id ) {
+    public static System.IObservable<MatchingGameSystem> OnEndGameById( int id ) {
         if ( Games.ContainsKey( id ) ) {
             return Games[id].OnEndGameAsObservable;
         }

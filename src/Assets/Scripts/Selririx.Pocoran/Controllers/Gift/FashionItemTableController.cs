@@ -5,14 +5,9 @@ using Selririx.Framework;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Defines;
 using Selririx.Pocoran.Controllers.Common;
-using Selririx.Pocoran.Controllers.Gacha;
-using Selririx.Pocoran.Controllers.Serve;
 using Selririx.Pocoran.Controllers.Item;
-using Selririx.Pocoran.Api;
 using Selririx.Pocoran.Controller;
-using Selririx.Pocoran.Controllers.ItemBag;
 
 namespace Selririx.Pocoran.Controller.Gift {
     public class FashionItemTableController : ItemTableController {

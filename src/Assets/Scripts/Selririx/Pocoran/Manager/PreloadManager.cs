@@ -10,6 +10,7 @@ using Selririx.Pocoran.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UniRx;
 using UnityEngine;

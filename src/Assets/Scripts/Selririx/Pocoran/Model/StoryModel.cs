@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Selririx.Framework;
 using Selririx.Pocoran.Brains;
 using Selririx.Pocoran.Common;
@@ -163,7 +164,7 @@ namespace Selririx.Pocoran.Model {
             {
               return false;
             }
-            string scene = SceneManager.GetActiveScene().name;
+            string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
             string comp = term.Replace(TermScene, string.Empty);
             if (scene == comp)
             {
@@ -192,7 +193,7 @@ namespace Selririx.Pocoran.Model {
 
 					else if (term.Contains(StoryModel.TermPatrol))
 					{
-						var isRoomScene = SceneManager.GetActiveScene().name == "Room";
+						var isRoomScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Room";
 						var isGreetingStatus = BrowsStatusManager.Instance.GreetingActivityStatus;
 						var isUserVisit = TutorialStoryManager.Instance.IsUserVisit;
 						if (isRoomScene)
@@ -205,7 +206,7 @@ namespace Selririx.Pocoran.Model {
 					}
 					else if (term.Contains(StoryModel.TermCoordinateAlbum))
 					{
-						var isRoomScene = SceneManager.GetActiveScene().name == "Room";
+						var isRoomScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Room";
 						var isGreetingStatus = BrowsStatusManager.Instance.CoordinateAlbumStatus;
 						if (isRoomScene)
 						{
@@ -238,7 +239,7 @@ namespace Selririx.Pocoran.Model {
 							return true;
 						}
 
-						var isFieldScene = SceneManager.GetActiveScene().name == "field";
+						var isFieldScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "field";
 						var isRoomZeroLevel = ApplicationMonoBehaviour<UserDataManager>.Instance.GetCurrentLevel().level <= 3;
 						if (isRoomZeroLevel && tutorialId == 104)
 						{
@@ -266,7 +267,7 @@ namespace Selririx.Pocoran.Model {
 							}
 						}
 
-						var isGachaSeriesScene = SceneManager.GetActiveScene().name == "GachaSeries";
+						var isGachaSeriesScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "GachaSeries";
 						if (storyId == 17)
 						{
 							if (isGachaSeriesScene && ApplicationMonoBehaviour<UserDataManager>.Instance.GetCurrentLevel().level < GlobalSettings.TutorialMaxLevel )
@@ -275,7 +276,7 @@ namespace Selririx.Pocoran.Model {
 							}
 						}
 
-						var isShopTopScene = SceneManager.GetActiveScene().name == "ShopTop";
+						var isShopTopScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "ShopTop";
 						if (storyId == 22)
 						{
 							if (isShopTopScene && ApplicationMonoBehaviour<UserDataManager>.Instance.GetCurrentLevel().level < GlobalSettings.TutorialMaxLevel )
@@ -284,7 +285,7 @@ namespace Selririx.Pocoran.Model {
 							}
 						}
 
-						var isGachaDetailScene = SceneManager.GetActiveScene().name == "GachaDetail";
+						var isGachaDetailScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "GachaDetail";
 						if (storyId == 23)
 						{
 							if (isGachaDetailScene && ApplicationMonoBehaviour<UserDataManager>.Instance.GetCurrentLevel().level < GlobalSettings.TutorialMaxLevel )

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Selririx.Pocoran.Utils;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
 

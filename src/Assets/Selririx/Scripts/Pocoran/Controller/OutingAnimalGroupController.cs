@@ -14,7 +14,7 @@ namespace Selririx.Pocoran.Controller
         /// アニメーションをタップしたときにオブザーバーに通知する.
         /// </summary>
         private readonly Subject<OutingAnimalController> onTapAnimal = new Subject<OutingAnimalController>();
-        public IObservable<OutingAnimalController> OnTapAnimalAsObservable
+        public System.IObservable<OutingAnimalController> OnTapAnimalAsObservable
         {
             get { return onTapAnimal.AsObservable<OutingAnimalController>();}
         }

@@ -10,7 +10,6 @@ using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Utils;
-using Selririx.Pocoran.Views.Common;
 using Prime31;
 using UnityEngine;
 

@@ -10,7 +10,7 @@ namespace Selririx.Pocoran.Controllers
         /// <summary>
         /// クリック時のObservableを取得する
         /// </summary>
-        public IObservable<string> ClickObservable { get; private set; }
+        public System.IObservable<string> ClickObservable { get; private set; }
         
         /// <summary>
         /// ScrollContentの初期化処理

@@ -23,23 +23,23 @@ namespace Selririx.Pocoran.Controllers
         /// <summary>
         /// OnBeginDrag時のObservableを取得する
         /// </summary>
-        public IObservable<PointerEventData> OnBeginDragObservable { get; private set; }
+        public System.IObservable<PointerEventData> OnBeginDragObservable { get; private set; }
         /// <summary>
         /// OnDrag時のObservableを取得する
         /// </summary>
-        public IObservable<PointerEventData> OnDragObservable { get; private set; }
+        public System.IObservable<PointerEventData> OnDragObservable { get; private set; }
         /// <summary>
         /// OnDragEnd時のObservableを取得する
         /// </summary>
-        public IObservable<PointerEventData> OnEndDragObservable { get; private set; }
+        public System.IObservable<PointerEventData> OnEndDragObservable { get; private set; }
         /// <summary>
         /// フリック時のObservableを取得する
         /// </summary>
-        public IObservable<Vector2> OnFlickObservable { get; private set; }
+        public System.IObservable<Vector2> OnFlickObservable { get; private set; }
         /// <summary>
         /// フリックが無い時のObservableを取得する
         /// </summary>
-        public IObservable<Vector2> OnEndDragNonFlickObservable { get; private set; }
+        public System.IObservable<Vector2> OnEndDragNonFlickObservable { get; private set; }
 
         /// <summary>
         /// 現在位置を取得する

@@ -19,17 +19,17 @@ namespace Selririx.Pocoran.Controllers
         /// <summary>
         /// OnBeginDrag時のObservableを取得する
         /// </summary>
-        public IObservable<PointerEventData> OnBeginDragObservable { get; private set; }
+        public System.IObservable<PointerEventData> OnBeginDragObservable { get; private set; }
 
         /// <summary>
         /// OnDrag時のObservableを取得する
         /// </summary>
-        public IObservable<PointerEventData> OnDragObservable { get; private set; }
+        public System.IObservable<PointerEventData> OnDragObservable { get; private set; }
 
         /// <summary>
         /// OnDragEnd時のObservableを取得する
         /// </summary>
-        public IObservable<PointerEventData> OnEndDragObservable { get; private set; }
+        public System.IObservable<PointerEventData> OnEndDragObservable { get; private set; }
 
         /// <summary>
         /// ScrollRectの初期化処理

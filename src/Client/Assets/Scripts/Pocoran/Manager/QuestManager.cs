@@ -207,14 +207,14 @@ namespace Selririx.Pocoran.Manager {
     }
 
     private bool IsFieldScene(){
-        return "field".Equals(SceneManager.GetActiveScene().name);
+        return "field".Equals(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
     private bool IsRoom(){
-      return "Room".Equals(SceneManager.GetActiveScene().name);
+      return "Room".Equals(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
     private bool IsGachaDetailScene(){
-        return "GachaDetail".Equals(SceneManager.GetActiveScene().name);
+        return "GachaDetail".Equals(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
   }
 }

@@ -30,8 +30,8 @@ namespace Selririx.Pocoran.Controllers.Friend
             return instance;
         }
 
-        public IObservable<long> OnTapThumbnailAsObservable { get; protected set; }
-        public IObservable<long> OnClickVisitButtonAsObservable { get; protected set; }
+        public System.IObservable<long> OnTapThumbnailAsObservable { get; protected set; }
+        public System.IObservable<long> OnClickVisitButtonAsObservable { get; protected set; }
 
         public virtual void SetInfos(UserProfile profile)
         {

@@ -27,11 +27,11 @@ namespace Selririx.Pocoran.Controllers.Friend
 
         Subject<UserProfile> onTapThumbnail = new Subject<UserProfile>();
 
-        public IObservable<UserProfile> OnTapThumbnailAsObservable { get { return onTapThumbnail; } }
+        public System.IObservable<UserProfile> OnTapThumbnailAsObservable { get { return onTapThumbnail; } }
 
-        public IObservable<UserProfile> OnTapVisitButtonAsObservable { get; private set; }
+        public System.IObservable<UserProfile> OnTapVisitButtonAsObservable { get; private set; }
 
-        public IObservable<UserSearchResult> OnTapRequestButtonAsObservable { get; private set; }
+        public System.IObservable<UserSearchResult> OnTapRequestButtonAsObservable { get; private set; }
 
         public List<UserProfileForFriendRecommendSqlite> profileList = new List<UserProfileForFriendRecommendSqlite>();
         public List<UserAvatarTextureSqliteForMaskedThumb> maskedThumbList = new List<UserAvatarTextureSqliteForMaskedThumb>();

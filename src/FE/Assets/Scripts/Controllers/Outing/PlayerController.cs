@@ -16,7 +16,7 @@ namespace Selririx.Pocoran.Controllers
         public GridTileData gridTileData;
 
         public Transform pivot;
-        public IObservable<IsometricPosition> ClickFieldObservable { get; private set; }
+        public System.IObservable<IsometricPosition> ClickFieldObservable { get; private set; }
         public IsometricPosition CurrentPosition { get; set; }
 
         private Queue<IsometricPosition> path = new Queue<IsometricPosition>();

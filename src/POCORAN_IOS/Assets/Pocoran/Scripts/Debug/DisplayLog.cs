@@ -25,7 +25,7 @@ public class DisplayLog : MonoBehaviour {
 				.Subscribe ( _ => {
 					count ++;
 					if( count == 200 ) {
-						SceneManager.LoadScene ( "DebugMain" );
+						UnityEngine.SceneManagement.SceneManager.LoadScene ( "DebugMain" );
 					}
 				});
 		} catch( Exception ) {

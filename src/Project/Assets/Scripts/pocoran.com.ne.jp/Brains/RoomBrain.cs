@@ -318,9 +318,9 @@ namespace Selririx.Pocoran.Brains
 				height  = 14
 			};
 			var gridState = new GridState(
-				player   : false,
-				stamp    : true,
-				furniture: true
+				canStandOn: false,
+				isExist   : true,
+				canPutOn  : true
 			);
 			GridManager.Instance.Initialize(fieldRange, gridState);
 		}

@@ -55,7 +55,7 @@ namespace Selririx.Pocoran.Controllers.Quest
 		
         // SOS吹き出しタップ時
         private Subject<Unit> onTapHelpBalloon;
-        public IObservable<Unit> OnTapHelpBalloonAsObservable()
+        public System.IObservable<Unit> OnTapHelpBalloonAsObservable()
         {
             return onTapHelpBalloon ?? (onTapHelpBalloon = new Subject<Unit>());
         }

@@ -1,5 +1,4 @@
 using Selririx.Pocoran.Model;
-using Selririx.Pocoran.IAP;
 
 namespace Selririx.Pocoran.Dao
 {

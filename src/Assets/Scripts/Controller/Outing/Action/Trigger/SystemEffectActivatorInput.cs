@@ -10,7 +10,7 @@ namespace Selririx.Pocoran.Trigger
 
 				#region ISystemEffectActivatorInput implementation
 
-				public IObservable<Unit> OnRequestTriggerAsObservable {
+				public System.IObservable<Unit> OnRequestTriggerAsObservable {
 						get {
 								return GetOrAddComponent<ObservablePointerDownTrigger> (this.gameObject).OnPointerDownAsObservable ().AsUnitObservable ();
 						}

@@ -19,7 +19,7 @@ public class EnhanceManager : Selririx.Framework.SingletonMonoBehaviour<EnhanceM
 		return Instance.hammers.Remove(userId);
 	}
 
-	public static IObservable<Hammer> SelectRandomHammer(long userId)
+	public static System.IObservable<Hammer> SelectRandomHammer(long userId)
 	{
 		ClearCache(userId);
 		return HammerDao.Request(new long[] { userId }).Select(x => {
@@ -35,7 +35,7 @@ public class EnhanceManager : Selririx.Framework.SingletonMonoBehaviour<EnhanceM
 		});
 	}
 
-	public static IObservable<Hammer> SelectHammer(long userId, long hammerId)
+	public static System.IObservable<Hammer> SelectHammer(long userId, long hammerId)
 	{
 		ClearCache(userId);
 		return HammerDao.Request(new long[] { userId }).Select(x => {
@@ -63,7 +63,7 @@ public class EnhanceManager : Selririx.Framework.SingletonMonoBehaviour<EnhanceM
 		return null;
 	}
 
-	public static IObservable<Hammer> GetHammerAsync(long userId)
+	public static System.IObservable<Hammer> GetHammerAsync(long userId)
 	{
 		var hammers = Instance.hammers;
 		if (hammers.ContainsKey(userId))

@@ -24,6 +24,12 @@ namespace Selririx.Pocoran.Controllers.Common
 	[RequireComponent(typeof(SkeletonAnimation))]
 	public class ManekinTextureController : CustomMonoBehaviour
 	{
+		private static UserDataManager UserDataManagerInstance { get { return UserDataManager.Instance; } }
+		private static ServerMasterManager ServerMasterManagerInstance { get { return ServerMasterManager.Instance; } }
+		private static OwnedItemManager OwnedItemManagerInstance { get { return OwnedItemManager.Instance; } }
+		private static UserAvatarTextureManager UserAvatarTextureManagerInstance { get { return UserAvatarTextureManager.Instance; } }
+		private static SceneManager SceneManagerInstance { get { return SceneManager.Instance; } }
+
 		/// <summary>
 		/// テクスチャの幅
 		/// </summary>
@@ -304,7 +310,7 @@ namespace Selririx.Pocoran.Controllers.Common
 		/// <param name="defaultOutfit">Default outfit.</param>
 		/// <param name="binary">Compressed Texture Bynary</param>
 		/// <param name="onComplete">On complete.</param>
-		public void InitTutorialManekin(UserOutfit outfit, UserDefaultOutfit defaultOutfit, byte[] binary, Action onComplete)
+		public void InitTutorialManekin(UserOutfit outfit, UserDefaultOutfit defaultOutfit, byte[] binary, Action onComplete = null)
 		{
 			spineLayer = SingletonMonoBehaviour<ClientDataManager>.Instance.spineLayer;
 			spineOverlap = SingletonMonoBehaviour<ClientDataManager>.Instance.spineOverlap;

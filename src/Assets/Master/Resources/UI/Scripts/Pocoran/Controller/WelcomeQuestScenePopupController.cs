@@ -9,6 +9,7 @@ namespace Selririx.Pocoran.Controller {
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Linq;
     using UnityEngine;
     using UnityEngine.UI;
     [RequireComponent(typeof(PlayMakerFSM))]
@@ -219,6 +220,20 @@ namespace Selririx.Pocoran.Controller {
             Dispose();
             
             Destroy(gameObject);
+        }
+
+        /// <summary>
+        /// パネルを並べ終えたら開く. 詳細を出すクエストがあれば出す
+        /// </summary>
+        private void OnOpenProcess() {
+            if(showQuest != null) {
+                var quest = showQuest;
+                showQuest = null;
+                ApplicationMonoBehaviour<QuestManager>.Instance.ShowDetail(quest, () => {
+                    fsm.GoIdle();
+                });
+            }
+            Open();
         }
 
         private void Open() {

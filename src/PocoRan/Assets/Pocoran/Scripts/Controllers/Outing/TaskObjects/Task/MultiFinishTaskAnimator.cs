@@ -52,7 +52,7 @@ namespace Selririx.Pocoran.Controller
                 .AddTo(this.gameObject);
         }
 
-        private IObservable<List<Animation>> Instantiate(TaskObjectBaseController taskObject)
+        private System.IObservable<List<Animation>> Instantiate(TaskObjectBaseController taskObject)
         {
 
             for (int i = 0; i < taskObject.ParticipationInfoList.Count; i++)

@@ -1,0 +1,101 @@
+// The host's part of the start, as Unity does it for this game: the game server stand-in on a data folder, the device's
+// storage, each scene name registered with the brain it holds, the scene Splash loaded, and frames run. Then the device's
+// screen and touch: what is shown (Look) and a tap on a named object (Tap).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Pocoran.StandIn;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+
+namespace Pocoran.Player
+{
+    public static class Host
+    {
+        public const string FirstScene = "Splash";
+
+        public static GameServer Server { get; private set; }
+
+        // Starts the server stand-in on serverData and the engine on the storage folder (a new empty one when null).
+        public static void Start(string serverData, string storage)
+        {
+            Server = GameServer.Start(serverData);
+            Environment.SetEnvironmentVariable("STANDIN_HTTP_BASE", Server.BaseUrl);
+            if (storage == null)
+            {
+                storage = Path.Combine(Path.GetTempPath(), "pocoran-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(storage);
+            }
+            Environment.SetEnvironmentVariable("STANDIN_DATA", storage);
+            EngineLoop.Reset();
+            RegisterScenes();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(FirstScene);
+        }
+
+        public static void Stop()
+        {
+            EngineLoop.Reset();
+            if (Server != null) Server.Stop();
+            Server = null;
+        }
+
+        // Each scene holds the brain named after it (Title: TitleBrain, Room: RoomBrain...); Splash holds SplashScreenBrain.
+        public static void RegisterScenes()
+        {
+            var brains = typeof(Selririx.Pocoran.Brain.SplashScreenBrain).Assembly.GetTypes()
+                .Where(t => t.IsSubclassOf(typeof(MonoBehaviour)) && !t.IsAbstract && !t.IsGenericTypeDefinition && t.Name.EndsWith("Brain"))
+                .OrderBy(t => t.FullName);
+            UnityEngine.SceneManagement.SceneManager.RegisterScene(FirstScene, typeof(Selririx.Pocoran.Brain.SplashScreenBrain));
+            var named = new HashSet<string> { FirstScene };
+            foreach (var brain in brains)
+            {
+                string scene = brain.Name.Substring(0, brain.Name.Length - "Brain".Length);
+                if (scene.Length > 0 && named.Add(scene)) UnityEngine.SceneManagement.SceneManager.RegisterScene(scene, brain);
+            }
+        }
+
+        public static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
+
+        // The active objects, each with its text where it shows one; the ones a tap reaches are marked.
+        public static string Look()
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("scene: " + ActiveScene);
+            foreach (var root in Roots()) Describe(root, 0, sb);
+            return sb.ToString();
+        }
+
+        static IEnumerable<GameObject> Roots()
+        {
+            return EngineLoop.LiveGameObjects().Where(g => g.transform.parent == null && g.activeInHierarchy);
+        }
+
+        static void Describe(GameObject obj, int depth, StringBuilder sb)
+        {
+            var text = obj.GetComponents<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+            bool tappable = obj.GetComponents<Component>().Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
+            if (depth == 0 || text != null || tappable)
+            {
+                sb.Append(new string(' ', depth * 2)).Append(obj.name);
+                if (tappable) sb.Append(" [tap]");
+                if (text != null) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+                sb.AppendLine();
+            }
+            foreach (Transform child in obj.transform)
+                if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, sb);
+        }
+
+        // Taps the active object so named; false when none is shown.
+        public static bool Tap(string name)
+        {
+            var target = EngineLoop.LiveGameObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            if (target == null) return false;
+            StandInPointer.Click(target);
+            return true;
+        }
+    }
+}

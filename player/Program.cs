@@ -1,0 +1,63 @@
+// The start of the game: the host's part (see Host), then typed lines as the device's screen and touch.
+//   dotnet run --project player [-- --server DIR] [--storage DIR]
+//   look        the active scene and the active objects with their texts
+//   tap NAME    clicks the active object so named
+//   frames N    runs N frames
+//   quit        ends
+using System;
+using System.IO;
+using UnityEngine.StandIn;
+
+namespace Pocoran.Player
+{
+    public static class Program
+    {
+        const int FramesAfterInput = 150;
+
+        public static int Main(string[] args)
+        {
+            string here = AppContext.BaseDirectory;
+            string server = Path.Combine(here, "data", "server");
+            string storage = null;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--server") server = Path.GetFullPath(args[i + 1]);
+                else if (args[i] == "--storage") storage = Path.GetFullPath(args[i + 1]);
+                else { Console.Error.WriteLine("unknown option " + args[i]); return 2; }
+            }
+            Host.Start(server, storage);
+            EngineLoop.RunFrames(FramesAfterInput);
+            Console.WriteLine("scene: " + Host.ActiveScene);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0) continue;
+                switch (words[0])
+                {
+                    case "look":
+                        Console.Write(Host.Look());
+                        break;
+                    case "tap":
+                        if (words.Length < 2 || !Host.Tap(words[1])) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
+                    case "frames":
+                        int n;
+                        if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
+                        else { EngineLoop.RunFrames(n); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
+                    case "quit":
+                        Host.Stop();
+                        return 0;
+                    default:
+                        Console.WriteLine("look | tap NAME | frames N | quit");
+                        break;
+                }
+                if (UnityEngine.Application.QuitRequested) break;
+            }
+            Host.Stop();
+            return 0;
+        }
+    }
+}
