@@ -43,7 +43,7 @@ namespace Selririx.Pocoran.Dao
 			}
 		}
 
-		public void Request(Action<GetAccessTokenResponse> onNext, Action<Exception> onError, Action onCompelte, Func<bool> term)
+		public void Request(Action<GetAccessTokenResponse> onNext, Action<Exception> onError, Action onCompelte, Func<bool> term = null)
 		{
 			string url = GlobalSettings.AuthUrl + this.ApiEndpointUrl;
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();

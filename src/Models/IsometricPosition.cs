@@ -44,6 +44,12 @@ namespace Selririx.Pocoran.Models
 			return new IsometricPosition(basePosition.x, basePosition.y, height);
 		}
 
+		/// <summary>原点からの距離(位置の差に使い、マス目の間の距離を出す)</summary>
+		public float Distance
+		{
+			get { return Mathf.Sqrt(x * x + y * y + z * z); }
+		}
+
 		public static IsometricPosition operator +(IsometricPosition a, IsometricPosition b)
 		{
 			return new IsometricPosition(a.x + b.x, a.y + b.y, a.z + b.z);

@@ -11,6 +11,7 @@ namespace Spine
         public string Name { get; }
         public float Duration { get; set; }
         public float duration { get { return Duration; } set { Duration = value; } }
+        public string name { get { return Name; } }
         public Animation(string name, float duration) { Name = name; Duration = duration; }
         public override string ToString() => Name;
     }

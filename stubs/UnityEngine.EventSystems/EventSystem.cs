@@ -55,6 +55,18 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
         public bool IsPointerOverGameObject(int pointerId) { return pointerOverObject != null; }
 
+        // The UI objects under the pointer: the pressed UI object and its parents, nearest first (no geometry is kept).
+        public void RaycastAll(PointerEventData eventData, System.Collections.Generic.List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            int depth = 0;
+            for (var t = pointerOverObject != null ? pointerOverObject.transform : null; t != null; t = t.parent)
+            {
+                if (!(t is RectTransform)) break;
+                raycastResults.Add(new RaycastResult { gameObject = t.gameObject, module = null, depth = depth++, index = raycastResults.Count, screenPosition = eventData.position, worldPosition = t.position });
+            }
+        }
+
         public override string ToString() { return "<b>Selected:</b>" + currentSelectedGameObject; }
     }
 }

@@ -48,6 +48,8 @@ namespace UnityEngine
         public bool Intersects(Bounds o) { Vector3 a = min, b = max, c = o.min, d = o.max; return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z; }
         public void Encapsulate(Vector3 p) { Vector3 a = Vector3.Min(min, p), b = Vector3.Max(max, p); center = (a + b) * 0.5f; extents = (b - a) * 0.5f; }
         public void Encapsulate(Bounds o) { Encapsulate(o.min); Encapsulate(o.max); }
+        public void Expand(float amount) { extents += new Vector3(amount, amount, amount) * 0.5f; }
+        public void Expand(Vector3 amount) { extents += amount * 0.5f; }
         public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
         public bool IntersectRay(Ray ray, out float distance)
         {

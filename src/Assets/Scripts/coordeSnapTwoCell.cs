@@ -3,7 +3,6 @@ using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Scenes;
 using UnityEngine;
 using UnityEngine.UI;
 using Selririx.Framework;

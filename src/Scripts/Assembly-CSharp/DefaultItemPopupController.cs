@@ -1,5 +1,6 @@
 using System;
 using Selririx.Framework;
+using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Managers;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Selririx.Framework;
 using UnityEngine;
-using Selririx.Pocoran.Controllers.StartSelectCharacter;
 
 namespace Selririx.Pocoran.Controller
 {

@@ -1,7 +1,7 @@
 using DG.Tweening;
 
 using Selririx.Framework;
-using Selririx.Pocoran.Models.ActionPoint;
+using static Selririx.Pocoran.Models.ActionPoint;
 
 using Spine;
 using Spine.Unity;

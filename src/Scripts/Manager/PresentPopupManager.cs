@@ -1,6 +1,7 @@
 namespace Selririx.Pocoran.Manager
 {
 	using System;
+	using System.Linq;
 	using System.Collections;
 	using Selririx.Framework;
 	using Selririx.Pocoran.Brains;

@@ -40,9 +40,25 @@ namespace Selririx.Pocoran.Utils
 			return true;
 		}
 
+		/// <summary>
+		/// ランダムに1つ(空なら既定値)
+		/// </summary>
+		public static T GetRandom<T>(this IList<T> list)
+		{
+			return list.IsNullOrEmpty() ? default(T) : list[UnityEngine.Random.Range(0, list.Count)];
+		}
+
 		public static List<T> ToList<T>(IEnumerable<T> source)
 		{
 			return source == null ? new List<T>() : new List<T>(source);
+		}
+
+		/// <summary>
+		/// 配列をリストにする(null なら空のリスト)
+		/// </summary>
+		public static List<T> ArrayToList<T>(this T[] array)
+		{
+			return array == null ? new List<T>() : new List<T>(array);
 		}
 	}
 }

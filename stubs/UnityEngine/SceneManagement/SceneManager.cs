@@ -146,6 +146,13 @@ namespace UnityEngine.SceneManagement
         }
         public static bool UnloadScene(string sceneName) { var s = GetSceneByName(sceneName); if (!s.isLoaded) return false; Unload(s); return true; }
         public static bool UnloadScene(Scene scene) { if (!scene.isLoaded) return false; Unload(scene); return true; }
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go == null) throw new ArgumentException("Object to move is null");
+            if (!scene.IsValid() || !scene.isLoaded) throw new ArgumentException("Target scene is not valid or not loaded");
+            if (go.m_Transform.m_Parent != null) throw new ArgumentException("Gameobject is not a root in a scene");
+            go.SetSceneRecursive(scene);
+        }
 
         static bool Check(string sceneName)
         {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Selririx.Pocoran.Controllers.Common;
-using Selririx.Pocoran.Enums;
 using Selririx.Pocoran.Managers;
 
 namespace Selririx.Pocoran.DebugScene

@@ -65,6 +65,12 @@ namespace Selririx.Pocoran.Controller
 			}
 		}
 
+		/// <summary>一枚のバナーをセットして読み込む</summary>
+		public void SetInfo(BannerModel info)
+		{
+			SetInfos(new List<BannerModel> { info });
+		}
+
 		/// <summary>押した時の動作を設定する</summary>
 		public void SetAction(Action onClickedAction, Action onFinishedAction, Func<bool> onClickedTerm)
 		{

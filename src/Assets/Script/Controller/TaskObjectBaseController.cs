@@ -9,6 +9,7 @@ using Selririx.Pocoran.Managers.Outing;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Utils;
+using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Outing;
 using Selririx.Pocoran.Triggers;
 using Flush = Selririx.Pocoran.Manager.LogManager.Flush;

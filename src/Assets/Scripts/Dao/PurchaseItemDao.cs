@@ -14,9 +14,6 @@ using Selririx.Framework;
 using Selririx.Pocoran.Managers;
 using JsonFx.Json;
 
-using Umbrella.Pocoran.PortraitSystem;
-using Selririx.Pocoran.Library.ExceptionHandle;
-using Selririx.Pocoran.Network;
 
 namespace Selririx.Pocoran
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Utils;

@@ -8,13 +8,11 @@ using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Quest;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
-using Selririx.Pocoran.Managers.Data;
 using Selririx.Pocoran.Managers.Outing;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Util;
 using UnityEngine.Rendering;
-using Selririx.Pocoran.Constant;
 
 namespace Selririx.Pocoran.Controller
 {

@@ -1,3 +1,4 @@
+using System;
 using UniRx;
 using System.Collections.Generic;
 using Selririx.Pocoran.Managers;

@@ -1,7 +1,6 @@
 namespace Selririx.Pocoran.Brains {
 	using Selririx.Framework; 
 	using Selririx.Pocoran.Controller;
-	using Selririx.Pocoran.Enums;
 	using Selririx.Pocoran.Managers;
 	using Selririx.Pocoran.Models;
 	using Selririx.Pocoran.Utils;

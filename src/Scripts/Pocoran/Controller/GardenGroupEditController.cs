@@ -13,7 +13,6 @@ using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Manager;
 using UnityEngine.Events;
-using Ionic.Zip;
 using System.IO;
 using Selririx.Pocoran.Controllers.Island;
 using Selririx.Pocoran.Controllers;

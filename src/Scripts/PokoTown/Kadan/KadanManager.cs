@@ -417,7 +417,7 @@ namespace Selririx.Pocoran.Manager
 			CameraMoveManager.Instance.stopCameraMove = true;
 
 			try {
-				CollectibleManager.Instance.GetItem<ItemModelAvailable>(kadan.seed.transform.position, kadan.userFlowerBed.seedId, 1L, null);
+				CollectibleManager.Instance.GetItem<ItemModelAvailable>(kadan.seed.transform.position, kadan.userFlowerBed.seedId, 1L, (System.Action)null);
 				if (this.harvestSound != null) {
 					SoundManager insHarvestSound = Instantiate<SoundManager>(this.harvestSound);
 					insHarvestSound.Play ();

@@ -1,4 +1,3 @@
-using Selririx.Common.UI;
 using Selririx.Framework;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Manager;

@@ -51,7 +51,7 @@ namespace Selririx.Pocoran.Dao
         /// <param name="onError"></param>
         /// <param name="onCompelte"></param>
         /// <param name="term">continueを挟むためのもの</param>
-        public void Request(Action<RefreshAccessTokenResponse> onNext, Action<Exception> onError, Action onCompelte, Func<bool> term)
+        public void Request(Action<RefreshAccessTokenResponse> onNext, Action<Exception> onError, Action onCompelte, Func<bool> term = null)
         {
             var url = GlobalSettings.AuthUrl + ApiEndpointUrl;
             var postData = new Dictionary<string, string>();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Utils;
 using UniRx;
@@ -38,6 +39,23 @@ namespace Selririx.Pocoran
 		public string FilePath
 		{
 			get { return PersistenceUtility.GetAbsoluteCachePath() + "/avatar_" + avatarId + "_" + kind; }
+		}
+
+		/// <summary>
+		/// 圧縮して配信されるアバター画像を展開する(gzipでなければそのまま)
+		/// </summary>
+		public static byte[] LoadCompressedAvatar(byte[] bytes)
+		{
+			if (bytes == null || bytes.Length < 2 || bytes[0] != 0x1f || bytes[1] != 0x8b)
+			{
+				return bytes;
+			}
+			using (var input = new GZipStream(new MemoryStream(bytes), CompressionMode.Decompress))
+			using (var output = new MemoryStream())
+			{
+				input.CopyTo(output);
+				return output.ToArray();
+			}
 		}
 
 		public string GetKey()

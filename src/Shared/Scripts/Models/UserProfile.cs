@@ -55,6 +55,19 @@ namespace Selririx.Pocoran.Models
 			return string.IsNullOrEmpty(friendId) ? userAccountId.ToString() : friendId;
 		}
 
+		/// <summary>
+		/// プロフィール更新APIに送る内容 (項目名は ProfileUpdateResponse のエラー項目と同じ)
+		/// </summary>
+		public static string CreateUpdateJson(string name, string biography, string visit, string come)
+		{
+			return JsonFx.Json.JsonWriter.Serialize(new System.Collections.Generic.Dictionary<string, string> {
+				{ "name", name },
+				{ "biography", biography },
+				{ "visitingMessage", visit },
+				{ "hostingMessage", come },
+			});
+		}
+
 		public void SetData(string name, string biography, string visit, string come)
 		{
 			this.name = name;

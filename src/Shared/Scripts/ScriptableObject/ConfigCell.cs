@@ -1,7 +1,5 @@
 namespace Selririx.Pocoran.Models
 {
-    using Selririx.Framework.Flow;
-    using Selririx.Pocoran.Flow;
     using Selririx.Pocoran.Managers;
     using System;
     using UnityEngine;

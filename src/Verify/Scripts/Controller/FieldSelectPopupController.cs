@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Selririx.Pocoran.Controllers.Common;
-using Selririx.Pocoran.Models.Master;
 using Selririx.Pocoran.Model;
 using UniRx;
 using DG.Tweening;

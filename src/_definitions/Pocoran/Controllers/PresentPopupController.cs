@@ -13,6 +13,8 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using PresentPopupCellController = Selririx.Pocoran.Controllers.PresentPopupCellController;
+using PresentPopupCellScrollController = Selririx.Pocoran.Controllers.PresentPopupCellScrollController;
 
 namespace Selririx.Pocoran.Controller
 {

@@ -1,5 +1,4 @@
 using Selririx.Pocoran.Controllers;
-using Selririx.Pocoran.Events;
 using Selririx.Pocoran.Manager;
 using System;
 using System.Linq;

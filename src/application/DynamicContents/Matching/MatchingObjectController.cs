@@ -1,6 +1,5 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers;
-using Selririx.Pocoran.Events;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers.Outing;
 using Selririx.Pocoran.Model;

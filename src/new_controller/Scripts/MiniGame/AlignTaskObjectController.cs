@@ -2,7 +2,6 @@ namespace Selririx.Pocoran.Controller
 {
 	using System;
 	using Selririx.Pocoran.Controllers.Quest;
-	using Selririx.Pocoran.Managers.Audio;
 	using Selririx.Pocoran.Models;
 	using UniRx;
 	using UnityEngine;

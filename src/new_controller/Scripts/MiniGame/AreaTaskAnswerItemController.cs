@@ -4,7 +4,6 @@ namespace Selririx.Pocoran.Controller
 	using DG.Tweening;
 	using Selririx.Framework;
     using Selririx.Pocoran.Controllers;
-    using Selririx.Pocoran.Managers.Audio;
     using Selririx.Pocoran.Managers.Outing;
 	using Selririx.Pocoran.Model;
 	using UniRx;

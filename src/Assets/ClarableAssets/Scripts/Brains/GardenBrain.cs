@@ -5,7 +5,6 @@ using Selririx.Framework;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Island;
 using Selririx.Pocoran.Controllers.Common;
-using Selririx.Pocoran.Enums;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Models;

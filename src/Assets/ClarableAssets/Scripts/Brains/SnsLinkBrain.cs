@@ -7,8 +7,6 @@ using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Utils;
-using MonoMVC.Component;
-using PlayMaker;
 
 namespace Selririx.Pocoran.Brains
 {

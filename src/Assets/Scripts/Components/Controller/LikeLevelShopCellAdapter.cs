@@ -5,7 +5,6 @@ using UniRx;
 using UnityEngine;
 
 using Selririx.Framework;
-using Selririx.Pocoran.Api;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;

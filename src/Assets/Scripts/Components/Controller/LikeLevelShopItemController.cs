@@ -12,12 +12,10 @@ using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;
 
 
-using Selririx.Pocoran.Api;
 using Selririx.Pocoran.Models.GardenShop;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Utils;
 
-using Selririx.Pocoran.Spine;
 
 
 namespace Selririx.Pocoran.Controller

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Selririx.Framework;
-using Selririx.Library.Extensions;
 
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Models.GardenShop;

@@ -7,7 +7,6 @@ using Selririx.Pocoran.Controllers.Quest;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
-using Selririx.Pocoran.Managers.Build;
 using Selririx.Pocoran.Managers.Outing;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;

@@ -2,22 +2,16 @@ using System;
 using UnityEngine;
 using UniRx;
 using System.Linq;
-using Selririx.Framework.Extensions;
 using Selririx.Framework;
-using Selririx.Pocoran.Connectors;
 using Selririx.Pocoran.Controllers;
-using Selririx.Pocoran.Controllers.Option;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Managers.Outing;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Services.Net;
 using Selririx.Pocoran.UI;
 using Selririx.Pocoran.Util;
 using ExitGames.Client.Photon;
 using Selririx.Pocoran.Brains;
 using Selririx.Pocoran.Controllers.Common;
-using Selririx.Pocoran.Events;
-using Selririx.Pocoran.Items;
 
 public class MatchingGameTransferComponent : CustomMonoBehaviour
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Selririx.Framework;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Manager;
-using Selririx.Pocoran.Services.Protocol;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;
 using UniRx;

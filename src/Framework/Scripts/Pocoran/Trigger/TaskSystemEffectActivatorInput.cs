@@ -1,5 +1,4 @@
 using System;
-using Selririx.Framework.Common;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Controllers;
 using UniRx;

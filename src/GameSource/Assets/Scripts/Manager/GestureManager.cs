@@ -8,7 +8,6 @@ using Selririx.Framework;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Model;
-using Selririx.Pocoran.Models.Consts;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Managers;
 namespace Selririx.Pocoran.Manager

@@ -7,7 +7,6 @@ using Selririx.Pocoran.Utils;
 using UniRx;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Dao;
-using Selririx.Pocoran.Factory;
 using Selririx.Pocoran.Triggers;
 
 namespace Selririx.Pocoran.Manager

@@ -1,7 +1,6 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Dao;
-using Selririx.Pocoran.Factory;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
@@ -15,7 +14,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Selririx.Pocoran.Managers.Outing;
-using Selririx.Pocoran.Models.Consts;
 
 namespace Selririx.Pocoran.Manager
 {

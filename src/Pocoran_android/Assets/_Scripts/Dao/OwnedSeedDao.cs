@@ -6,7 +6,6 @@ using Selririx.Pocoran.Models;
 using UnityEngine;
 
 using Selririx.Pocoran;
-using Umbrella.Pocoran.PortraitSystem;
 using UnityEngine.UI;
 
 namespace Selririx.Pocoran

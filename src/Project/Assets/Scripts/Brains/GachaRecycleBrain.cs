@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Selririx.Pocoran.Api.Request;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Controller.Gift;
 using Selririx.Pocoran.Controllers.Common;

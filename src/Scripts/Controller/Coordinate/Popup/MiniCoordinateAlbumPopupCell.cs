@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Selririx.Pocoran.Controller.SelectionItem.Popup;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Model;
 using UniRx;

@@ -1,5 +1,4 @@
 using Selririx.Framework;
-using Selririx.Pocoran.Controller.Card.Popup;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Manager;

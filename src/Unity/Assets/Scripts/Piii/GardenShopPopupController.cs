@@ -1,3 +1,4 @@
+using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Manager;

@@ -4,7 +4,6 @@ namespace Selririx.Pocoran.Brains {
 	using Selririx.Pocoran.Common;
 	using Selririx.Pocoran.Controller;
 	using Selririx.Pocoran.Manager;
-	using Selririx.Pocoran.Manager.Network;
 	using Selririx.Pocoran.Managers;
 	using Selririx.Pocoran.Model;
 	using Selririx.Pocoran.Models;

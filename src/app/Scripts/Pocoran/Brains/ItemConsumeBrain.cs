@@ -3,9 +3,7 @@ namespace Selririx.Pocoran.Brains {
 	using Selririx.Pocoran.Common;
 	using Selririx.Pocoran.Controller;
 	using Selririx.Pocoran.Controllers.Common;
-	using Selririx.Pocoran.Exceptions;
 	using Selririx.Pocoran.Manager;
-	using Selririx.Pocoran.Manager.Network;
 	using Selririx.Pocoran.Managers;
 	using Selririx.Pocoran.Model;
 	using Selririx.Pocoran.Models;

@@ -1,7 +1,6 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers.Outing;
 using Selririx.Pocoran.Controllers.Quest;
-using Selririx.Pocoran.Maps;
 using Selririx.Pocoran.Models;
 using System;
 using UniRx;

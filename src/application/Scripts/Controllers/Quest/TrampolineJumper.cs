@@ -1,7 +1,5 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Controller;
-using Selririx.Pocoran.Controllers.Extension;
-using Selririx.Pocoran.Maps;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Triggers;
 using Spine;

@@ -2,7 +2,6 @@ using System;
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Quest;
-using Selririx.Pocoran.Controllers.Quest.TaskObjectArchitecture;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;

@@ -1,6 +1,5 @@
 using System;
 using Selririx.Framework;
-using Selririx.Pocoran.Event;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Utils;
 using UniRx;

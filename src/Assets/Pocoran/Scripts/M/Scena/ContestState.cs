@@ -1,6 +1,5 @@
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.ContestModelExtention;
 using UniLinq;
 
 namespace Selririx.Pocoran.Model

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Selririx.Pocoran.ClientMasterExtention;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.ServerMasterRepositoryExtention;
 
 namespace Selririx.Pocoran.Model
 {

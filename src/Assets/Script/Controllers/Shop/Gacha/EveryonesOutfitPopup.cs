@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Dao;
-using Selririx.Pocoran.Method;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Util;
 using Selririx.Pocoran.Utils;
@@ -13,7 +12,6 @@ using Selririx.Pocoran.Managers;
 using UnityEngine;
 using Selririx.Pocoran.Manager;
 using UnityEngine.UI;
-using Selririx.Pocoran.Math;
 using UniRx;
 
 namespace Selririx.Pocoran.Controllers.Shop.Gacha

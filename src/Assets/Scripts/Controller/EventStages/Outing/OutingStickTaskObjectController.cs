@@ -6,12 +6,9 @@ using UnityEngine;
 using DG.Tweening;
 using UniRx;
 
-using Selririx.Framework.Component;
-using Selririx.Pocoran.Constant;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Quest;
 using Selririx.Pocoran.Manager;
-using Selririx.Pocoran.Manager.Quest;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Managers.Outing;
 using Selririx.Pocoran.Model;

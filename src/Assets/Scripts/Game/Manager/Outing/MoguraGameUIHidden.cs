@@ -8,9 +8,7 @@ using Selririx.Framework;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Common;
-using Selririx.Pocoran.Controllers.Option;
 using Selririx.Pocoran.Controllers.Quest;
-using Selririx.Pocoran.Events;
 using Selririx.Pocoran.Util;
 
 

@@ -7,8 +7,6 @@ namespace Selririx.Pocoran.Controller
 	using Selririx.Pocoran.Controllers.Common;
 	using Selririx.Pocoran.Manager;
 	using Selririx.Pocoran.Managers.Outing;
-	using Selririx.Pocoran.Managers.Outing.Avatars;
-	using Selririx.Pocoran.Managers.Outing.AvatarUIs;
 	using Selririx.Pocoran.Model;
 	using UniRx;
 	using UniRx.Triggers;

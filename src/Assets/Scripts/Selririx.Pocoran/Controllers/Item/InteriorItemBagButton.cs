@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Selririx.Pocoran.Defines;
 using Selririx.Pocoran.Models;
 using Selririx.Framework;
 using Selririx.Pocoran.Managers;
-using Selririx.Pocoran.Controls;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Model;
 

@@ -9,7 +9,6 @@ using Selririx.Framework;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Api;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Controllers.Item;
 

@@ -6,9 +6,7 @@ using JsonFx;
 using UnityEngine.EventSystems;
 using UniRx;
 using Selririx.Framework;
-using Selririx.Pocoran.Controllers.Templates;
 using UniRx.Triggers;
-using Selririx.Pocoran.Extension;
 
 namespace Selririx.Pocoran.Controllers.Profile
 {

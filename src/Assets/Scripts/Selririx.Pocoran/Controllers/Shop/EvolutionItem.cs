@@ -3,7 +3,6 @@ using Selririx.Pocoran.Controllers.Common;
 using UnityEngine.UI;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Managers;
-using Selririx.Pocoran.Controllers.Character;
 using Selririx.Pocoran.Controllers.Shop;
 using UniRx;
 

@@ -11,6 +11,7 @@ using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
+using Selririx.Pocoran.Util;
 using UniRx;
 using UnityEngine;
 
@@ -350,18 +351,7 @@ namespace Selririx.Pocoran.Manager
 
 		private static string DecodeMessage(string message, string fallback)
 		{
-			if (string.IsNullOrEmpty(message))
-			{
-				return fallback;
-			}
-			try
-			{
-				return Encoding.UTF8.GetString(Convert.FromBase64String(message));
-			}
-			catch (FormatException)
-			{
-				return message;
-			}
+			return string.IsNullOrEmpty(message) ? fallback : Base64MessageUtils.Decode(message);
 		}
 
 		public static string GetHeader(Dictionary<string, string> headers, string name)

@@ -14,7 +14,6 @@ using Selririx.Pocoran.Utils;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
-using Dorrifen.Pocoran;
 
 namespace Selririx.Pocoran.Brains
 {

@@ -1,14 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Selririx.Galdanix.Utility;
 using Selririx.Framework;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Controllers.Shop;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Manager;
-using Selririx.Pocoran.Manager.User;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Utils;

@@ -8,8 +8,6 @@ using UnityEngine.UI;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Extension;
 using System;
-using Selririx.Pocoran.Controllers.Dialogs;
-using Selririx.Pocoran.Template.Shop;
 using SmartLocalization;
 using DG.Tweening;
 

@@ -1,7 +1,6 @@
 namespace Selririx.Pocoran.Controllers.Friend
 {
     using Common;
-    using Common.Controller;
     using Controller;
     using Dao;
     using Selririx.Pocoran.Manager;

@@ -1,6 +1,5 @@
 namespace Selririx.Pocoran.Controllers.Friend
 {
-    using Common.Model;
     using Controller;
     using Dao;
     using Model;

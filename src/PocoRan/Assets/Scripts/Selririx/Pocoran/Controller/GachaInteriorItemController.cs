@@ -1,11 +1,8 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Data;
-using Selririx.Pocoran.Manager.Common;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
-using Selririx.Pocoran.Model.Common;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.UIScripts;
 using Selririx.Pocoran.Utils;
 using JsonFx.Json;
 using UniRx;

@@ -10,7 +10,6 @@ using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Brains;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Managers.Outing;
-using Selririx.Pocoran.Define;
 
 namespace Selririx.Pocoran.Controllers.Quest
 {

@@ -3,7 +3,6 @@ using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.UI.Dialog.ItembagUI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,5 @@
 using Selririx.Framework;
-using Selririx.Pocoran.Log;
 using Selririx.Pocoran.Managers.Outing;
-using Selririx.Pocoran.Node.Map;
 using UnityEngine;
 
 namespace Selririx.Pocoran.Controller

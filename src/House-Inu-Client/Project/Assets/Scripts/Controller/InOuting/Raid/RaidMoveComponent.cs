@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using Selririx.Framework;
-using Selririx.Pocoran.Log;
 using Selririx.Pocoran.Managers.Outing;
 using Selririx.Pocoran.Util;
 using UniRx;

@@ -1,5 +1,4 @@
 using System;
-using Selririx.Pocoran.Controller.Characters;
 using Selririx.Pocoran.Controllers.Quest;
 using Selririx.Pocoran.Model;
 using UniRx;
