@@ -71,7 +71,7 @@ namespace Pocoran.Player
 
         static IEnumerable<GameObject> Roots()
         {
-            return EngineLoop.LiveGameObjects().Where(g => g.transform.parent == null && g.activeInHierarchy);
+            return EngineLoop.LiveGameObjects().Where(g => g.transform.parent == null && g.activeInHierarchy && (g.hideFlags & HideFlags.HideInHierarchy) == 0);
         }
 
         static void Describe(GameObject obj, int depth, StringBuilder sb)

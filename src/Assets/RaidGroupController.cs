@@ -107,7 +107,7 @@ namespace Selririx.Pocoran.Controller
 									if (result.itemId != 0) 
 									{
 										Selririx.Framework.SingletonMonoBehaviour<Managers.CollectibleManager>.Instance.
-										GetItemToPresent<ItemModel>(raidInstance.transform.position,result.itemId,1,catchSE:null,getSE:true);
+										GetItemToPresent<ItemModel>(raidInstance.transform.position,result.itemId,1,playGetSound:true);
 									}
 									raidInstance.UpdateState (result);
 								}

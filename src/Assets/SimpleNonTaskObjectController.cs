@@ -1,3 +1,4 @@
+using System;
 using Spine;
 using UnityEngine;
 using Selririx.Pocoran.Controllers.Outing;

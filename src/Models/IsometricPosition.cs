@@ -50,6 +50,12 @@ namespace Selririx.Pocoran.Models
 			get { return Mathf.Sqrt(x * x + y * y + z * z); }
 		}
 
+		/// <summary>床の平面(x, y)での原点からの距離</summary>
+		public float PlaneDistance
+		{
+			get { return Mathf.Sqrt(x * x + y * y); }
+		}
+
 		public static IsometricPosition operator +(IsometricPosition a, IsometricPosition b)
 		{
 			return new IsometricPosition(a.x + b.x, a.y + b.y, a.z + b.z);

@@ -127,7 +127,7 @@ namespace Selririx.Pocoran.Controller
 									ItemModel candyModel = response.GetItemModel<ItemModel>();
 									if (candyModel != null) {
 										var position = OutingPlayerManager.Instance.GetMyPlayerPosition();
-										CollectibleManager.Instance.GetItemToPresent( position, candyModel.GetItemId(), 1, null, true );
+										CollectibleManager.Instance.GetItemToPresent<ItemModel>( position, candyModel.GetItemId(), 1, null, true );
 									}
 									
 									// 0キャンディーで投票できる場合アイテムが出ない時がある。出なかったらクライアントに出すようにするフラグ

@@ -9,6 +9,7 @@ using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using UniRx;
 using UnityEngine;
+using Selririx.Pocoran.Extension;
 using UnityEngine.UI;
 
 namespace Selririx.Pocoran.Controller

@@ -1,3 +1,4 @@
+using System;
 using Selririx.Framework;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Manager;

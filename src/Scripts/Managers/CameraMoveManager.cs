@@ -141,6 +141,17 @@ namespace Selririx.Pocoran.Managers
         }
 
 
+        /// <summary>
+        /// タッチ操作の受付を初めからにする(ドラッグ・ピンチの途中状態を捨て、画面のカバーを探し直す)
+        /// </summary>
+        public void EventInit()
+        {
+            status = DragStatus.Neutral;
+            prevPinchLength = 0f;
+            dontMoveInPinch = false;
+            cover = GameObject.FindObjectOfType<Selririx.Pocoran.Controllers.Common.PopupCover>();
+        }
+
         public void Refresh()
         {
             if (sizeRigidbody == null || targetCamera == null)

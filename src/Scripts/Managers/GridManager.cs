@@ -132,6 +132,14 @@ namespace Selririx.Pocoran.Managers
 			}
 		}
 
+		/// <summary>
+		/// 上に置けず乗れもしない障害物として閉じる
+		/// </summary>
+		public void SetClose(IsometricPosition targetPosition, int height)
+		{
+			this.SetClose(targetPosition, height, false, false);
+		}
+
 		public void SetClose(IsometricPosition targetPosition, int height, bool canPutOn, bool canStandOn ){
 			//サイズが0なので処理を行わない
 			if (height == 0)
@@ -200,6 +208,14 @@ namespace Selririx.Pocoran.Managers
 		public void SetOpen( IsometricPosition min, ItemTerritoryModel territoryModel )
 		{
 			SetOpen( min, territoryModel.width, territoryModel.depth, territoryModel.height);
+		}
+
+		/// <summary>
+		/// 範囲のマスを高さ方向すべて開放する(ドアの前など)
+		/// </summary>
+		public void SetOpen( IsometricPosition min, int width, int depth )
+		{
+			SetOpen( min, width, depth, this.FieldRange.height );
 		}
 
 		public void SetOpen( IsometricPosition min, int width, int depth, int height )

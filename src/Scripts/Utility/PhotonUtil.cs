@@ -1,3 +1,4 @@
+using System;
 using ExitGames.Client.Photon;
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers;

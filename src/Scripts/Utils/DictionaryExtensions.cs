@@ -39,6 +39,16 @@ namespace Selririx.Pocoran.Utils
 			return TryGet(dict, key, out value) ? Convert.ToBoolean(value, CultureInfo.InvariantCulture) : defaultValue;
 		}
 
+		public static DateTime GetDateTime(this IDictionary<string, object> dict, string key, DateTime defaultValue = default(DateTime))
+		{
+			object value;
+			if (!TryGet(dict, key, out value))
+			{
+				return defaultValue;
+			}
+			return value is DateTime ? (DateTime)value : Convert.ToDateTime(value, CultureInfo.InvariantCulture);
+		}
+
 		public static string GetString(this IDictionary<string, object> dict, string key, string defaultValue = null)
 		{
 			object value;

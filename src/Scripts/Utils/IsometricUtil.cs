@@ -24,6 +24,12 @@ namespace Selririx.Pocoran.Utils
 			return UnitVecX * position.x + UnitVecY * position.y + new Vector3(0f, Height * position.z, 0f);
 		}
 
+		/// <summary>マス from からマス to へ動かすワールド座標の差</summary>
+		public static Vector3 GetMobileVector(IsometricPosition from, IsometricPosition to)
+		{
+			return IsometricToWorldPoint(to) - IsometricToWorldPoint(from);
+		}
+
 		public static IsometricPosition WorldToIsometricPoint(Vector3 worldPoint, int z = 0)
 		{
 			float wx = worldPoint.x / UnitVecX.x;

@@ -53,6 +53,11 @@ namespace Selririx.Pocoran.Utils
 			return source == null ? new List<T>() : new List<T>(source);
 		}
 
+		public static List<T> ToList<T>(this T[] array)
+		{
+			return ArrayToList(array);
+		}
+
 		/// <summary>
 		/// 配列をリストにする(null なら空のリスト)
 		/// </summary>

@@ -1,3 +1,4 @@
+using System;
 using DG.Tweening;
 using Selririx.Framework;
 using Selririx.Pocoran.Triggers;

@@ -32,12 +32,12 @@ namespace Selririx.Pocoran.Animations {
             this.UpdateAlpha(cutoutAlphaImage.AlphaRange);
         }
 
-        public void Show(bool isAnimate, bool isDelayStart, Action<bool> onAnimationCompleted=null) {
+        public void Show(bool isAnimate = false, bool isDelayStart = false, Action<bool> onAnimationCompleted=null) {
             Debug.Log("_____ Show: isAnimate = " +  isAnimate + ", isAnimating = " + this.isAnimating);
             this.StartAnimation(true, isAnimate, isDelayStart, onAnimationCompleted, false);
         }
 
-        public void Hide(bool isAnimate, Action<bool> onAnimationCompleted = null, bool isForce=false) {
+        public void Hide(bool isAnimate = false, Action<bool> onAnimationCompleted = null, bool isForce=false) {
             Debug.Log("_____ Hide: isAnimate = " + isAnimate + ", isAnimating = " + this.isAnimating);
             this.StartAnimation(false, isAnimate, false, onAnimationCompleted, isForce);
         }

@@ -59,11 +59,18 @@ namespace Selririx.Pocoran.Controller
 			SingletonMonoBehaviour<OutingPlayerManager>.Instance.Move(tapPosition);
 		}
 
-		/// <summary>障害物を登録(置き換え)する</summary>
-		public void UpdateObstacle(int id, NavMeshObstacle obstacle)
+		/// <summary>障害物を登録(置き換え)する. 登録した障害物を返す</summary>
+		public NavMeshObstacle UpdateObstacle(int id, NavMeshObstacle obstacle)
 		{
 			obstacles[id] = obstacle;
 			obstacle.enabled = true;
+			return obstacle;
+		}
+
+		/// <summary>マップと一緒に置かれた障害物を外す. 地図の障害物と同じ表で持つ</summary>
+		public void RemoveStaticObstacle(int id)
+		{
+			RemoveObstacle(id);
 		}
 
 		public void RemoveObstacle(int id)

@@ -75,7 +75,11 @@ namespace Selririx.Pocoran.Brains {
         private void Roll(GachaRollType rollType, GachaReservedTrialResultResponse reserved, bool isContinue) {
             fsm.GoBusy();
             if (rollType == GachaRollType.CheckReservedTrial) {
-                ShowTrialConfirm(reserved);
+                if (reserved != null) {
+                    ShowTrialConfirm(reserved);
+                } else {
+                    OnRoll();
+                }
                 return;
             }
 

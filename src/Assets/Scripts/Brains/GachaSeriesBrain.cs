@@ -140,7 +140,7 @@ namespace Selririx.Pocoran.Brains {
             }
 
             createButtonsCoroutine = CreateButtons(
-                ApplicationMonoBehaviour<ServerMasterManager>.Instance.GetGachaSeries(now: now));
+                ApplicationMonoBehaviour<ServerMasterManager>.Instance.GetGachaSeries());
             yield return null;
         }
 

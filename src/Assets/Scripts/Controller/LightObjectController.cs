@@ -1,3 +1,4 @@
+using System;
 using Selririx.Framework;
 using System.Collections;
 using System.Collections.Generic;

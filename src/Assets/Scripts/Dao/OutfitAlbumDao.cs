@@ -46,7 +46,7 @@ namespace Selririx.Pocoran
                 }
             }
 
-            public void Execute(long userAccountId, Action<Pocoran.Model.OutfitAlbumResponse[]> onNext, Action<Exception> onError, Action onComplete)
+            public void Execute(long userAccountId, Action<Pocoran.Model.OutfitAlbumResponse[]> onNext, Action<Exception> onError, Action onComplete = null)
             {
                 if(userAccountId == UserSettings.GetId())
                 {

@@ -18,7 +18,7 @@ namespace Selririx.Pocoran.Dao
       get { return false; }
     }
 
-    public void Request(Action<OutfitScoreResponse> onNext, Action<Exception> onError, Action onComplete)
+    public void Request(Action<OutfitScoreResponse> onNext, Action<Exception> onError = null, Action onComplete = null)
     {
       Dictionary<string, string> param = new Dictionary<string, string>();
       Download(string.Format(GetUrl()), param, onNext, onError, onComplete);

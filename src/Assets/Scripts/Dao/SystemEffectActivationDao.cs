@@ -1,3 +1,4 @@
+using System;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Util;

@@ -1,6 +1,7 @@
 using System;
 
 using UnityEngine;
+using Selririx.Framework;
 using UniRx;
 using UniLinq;
 using Selririx.Pocoran.Controllers;

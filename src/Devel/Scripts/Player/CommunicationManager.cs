@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers;
+using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Utils;
 using UniRx;

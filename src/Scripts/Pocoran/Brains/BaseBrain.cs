@@ -7,6 +7,7 @@ using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Utils;
 using Selririx.Pocoran.Common;
+using Selririx.Pocoran.Controllers.Common;
 
 namespace Selririx.Pocoran.Brains
 {
@@ -26,7 +27,8 @@ namespace Selririx.Pocoran.Brains
 		/// <summary>BGM</summary>
 		public SoundManager bgm;
 
-		protected PlayMakerFSM fsm;
+		[NonSerialized]
+		public PlayMakerFSM fsm;
 
 		private bool isInitializeStarted;
 
@@ -70,7 +72,19 @@ namespace Selririx.Pocoran.Brains
 				PreloadManager.Instance.CreateLoadingNonGaugePunyu();
 			}
 			yield return null;
+			if (IsMenuScene())
+			{
+				// メインのシーンは共通メニューを持つ. 押したら忙しく、閉じたら待機に戻す
+				Menu.Instance.Init(() => fsm.GoBusy(), () => fsm.GoIdle(), () => fsm.IsIdle());
+			}
 			yield return StartCoroutine(OnInitialize());
+		}
+
+		/// <summary>共通メニューを出すシーン(ストーリーを確認するメインのシーン)か</summary>
+		private bool IsMenuScene()
+		{
+			string sceneName = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+			return !string.IsNullOrEmpty(sceneName) && !nonStoryTarget.Contains(sceneName) && Support.CheckUserDataFlag();
 		}
 
 		/// <summary>初期化. 終わったら Ready へ</summary>
@@ -158,8 +172,7 @@ namespace Selririx.Pocoran.Brains
 		/// <summary>起動チェック・瞬間ストーリー・通常ストーリーを待機中の仕事に積む</summary>
 		private void AddStoryTasks()
 		{
-			string sceneName = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
-			if (string.IsNullOrEmpty(sceneName) || nonStoryTarget.Contains(sceneName) || !Support.CheckUserDataFlag())
+			if (!IsMenuScene())
 			{
 				return;
 			}

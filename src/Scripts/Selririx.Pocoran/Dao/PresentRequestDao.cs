@@ -1,3 +1,4 @@
+using Selririx.Framework;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;

@@ -190,7 +190,7 @@ namespace Selririx.Pocoran.Controller
                 {
 
                     // ファッション
-                    if (exchangeCatalog.GetItemKind() == ItemModel.ItemKind.Fashion)
+                    if (exchangeCatalog.GetItemKind() == ItemModel.ItemKind.Avatar)
                     {
                         foreach (var item in ApplicationMonoBehaviour<UserDataManager>.Instance.GetFashionItem(false))
                         {

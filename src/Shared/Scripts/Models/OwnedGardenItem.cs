@@ -33,6 +33,15 @@ namespace Selririx.Pocoran.Models
 			return BrowsStatusManager.Instance.Get(BrowsStatusManager.Key.GardenIten) < GetObtainedAt();
 		}
 
+		/// <summary>
+		/// アイテムのカテゴリのタブキー({category}-{subCategory})
+		/// </summary>
+		public string GetCategoryTabKey()
+		{
+			ItemModelTerritory master = GetMaster();
+			return master == null ? null : string.Format(ItemModelCategorized.TabFormat, master.GetCategory(), master.GetSubCategory());
+		}
+
 		public bool IsFlowerBedItem()
 		{
 			ItemModelTerritory master = GetMaster();

@@ -26,6 +26,11 @@ namespace Selririx.Pocoran.Models
 		public long likeLevelId;
 		[Ignore]
 		public string[] manekinEffect;
+		/// <summary>
+		/// 獲得したトロフィー
+		/// </summary>
+		[Ignore]
+		public UserTrophy[] trophies = new UserTrophy[0];
 
 		public string GetName()
 		{

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Selririx.Pocoran.Model;
 using SQLite4Unity3d;
 
@@ -15,7 +14,5 @@ namespace Selririx.Pocoran.Models
 		/// 部屋に来た人へのメッセージ
 		/// </summary>
 		public string hostingMessage;
-		[Ignore]
-		public List<UserTrophy> trophies = new List<UserTrophy>();
 	}
 }

@@ -24,6 +24,10 @@ namespace Selririx.Pocoran.Models
 		public long exp;
 		public long weeklyLikeCount;
 		public long likeLevelId;
+		/// <summary>友だちの数</summary>
+		public long friendCount;
+		/// <summary>コーデにもらったいいねの数</summary>
+		public long outfitLikeCount;
 
 		[SerializeField]
 		private string firstPurchasedAt;

@@ -100,6 +100,38 @@ namespace Selririx.Pocoran.Controller
 			}
 		}
 
+		/// <summary>
+		/// 受け取れるプレゼントを並べて開く. 左のタブは全部、右のタブは期限つきのもの(期限の近い順)
+		/// </summary>
+		public void Init(List<UserPresent> presents, Action onClosedAction)
+		{
+			this.onClosedAction = onClosedAction;
+			DateTime now = DateTimeManager.Instance.GetManagedTime();
+			this.infos = presents.FindAll((UserPresent p) => p.IsPeriod(now));
+			this.expired = this.infos.FindAll((UserPresent p) => !p.Indifinite);
+			this.expired.Sort((UserPresent a, UserPresent b) => a.ExpiredAt.Value.CompareTo(b.ExpiredAt.Value));
+			this.scroll.Init(delegate(PresentPopupCellController cell)
+			{
+				this.cells.Add(cell);
+				cell.SetAction<PresentPopupCellController>(new Action<PresentPopupCellController>(this.EntryAction), new Func<bool>(this.IsReceiveable));
+			});
+			this.btnLeft.SetAction<UICommonButton>(delegate(UICommonButton _)
+			{
+				this.SetInfo(0);
+			}, new Func<bool>(this.IsReceiveable));
+			this.btnRight.SetAction<UICommonButton>(delegate(UICommonButton _)
+			{
+				this.SetInfo(1);
+			}, new Func<bool>(this.IsReceiveable));
+			this.btnGetAll.SetAction<UICommonButton>(delegate(UICommonButton _)
+			{
+				this.EntryAction(null);
+			}, () => this.IsReceiveable() && this.infos.Count > 0);
+			this.SetInfo(0);
+			base.SetCoverClickedAction(onClosedAction);
+			base.Open();
+		}
+
 		protected override void OnIdle()
 		{
 			if (!this.tutorial)

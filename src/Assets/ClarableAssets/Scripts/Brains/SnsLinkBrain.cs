@@ -2,7 +2,6 @@ using UnityEngine;
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Common;
-using Selririx.Pocoran.Enums;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Models;

@@ -1,15 +1,12 @@
 using Selririx.Pocoran.Controller;
-using Selririx.Pocoran.Controller.Image.Data;
 using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Scenes.OutfitAlbum;
 using Selririx.Pocoran.Util;
 using Selririx.Pocoran.Utils;
-using Selririx.Tools.Json;
 using DG.Tweening;
 using System;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
-using Selririx.Tools.Json;
-using Ionic.Zlib;
 using System;
 using System.Collections.Generic;
 using UniRx;

@@ -1,6 +1,5 @@
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Models;
-using Selririx.Tools.Json;
 
 namespace Selririx.Pocoran.Model
 {

@@ -437,7 +437,7 @@ namespace Selririx.Pocoran.Controllers
 						this.SetManekin(manekinController);
 						this.onSwitchManekin.OnNext(true);
 					},
-					(ex) => { }, 1, null, removeImmediately: true, waitUntil: waitUntil
+					(ex) => { }, 1, null, waitUntil: waitUntil
 				);
 			}
 		}

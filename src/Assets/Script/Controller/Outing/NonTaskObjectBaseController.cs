@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using Selririx.Pocoran.Controllers;
 using UniRx;

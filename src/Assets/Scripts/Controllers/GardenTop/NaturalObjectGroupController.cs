@@ -88,7 +88,7 @@ namespace Selririx.Pocoran.Controllers
 		{
 			var master = naturalObject.GetMasterData();
 			var islandPos = island.GetPosition();
-			var localPos = new IsometricPosition(naturalObject.x, naturalObject.y, naturalObject.z);
+			var localPos = new IsometricPosition((int)naturalObject.x, (int)naturalObject.y, (int)naturalObject.z);
 			var isopos = islandPos + localPos;
 
 			Vector3 position = IsometricUtil.IsometricToWorldPoint(isopos);

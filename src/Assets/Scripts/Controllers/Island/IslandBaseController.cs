@@ -108,7 +108,7 @@ namespace Selririx.Pocoran.Controllers.Island
 			var originalPosition = Selririx.Pocoran.Utils.IsometricUtil.WorldToIsometricPoint(transform.position);
 			var rangePosition = originalPosition - new IsometricPosition(ISLAND_BASE_OPENG_GRID_RANGE / 2, ISLAND_BASE_OPENG_GRID_RANGE / 2);
 
-			var stateAsOpen = new GridState(hasBlock: false, isOpen: true, isMovable: true);
+			var stateAsOpen = new GridState(isExist: false, canStandOn: true, canPutOn: true);
 			for (int num_x = 0; num_x <= ISLAND_BASE_OPENG_GRID_RANGE; num_x++)
 			{
 				for (int num_y = 0; num_y <= ISLAND_BASE_OPENG_GRID_RANGE; num_y++)
@@ -118,7 +118,7 @@ namespace Selririx.Pocoran.Controllers.Island
 				}
 			}
 
-			var stateAsClose = new GridState(hasBlock: true);
+			var stateAsClose = new GridState(isExist: true);
 			islandBaseGridData.datas.ForEach(e =>
 			{
 				var localIsometric = new IsometricPosition(e.x, e.y, e.z);

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Selririx.Framework;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Controllers.Mypage;
 using Selririx.Pocoran.Utils;
 
 namespace Selririx.Pocoran.Controller

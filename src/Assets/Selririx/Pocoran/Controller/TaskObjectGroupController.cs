@@ -663,7 +663,8 @@ namespace Selririx.Pocoran.Controller
                                                 return;
                                             }
                                         },
-                                        onCancel
+                                        onCancel,
+                                        true
                                     );
                                 }
                                 else

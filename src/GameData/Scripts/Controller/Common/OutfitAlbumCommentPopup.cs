@@ -6,7 +6,6 @@ using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
-using Selririx.Pocoran.Usecase;
 using Selririx.Pocoran.Util;
 using Selririx.Pocoran.Utils;
 

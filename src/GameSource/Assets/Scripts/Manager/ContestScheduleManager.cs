@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UniRx;
 using Selririx.Framework;
 using Selririx.Pocoran.Managers;
-using Selririx.Pocoran.Consts;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Utils;

@@ -8,6 +8,7 @@ namespace Selririx.Pocoran.Controllers.Common
     using UnityEngine;
     using UnityEngine.UI;
     using UniRx;
+    using Selririx.Framework;
 
     using Selririx.Pocoran.Brains;
     using Selririx.Pocoran.Controller;
@@ -147,7 +148,7 @@ namespace Selririx.Pocoran.Controllers.Common
             // トロフィー追加と色置き換えの暫定対応
 
             Vector3 newTextBoxPosition = textBoxTransform.localPosition;
-            if(profile.trophies != null || !profile.troPhies.IsNullOrEmpty())
+            if(profile.trophies != null || !profile.trophies.IsNullOrEmpty())
             {
                 trophyUIController.CreateTrophyIcon(profile.trophies, true, 12);
 

@@ -275,7 +275,7 @@ namespace Selririx.Pocoran.Model
             return HashUtil.Check(absCachePath, Hash);
         }
 
-        public static void DeleteLocalSaveFileOfCache(string dbFileName, string jsonFileName, string hashFileName)
+        public static void DeleteLocalSaveFileOfCache(string dbFileName, string jsonFileName = null, string hashFileName = null)
         {
             PersistenceUtility.EsDelete(PersistenceUtility.GetAbsoluteCachePath() + "/" + dbFileName);
 

@@ -231,7 +231,7 @@ namespace Selririx.Pocoran.Brains
             {
                 return;
             }
-            int currentLevel = UserDataManager.Instance.GetCurrentLevel().level;
+            long currentLevel = UserDataManager.Instance.GetCurrentLevel().level;
             if(currentLevel >= GlobalSettings.TutorialMaxLevel)
             {
                 return;
@@ -333,7 +333,7 @@ namespace Selririx.Pocoran.Brains
                         PlayerPrefs.SetString(SaveKeys.ItemGuidKey, "FINISH");
                         PlayerPrefs.Save();
                     }
-                });
+                }, null, null);
 
                 if (!outfitExperience)
                 {

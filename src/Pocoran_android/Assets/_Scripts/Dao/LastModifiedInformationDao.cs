@@ -1,6 +1,5 @@
 using Selririx.Pocoran;
 using Selririx.Pocoran.Common;
-using Selririx.Pocoran.Library;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;

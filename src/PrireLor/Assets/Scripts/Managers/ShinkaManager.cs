@@ -14,9 +14,6 @@ using UnityEngine;
 using Selririx.Pocoran.Managers;
 using UniLinq;
 using Selririx.Pocoran;
-using Selririx.Pocoran.Game.Alert;
-using Selririx.Pocoran.Game;
-using Selririx.Pocoran.Game.Service;
 namespace Selririx.Pocoran.Manager
 {
 	public class ShinkaManager : ApplicationMonoBehaviour<ShinkaManager>

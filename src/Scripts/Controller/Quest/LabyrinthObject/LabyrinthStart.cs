@@ -27,7 +27,7 @@ namespace Selririx.Pocoran.Controllers.Quest
         public Teleporter StartTeleporter { get { return startTeleporter; } }
 
         [SerializeField]
-        private SoundPlayer startSound;
+        private SoundManager startSound;
         [SerializeField]
         private LabyrinthRestart labyrinthRestart;
 

@@ -10,11 +10,9 @@ using Selririx.Pocoran.Controller.Gift;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Controllers.Item;
 using Selririx.Pocoran.Dao;
-using Selririx.Pocoran.Error;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model.Gift;
 using Selririx.Pocoran.Model.Gift.Response;
-using Selririx.Pocoran.Model.Item;
 using Selririx.Pocoran.Utils;
 using UniRx;
 

@@ -1,5 +1,6 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Controllers.Outing;
+using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Controllers.Quest;
 using Selririx.Pocoran.Models;
 using System;

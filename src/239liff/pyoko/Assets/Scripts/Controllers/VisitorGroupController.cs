@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Selririx.Framework;
+using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;

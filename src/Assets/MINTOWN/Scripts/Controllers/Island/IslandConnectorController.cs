@@ -1,6 +1,7 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Controller;
+using Selririx.Pocoran.Controllers.Common;
 using UnityEngine;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Model;

@@ -636,7 +636,7 @@ namespace Selririx.Pocoran.Controller
         /// <param name="actionIndex"></param>
         public virtual void SetCurrentActionPoint(int actionIndex)
         {
-            actionPoints.SetCurrent(actionIndex);
+            actionPoints.SetCurrent(actionIndex, false);
         }
 
         /// <summary>

@@ -148,10 +148,10 @@ namespace Selririx.Pocoran.Controllers.Quest {
                                 balloon.Stop();
                             } else {
                                 int p = UnityEngine.Random.Range(1, 101);
-                                int t = 0;
+                                int total = 0;
                                 for (int i = 0; i < eliminates.Length; i++) {
-                                    t += eliminates[i].Percent;
-                                    if (p <= t) {
+                                    total += eliminates[i].Percent;
+                                    if (p <= total) {
                                         eliminates[i].Teleporter.Fly();
                                         break;
                                     }

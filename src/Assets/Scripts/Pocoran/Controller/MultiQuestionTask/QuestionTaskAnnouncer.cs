@@ -371,7 +371,7 @@ namespace Selririx.Pocoran.Controller
 				.SetTipPoint(CommonTextBalloon.TipPoint.DownCenter)
 				.SetBalloonColor(this.textBalloonColor)
 				.DoScaleY(0.4f)
-				.ReadMessage(message, textReadSpeed: this.textReadSpeed);
+				.ReadMessage(message, duration: this.textReadSpeed);
 
 			if (showMenuMessage)
 			{

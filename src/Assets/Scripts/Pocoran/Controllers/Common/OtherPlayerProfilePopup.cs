@@ -24,9 +24,12 @@ namespace Selririx.Pocoran.Controllers.Common
 		public UICommonButton btnVisit;
 		public UICommonButton btnFriendRequest;
 		public UICommonButton btnBlock;
+		public UICommonButton btnLike;
 
 		/// <summary>ブロックした時(相手のID)</summary>
 		public Action<long> onBlock;
+		/// <summary>相手にいいねした時</summary>
+		public Action onLikeTo;
 		/// <summary>訪問・友だち申請が成功した時(種類)</summary>
 		public Action<string> onRequestSuccess;
 		public Action onShowStamp;
@@ -76,6 +79,10 @@ namespace Selririx.Pocoran.Controllers.Common
 			{
 				btnBlock.SetAction(btn => Block(), () => IsIdel);
 			}
+			if (btnLike != null)
+			{
+				btnLike.SetAction(btn => LikeTo(), () => IsIdel);
+			}
 			Open();
 		}
 
@@ -114,6 +121,14 @@ namespace Selririx.Pocoran.Controllers.Common
 				}
 				PopupManager.Instance.ShowInfoPopup("友だち申請を送りました", null);
 			}, error => PopupManager.Instance.ShowErrorPopup("友だち申請を送れませんでした", null));
+		}
+
+		private void LikeTo()
+		{
+			if (onLikeTo != null)
+			{
+				onLikeTo();
+			}
 		}
 
 		private void Block()

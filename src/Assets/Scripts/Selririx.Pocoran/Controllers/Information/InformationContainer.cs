@@ -50,6 +50,25 @@ namespace Selririx.Pocoran.Controllers.Information
 			}
 		}
 
+		/// <summary>
+		/// お知らせを種類毎に分けて持ち、タブを押すとその種類に切り替える
+		/// </summary>
+		public void SetInfo (List<InformationButton.Data> infos, Action<UISwitchButton> action, Func<bool> onClickedTerm)
+		{
+			this.action = action;
+			this.onClickedTerm = onClickedTerm;
+			datas.Clear ();
+			foreach (InformationButton.Type type in Enum.GetValues (typeof(InformationButton.Type))) {
+				datas [type] = new List<InformationButton.Data> ();
+			}
+			foreach (var info in infos) {
+				datas [info.type].Add (info);
+			}
+			foreach (var btn in btns) {
+				btn.SetAction<UISwitchButton> (OnTouchButton, onClickedTerm);
+			}
+		}
+
 		private InformationButton GetButton (int index)
 		{
 			if (index < buttonList.Count) {

@@ -7,7 +7,7 @@ using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Controllers.Config;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
-using Selririx.Pocoran.Utils.PlayMakerExtensions;
+using Selririx.Pocoran.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 using UniRx;

@@ -9,7 +9,6 @@ using Selririx.Pocoran.Dao;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Utils;
-using Selririx.Pocoran.Utils.PlayMakerExtensions;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

@@ -1,3 +1,4 @@
+using System;
 using Selririx.Pocoran.Triggers;
 using System.Collections;
 using System.Collections.Generic;

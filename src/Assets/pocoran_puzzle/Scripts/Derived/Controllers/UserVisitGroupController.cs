@@ -16,7 +16,6 @@ using UniRx;
 using UnityEngine;
 using Spine;
 using Selririx.Pocoran.Triggers;
-using Selririx.Pocoran.Managers.Notifications;
 
 namespace Selririx.Pocoran.Controllers
 {

@@ -5,6 +5,7 @@ using UniRx;
 using Selririx.Framework;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Model;
+using Selririx.Pocoran.Controllers.Common;
 
 namespace Selririx.Pocoran.Controller
 {

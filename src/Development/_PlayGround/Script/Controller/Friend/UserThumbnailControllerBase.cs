@@ -1,8 +1,8 @@
+using System;
 using Selririx.Framework;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.Net;
 using Selririx.Pocoran.Triggers;
 using Selririx.Pocoran.Utils;
 using System.Collections.Generic;

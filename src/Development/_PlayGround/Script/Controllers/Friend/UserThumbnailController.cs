@@ -1,8 +1,10 @@
+using System;
 using Selririx.Framework;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Triggers;
+using Selririx.Pocoran.Utils;
 using System.Collections.Generic;
 using UniRx;
 using UnityEngine;

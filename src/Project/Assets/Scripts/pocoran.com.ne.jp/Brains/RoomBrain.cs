@@ -81,7 +81,7 @@ namespace Selririx.Pocoran.Brains
 			yield return null;
 			yield return null;
 
-			PreloadManagerRoot.Instance.DisableTipsManager(diabled:true, manekinEnabled:true);
+			PreloadManagerRoot.Instance.DisableTipsManager(isAnimate: true, isForceFinished: true);
 
 			PreloadManagerRoot.Instance.DisableLodingPunyu();
 

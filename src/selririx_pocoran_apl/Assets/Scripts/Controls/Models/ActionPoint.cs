@@ -12,7 +12,7 @@ namespace Selririx.Pocoran.Models {
         public Vector3 endPoint;
 
         public Int32 playerSortingOrderOffset;
-        public enum Direction { LeftDown = 0, LeftUp = 90, RightUp = 180, RightDown = 270 }
+        public enum Direction { LeftDown = 0, LeftUp = 90, RightUp = 180, RightDown = 270, Top = LeftDown, Right = LeftUp, Bottom = RightUp, Left = RightDown }
 
 
         public ActionPoint() {

@@ -15,6 +15,8 @@ namespace Selririx.Pocoran.Controllers.Quest
 	public class PlayerBalloonController : UIMonoBehaviour
 	{
 		public Image image;
+		/// <summary>吹き出しの文言</summary>
+		public Text text;
 		public NaviComponent navi;
 		/// <summary>タップした時の音</summary>
 		public SoundManager balloonSound;
@@ -57,6 +59,15 @@ namespace Selririx.Pocoran.Controllers.Quest
 					onTapBalloon.OnNext(Unit.Default);
 				})
 				.AddTo(this);
+		}
+
+		/// <summary>吹き出しの文言を変える</summary>
+		public void SetText(string message)
+		{
+			if (text != null)
+			{
+				text.text = message;
+			}
 		}
 
 		/// <summary>ワールド座標 position に置く</summary>

@@ -28,7 +28,7 @@ namespace Selririx.Pocoran.Dao
                 return true;
             }
         }
-        public void GetActivityHistories(int page, string keyword, string filter, Action<ActivityHistoryResponse> onNext, Action<Exception> onError, Action onComplete)
+        public void GetActivityHistories(int page, string keyword, string filter, Action<ActivityHistoryResponse> onNext, Action<Exception> onError, Action onComplete = null)
         {
             var param = new Dictionary<string,string>();
             if (filter != FILTER_NONE)

@@ -72,7 +72,7 @@ namespace Selririx.Pocoran.Model
 
 		public bool HasSchema { get { return !string.IsNullOrEmpty(GetSchema()); } }
 
-		public void OnTouchedAction(Action onFinishedAction)
+		public void OnTouchedAction(Action onFinishedAction = null)
 		{
 			if (HasSchema)
 			{

@@ -5,6 +5,7 @@ using UnityEngine;
 using UniRx;
 using Selririx.Framework;
 using Selririx.Pocoran.Managers.Outing;
+using Selririx.Pocoran.Controller;
 
 namespace Selririx.Pocoran.Controllers.Quest
 {

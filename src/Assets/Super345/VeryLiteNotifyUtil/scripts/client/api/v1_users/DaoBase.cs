@@ -126,6 +126,11 @@ namespace Selririx.Pocoran.Dao
 			this.Download(url, new Dictionary<string,string>(), onNext, onError, null, null);
 		}
 
+		public void Download(string url, Dictionary<string,string> postData, Action<T> onNext, Action<Exception> onError)
+		{
+			this.Download(url, postData, onNext, onError, null, null);
+		}
+
 		public void Download(Dictionary<string,string> postData, Action<T> onNext, Action<Exception> onError, Action onComplete, Func<bool> term)
 		{
 			this.Download(this.GetUrl(), postData, onNext, onError, onComplete, term);
