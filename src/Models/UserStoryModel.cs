@@ -38,7 +38,7 @@ namespace Selririx.Pocoran.Model
             }
         }
 
-        public void SetStoryPackageId(long packageId, Action onComplete, Action<System.Exception> onError)
+        public void SetStoryPackageId(long packageId, Action onComplete = null, Action<System.Exception> onError = null)
         {
             if (this.PackageId == packageId)
             {

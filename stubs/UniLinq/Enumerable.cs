@@ -29,6 +29,7 @@ namespace UniLinq
         public static IEnumerable<T> Cast<T>(this System.Collections.IEnumerable source) { return L.Cast<T>(source); }
         public static IEnumerable<T> OfType<T>(this System.Collections.IEnumerable source) { return L.OfType<T>(source); }
         public static IOrderedEnumerable<T> OrderBy<T, K>(this IEnumerable<T> source, Func<T, K> key) { return L.OrderBy(source, key); }
+        public static IOrderedEnumerable<T> OrderBy<T, K>(this IEnumerable<T> source, Func<T, K> key, IComparer<K> comparer) { return L.OrderBy(source, key, comparer); }
         public static IOrderedEnumerable<T> OrderByDescending<T, K>(this IEnumerable<T> source, Func<T, K> key) { return L.OrderByDescending(source, key); }
         public static IOrderedEnumerable<T> ThenBy<T, K>(this IOrderedEnumerable<T> source, Func<T, K> key) { return L.ThenBy(source, key); }
         public static IOrderedEnumerable<T> ThenByDescending<T, K>(this IOrderedEnumerable<T> source, Func<T, K> key) { return L.ThenByDescending(source, key); }

@@ -83,6 +83,7 @@ namespace UniRx
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IEnumerable<TR>> selector) { return Rx.SelectMany(source, selector); }
         public static IObservable<TR> SelectMany<T, TC, TR>(this IObservable<T> source, Func<T, IEnumerable<TC>> collectionSelector, Func<T, TC, TR> resultSelector) { return Rx.SelectMany(source, collectionSelector, resultSelector); }
         public static IObservable<TR> Cast<T, TR>(this IObservable<T> source) { return Rx.Select(source, x => (TR)(object)x); }
+        public static IObservable<TR> Cast<T, TR>(this IObservable<T> source, TR witness) { return Cast<T, TR>(source); }
         public static IObservable<Unit> AsUnitObservable<T>(this IObservable<T> source) { return Rx.Select(source, _ => Unit.Default); }
         public static IObservable<T> AsObservable<T>(this IObservable<T> source) { return Rx.AsObservable(source); }
         public static IObservable<T> Distinct<T>(this IObservable<T> source) { return Rx.Distinct(source); }

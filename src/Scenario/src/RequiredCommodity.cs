@@ -1,4 +1,3 @@
-using Selririx.Pocoran.Net;
 
 namespace Selririx.Pocoran.Models
 {

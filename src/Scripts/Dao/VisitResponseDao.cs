@@ -20,7 +20,7 @@ namespace Selririx.Pocoran.Dao
 
 		public void RequestVisit(long hostUserId, Action<VisitResponse> onNext, Action<Exception> onError)
 		{
-			Download(string.Format(GetUrl(), hostUserId), new Dictionary<string, string>(), onNext, onError, null, null);
+			Download(string.Format(GetUrl(), hostUserId), new Dictionary<string, string>(), onNext, onError);
 		}
 	}
 }

@@ -132,7 +132,7 @@ namespace Selririx.Pocoran.Manager
 			this.fsm.SendEvent("IDLE");
 		}
 
-		public void ShowStartPurchasePopup(Action onSuccessedAction, Action onCanceledAction)
+		public void ShowStartPurchasePopup(Action onSuccessedAction, Action onCanceledAction = null)
 		{
 			if (GlobalSettings.IsBeta)
 			{

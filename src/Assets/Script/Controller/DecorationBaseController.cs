@@ -1,6 +1,5 @@
 using UnityEngine;
 using Selririx.Pocoran.Model;
-using Selririx.Pocoran.Manager.Network;
 using UniRx;
 using Selririx.Framework;
 using Selririx.Pocoran.Manager;

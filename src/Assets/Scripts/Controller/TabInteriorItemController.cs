@@ -195,7 +195,7 @@ namespace Selririx.Pocoran.Controller
             }
             else
             {
-                OwnedItem item = OwnedItemManager.Instance.GetIdentifiedItemById(id);
+                OwnedIdentifiedItem item = OwnedItemManager.Instance.GetIdentifiedItemById(id);
                 return item as OwnedInteriorItem;
             }
         }

@@ -46,7 +46,7 @@ namespace Selririx.Pocoran.Controllers
                 this.gridTile.SetPosition(new IsometricPosition((int)model.x + (int)island.x, (int)model.y + (int)island.y, (int)model.z));
                 var pos = (this.gridTile.Min + this.gridTile.Max) / 2;
                 int height = GridManager.Instance.FieldRange.height;
-                this.renderer.sortingOrder = -(int)((pos.x + pos.y) * height + pos.z);
+                this.GetComponent<Renderer>().sortingOrder = -(int)((pos.x + pos.y) * height + pos.z);
             });
             this.OnPointerDownAsObservable().Subscribe(_ =>
             {

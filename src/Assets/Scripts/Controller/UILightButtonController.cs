@@ -18,6 +18,12 @@ namespace Selririx.Pocoran.Controller
 	        images.Set(index);
         }
 
+	    /// <summary>押された時のアクションを付ける</summary>
+	    public void Setup(System.Action<UILightButtonController> onTap)
+	    {
+		    action = _ => onTap(this);
+	    }
+
 	    public bool IsLightOn()
 	    {
 		    return controller.index == SWITCH_ON_INDEX;

@@ -1,7 +1,6 @@
 using System.Collections;
 using Selririx.Framework;
 using Selririx.Pocoran.Manager;
-using Selririx.Pocoran.Manager.Pocobook;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Managers.Outing;
 using Selririx.Pocoran.Model;

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Util;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Util;
 using UnityEngine;

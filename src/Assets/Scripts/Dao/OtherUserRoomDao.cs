@@ -2,7 +2,6 @@ using System;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.WebRequest;
 
 namespace Selririx.Pocoran.Dao
 {

@@ -1,5 +1,4 @@
 using Selririx.Pocoran.Common;
-using Selririx.Pocoran.Library;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;

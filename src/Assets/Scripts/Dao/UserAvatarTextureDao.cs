@@ -99,10 +99,7 @@ namespace Selririx.Pocoran
 
                 //差分がでたので、名前前後のフレームの画像を削除
                 UserAvatarTextureManager.Instance.Clear();
-                UserAvatarTextureManager.Instance.Init(
-                    userAccountId: UserDataManager.Instance.GetProfile().userAccountId,
-                    models: textures
-                );
+                UserAvatarTextureManager.Instance.Init(UserDataManager.Instance.GetProfile().userAccountId, textures);
             }
 
             public void LoadSelf(bool isSyncCompressed, Action<UserAvatarTexture[]> onNext, Action<Exception> onError)

@@ -1,6 +1,5 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Common;
-using Selririx.Pocoran.Library;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;

@@ -71,7 +71,7 @@ namespace Selririx.Pocoran.Brains {
 
     #region initialize
 
-    public void InitDataManagers(bool reload, Action<Exception> onError = null, Action onComplete = null, ProgressContext progress = null, bool isCheckPlayerOnly = false) {
+    public void InitDataManagers(bool reload = false, Action<Exception> onError = null, Action onComplete = null, ProgressContext progress = null, bool isCheckPlayerOnly = false) {
 
       if (progress == null) {
         // 10.4 進捗管理

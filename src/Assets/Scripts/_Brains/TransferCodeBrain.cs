@@ -6,7 +6,6 @@ using Selririx.Pocoran.Util;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Models;
-using Selririx.Pocoran.EventModels;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Controllers.Information;
 

@@ -459,6 +459,14 @@ namespace Selririx.Pocoran.Managers
         }
         #endregion GetGardenNaturalObjects
 
+        /// <summary>
+        /// 出かけられるフィールド(サーバーマスタのもの)
+        /// </summary>
+        public List<Field> Fields
+        {
+            get { return ApplicationMonoBehaviour<ServerMasterManager>.Instance.GetField(); }
+        }
+
         #region GetPresent
         public List<UserPresent> GetPresent()
         {

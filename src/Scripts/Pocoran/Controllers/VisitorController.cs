@@ -221,7 +221,7 @@ namespace Selririx.Pocoran.Controllers {
                     Action onAnimationComplete = delegate {
                         isInIdlingMotion = false;
                     };
-                    SingletonMonoBehaviour<PlayerManager>.Instance.PlayIdlingMotionOnce(manekin, onAnimationComplete, isDialogOpend:true);
+                    SingletonMonoBehaviour<PlayerManager>.Instance.PlayIdlingMotionOnce(manekin, onAnimationComplete);
 
                     //ランダム歩行
                 } else if (20 <= randomValue && randomValue < 80) {
@@ -267,7 +267,7 @@ namespace Selririx.Pocoran.Controllers {
                                 SingletonMonoBehaviour<RendouItemManager>.Instance.Cancel(ap, gridWalkController);
                             };
 
-                            SingletonMonoBehaviour<RendouItemManager>.Instance.Play(ap, gridWalkController, isDialogOpend: false, onAnimationComplete: onAnimationComplete);
+                            SingletonMonoBehaviour<RendouItemManager>.Instance.Play(ap, gridWalkController, false, onAnimationComplete);
                         }).AddTo(gameObject);
                     }
                 }
@@ -305,7 +305,7 @@ namespace Selririx.Pocoran.Controllers {
             /*** その他アニメーション ***/
             /*******************/
             bool isCompleteAnimation = false;
-            manekin.TextureController.AnimationController.SetAnimation("Visit", 0, false, () => isCompleteAnimation = true, isIdleResetOnComplete:false);
+            manekin.TextureController.AnimationController.SetAnimation("Visit", 0, false, () => isCompleteAnimation = true);
 
             var stopWatch = new System.Diagnostics.Stopwatch();
             stopWatch.Start();

@@ -58,7 +58,7 @@ namespace Selririx.Pocoran.Dao
 			var postData = new Dictionary<string, string>();
 			postData["count"] = count.ToString();
 
-			Download(string.Format(GetUrl(), bossInstanceId), postData, onNext);
+			Download(string.Format(GetUrl(), bossInstanceId), postData, onNext, null);
 		}
 
 		/// <summary>

@@ -137,6 +137,11 @@ namespace Selririx.Pocoran.Controller
 
 		public Subject<TabLineItemContainerController> OnChangeContents { get; private set; }
 
+		/// <summary>
+		/// 行を並べ直した時(行数 currentLineCount が決まった後)
+		/// </summary>
+		public Action<TabLineItemContainerController> onUpdateLines;
+
 		private void Awake()
 		{
 			this.OnChangeContents = new Subject<TabLineItemContainerController>();
@@ -288,6 +293,10 @@ namespace Selririx.Pocoran.Controller
 				this.scroll.verticalNormalizedPosition = 1f;
 			}
 
+			if (this.onUpdateLines != null)
+			{
+				this.onUpdateLines(this);
+			}
 			this.OnChangeContents.OnNext(this);
 		}
 

@@ -81,10 +81,10 @@ namespace Selririx.Pocoran.Controller
             likeButtonController = LikeButtonController.CreateLikeButton(likeButtonNode);
             
             likeButtonController.SetInfo(
-                id: this.model.id,
-                isRemovable: !this.model.isLiked, 
-                isAPIIdle: () => APIManager.Instance.IsIdle(), 
-                onPressed: (ex) => {
+                outfitAlbumId: this.model.id,
+                isNonLiked: !this.model.isLiked, 
+                onClickTerm: () => APIManager.Instance.IsIdle(), 
+                onLikeCompleted: (ex) => {
                     if (CoordinateAlbumOkigae.IsBusyOkigae())
                     {
                         return;
@@ -128,10 +128,10 @@ namespace Selririx.Pocoran.Controller
             likeButtonController = LikeButtonController.CreateLikeButton(likeButtonNode);
 
             likeButtonController.SetInfo(
-                id: model.id, 
-                isRemovable: !model.isLiked, 
-                isAPIIdle: () => APIManager.Instance.IsIdle(), 
-                onPressed: (ex) => {
+                outfitAlbumId: model.id, 
+                isNonLiked: !model.isLiked, 
+                onClickTerm: () => APIManager.Instance.IsIdle(), 
+                onLikeCompleted: (ex) => {
                     if (CoordinateAlbumOkigae.IsBusyOkigae())
                     {
                         return;

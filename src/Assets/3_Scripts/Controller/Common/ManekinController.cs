@@ -201,7 +201,7 @@ namespace Selririx.Pocoran.Controller
             }
         }
 
-        public void SetOwnedUserData(int index, Action onComplete, Action<Exception> onError)
+        public void SetOwnedUserData(int index, Action onComplete, Action<Exception> onError = null)
         {
             if (IsInit())
             {
@@ -209,7 +209,7 @@ namespace Selririx.Pocoran.Controller
             }
         }
 
-        public void SetOwnedSubUserData(Action onComplete, Action<Exception> onError)
+        public void SetOwnedSubUserData(Action onComplete, Action<Exception> onError = null)
         {
             if (IsInit())
             {

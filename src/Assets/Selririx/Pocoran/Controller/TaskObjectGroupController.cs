@@ -110,6 +110,20 @@ namespace Selririx.Pocoran.Controller
             return instantiatedNum >= initInstantiateNum;
         }
 
+        /// <summary>
+        /// フィールドオブジェクトIDのタスクオブジェクトを取り除く(サーバーでなくなったもの)
+        /// </summary>
+        public void RemoveTaskObject(long fieldObjectId)
+        {
+            foreach (var taskObject in GetComponentsInChildren<TaskObjectBaseController>(true))
+            {
+                if (taskObject.FieldObject != null && taskObject.Id == fieldObjectId)
+                {
+                    Destroy(taskObject.gameObject);
+                }
+            }
+        }
+
         public void Load(MappedFieldObject[] mappedFieldObjects)
         {
             StartCoroutine(LoadObjects(mappedFieldObjects));

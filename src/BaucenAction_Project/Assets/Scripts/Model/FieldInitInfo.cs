@@ -17,6 +17,8 @@ namespace Selririx.Pocoran.Model
         public long eventPointTotal;
         public RaidBoss[] bosses;
         public AdditionalArea[] additionalAreas;
+        public AutoPlayInfo autoPlayInfo = new AutoPlayInfo();
+        public long[] responseLostFieldObjectIds = new long[0];
 
         public string ForegroundSceneBundleId
         {

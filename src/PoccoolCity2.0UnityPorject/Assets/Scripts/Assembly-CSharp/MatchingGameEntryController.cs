@@ -186,7 +186,7 @@ public class MatchingGameEntryController : NonTaskObjectBaseController
                 return;
             }
 
-            if (!requirement.IsWearItemEquiped())
+            if (!requirement.IsWearItemEquiped(false))
             {
                 AlertManager.Instance.ShowAlert(wearItemAlertMessage);
                 result(false);

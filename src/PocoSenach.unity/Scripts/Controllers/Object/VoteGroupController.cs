@@ -73,6 +73,14 @@ namespace Selririx.Pocoran.Controller
 			return null;
 		}
 
+		/// <summary>
+		/// タップされたものの種類(投票オブジェクト)を返す
+		/// </summary>
+		public void SetTapObject(out TapObjectKind kind)
+		{
+			kind = TapObjectKind.VoteObject;
+		}
+
 		public IObservable<IVoteObjectController> OnTapVoteObjectAsObservable()
 		{
 			return (onTapVoteObject != null) ? onTapVoteObject : Observable.Empty<IVoteObjectController>();

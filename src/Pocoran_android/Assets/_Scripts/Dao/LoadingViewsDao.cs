@@ -2,7 +2,6 @@ using System;
 
 using Selririx.Framework;
 using Selririx.Pocoran.Common;
-using Selririx.Pocoran.Library;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;

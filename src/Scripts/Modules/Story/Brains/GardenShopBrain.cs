@@ -117,6 +117,7 @@ namespace Selririx.Pocoran.Brains
             bool selectedTabIsEvents = false;
             int selectedItemContainerIndex = 0;
             int tabIndex = 0;
+            List<GardenShopItem> recommendItems = new List<GardenShopItem>(), buildingItems = new List<GardenShopItem>(), decorationItems = new List<GardenShopItem>(), eventItems = new List<GardenShopItem>();
 
             foreach (GardenShopItem shopItem in shopItems)
             {
@@ -125,41 +126,19 @@ namespace Selririx.Pocoran.Brains
                 switch (kind)
                 {
                     case ItemModel.ItemKind.RECOMMEND:
-                        this.recommendContainer.Add((config) =>
-                        {
-                            config.onTap = (btn) =>
-                            {
-                                this.selectItem = btn;
-                                this.fsm.TapItem();
-                            };
-                        }, shopItem);
+                        recommendItems.Add(shopItem);
                         break;
                     case ItemModel.ItemKind.DECORATION:
                     case ItemModel.ItemKind.BUILDING:
-                        this.itemContainer.Add((config) =>
-                        {
-                            config.onTap = (btn) =>
-                            {
-                                this.selectItem = btn;
-                                this.fsm.TapItem();
-                            };
-                            
-                        }, shopItem);
+                        (kind == ItemModel.ItemKind.BUILDING ? buildingItems : decorationItems).Add(shopItem);
 
                         if (MathUtils.Nonnull(shopItem.endDatetime) && MathUtils.Nonnull(shopItem.population) && selectedTabKey == null) {
-                            selectedTabKey = kind.ToString();
+                            selectedTabKey = kind == ItemModel.ItemKind.BUILDING ? TabGardenShopItemController.BuildingKey : TabGardenShopItemController.UpgrandingKey;
                             selectedItemContainerIndex = tabIndex;
                         }
                         break;
                     case ItemModel.ItemKind.EVENT:
-                        this.itemContainer.Add((config) =>
-                        {
-                            config.onTap = (btn) =>
-                            {
-                                this.selectItem = btn;
-                                this.fsm.TapItem();
-                            };
-                        }, shopItem);
+                        eventItems.Add(shopItem);
 
                         if (selectedTabKey == null)
                         {
@@ -173,6 +152,10 @@ namespace Selririx.Pocoran.Brains
                 }
                 if (tabSettingSucceeded) tabIndex++;
             }
+            TabGardenShopItemController.Setup(buildingItems, decorationItems, new List<GardenShopItem>(), recommendItems, eventItems);
+            Action<TabGardenShopItemController> onTap = (btn) => { this.selectItem = btn; this.fsm.TapItem(); };
+            this.itemContainer.Init<TabGardenShopItemController>(TabGardenShopItemController.itemArgs, onTap, null);
+            this.recommendContainer.Init<TabGardenShopItemController>(TabGardenShopItemController.recommendItemArgs, onTap, null);
 
             if (IsTutorialRunning())
             {
@@ -252,6 +235,12 @@ namespace Selririx.Pocoran.Brains
             PopupCover.Instance.Hide();
         }
 
+
+        private void OnShowItemPopup()
+        {
+            PopupManager.Instance.Create<GardenShopConfirmPopupController>(this.confirmPopupPrefab)
+                .Init(this.selectItem.GetShopItem(), this.FindItem, this.OnConnectByItemAPI, () => this.fsm.GoIdle());
+        }
 
         private void OnBack()
         {

@@ -212,7 +212,7 @@ namespace Selririx.Pocoran.Brains
 
 		protected override IEnumerator EndOfInitialize() {
 			// field内のコントローラとモデルを接続する。
-			var field = UserDataManager.Instance.Fields.FirstOrDefault (f => f.id == FieldId);
+			var field = ServerMasterManager.Instance.GetField().FirstOrDefault (f => f.id == FieldId);
 
 			bool isInitInfo = false;
 			FieldInitInfoResult initInfo = null;
@@ -224,15 +224,15 @@ namespace Selririx.Pocoran.Brains
 			// フィールドのGetInitInfo更新終了待ち
 			yield return new WaitWhile(() => !isInitInfo);
 			var sceneManager = SceneManager.Instance;
-			sceneManager.Push ("LoadAdditiveScene", SceneManager.SceneName.Outing, new Dictionary<string, object>() {
+			sceneManager.stack.Push (new SceneManager.Scene { SceneName = "LoadAdditiveScene", sceneName = SceneManager.SceneName.Outing, info = new Dictionary<string, object>() {
 				{ "field", field },
 				{ "initInfo", initInfo },
-			}, SceneManager.SceneAnimation.None, null);
+			} });
 			// マッチング中のアラート
 			StartCoroutine(AlertManager.Instance.ShowAlert("マッチング中...", () => { return false; }, AlertManager.ShowAnchor.CenterBottom));
 			// シーンのロード待ち
 			yield return InternalLoadAdditiveScene(field, initInfo.result);
-			sceneManager.Pop();
+			sceneManager.stack.Pop();
 
 			// お出かけ広場の表示・操作オンオフ、表示されているUIを終了する。
 			if (UIScrollListController.Instance.contents.activeInHierarchy) {

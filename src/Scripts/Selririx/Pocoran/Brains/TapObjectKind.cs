@@ -10,6 +10,7 @@ namespace Selririx.Pocoran.Brains
 		TaskObject,
 		NonTaskObject,
 		GreetingBalloon,
-		Raid
+		Raid,
+		VoteObject
 	}
 }

@@ -346,6 +346,11 @@ namespace Selririx.Pocoran.Model
 			Ticket = 8,
 			Other = 9,
 			Null = 10,
+			// お庭ショップのタブ分類 (GardenShopItem.ParseToKind)
+			BUILDING = 11,
+			DECORATION = 12,
+			EVENT = 13,
+			RECOMMEND = 14,
 		}
 	}
 }

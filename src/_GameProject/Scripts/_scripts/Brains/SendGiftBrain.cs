@@ -161,8 +161,7 @@ namespace Selririx.Pocoran.Brains {
 		/// 初期化が終了するのを待つ
 		/// </summary>
 		protected override IEnumerator EndOfInitialize() {
-			var userStatus = AppManager.Instance.RequireUserStatus();
-			while(userStatus.status != UserStatusMaster.StatusType.OPEN) {
+			while(!Support.CheckDataManagersInit()) {
 				yield return null;
 			}
 

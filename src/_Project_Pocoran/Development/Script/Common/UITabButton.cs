@@ -1,6 +1,5 @@
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
-using Selririx.Pocoran.Ui;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -67,13 +67,14 @@ namespace Selririx.Pocoran.Brains {
 				yield return TapHistoryManager.Instance.ResetHistories();
 			}
 			this.fsm.FsmVariables.FindFsmGameObject("Elements").Value = this.categoryTabs.gameObject;
-			this.arranged = ArrowObjectController.CreateArrangeData();
-			this.arrowItem.Initialize(
+			this.arranged = SingletonMonoBehaviour<GardenEditBrain>.Instance.gardenGroupEditController.arrangeItemIds;
+			this.arrowItem.Init(
 				() => this.scrollItem.gameObject.activeSelf,
 				() => this.scrollItem.value < 0.99f,
 				() => this.scrollItem.value > 0.01f);
-			this.categoryTabs.Initialize();
-			this.itemContainer.onInit += (btn) => {
+			this.categoryTabs.Init(null);
+			TabGardenItemController.SetUp(this.arranged);
+			this.itemContainer.Init<TabGardenItemController>(TabGardenItemController.itemArgs, (btn) => {
 				this.fsm.TapItem();
 				OwnedGardenItem ownedGardenItem = btn.GetUnusedGardenItem();
 				if (ownedGardenItem != null) {
@@ -90,8 +91,8 @@ namespace Selririx.Pocoran.Brains {
 					SingletonMonoBehaviour<Selririx.Pocoran.Manager.TutorialFingerManager>.Instance.RefreshFingerStatus();
 				}
 				this.fsm.GoIdle();
-			};
-			this.categoryTabs.onFirst = () => {
+			}, null);
+			System.Action onFirst = () => {
 				var target = this.categoryTabs.tabs.Find(a => a.key == _parent);
 				if (target !=null) {
 					selectedCategoryTab = target as TabGroupCellController;
@@ -107,6 +108,7 @@ namespace Selririx.Pocoran.Brains {
 					this.SetContainerPosition(true);
 				};
 			};
+			onFirst();
 
 			yield break;
 		}

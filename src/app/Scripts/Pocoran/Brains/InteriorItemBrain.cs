@@ -70,17 +70,18 @@ namespace Selririx.Pocoran.Brains {
 
 			this.interiorItemInfo = new TabInteriorItemController.TabInteriorItemControllerInfo();
 
-			this.arranged = ArrowObjectController.CreateArrangeData();
-			this.arrowItem.Initialize(
+			this.arranged = SingletonMonoBehaviour<RoomEditBrain>.Instance.interiorGroupEditController.arrangeItemIds;
+			this.arrowItem.Init(
 				() => this.scrollItem.gameObject.activeSelf,
 				() => this.scrollItem.value < 0.99f,
 				() => this.scrollItem.value > 0.01f);
 
 
-			this.categoryTabs.Initialize();
+			this.categoryTabs.Init(null);
 
 			// インテリアアイテム一覧
-			this.itemContainer.onInit += (btn) => {
+			this.interiorItemInfo.Initialize(this.arranged);
+			this.itemContainer.Init<TabInteriorItemController>(this.interiorItemInfo, (btn) => {
 				this.fsm.TapItem();
 
 				OwnedInteriorItem ownedInteriorItemAPI = btn.GetUnusedInteriorItem();
@@ -100,10 +101,10 @@ namespace Selririx.Pocoran.Brains {
 				}
 
 				this.fsm.GoIdle();
-			};
+			}, null);
 
 			// カテゴリータブ
-			this.categoryTabs.onFirst = () => {
+			System.Action onFirst = () => {
 				var target = this.categoryTabs.tabs.Find(a => a.key == _parent);
 				if(target != null) {
 					selectedCategoryTab = target as TabGroupCellController;
@@ -120,6 +121,7 @@ namespace Selririx.Pocoran.Brains {
 				};
 				this.fsm.GoIdle();
 			};
+			onFirst();
 			yield break;
 		}
 

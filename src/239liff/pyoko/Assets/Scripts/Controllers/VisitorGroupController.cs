@@ -55,7 +55,7 @@ namespace Selririx.Pocoran.Controllers
         /// <param name="model"></param>
         /// <param name="v3"></param>
         /// <returns></returns>
-        public VisitorController Create(UserVisit model, Vector3 v3, bool isManekinVisible)
+        public VisitorController Create(UserVisit model, Vector3 v3, bool isManekinVisible = true)
         {
             int userId = -1;
             removeManekin = null;

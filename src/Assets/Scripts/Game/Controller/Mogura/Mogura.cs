@@ -5,7 +5,6 @@ using Selririx.Pocoran.Triggers;
 using System;
 using UniRx.Triggers;
 using Selririx.Pocoran.Managers.Outing;
-using Selririx.Pocoran.Managers.Sound;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
 

@@ -47,6 +47,33 @@ namespace Selririx.Pocoran.Controllers.Common
 			return Create(ButtonColor.HEADER, key);
 		}
 
+		/// <summary>押された時のアクション</summary>
+		public Action<UICommonButton> onClick
+		{
+			get { return action; }
+			set { action = value; }
+		}
+
+		/// <summary>押せる状態にする. applySortingOrder なら自分の Canvas で手前に描く</summary>
+		public void Initialize(bool applySortingOrder = false)
+		{
+			if (btn != null)
+			{
+				btn.interactable = true;
+			}
+			if (applySortingOrder)
+			{
+				var parentCanvas = transform.parent != null ? transform.parent.GetComponentInParent<Canvas>() : null;
+				var canvas = GetComponent<Canvas>();
+				if (canvas == null)
+				{
+					canvas = gameObject.AddComponent<Canvas>();
+				}
+				canvas.overrideSorting = true;
+				canvas.sortingOrder = (parentCanvas != null ? parentCanvas.sortingOrder : 0) + 1;
+			}
+		}
+
 		public UICommonButton OnClickCallBack(Action<UICommonButton> action)
 		{
 			this.action = action;

@@ -4,9 +4,7 @@ using Selririx.Pocoran.Models;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Util;
 using UnityEngine.UI;
-using Selririx.Pocoran.Controllers.Scroll;
 using Selririx.Pocoran.Controllers.StampItemCell;
-using Selririx.Pocoran.Controllers.Dialogs;
 using Selririx.Framework;
 
 namespace Selririx.Pocoran.Controllers.StampItemCell

@@ -17,7 +17,7 @@ namespace Selririx.Pocoran.Brains
     /// <summary>
     /// プレイヤー情報編集ブレイン.
     /// </summary>
-    public class ConfigBrain : BaseBrain<ConfigBrain>
+    public partial class ConfigBrain : BaseBrain<ConfigBrain>
     {
         /// <summary>
         /// ヘッダー.

@@ -8,7 +8,7 @@ using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Utils;
-using Selririx.Pocoran.Utils.PlayMakerExtensions;
+using static Selririx.Pocoran.Utils.PlayMakerExtensions;
 using UnityEngine;
 using UnityEngine.UI;
 

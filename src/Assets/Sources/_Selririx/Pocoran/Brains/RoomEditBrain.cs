@@ -109,11 +109,10 @@ namespace Selririx.Pocoran.Brains {
 				OnSendGift();
 			};
 
-			header.Initialize("部屋作り", buttonPatternId: 3);
-			header.backButton.onClick = (btn) => {
+			header.Init(() => {
 				fsm.SendEvent("TAP_BACK");
 				GoScene("変更を破棄して直前の画面に戻ります。\nよろしいですか？");
-			};
+			}, null);
 
 			// 電気オンオフ
 			btnLight.Setup((UILightButtonController a) => {

@@ -547,8 +547,8 @@ namespace Selririx.Pocoran.Controller {
             }
             notEnoughLevel = !popup.info.IsLevelEnough();
             if (notEnoughLevel || noStock) {
-                popup.ListDispose[0].Dispose();
-                popup.ListDispose[0] = popup.buttons[0].OnClickAsObservable()
+                popup.buttons[0].onClick.RemoveAllListeners();
+                popup.buttons[0].OnClickAsObservable()
                     .Subscribe(_ => {
                         string text = shopTextArray[notEnoughLevel ? 1 : 0].Replace("<level>", popup.info.GetRequiremntLevel().ToString());
                         ShowShopMessage(text);

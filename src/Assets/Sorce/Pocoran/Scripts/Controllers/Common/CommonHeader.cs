@@ -70,7 +70,7 @@ namespace Selririx.Pocoran.Controllers.Common
       }
     }
 
-    public static bool CheckBackButton( Action action, Func<bool> term )
+    public static bool CheckBackButton( Action action, Func<bool> term = null )
     {
       if ( action != null == true && UnityEngine.Input.GetKeyDown( UnityEngine.KeyCode.Escape ) == true && Manager.Tutorial.IsNewGachaTutorial() == false && Manager.Tutorial.IsNewFieldTutorial() == false )
       {

@@ -4,8 +4,6 @@ using Selririx.Pocoran.Controllers;
 using Selririx.Pocoran.Controllers.Quest;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
-using Selririx.Pocoran.ModelDataManager;
-using Selririx.Pocoran.Models.FriendMaster;
 using UniRx;
 using UnityEngine;
 

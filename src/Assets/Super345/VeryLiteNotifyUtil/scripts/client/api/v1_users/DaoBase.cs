@@ -89,6 +89,11 @@ namespace Selririx.Pocoran.Dao
 			}
 		}
 
+		public void Download(string url, Dictionary<string,string> postData, Action<T> onNext, Action<Exception> onError, Action onComplete)
+		{
+			this.Download(url, postData, onNext, onError, onComplete, null);
+		}
+
 		public void Download(System.Action<T> onNext, System.Action<System.Exception> onError, System.Action onComplete, System.Func<bool> term)
 		{
 			this.Download(this.GetUrl(), new Dictionary<string,string>(), onNext, onError, onComplete, term);
