@@ -1,5 +1,6 @@
 using Selririx.Framework;
 using Selririx.Pocoran.Controller;
+using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Controllers.Quest;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;

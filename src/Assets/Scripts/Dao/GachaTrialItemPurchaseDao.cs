@@ -38,7 +38,7 @@ namespace Selririx.Pocoran.Dao
         // 当選アイテムをOwnedIdentifiedItemとして反映
         foreach(var prizeResult in result.identifiedPrizeResults)
         {
-          var ownedIdentifiedItem = new OwnedIdentifiedItem();
+          var ownedIdentifiedItem = new Selririx.Pocoran.Models.OwnedIdentifiedItem();
           ownedIdentifiedItem.id = prizeResult.ownedIdentifiedItemId;
           ownedIdentifiedItem.itemId = prizeResult.itemId;
           ownedIdentifiedItem.ObtainedAt = prizeResult.obtainedAt;

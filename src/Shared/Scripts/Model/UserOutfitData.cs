@@ -34,6 +34,22 @@ namespace Selririx.Pocoran.Model
 			return ApplicationMonoBehaviour<ServerMasterManager>.Instance.GetItemModel<ItemModelAvatar>(itemId);
 		}
 
+		/// <summary>
+		/// 並べ替え・表示の間だけ持つマスタ (CreateItemData で読み込み、ReleaseItemData で手放す)
+		/// </summary>
+		[Ignore]
+		public ItemModelAvatar itemData { get; private set; }
+
+		public void CreateItemData(DateTime date)
+		{
+			itemData = GetMaster();
+		}
+
+		public void ReleaseItemData()
+		{
+			itemData = null;
+		}
+
 		public UserOutfitData CreateCopy()
 		{
 			var copy = (UserOutfitData)MemberwiseClone();

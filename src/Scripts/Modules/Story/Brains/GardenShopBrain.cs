@@ -117,7 +117,7 @@ namespace Selririx.Pocoran.Brains
             bool selectedTabIsEvents = false;
             int selectedItemContainerIndex = 0;
             int tabIndex = 0;
-            List<GardenShopItem> recommendItems = new List<GardenShopItem>(), buildingItems = new List<GardenShopItem>(), decorationItems = new List<GardenShopItem>(), eventItems = new List<GardenShopItem>();
+            List<GardenShopItem> recommendItems = new List<GardenShopItem>(), buildingTabItems = new List<GardenShopItem>(), decorationItems = new List<GardenShopItem>(), eventItems = new List<GardenShopItem>();
 
             foreach (GardenShopItem shopItem in shopItems)
             {
@@ -130,7 +130,7 @@ namespace Selririx.Pocoran.Brains
                         break;
                     case ItemModel.ItemKind.DECORATION:
                     case ItemModel.ItemKind.BUILDING:
-                        (kind == ItemModel.ItemKind.BUILDING ? buildingItems : decorationItems).Add(shopItem);
+                        (kind == ItemModel.ItemKind.BUILDING ? buildingTabItems : decorationItems).Add(shopItem);
 
                         if (MathUtils.Nonnull(shopItem.endDatetime) && MathUtils.Nonnull(shopItem.population) && selectedTabKey == null) {
                             selectedTabKey = kind == ItemModel.ItemKind.BUILDING ? TabGardenShopItemController.BuildingKey : TabGardenShopItemController.UpgrandingKey;
@@ -152,7 +152,7 @@ namespace Selririx.Pocoran.Brains
                 }
                 if (tabSettingSucceeded) tabIndex++;
             }
-            TabGardenShopItemController.Setup(buildingItems, decorationItems, new List<GardenShopItem>(), recommendItems, eventItems);
+            TabGardenShopItemController.Setup(buildingTabItems, decorationItems, new List<GardenShopItem>(), recommendItems, eventItems);
             Action<TabGardenShopItemController> onTap = (btn) => { this.selectItem = btn; this.fsm.TapItem(); };
             this.itemContainer.Init<TabGardenShopItemController>(TabGardenShopItemController.itemArgs, onTap, null);
             this.recommendContainer.Init<TabGardenShopItemController>(TabGardenShopItemController.recommendItemArgs, onTap, null);

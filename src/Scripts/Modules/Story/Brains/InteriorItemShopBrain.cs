@@ -91,35 +91,18 @@ namespace Selririx.Pocoran.Brains
             {
                 InteriorItem interiorItem = itemVal[i];
 
-                this.itemContainer.Add((config) =>
-                {
-                    (config.target as TabInteriorShopItemController).isHasItem = ownedItems.IndexOf(interiorItem) > -1;
-                    config.onTap = (btn) =>
-                    {
-                        this.tappedButton = btn as TabInteriorShopItemController;
-                        this.fsm.TapItem();
-                    };
-                }, interiorItem);
-
                 if (interiorItem.IsBuyable() == true && hasPurchaseableItem == false)
                 {
-                    this.tabCategory.SetTab(interiorItem.GetItemCategory());
+                    this.tabCategory.SetTab(interiorItem.GetCategory());
                     selectedIndex = i;
                     hasPurchaseableItem = true;
                 }
             }
             
-            foreach (InteriorItem interiorItem in recommend)
-            {
-                this.recommendContainer.Add((config) =>
-                {
-                    config.onTap = (btn) =>
-                    {
-                        this.fsm.TapItem();
-                        this.tappedButton = btn as TabInteriorShopItemController;
-                    };
-                }, interiorItem);
-            }
+            TabInteriorShopItemController.Setup(this.interiorItemShowcase, this.recommendItemShowcase);
+            Action<TabInteriorShopItemController> onTap = (btn) => { this.tappedButton = btn; this.fsm.TapItem(); };
+            this.itemContainer.Init<TabInteriorShopItemController>(TabInteriorShopItemController.itemArgs, onTap, null);
+            this.recommendContainer.Init<TabInteriorShopItemController>(TabInteriorShopItemController.recommendItemArgs, onTap, null);
 
             if (hasPurchaseableItem == false)
             {
