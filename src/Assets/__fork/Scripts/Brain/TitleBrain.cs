@@ -63,6 +63,9 @@ namespace Selririx.Pocoran.Brain
 		private void Start()
 		{
 			StateLockChecker.Create();
+			btnStart.SetAction(OnTapStartButton);
+			btnRemove.SetAction(OnTapRemoveButton);
+			btnInquiry.SetAction(OnTapInquiryButton);
 			QuestManager.Instance.Init();
 			CameraMoveManager.Instance.stopCameraMove = true;
 			SceneManager instance = SceneManager.Instance;
