@@ -12,6 +12,11 @@ namespace Selririx.Pocoran.Utils
 			return collection == null || collection.Count == 0;
 		}
 
+		public static void AddArray<T>(this List<T> list, T[] array)
+		{
+			list.AddRange(array);
+		}
+
 		public static bool IsNullOrEmpty(this string text)
 		{
 			return string.IsNullOrEmpty(text);

@@ -7,6 +7,10 @@ namespace Selririx.Framework
 	/// </summary>
 	public class CustomMonoBehaviour : MonoBehaviour
 	{
+		/// <summary>描画するレンダラー(シーンで設定される)</summary>
+		[SerializeField] protected Renderer renderer;
+		[SerializeField] protected Renderer[] renderers;
+
 		/// <summary>
 		/// コンポーネントを取得. なければ追加する
 		/// </summary>

@@ -126,8 +126,6 @@ namespace Selririx.Pocoran.Controller
         [SerializeField] protected PlayerActionDirection playerActionDirection = PlayerActionDirection.ActionPointToJointPoint;
         [SerializeField] protected ActionPointGroup actionPoints;
         [SerializeField] protected Models.ActionObjectSetting actionObjectSetting;
-        [SerializeField] protected Renderer renderer;
-        [SerializeField] protected Renderer[] renderers;
 
         protected List<ParticipationInfo> participationInfoList = new List<ParticipationInfo>();
         public List<ParticipationInfo> ParticipationInfoList

@@ -201,6 +201,14 @@ namespace Selririx.Pocoran.Controllers.Common
 			Close();
 		}
 
+		/// <summary>ボタン以外から選ばれたアクションで閉じる</summary>
+		public void InsertAction(Action action)
+		{
+			if (!IsIdel) return;
+			onClickedAction = action;
+			Close();
+		}
+
 		protected void OnCoverClicked()
 		{
 			if (!IsIdel) return;

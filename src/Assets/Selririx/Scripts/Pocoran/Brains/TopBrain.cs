@@ -97,7 +97,7 @@ namespace Selririx.Pocoran.Brains
             btnStart.imgButton.enabled = false;
             yield return new WaitForSeconds(0.5f);
 
-            Support.InitDataManagers(true, (error) => { fsm.GoIdle(); });
+            Support.Instance.InitDataManagers(true, (error) => { fsm.GoIdle(); });
 
             // マネージャーが初期化されているかをチェック
             while (! Support.CheckDataManagersInit())
