@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Selririx.Pocoran.Controller;
 using Selririx.Pocoran.Managers;
@@ -16,6 +18,22 @@ namespace Selririx.Pocoran.Controllers.Common
 		/// <summary>押した時に移るシーン</summary>
 		public SceneManager.SceneName sceneName;
 		public NaviComponent navi;
+		/// <summary>シーンへ渡す引数</summary>
+		public List<KeyAndValue> args = new List<KeyAndValue>();
+
+		/// <summary>シーンへ渡す引数の一つ</summary>
+		[Serializable]
+		public class KeyAndValue
+		{
+			public enum Send
+			{
+				STRING
+			}
+
+			public Send send;
+			public string key;
+			public string valueString;
+		}
 
 		private bool showNotice;
 		private bool showSpecialNotice;
@@ -50,7 +68,12 @@ namespace Selririx.Pocoran.Controllers.Common
 		public void LoadScene()
 		{
 			if (sceneName == SceneManager.SceneName.NONE) return;
-			SceneManager.Instance.Load(sceneName, new System.Collections.Generic.Dictionary<string, object>(), SceneManager.SceneAnimation.FadeInOunt);
+			var info = new Dictionary<string, object>();
+			foreach (var arg in args)
+			{
+				info[arg.key] = arg.valueString;
+			}
+			SceneManager.Instance.Load(sceneName, info, SceneManager.SceneAnimation.FadeInOunt);
 		}
 	}
 }
