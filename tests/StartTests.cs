@@ -38,6 +38,23 @@ namespace Pocoran.Tests
             output.WriteLine(screen);
             Assert.Equal("Title", Host.ActiveScene);
             Assert.Contains("applicationVerText \"Ver ", screen);
+            Assert.DoesNotContain("message", screen);
+        }
+
+        [Fact]
+        public void ServerErrorShowsTheErrorPopupOnTheTitle()
+        {
+            string now = Path.Combine(server, "GET", "api", "application");
+            Directory.CreateDirectory(now);
+            File.WriteAllText(Path.Combine(now, "now.json"), "{}");
+            File.WriteAllText(Path.Combine(now, "now.json.status"), "500");
+            Host.Start(server, null);
+            EngineLoop.RunFrames(600);
+            string screen = Host.Look();
+            output.WriteLine(screen);
+            Assert.Equal("Title", Host.ActiveScene);
+            Assert.Contains("message \"通信エラーが発生しました", screen);
+            Assert.Contains("OK [tap]", screen);
         }
     }
 }

@@ -4,7 +4,7 @@ namespace Selririx.Framework
 {
 	/// <summary>
 	/// シーン内で一つだけのコンポーネント.
-	/// Instance はシーンにあるものを探し、なければ型名のオブジェクトを作って付ける
+	/// Instance はシーンにあるものを探し、なければ Resources の同名プレハブ(なければ空のオブジェクト)から作る
 	/// </summary>
 	public class SingletonMonoBehaviour<T> : CustomMonoBehaviour where T : MonoBehaviour
 	{
@@ -20,7 +20,14 @@ namespace Selririx.Framework
 					if (instance == null)
 					{
 						string name = typeof(T).Name;
-						instance = new GameObject(name).AddComponent<T>();
+						var prefab = Resources.Load<GameObject>(name);
+						GameObject go = prefab != null ? Instantiate(prefab) : new GameObject();
+						go.name = name;
+						instance = go.GetComponent<T>();
+						if (instance == null)
+						{
+							instance = go.AddComponent<T>();
+						}
 					}
 				}
 				return instance;
