@@ -8,7 +8,7 @@ namespace Selririx.Framework
 	public class CustomMonoBehaviour : MonoBehaviour
 	{
 		/// <summary>描画するレンダラー(シーンで設定される)</summary>
-		[SerializeField] protected Renderer renderer;
+		[SerializeField] public Renderer renderer;
 		[SerializeField] protected Renderer[] renderers;
 
 		/// <summary>

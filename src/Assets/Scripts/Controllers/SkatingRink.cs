@@ -77,7 +77,7 @@ namespace Selririx.Pocoran.Controllers
                         var otherProfile = otherUserInformation.userProfile;
                         TryApplyFootPrint(otherProfile, other);
                         TryApplyWalkEffect(otherProfile, other);
-                    });
+                    }, Debug.LogException);
             }
 
             OutingPlayerManager.Instance.OnOutingPlayerConnectedAsObservable
@@ -96,7 +96,7 @@ namespace Selririx.Pocoran.Controllers
                                 var otherProfile = otherUserInformation.userProfile;
                                 TryApplyFootPrint(otherProfile, anyPlayer);
                                 TryApplyWalkEffect(otherProfile, anyPlayer);
-                            });
+                            }, Debug.LogException);
                     }
                 });
             
@@ -132,7 +132,7 @@ namespace Selririx.Pocoran.Controllers
                     {
                         TryApplyFootPrint(info.userProfile, player);
                         TryApplyWalkEffect(info.userProfile, player);
-                    });
+                    }, Debug.LogException);
             }
         }
 

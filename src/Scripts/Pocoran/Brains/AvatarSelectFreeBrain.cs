@@ -179,7 +179,7 @@ namespace Selririx.Pocoran.Brains {
       TabTutorialItemController.SetWearingDictionaries(manekin.outfit, equiped);
     }
 
-    private void itemContainer_OnClick(TabLineItemController btn) {
+    private void itemContainer_OnClick(TabBaseItemController btn) {
       var i = btn as TabTutorialItemController;
 
       this.fsm.GoBusy();

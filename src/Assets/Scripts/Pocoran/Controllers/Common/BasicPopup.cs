@@ -76,5 +76,37 @@ namespace Selririx.Pocoran.Controllers.Common
 			SetCoverClickedAction(closedButtonAction);
 			Open();
 		}
+
+		/// <summary>ボタンを横一列に並べ直し、閉じる(キャンセル)ボタンを左端に寄せる</summary>
+		public BasicPopup AdjustCloseButtonPosition()
+		{
+			var ordered = new System.Collections.Generic.List<UnityEngine.UI.Button>();
+			foreach (var b in buttons)
+			{
+				if (b != null && (b.name == ButtonType.CANCEL.ToString() || b.name == ButtonType.CLOSE.ToString())) ordered.Add(b);
+			}
+			foreach (var b in buttons)
+			{
+				if (b != null && !ordered.Contains(b)) ordered.Add(b);
+			}
+			var rects = new System.Collections.Generic.List<UnityEngine.RectTransform>();
+			foreach (var b in ordered)
+			{
+				var rt = b.transform as UnityEngine.RectTransform;
+				if (rt != null) rects.Add(rt);
+			}
+			float width = 0f;
+			foreach (var rt in rects)
+			{
+				width += rt.sizeDelta.x;
+			}
+			float x = -width / 2f;
+			foreach (var rt in rects)
+			{
+				rt.anchoredPosition = new UnityEngine.Vector2(x + rt.sizeDelta.x / 2f, rt.anchoredPosition.y);
+				x += rt.sizeDelta.x;
+			}
+			return this;
+		}
 	}
 }

@@ -20,7 +20,7 @@ namespace Selririx.Pocoran.Managers
             Controllers.Common.BasicToast.Create(prefab, text, second, toastCanvas, onClosedAction);
         }
 
-        public void Create(string text, float second, Action onClosedAction = null, Canvas containerCanvas = null)
+        public void Create(string text, float second = 1f, Action onClosedAction = null, Canvas containerCanvas = null)
         {
             Create(basicToastPrefab, text, second, onClosedAction, containerCanvas);
         }

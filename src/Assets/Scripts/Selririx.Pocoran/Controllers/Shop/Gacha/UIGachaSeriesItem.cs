@@ -39,7 +39,7 @@ namespace Selririx.Pocoran.Controllers.Shop.Gacha
 		{
 			this.catalog = catalog;
 
-			if (catalog.GetItemType () == ItemCatalogSet.ItemTypes.ITEM) {
+			if (catalog.GetItemType () == Selririx.Pocoran.Model.ItemModel.ItemKind.Avatar) {
 				imgItem.LoadFromItemMaster (catalog.GetItemModelCategorized ());
 				txtName.text = catalog.GetItemModelCategorized ().name;
 			} else {
