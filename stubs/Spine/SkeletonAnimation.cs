@@ -64,10 +64,11 @@ public class SkeletonRenderer : MonoBehaviour
 
     public Skeleton Skeleton { get { if (skeleton == null) Reset(); return skeleton; } }
 
-    /// <summary>Builds the skeleton from skeletonDataAsset (a blank skeleton when there is none).</summary>
+    /// <summary>Builds the skeleton from skeletonDataAsset; with none (the asset a scene held), from the skeleton JSON that
+    /// ships as Resources/Spine/&lt;object name&gt;.json, else a blank skeleton.</summary>
     public virtual void Reset()
     {
-        var data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : SkeletonData.FromJson(null);
+        var data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : SkeletonData.FromJson(Resources.Load<TextAsset>("Spine/" + name).text);
         skeleton = new Skeleton(data);
         if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
         else skeleton.Skin = data.DefaultSkin;

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Resources, ResourceRequest): not the engine; there are no packed assets, so
 // Load gives a blank placeholder of the asked type, the same one for the same path and type: a GameObject asset is a
 // blank prefab (its GetComponent adds the asked component, built blank); a component type gives that component on a
-// blank prefab; TextAsset and Texture2D read a file under STANDIN_DATA/Resources/<path>.* when one is there.
+// blank prefab; TextAsset and Texture2D read a file that ships with the program (Resources/<path>.* beside it) when one is there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,7 +64,7 @@ namespace UnityEngine
         }
         static string Find(string path)
         {
-            var dir = Path.Combine(Application.StandInDataRoot, "Resources", Path.GetDirectoryName(path) ?? "");
+            var dir = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path) ?? "");
             if (!Directory.Exists(dir)) return null;
             return Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault();
         }

@@ -1,4 +1,5 @@
 using Selririx.Framework;
+using UnityEngine;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Manager;
 
@@ -19,13 +20,19 @@ namespace Selririx.Pocoran.Managers
 		protected override void Awake()
 		{
 			base.Awake();
-			// プレハブに無いものはここで作る
-			if (sceneManager == null) sceneManager = SceneManager.Instance;
-			if (popupManager == null) popupManager = PopupManager.Instance;
-			if (popupCover == null) popupCover = PopupCover.Instance;
-			if (apiLoadingManager == null) apiLoadingManager = ApiLoadingManager.Instance;
-			if (alertManager == null) alertManager = AlertManager.Instance;
-			if (dateTimeManager == null) dateTimeManager = DateTimeManager.Instance;
+			// プレハブに無いものはそれぞれのプレハブからここで作る
+			if (sceneManager == null) sceneManager = Create<SceneManager>();
+			if (popupManager == null) popupManager = Create<PopupManager>();
+			if (popupCover == null) popupCover = Create<PopupCover>();
+			if (apiLoadingManager == null) apiLoadingManager = Create<ApiLoadingManager>();
+			if (alertManager == null) alertManager = Create<AlertManager>();
+			if (dateTimeManager == null) dateTimeManager = Create<DateTimeManager>();
+		}
+
+		private T Create<T>() where T : MonoBehaviour
+		{
+			T found = FindObjectOfType<T>();
+			return found != null ? found : Instantiate(Resources.Load<T>(typeof(T).Name), transform);
 		}
 	}
 }
