@@ -64,11 +64,13 @@ public class SkeletonRenderer : MonoBehaviour
 
     public Skeleton Skeleton { get { if (skeleton == null) Reset(); return skeleton; } }
 
-    /// <summary>Builds the skeleton from skeletonDataAsset; with none (the asset a scene held), from the skeleton JSON that
-    /// ships as Resources/Spine/&lt;object name&gt;.json, else a blank skeleton.</summary>
+    /// <summary>Builds the skeleton from skeletonDataAsset; where that holds no skeleton (the asset a scene held), from the
+    /// skeleton JSON that ships as Resources/Spine/&lt;object name&gt;.json when there is one, else a blank skeleton.</summary>
     public virtual void Reset()
     {
-        var data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : SkeletonData.FromJson(Resources.Load<TextAsset>("Spine/" + name).text);
+        bool held = skeletonDataAsset != null && (skeletonDataAsset.copyData != null || (skeletonDataAsset.skeletonJSON != null && skeletonDataAsset.skeletonJSON.text.Length > 0));
+        string shipped = held ? "" : Resources.Load<TextAsset>("Spine/" + name).text;
+        var data = shipped.Length > 0 || skeletonDataAsset == null ? SkeletonData.FromJson(shipped) : skeletonDataAsset.GetSkeletonData(false);
         skeleton = new Skeleton(data);
         if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
         else skeleton.Skin = data.DefaultSkin;

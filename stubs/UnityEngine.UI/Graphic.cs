@@ -27,7 +27,9 @@ namespace UnityEngine.UI
             get
             {
                 foreach (var c in GetComponentsInParent<Canvas>()) if (c.isActiveAndEnabled) return c;
-                return null;
+                // A scene holds its UI under a canvas: one built blank without it stands under its root's.
+                var root = transform.root.gameObject;
+                return root.GetComponent<Canvas>() ?? root.AddComponent<Canvas>();
             }
         }
 

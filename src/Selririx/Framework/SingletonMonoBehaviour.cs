@@ -4,7 +4,7 @@ namespace Selririx.Framework
 {
 	/// <summary>
 	/// シーン内で一つだけのコンポーネント.
-	/// Instance はシーンにあるものを探し、なければ同名のオブジェクトを作って付ける
+	/// Instance はシーンにあるものを探し、なければ Resources の同名プレハブ(なければ空のオブジェクト)から作る
 	/// </summary>
 	public class SingletonMonoBehaviour<T> : CustomMonoBehaviour where T : MonoBehaviour
 	{
@@ -19,7 +19,15 @@ namespace Selririx.Framework
 					instance = (T)FindObjectOfType(typeof(T));
 					if (instance == null)
 					{
-						instance = new GameObject(typeof(T).Name).AddComponent<T>();
+						string name = typeof(T).Name;
+						var prefab = Resources.Load<GameObject>(name);
+						GameObject go = prefab != null ? Instantiate(prefab) : new GameObject();
+						go.name = name;
+						instance = go.GetComponent<T>();
+						if (instance == null)
+						{
+							instance = go.AddComponent<T>();
+						}
 					}
 				}
 				return instance;

@@ -1,7 +1,10 @@
 // Stand-in only: builds objects "blank" as a scene or prefab would hold them. A component added to a blank object gets
 // its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
-// Component or GameObject fields with a blank child object named after the field (depth-limited), arrays and lists
-// with empty ones, strings with "", [Serializable] classes with new instances (filled the same way).
+// Component or GameObject fields with a blank child object named after the field (depth-limited), art (textures,
+// sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and lists of [Serializable] data with
+// one (an empty list of data from an initializer too), other arrays and lists with empty ones, strings with "",
+// [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
+// sets stays as it is: it holds what the code makes at run time, which no scene held.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -89,18 +92,105 @@ namespace UnityEngine.StandIn
         {
             foreach (var f in SerializedFields(target.GetType()))
             {
+                if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
                 object v = f.GetValue(target);
+                if (v is IList entries && entries.Count == 0 && !entries.IsFixedSize && host != null && IsData(f.FieldType.GetGenericArguments()[0]))
+                {
+                    // The entries a scene held for a list of data (an initializer leaves it empty): one, blank.
+                    object entry = Make(f.FieldType.GetGenericArguments()[0], f.Name, host, depth);
+                    if (entry != null) entries.Add(entry);
+                    continue;
+                }
                 if (v != null && !(v is Object && !(Object)v)) continue;
                 object n = Make(f.FieldType, f.Name, host, depth);
                 if (n != null) f.SetValue(target, n);
             }
         }
 
+        static bool IsData(Type t) { return t.IsClass && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && t.IsDefined(typeof(SerializableAttribute), false); }
+
+        static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
+
+        // Art that a scene held (textures, sprites, sounds, materials): a blank placeholder.
+        static bool IsArt(Type t)
+        {
+            return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material);
+        }
+
+        static readonly Dictionary<Type, HashSet<(Module, int)>> s_SetFields = new Dictionary<Type, HashSet<(Module, int)>>();
+        static readonly Dictionary<short, System.Reflection.Emit.OpCode> s_OpCodes = typeof(System.Reflection.Emit.OpCodes)
+            .GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null))
+            .ToDictionary(o => o.Value);
+
+        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it: such a field holds
+        // what the code makes at run time, not what a scene held, so it stays empty.
+        static bool SetByOwnCode(FieldInfo f)
+        {
+            HashSet<(Module, int)> set;
+            var key = (f.Module, f.MetadataToken);
+            lock (s_SetFields)
+                if (s_SetFields.TryGetValue(f.DeclaringType, out set)) return set.Contains(key);
+            set = new HashSet<(Module, int)>();
+            foreach (var t in new[] { f.DeclaringType }.Concat(f.DeclaringType.GetNestedTypes(Flags)))
+                foreach (var m in t.GetMethods(Flags).Cast<MethodBase>().Concat(t.GetConstructors(Flags)).Where(m => !m.IsConstructor || t != f.DeclaringType))
+                    StoredFields(m, set);
+            lock (s_SetFields) s_SetFields[f.DeclaringType] = set;
+            return set.Contains(key);
+        }
+
+        static void StoredFields(MethodBase m, HashSet<(Module, int)> into)
+        {
+            byte[] il;
+            try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { return; }
+            if (il == null) return;
+            for (int i = 0; i < il.Length;)
+            {
+                short code = il[i] == 0xFE && i + 1 < il.Length ? (short)(0xFE00 | il[i + 1]) : il[i];
+                System.Reflection.Emit.OpCode op;
+                if (!s_OpCodes.TryGetValue(code, out op)) return;
+                i += op.Size;
+                if (op == System.Reflection.Emit.OpCodes.Stfld)
+                {
+                    try
+                    {
+                        var fi = m.Module.ResolveField(BitConverter.ToInt32(il, i), m.DeclaringType.GetGenericArguments(), m.IsGenericMethod ? m.GetGenericArguments() : null);
+                        if (fi != null) into.Add((fi.Module, fi.MetadataToken));
+                    }
+                    catch (Exception) { }
+                }
+                switch (op.OperandType)
+                {
+                    case System.Reflection.Emit.OperandType.InlineNone: break;
+                    case System.Reflection.Emit.OperandType.ShortInlineBrTarget:
+                    case System.Reflection.Emit.OperandType.ShortInlineI:
+                    case System.Reflection.Emit.OperandType.ShortInlineVar: i += 1; break;
+                    case System.Reflection.Emit.OperandType.InlineVar: i += 2; break;
+                    case System.Reflection.Emit.OperandType.InlineI8:
+                    case System.Reflection.Emit.OperandType.InlineR: i += 8; break;
+                    case System.Reflection.Emit.OperandType.InlineSwitch: i += 4 + 4 * BitConverter.ToInt32(il, i); break;
+                    default: i += 4; break;
+                }
+            }
+        }
+
         static object Make(Type ft, string name, GameObject host, int depth)
         {
             if (ft == typeof(string)) return "";
+            if (IsArt(ft) || (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract)) return host == null ? null : Resources.Blank(name, ft);
+            if (ft.IsArray && host != null && (IsArt(ft.GetElementType()) || IsPart(ft.GetElementType())))
+            {
+                var parts = Array.CreateInstance(ft.GetElementType(), 1);
+                parts.SetValue(IsArt(ft.GetElementType()) ? Resources.Blank(name, ft.GetElementType()) : Make(ft.GetElementType(), name, host, depth), 0);
+                return parts.GetValue(0) == null ? Array.CreateInstance(ft.GetElementType(), 0) : parts;
+            }
             if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
-            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
+            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(ft);
+                object entry = host != null && IsData(ft.GetGenericArguments()[0]) ? Make(ft.GetGenericArguments()[0], name, host, depth) : null;
+                if (entry != null) list.Add(entry);
+                return list;
+            }
             if (typeof(Object).IsAssignableFrom(ft))
             {
                 if (host == null || depth >= MaxDepth || ft.IsAbstract || ft.IsInterface) return null;

@@ -64,6 +64,14 @@ namespace Selririx.Pocoran.Manager
 		Action onComplete;
 		Dictionary<string, SkeletonAnimation> sks = new Dictionary<string, SkeletonAnimation>();
 
+void Awake() {
+	fsm = GetComponent<PlayMakerFSM>();
+	imgNext = btnNext.GetComponent<ImageSelector>();
+	imgBack = btnBack.GetComponent<ImageSelector>();
+	btnNext.SetAction(OnClickNext);
+	btnBack.SetAction(OnClickBack);
+	questBtnNext.SetAction(OnClickNext);
+}
 public void Init(List<NaviMessageModel> infos, Action<Exception> onError, Action onComplete, bool background = true) {
     canvasBackground.alpha = 1f;
     canvasBackground.gameObject.SetActive(background);
