@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Pocoran.Player;
+using Selririx.Pocoran.Manager;
 using UnityEngine.StandIn;
 using Xunit;
 using Xunit.Abstractions;
@@ -12,43 +13,74 @@ namespace Pocoran.Tests
 {
     public class StartTests : IDisposable
     {
-        readonly string server = Path.Combine(Path.GetTempPath(), "pocoran-server-" + Guid.NewGuid().ToString("N"));
-        static readonly string shipped = Path.Combine(AppContext.BaseDirectory, "data", "server");
+        static readonly string data = Path.Combine(AppContext.BaseDirectory, "data");
+        readonly string work = Path.Combine(Path.GetTempPath(), "pocoran-test-" + Guid.NewGuid().ToString("N"));
         readonly ITestOutputHelper output;
 
         public StartTests(ITestOutputHelper output)
         {
             this.output = output;
-            Directory.CreateDirectory(server);
         }
 
         public void Dispose()
         {
             Host.Stop();
-            Directory.Delete(server, true);
+            if (Directory.Exists(work)) Directory.Delete(work, true);
         }
 
-        [Fact]
-        public void FirstBootReachesTheTitleWithItsVersion()
+        // A copy of a shipped folder (the server's data or the signed-up user's storage), to change or write into.
+        string Copy(string name)
         {
-            Host.Start(shipped, null);
-            EngineLoop.RunFrames(150);
+            string to = Path.Combine(work, name);
+            foreach (var file in Directory.GetFiles(Path.Combine(data, name), "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(Path.Combine(data, name), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            return to;
+        }
+
+        string TapAndLook(string name)
+        {
+            Assert.True(Host.Tap(name), name + " is not shown");
+            EngineLoop.RunFrames(300);
             string screen = Host.Look();
             foreach (var r in Host.Server.Requests) output.WriteLine(r.ToString());
             output.WriteLine(screen);
-            Assert.Equal("Title", Host.ActiveScene);
-            Assert.Contains("applicationVerText \"Ver ", screen);
-            Assert.DoesNotContain("message", screen);
+            return screen;
         }
 
         [Fact]
-        public void ServerErrorShowsTheErrorPopupOnTheTitle()
+        public void FirstBootGoesFromTheTitleToTheAvatarCreation()
         {
-            string now = Path.Combine(server, "GET", "api", "application");
-            Directory.CreateDirectory(now);
-            File.WriteAllText(Path.Combine(now, "now.json"), "{}");
-            File.WriteAllText(Path.Combine(now, "now.json.status"), "500");
-            Host.Start(server, null);
+            Host.Start(Path.Combine(data, "server"), null);
+            EngineLoop.RunFrames(150);
+            Assert.Equal("Title", Host.ActiveScene);
+            Assert.Contains("applicationVerText \"Ver ", Host.Look());
+            TapAndLook("btnStart");
+            Assert.Equal("AvatarSelectSimple", Host.ActiveScene);
+        }
+
+        [Fact]
+        public void ReturningUserGoesThroughPreloadToTheRoomWithTheirAvatar()
+        {
+            Host.Start(Path.Combine(data, "server"), Copy("storage"));
+            EngineLoop.RunFrames(150);
+            string screen = TapAndLook("btnStart");
+            Assert.Equal("Room", Host.ActiveScene);
+            Assert.Contains("txtLevel \"Lv.1\"", screen);
+            Assert.DoesNotContain("message", screen);
+            Assert.True(ManekinManager.Instance.IsPlayerInit());
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /api/users/@me/outfits");
+        }
+
+        [Fact]
+        public void UserDataErrorShowsTheAlertPopupOnTheTitle()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me.json.status"), "500");
+            Host.Start(server, Copy("storage"));
             EngineLoop.RunFrames(600);
             string screen = Host.Look();
             output.WriteLine(screen);
