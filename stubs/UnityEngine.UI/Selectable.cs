@@ -58,7 +58,8 @@ namespace UnityEngine.UI
         // Unset, it is the Graphic on the same object, as the editor sets it when the control is made.
         public Graphic targetGraphic
         {
-            get { if (m_TargetGraphic == null) { Graphic g; if (TryGetComponent(out g)) m_TargetGraphic = g; } return m_TargetGraphic; }
+            // With none set, the graphic on its object; one built blank carries an Image, as a scene's buttons do.
+            get { if (m_TargetGraphic == null) { Graphic g; m_TargetGraphic = TryGetComponent(out g) ? g : GetComponent<Image>(); } return m_TargetGraphic; }
             set { m_TargetGraphic = value; }
         }
         public Image image { get { return targetGraphic as Image; } set { m_TargetGraphic = value; } }

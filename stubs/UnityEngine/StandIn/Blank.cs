@@ -15,7 +15,7 @@ namespace UnityEngine.StandIn
 {
     public static class Blank
     {
-        public static int MaxDepth = 3;
+        public static int MaxDepth = 5;
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
         static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
@@ -126,6 +126,7 @@ namespace UnityEngine.StandIn
         // what the code makes at run time, not what a scene held, so it stays empty.
         static bool SetByOwnCode(FieldInfo f)
         {
+            if (f.DeclaringType.Assembly == typeof(Blank).Assembly) return false; // the engine's own parts: a scene sets them
             HashSet<(Module, int)> set;
             var key = (f.Module, f.MetadataToken);
             lock (s_SetFields)
