@@ -238,7 +238,7 @@ namespace Selririx.Pocoran.Brains
                     // use arrond position
                     foreach (var pos in arrondPositionList)
                     {
-                        bool hasPath = myRoomPlayerInstanse.gridWalk.SetPath(pos);
+                        bool hasPath = myRoomPlayerInstanse.gridWalk.SetPath(pos, 0);
                         if (hasPath)
                         {
                             SingletonMonoBehaviour<CameraMoveManager>.Instance.PlayerCamera.Move();
@@ -268,7 +268,7 @@ namespace Selririx.Pocoran.Brains
             (error) =>
             {
                 fsm.GoIdle();
-            });
+            }, null);
         }
 
         void PlayGreeting(StatusGain statusGain, IsometricPosition otherPlayerPos, IsometricPosition myPlayerPos)
@@ -391,6 +391,15 @@ namespace Selririx.Pocoran.Brains
 
             var state = new GridState(false, true, true);
             SingletonMonoBehaviour<GridManager>.Instance.Initialize(fieldRange, state);
+        }
+
+        /// <summary>あいさつ・水やりの回数とボタンを出す</summary>
+        void InitActivityButtons()
+        {
+            gainCapacity = Instantiate(gainCapacityPrefab, transform);
+            gainCapacity.greetingButton.SetAction(OnClickActivityButton);
+            gainCapacity.wateringButton.SetAction(OnClickWatering);
+            gainCapacity.Check();
         }
 
         void OnClickActivityButton(UICommonButton button)

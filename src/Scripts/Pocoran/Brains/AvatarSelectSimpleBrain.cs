@@ -31,6 +31,8 @@ namespace Selririx.Pocoran.Brain {
 
     private void Start() {
       SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
+      btnChoice.SetAction(btnChoice_OnClick);
+      btnFree.SetAction(_ => btn_OnClickFree());
     }
 
     #endregion
