@@ -76,6 +76,30 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void PresentsFromTheServerShowInThePresentBox()
+        {
+            Host.Start(Path.Combine(data, "server"), Copy("storage"));
+            EngineLoop.RunFrames(150);
+            TapAndLook("btnStart");
+            string screen = TapAndLook("btnPresent");
+            Assert.Contains("txtName \"キャンディ\"", screen);
+            Assert.Contains("txtCount \"100個\"", screen);
+        }
+
+        [Fact]
+        public void PatrolWithNobodyToVisitSaysSoAndStaysInTheRoom()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "friends", "visit", "random.json"), "{\"userAccountId\":0}");
+            Host.Start(server, Copy("storage"));
+            EngineLoop.RunFrames(150);
+            TapAndLook("btnStart");
+            string screen = TapAndLook("btnPatrol");
+            Assert.Equal("Room", Host.ActiveScene);
+            Assert.Contains("友だちがまだいらっしゃいません", screen);
+        }
+
+        [Fact]
         public void UserDataErrorShowsTheAlertPopupOnTheTitle()
         {
             string server = Copy("server");
