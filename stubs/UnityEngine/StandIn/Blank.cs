@@ -1,9 +1,9 @@
 // Stand-in only: builds objects "blank" as a scene or prefab would hold them. A component added to a blank object gets
 // its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
 // Component or GameObject fields with a blank child object named after the field (depth-limited), art (textures,
-// sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and lists of [Serializable] data with
-// one (an empty list of data from an initializer too), other arrays and lists with empty ones, strings with "",
-// [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
+// sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
+// lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
+// empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
 // sets stays as it is: it holds what the code makes at run time, which no scene held.
 using System;
 using System.Collections;
@@ -94,7 +94,7 @@ namespace UnityEngine.StandIn
             {
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
                 object v = f.GetValue(target);
-                if (v is IList entries && entries.Count == 0 && !entries.IsFixedSize && host != null && IsData(f.FieldType.GetGenericArguments()[0]))
+                if (v is IList entries && entries.Count == 0 && IsDataList(f.FieldType) && host != null)
                 {
                     // The entries a scene held for a list of data (an initializer leaves it empty): one, blank.
                     object entry = Make(f.FieldType.GetGenericArguments()[0], f.Name, host, depth);
@@ -107,7 +107,12 @@ namespace UnityEngine.StandIn
             }
         }
 
-        static bool IsData(Type t) { return t.IsClass && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && t.IsDefined(typeof(SerializableAttribute), false); }
+        static bool IsDataList(Type t)
+        {
+            if (!t.IsGenericType || t.GetGenericTypeDefinition() != typeof(List<>)) return false;
+            var e = t.GetGenericArguments()[0];
+            return e.IsClass && !typeof(Object).IsAssignableFrom(e) && e != typeof(string) && e.IsDefined(typeof(SerializableAttribute), false);
+        }
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
 
@@ -180,15 +185,16 @@ namespace UnityEngine.StandIn
             if (IsArt(ft) || (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract)) return host == null ? null : Resources.Blank(name, ft);
             if (ft.IsArray && host != null && (IsArt(ft.GetElementType()) || IsPart(ft.GetElementType())))
             {
-                var parts = Array.CreateInstance(ft.GetElementType(), 1);
-                parts.SetValue(IsArt(ft.GetElementType()) ? Resources.Blank(name, ft.GetElementType()) : Make(ft.GetElementType(), name, host, depth), 0);
-                return parts.GetValue(0) == null ? Array.CreateInstance(ft.GetElementType(), 0) : parts;
+                object part = Make(ft.GetElementType(), name, host, depth);
+                var parts = Array.CreateInstance(ft.GetElementType(), part == null ? 0 : 1);
+                if (part != null) parts.SetValue(part, 0);
+                return parts;
             }
             if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(ft);
-                object entry = host != null && IsData(ft.GetGenericArguments()[0]) ? Make(ft.GetGenericArguments()[0], name, host, depth) : null;
+                object entry = host != null && IsDataList(ft) ? Make(ft.GetGenericArguments()[0], name, host, depth) : null;
                 if (entry != null) list.Add(entry);
                 return list;
             }

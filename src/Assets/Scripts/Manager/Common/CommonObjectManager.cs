@@ -1,7 +1,7 @@
 using Selririx.Framework;
-using UnityEngine;
 using Selririx.Pocoran.Controllers.Common;
 using Selririx.Pocoran.Manager;
+using UnityEngine;
 
 namespace Selririx.Pocoran.Managers
 {
