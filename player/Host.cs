@@ -89,12 +89,37 @@ namespace Pocoran.Player
                 if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, sb);
         }
 
-        // Taps the active object so named; false when none is shown.
+        // Taps the active object so named; false when none is shown. The name may be a path of names (Popup(Clone)/btn),
+        // as many objects share a name: the last names the object, the ones before it the objects above it.
         public static bool Tap(string name)
         {
-            var target = EngineLoop.LiveGameObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            var target = Find(name);
             if (target == null) return false;
             StandInPointer.Click(target);
+            return true;
+        }
+
+        // A long press on the active object so named: the pointer stays down for the given frames, then comes up.
+        public static bool Hold(string name, int frames)
+        {
+            var target = Find(name);
+            if (target == null) return false;
+            StandInPointer.Down(target);
+            EngineLoop.RunFrames(frames);
+            StandInPointer.Up();
+            return true;
+        }
+
+        static GameObject Find(string path)
+        {
+            var names = path.Split('/');
+            return EngineLoop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && Named(g.transform, names));
+        }
+
+        static bool Named(Transform t, string[] names)
+        {
+            for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.name != names[i]) return false;
             return true;
         }
     }

@@ -1,7 +1,8 @@
 // The start of the game: the host's part (see Host), then typed lines as the device's screen and touch.
 //   dotnet run --project player [-- --server DIR] [--storage DIR]
 //   look        the active scene and the active objects with their texts
-//   tap NAME    clicks the active object so named
+//   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn)
+//   hold NAME   a long press on the active object so named
 //   frames N    runs N frames
 //   quit        ends
 using System;
@@ -13,6 +14,7 @@ namespace Pocoran.Player
     public static class Program
     {
         const int FramesAfterInput = 150;
+        const int HoldFrames = 120;
 
         public static int Main(string[] args)
         {
@@ -42,6 +44,10 @@ namespace Pocoran.Player
                         if (words.Length < 2 || !Host.Tap(words[1])) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "hold":
+                        if (words.Length < 2 || !Host.Hold(words[1], HoldFrames)) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "frames":
                         int n;
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
@@ -51,7 +57,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | frames N | quit");
+                        Console.WriteLine("look | tap NAME | hold NAME | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

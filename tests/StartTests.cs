@@ -1,55 +1,15 @@
-using System;
 using System.IO;
-using System.Linq;
 using Pocoran.Player;
 using Selririx.Pocoran.Manager;
 using UnityEngine.StandIn;
 using Xunit;
 using Xunit.Abstractions;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Pocoran.Tests
 {
-    public class StartTests : IDisposable
+    public class StartTests : PlayerTest
     {
-        static readonly string data = Path.Combine(AppContext.BaseDirectory, "data");
-        readonly string work = Path.Combine(Path.GetTempPath(), "pocoran-test-" + Guid.NewGuid().ToString("N"));
-        readonly ITestOutputHelper output;
-
-        public StartTests(ITestOutputHelper output)
-        {
-            this.output = output;
-        }
-
-        public void Dispose()
-        {
-            Host.Stop();
-            if (Directory.Exists(work)) Directory.Delete(work, true);
-        }
-
-        // A copy of a shipped folder (the server's data or the signed-up user's storage), to change or write into.
-        string Copy(string name)
-        {
-            string to = Path.Combine(work, name);
-            foreach (var file in Directory.GetFiles(Path.Combine(data, name), "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(to, Path.GetRelativePath(Path.Combine(data, name), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            return to;
-        }
-
-        string TapAndLook(string name)
-        {
-            Assert.True(Host.Tap(name), name + " is not shown");
-            EngineLoop.RunFrames(300);
-            string screen = Host.Look();
-            foreach (var r in Host.Server.Requests) output.WriteLine(r.ToString());
-            output.WriteLine(screen);
-            return screen;
-        }
+        public StartTests(ITestOutputHelper output) : base(output) { }
 
         [Fact]
         public void FirstBootGoesFromTheTitleToTheAvatarCreation()
@@ -65,9 +25,7 @@ namespace Pocoran.Tests
         [Fact]
         public void ReturningUserGoesThroughPreloadToTheRoomWithTheirAvatar()
         {
-            Host.Start(Path.Combine(data, "server"), Copy("storage"));
-            EngineLoop.RunFrames(150);
-            string screen = TapAndLook("btnStart");
+            string screen = StartInTheRoom();
             Assert.Equal("Room", Host.ActiveScene);
             Assert.Contains("txtLevel \"Lv.1\"", screen);
             Assert.DoesNotContain("message", screen);
@@ -78,9 +36,7 @@ namespace Pocoran.Tests
         [Fact]
         public void PresentsFromTheServerShowInThePresentBox()
         {
-            Host.Start(Path.Combine(data, "server"), Copy("storage"));
-            EngineLoop.RunFrames(150);
-            TapAndLook("btnStart");
+            StartInTheRoom();
             string screen = TapAndLook("btnPresent");
             Assert.Contains("txtName \"キャンディ\"", screen);
             Assert.Contains("txtCount \"100個\"", screen);
@@ -91,9 +47,7 @@ namespace Pocoran.Tests
         {
             string server = Copy("server");
             File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "friends", "visit", "random.json"), "{\"userAccountId\":0}");
-            Host.Start(server, Copy("storage"));
-            EngineLoop.RunFrames(150);
-            TapAndLook("btnStart");
+            StartInTheRoom(server);
             string screen = TapAndLook("btnPatrol");
             Assert.Equal("Room", Host.ActiveScene);
             Assert.Contains("友だちがまだいらっしゃいません", screen);

@@ -1,5 +1,6 @@
 // Stand-in for PlayMaker (PlayMakerFSM and HutongGames.PlayMaker): the state graphs lived in the scenes and are not rebuilt.
-// An event enters the state that it names (IDLE -> Idle, TAP_ITEM -> TapItem); entering a state sets ActiveStateName and sends
+// An event enters the state that it names (IDLE -> Idle, TAP_ITEM -> TapItem), or the one that the FSM's transitions give
+// for it; entering a state sets ActiveStateName and sends
 // the message On<State> to the FSM's object (or its nearest parent with a handler). The FSM starts in Init (OnInit) and, when no component handles OnInit, goes on to Idle.
 using System;
 using System.Collections.Generic;
@@ -82,7 +83,8 @@ namespace HutongGames.PlayMaker
             if (string.IsNullOrEmpty(fsmEventName)) return;
             Started = true;
             LastTransitionEvent = fsmEventName;
-            EnterState(StateNameOf(fsmEventName));
+            var owner = Owner as PlayMakerFSM;
+            EnterState(owner != null ? owner.StateOf(fsmEventName) : StateNameOf(fsmEventName));
         }
         public void Event(FsmEvent fsmEvent) { if (fsmEvent != null) Event(fsmEvent.Name); }
 
@@ -143,6 +145,19 @@ namespace HutongGames.PlayMaker
 public class PlayMakerFSM : MonoBehaviour
 {
     readonly HutongGames.PlayMaker.Fsm fsm = new HutongGames.PlayMaker.Fsm();
+    /// <summary>The graph's transitions where an event leads to a state other than the one it names: "EVENT=State;..." (a scene-held value).</summary>
+    public string transitions = "";
+
+    /// <summary>The state that the event leads to.</summary>
+    public string StateOf(string eventName)
+    {
+        foreach (var t in transitions.Split(';'))
+        {
+            int eq = t.IndexOf('=');
+            if (eq > 0 && t.Substring(0, eq).Trim() == eventName) return t.Substring(eq + 1).Trim();
+        }
+        return HutongGames.PlayMaker.Fsm.StateNameOf(eventName);
+    }
 
     public HutongGames.PlayMaker.Fsm Fsm { get { fsm.Owner = this; return fsm; } }
     public string FsmName { get { return fsm.Name; } set { fsm.Name = value; } }
