@@ -12,7 +12,8 @@ using Selririx.Pocoran.Model;
 
 namespace Selririx.Pocoran.Controller
 {
-    public class QuestScenePopupController : SingletonMonoBehaviour<QuestScenePopupController>
+    [RequireComponent(typeof(PlayMakerFSM))]
+    public partial class QuestScenePopupController : SingletonMonoBehaviour<QuestScenePopupController>
     {
 
         private PlayMakerFSM fsm;
