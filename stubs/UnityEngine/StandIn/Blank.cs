@@ -83,6 +83,7 @@ namespace UnityEngine.StandIn
             if (host.m_IsAsset) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
             g.m_Transform.SetParent(host.m_Transform, false);
+            SceneValues.MakeChildren(g, depth);
             return g;
         }
 

@@ -3,7 +3,8 @@
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
 // a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), else
-// JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// JSON. Blank applies the line when it builds the object's component blank; # starts a comment. The field "children"
+// names the children that the scene held under a blank object (see MakeChildren).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -66,6 +67,20 @@ namespace UnityEngine.StandIn
             foreach (var e in list)
                 if (paths.Contains(e.Key)) { value = e.Value; return true; }
             return false;
+        }
+
+        // The children that the scene held under this object (the cells of a scroll's content), named by the field
+        // "children": name:Component,name2:Component (the component is left out for a plain child).
+        internal static void MakeChildren(GameObject g, int depth)
+        {
+            string value;
+            if (!TryGet(g, "children", out value)) return;
+            foreach (var entry in value.Split(','))
+            {
+                var parts = entry.Split(':');
+                var child = Blank.MakeChild(g, parts[0].Trim(), depth);
+                if (parts.Length > 1) child.AddComponent(Blank.FindType(parts[1].Trim()));
+            }
         }
 
         internal static object Parse(Type ft, string value, GameObject host, int depth)

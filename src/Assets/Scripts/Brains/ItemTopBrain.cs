@@ -117,6 +117,8 @@ namespace Selririx.Pocoran.Brains
         {
             var now = DateTimeManager.Instance.SafeGetManagedTime();
 
+            topBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
+            bottomBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
             var userStatus = UserDataManager.Instance.GetStatus();
             var banner = ServerMasterManager.Instance.GetBanner(now, BannerModel.Placement.item_bottom, userStatus);
             if (banner != null)

@@ -196,6 +196,8 @@ namespace Selririx.Pocoran.Brains
             GachaTrialSchedule trial = ServerMasterManager.Instance.GetGachaTrialSchedule();
             TrialGachaOpenImage.SetActive(trial != null && trial.IsOpen(now));
 
+            topBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
+            bottomBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
             UserStatus bannerStatus = UserDataManager.Instance.GetStatus();
             BannerModel bottom = ServerMasterManager.Instance.GetBanner(now, BannerModel.Placement.shop_bottom, bannerStatus);
             if(bottom != null)

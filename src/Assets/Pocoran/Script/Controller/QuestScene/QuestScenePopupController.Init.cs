@@ -25,6 +25,7 @@ namespace Selririx.Pocoran.Controller
                 tabs[ i ].SetAction( OnTabChanged, fsm.IsIdle );
             }
             multiScroll.SetAnchorPointChangedAction( SelectTab );
+            banners.SetAction( fsm.GoBusy, fsm.GoIdle, fsm.IsIdle );
             this.UpdateAsObservable().Where( OnCloseTarm ).Subscribe( OnClose ).AddTo( this );
             actionBackButton = PushBackButton;
             funcBackTerm = fsm.IsIdle;
