@@ -1,7 +1,7 @@
 // Stand-in only: builds objects "blank" as a scene or prefab would hold them. A component added to a blank object gets
 // its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
 // Component or GameObject fields with a blank child object named after the field (depth-limited), art (textures,
-// sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
+// sprites, sounds, materials, animation clips) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
 // lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
 // empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
 // sets stays as it is: it holds what the code makes at run time, which no scene held. A value that the scene held for the
@@ -124,10 +124,10 @@ namespace UnityEngine.StandIn
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
 
-        // Art that a scene held (textures, sprites, sounds, materials): a blank placeholder.
+        // Art that a scene held (textures, sprites, sounds, materials, animation clips): a blank placeholder.
         static bool IsArt(Type t)
         {
-            return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material);
+            return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material) || t == typeof(AnimationClip);
         }
 
         static readonly Dictionary<Type, HashSet<(Module, int)>> s_SetFields = new Dictionary<Type, HashSet<(Module, int)>>();

@@ -1152,6 +1152,7 @@ namespace Selririx.Pocoran.Managers
                     (questModels) =>
                     {
                         QuestModel.SetQuests(questModels.ToList());
+                        QuestModel.InitBeginnerQuest();
                     },
                     (err) =>
                     {

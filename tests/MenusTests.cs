@@ -1,0 +1,115 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Pocoran.Player;
+using Selririx.Pocoran.Controller;
+using Selririx.Pocoran.Controllers.Common;
+using Selririx.Pocoran.Models;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Pocoran.Tests
+{
+    // The Room's menus: quests, banners, notice marks, tips while loading.
+    public class MenusTests : PlayerTest
+    {
+        public MenusTests(ITestOutputHelper output) : base(output) { }
+
+        [Fact]
+        public void QuestListShowsEachQuestWithItsProgressAndATapShowsItsDetail()
+        {
+            StartInTheRoom();
+            string screen = TapAndLook("btnQuest");
+            Assert.Contains("txtName \"ともだちの部屋を3回訪問する\"", screen);
+            Assert.Contains("txtPercent \"1/3\"", screen);
+            Assert.Contains("txtName \"イベントのおでかけを5回する\"", screen);
+            screen = TapAndLook("normalContainer/cellPrefab(Clone)");
+            Assert.Contains("txtTerm \"おでかけしてみよう\"", screen);
+            Assert.Contains("txtQuantity \"100個\"", screen);
+            TapAndLook("Button0");
+            screen = TapAndLook("btnBack");
+            Assert.DoesNotContain("QuestScenePopup", screen);
+        }
+
+        [Fact]
+        public void WelcomeQuestOfTheUsersStoryShowsItsDetailInTheRoom()
+        {
+            string server = Copy("server");
+            string quests = Path.Combine(server, "GET", "api", "users", "@me", "quest.json");
+            var list = JArray.Parse(File.ReadAllText(quests));
+            list.Add(JObject.Parse("{\"id\":1,\"kind\":\"beginner\",\"name\":\"おへやをかざろう\",\"hints\":[{\"icon\":\"\",\"text\":\"家具をおいてみよう\"}],"
+                + "\"presents\":[{\"kind\":\"diamond\",\"itemId\":0,\"quantity\":5}],\"amount\":1,\"current\":0,\"order\":1}"));
+            File.WriteAllText(quests, list.ToString());
+            AddMasterData(server, "/api/caches/navi/story", "[{\"storyId\":1,\"questId\":1,\"packages\":[{\"packageId\":1,\"messages\":[],\"fingers\":[]}]}]");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "navi.json"), "{}");
+            QuestModel.SetQuests(null); // a new start holds no quests from an earlier one in this process
+            StartInTheRoom(server);
+            string screen = Look();
+            Assert.Contains("txtTerm \"家具をおいてみよう\"", screen);
+            Assert.Contains("txtCategory \"ダイヤ\"", screen);
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/navi");
+        }
+
+        [Fact]
+        public void BannersOfTheMenuAndTheQuestListLeadToTheirWebPage()
+        {
+            StartInTheRoom();
+            Look();
+            Assert.Equal("submenu_event", Object.FindObjectOfType<SingleBannerController>().Current.id);
+            TapAndLook("banners/btnBanner");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /news/event.html");
+            Object.FindObjectsOfType<WebViewController>().Last(w => w.transform.parent.name == "containerTransform").OnClickCloseButton();
+            TapAndLook("btnQuest");
+            var cell = Object.FindObjectOfType<BannerCellController>();
+            Assert.Equal("banner_quest_event", cell.info.id);
+            int before = Host.Server.Requests.Count(r => r.ToString() == "GET /news/event.html");
+            TapAndLook("m_Content/0");
+            Assert.Equal(before + 1, Host.Server.Requests.Count(r => r.ToString() == "GET /news/event.html"));
+        }
+
+        [Fact]
+        public void MenuBannerWhoseAnswerFailsStaysHiddenWithoutAnAlert()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "banner", "submenu.json.status"), "500");
+            StartInTheRoom(server);
+            string screen = Look();
+            Assert.DoesNotContain("btnBanner", screen);
+            Assert.DoesNotContain("message", screen);
+        }
+
+        [Fact]
+        public void NewsMarkComesFromTheNewNotificationAnswerAndGoesOffOnceOpened()
+        {
+            StartInTheRoom();
+            var menu = Object.FindObjectOfType<RightMenu>();
+            Assert.True(menu.btnNews.notice.activeSelf);
+            TapAndLook("btnSwitch");
+            TapAndLook("btnNews");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /announcement/event");
+            Assert.False(menu.btnNews.notice.activeSelf);
+            Assert.False(menu.btnSwitch.notice.activeSelf);
+        }
+
+        [Fact]
+        public void TipsWhileLoadingComeFromTheLoadingViewsMasterData()
+        {
+            StartInTheRoom();
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /tips/tips_01.png");
+        }
+
+        // Adds one master data entry (its path listed in the caches and answered by the bulk request).
+        static void AddMasterData(string server, string apiPath, string json)
+        {
+            string caches = Path.Combine(server, "GET", "api", "caches.json");
+            string bulk = Path.Combine(server, "POST", "api", "v2", "caches", "bulk.json");
+            var c = JArray.Parse(File.ReadAllText(caches));
+            var b = JArray.Parse(File.ReadAllText(bulk));
+            c.Add(new JObject { ["apiPath"] = apiPath, ["hash"] = "1" });
+            b.Add(new JObject { ["apiPath"] = apiPath, ["hash"] = "1", ["json"] = JArray.Parse(json) });
+            File.WriteAllText(caches, c.ToString());
+            File.WriteAllText(bulk, b.ToString());
+        }
+    }
+}
