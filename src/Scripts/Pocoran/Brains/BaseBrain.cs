@@ -24,6 +24,12 @@ namespace Selririx.Pocoran.Brains
 			"Splash", "Title", "Preload", "NameRegist", "AvatarSelectSimple", "AvatarSelectFree", "field", "Outing"
 		};
 
+		/// <summary>初期化の最後の処理が待機(Idle)を待つシーン. その終わりを待たずに Ready へ進む</summary>
+		public static readonly List<string> idleAwaitingInitialize = new List<string>
+		{
+			"ShopTop", "ItemConsume"
+		};
+
 		/// <summary>BGM</summary>
 		public SoundManager bgm;
 
@@ -90,7 +96,14 @@ namespace Selririx.Pocoran.Brains
 		/// <summary>初期化. 終わったら Ready へ</summary>
 		protected virtual IEnumerator OnInitialize()
 		{
-			yield return EndOfInitialize();
+			if (idleAwaitingInitialize.Contains(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name))
+			{
+				StartCoroutine(EndOfInitialize());
+			}
+			else
+			{
+				yield return EndOfInitialize();
+			}
 			if (IsAutoDestroyTips)
 			{
 				PreloadManagerRoot.Instance.DisableTipsManager();

@@ -159,6 +159,11 @@ namespace Selririx.Pocoran.Brains
             }
 
             ApplicationMonoBehaviour<SceneManager>.Instance.SetSceneEndCallback(FinalizeScene);
+
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                buttons[i].SetAction(LoadScene, () => IsIdle);
+            }
         }
 
         private void FinalizeScene()
