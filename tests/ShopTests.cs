@@ -32,7 +32,7 @@ namespace Pocoran.Tests
         {
             StartInTheRoom();
             TapAndLook("btnPresent");
-            string screen = TapAndLook("presentPopupPrefab(Clone)/present:キャンディ");
+            string screen = TapAndLook("present:キャンディ");
             Assert.Contains("キャンディ100個を受け取りました", screen);
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/presents" && r.Body.Contains("presentBoxIds"));
             screen = TapAndLook("OK_ORANGE");
