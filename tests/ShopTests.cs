@@ -50,5 +50,19 @@ namespace Pocoran.Tests
             Assert.DoesNotContain("presentPopupPrefab", screen);
             Assert.Contains("txtValue \"200\"", screen);
         }
+
+        [Fact]
+        public void BuyingDiamondsGoesThroughTheAgeCheckAndTheStoreAnswersUnpaid()
+        {
+            StartInTheRoom();
+            TapAndLook("diamond/btnBuy");
+            TapAndLook("PurchaseAgeConfirmPopup(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /api/items?ag=tier1");
+            string screen = TapAndLook("DiamondPopup(Clone)/container/prefab(Clone)");
+            Assert.Contains("message \"ダイヤが購入できませんでした\"", screen);
+            Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/purchase/confirm"));
+            screen = TapAndLook("CLOSE");
+            Assert.Contains("txtValue \"0\"", screen);
+        }
     }
 }

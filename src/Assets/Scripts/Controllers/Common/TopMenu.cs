@@ -1,6 +1,7 @@
 using System;
 using UnityEngine.UI;
 using Selririx.Framework;
+using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 
 namespace Selririx.Pocoran.Controllers.Common
@@ -30,6 +31,14 @@ namespace Selririx.Pocoran.Controllers.Common
 		/// <summary>初期化. 所持数とレベルを表示する</summary>
 		public void Init(Action onClickedAction, Action onPopupClosedAction, Func<bool> onClickedTerm)
 		{
+			if (diamond != null && diamond.btnBuy != null)
+			{
+				diamond.btnBuy.SetAction(btn =>
+				{
+					onClickedAction();
+					PurchaseManager.Instance.ShowStartPurchasePopup(onPopupClosedAction, onPopupClosedAction);
+				}, onClickedTerm);
+			}
 			Refresh();
 		}
 
