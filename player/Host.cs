@@ -1,6 +1,6 @@
 // The host's part of the start, as Unity does it for this game: the game server stand-in on a data folder, the device's
 // storage, each scene name registered with the brain it holds, the scene Splash loaded, and frames run. Then the device's
-// screen and touch: what is shown (Look) and a tap on a named object (Tap).
+// screen and touch: what is shown (Look, with a shown web view's page and its links) and a tap on a named object or link (Tap).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -83,7 +83,17 @@ namespace Pocoran.Player
                 sb.Append(new string(' ', depth * 2)).Append(obj.name);
                 if (tappable) sb.Append(" [tap]");
                 if (text != null) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+                var slider = obj.GetComponents<Component>().OfType<Slider>().FirstOrDefault();
+                if (slider != null) sb.Append(" value ").Append(slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 sb.AppendLine();
+            }
+            var page = obj.GetComponents<Component>().OfType<UniWebView>().FirstOrDefault();
+            if (page != null && page.IsShowing)
+            {
+                var title = System.Text.RegularExpressions.Regex.Match(page.StandInPageText, "<title>(.*?)</title>").Groups[1].Value;
+                sb.Append(new string(' ', depth * 2 + 2)).Append("page \"").Append(page.currentUrl).Append("\" \"").Append(title).AppendLine("\"");
+                foreach (var link in Links(page))
+                    sb.Append(new string(' ', depth * 2 + 4)).Append(link.Key).Append(" [tap] -> ").AppendLine(link.Value);
             }
             foreach (Transform child in obj.transform)
                 if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, sb);
@@ -94,7 +104,7 @@ namespace Pocoran.Player
         public static bool Tap(string name)
         {
             var target = Find(name);
-            if (target == null) return false;
+            if (target == null) return FollowLink(name);
             StandInPointer.Click(target);
             return true;
         }
@@ -108,6 +118,34 @@ namespace Pocoran.Player
             EngineLoop.RunFrames(frames);
             StandInPointer.Up();
             return true;
+        }
+
+        // Moves the shown slider so named to the value, as the user's drag along it does; false when none is shown.
+        public static bool Slide(string name, float value)
+        {
+            var target = Find(name);
+            var slider = target == null ? null : target.GetComponents<Component>().OfType<Slider>().FirstOrDefault();
+            if (slider == null) return false;
+            slider.value = value;
+            return true;
+        }
+
+        // The links of a web view's page (their text and address), as the page shows them.
+        static IEnumerable<KeyValuePair<string, string>> Links(UniWebView page)
+        {
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(page.StandInPageText,
+                "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", System.Text.RegularExpressions.RegexOptions.Singleline))
+                yield return new KeyValuePair<string, string>(System.Net.WebUtility.HtmlDecode(m.Groups[2].Value.Trim()), System.Net.WebUtility.HtmlDecode(m.Groups[1].Value));
+        }
+
+        // A tap on a link of a shown web view's page, by the link's text.
+        static bool FollowLink(string text)
+        {
+            foreach (var page in EngineLoop.LiveGameObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponents<Component>().OfType<UniWebView>().FirstOrDefault()))
+                if (page != null && page.IsShowing)
+                    foreach (var link in Links(page))
+                        if (link.Key == text) { page.StandInNavigate(link.Value); return true; }
+            return false;
         }
 
         static GameObject Find(string path)

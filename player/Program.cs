@@ -1,8 +1,9 @@
 // The start of the game: the host's part (see Host), then typed lines as the device's screen and touch.
 //   dotnet run --project player [-- --server DIR] [--storage DIR]
-//   look        the active scene and the active objects with their texts
-//   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn)
+//   look        the active scene and the active objects with their texts (a web view: its page and the page's links)
+//   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn), or a shown page's link
 //   hold NAME   a long press on the active object so named
+//   slide NAME V  drags the shown slider so named to the value V
 //   frames N    runs N frames
 //   quit        ends
 using System;
@@ -48,6 +49,13 @@ namespace Pocoran.Player
                         if (words.Length < 2 || !Host.Hold(words[1], HoldFrames)) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "slide":
+                        string[] sv = words.Length < 2 ? new string[0] : words[1].Split(' ');
+                        float v;
+                        if (sv.Length != 2 || !float.TryParse(sv[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v)) Console.WriteLine("slide NAME VALUE");
+                        else if (!Host.Slide(sv[0], v)) Console.WriteLine("nothing named " + sv[0] + " is shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "frames":
                         int n;
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
@@ -57,7 +65,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | hold NAME | frames N | quit");
+                        Console.WriteLine("look | tap NAME | hold NAME | slide NAME V | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

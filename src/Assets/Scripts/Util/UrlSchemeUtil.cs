@@ -1,5 +1,7 @@
 using System;
 using Selririx.Framework;
+using Selririx.Pocoran.Brain;
+using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Managers;
 using UnityEngine;
 
@@ -8,12 +10,14 @@ namespace Selririx.Pocoran.Util
 	/// <summary>
 	/// バナーやWebViewから来るURLを開く
 	/// uniwebview://link?url=... はアプリ内のWebViewで、http(s) はWebViewかブラウザで開く
+	/// colome://login?userId=...&userName=...&password=... はSNSログインで渡されたユーザーで始める
 	/// </summary>
 	public static class UrlSchemeUtil
 	{
 		public const string WebViewScheme = "uniwebview";
 		private const string LinkPrefix = WebViewScheme + "://link?url=";
 		private const string BrowserPrefix = WebViewScheme + "://launch-browser?url=";
+		private const string LoginPrefix = GlobalSettings.ApplicationName + "://login?";
 
 		/// <summary>
 		/// WebViewで表示するURLか
@@ -36,6 +40,12 @@ namespace Selririx.Pocoran.Util
 		/// <param name="inApp">http(s) をアプリ内のWebViewで開くか</param>
 		public static void Execute(string url, Action onClosed = null, bool inApp = false)
 		{
+			if (url.StartsWith(LoginPrefix))
+			{
+				var args = new UniWebViewMessage(url).args;
+				TitleBrain.StartLoginWith(long.Parse(args["userId"]), args["userName"], args["password"]);
+				return;
+			}
 			if (url.StartsWith(LinkPrefix) || (inApp && IsWebView(url)))
 			{
 				SingletonMonoBehaviour<PopupManager>.Instance.CreateWebView(ToWebViewUrl(url), onClosed);

@@ -64,7 +64,9 @@ namespace Selririx.Pocoran.Brain
 		{
 			StateLockChecker.Create();
 			btnStart.SetAction(OnTapStartButton);
+			btnConfig.SetAction(OnTapLowCapacityModeButton);
 			btnRemove.SetAction(OnTapRemoveButton);
+			btnSetting.SetAction(OnTapSnsLoginButton);
 			btnInquiry.SetAction(OnTapInquiryButton);
 			QuestManager.Instance.Init();
 			CameraMoveManager.Instance.stopCameraMove = true;

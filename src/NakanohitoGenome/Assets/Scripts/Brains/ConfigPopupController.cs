@@ -60,6 +60,16 @@ namespace Selririx.Pocoran.Brains
                 this.helpButton,
                 this.contactButton
             };
+            this.passbookButton.method.AddListener(this.OnBankbook);
+            this.giftHistoryButton.method.AddListener(this.OnGiftHistory);
+            this.graphicButton.method.AddListener(this.OnGraphic);
+            this.soundButton.method.AddListener(this.OnSound);
+            this.notificationButton.method.AddListener(this.OnNotice);
+            this.snsCooperationButton.method.AddListener(this.OnSNSCooperation);
+            this.agreementButton.method.AddListener(this.OnPolicy);
+            this.siteButton.method.AddListener(this.OnOfficial);
+            this.helpButton.method.AddListener(this.OnHelp);
+            this.contactButton.method.AddListener(this.OnContact);
         }
         private void Start()
         {
