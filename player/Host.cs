@@ -20,6 +20,9 @@ namespace Pocoran.Player
 
         public static GameServer Server { get; private set; }
 
+        // The device's push notification token (the device has registered for push).
+        public const string DeviceToken = "pocoran-device-token";
+
         // Starts the server stand-in on serverData and the engine on the storage folder (a new empty one when null).
         public static void Start(string serverData, string storage)
         {
@@ -32,6 +35,7 @@ namespace Pocoran.Player
             }
             Environment.SetEnvironmentVariable("STANDIN_DATA", storage);
             EngineLoop.Reset();
+            AndroidJavaObject.Host.DeviceToken = DeviceToken;
             RegisterScenes();
             UnityEngine.SceneManagement.SceneManager.LoadScene(FirstScene);
         }
@@ -117,6 +121,15 @@ namespace Pocoran.Player
             StandInPointer.Down(target);
             EngineLoop.RunFrames(frames);
             StandInPointer.Up();
+            return true;
+        }
+
+        // Types the text into the shown input field so named (it takes the text and is left), as the device's keyboard does.
+        public static bool Type(string name, string text)
+        {
+            var target = Find(name);
+            if (target == null) return false;
+            StandInPointer.Type(target, text);
             return true;
         }
 

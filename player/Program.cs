@@ -4,6 +4,7 @@
 //   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn), or a shown page's link
 //   hold NAME   a long press on the active object so named
 //   slide NAME V  drags the shown slider so named to the value V
+//   type NAME TEXT  types the text into the shown input field so named (TEXT may be empty)
 //   frames N    runs N frames
 //   quit        ends
 using System;
@@ -56,6 +57,11 @@ namespace Pocoran.Player
                         else if (!Host.Slide(sv[0], v)) Console.WriteLine("nothing named " + sv[0] + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "type":
+                        string[] tv = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, 2);
+                        if (tv.Length == 0 || !Host.Type(tv[0], tv.Length > 1 ? tv[1] : "")) Console.WriteLine("nothing named " + (tv.Length == 0 ? "" : tv[0]) + " is shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "frames":
                         int n;
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
@@ -65,7 +71,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | hold NAME | slide NAME V | frames N | quit");
+                        Console.WriteLine("look | tap NAME | hold NAME | slide NAME V | type NAME TEXT | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

@@ -769,7 +769,7 @@ namespace Selririx.Pocoran.Manager {
             }, (Exception ex) => {
                 listener.OnError(ex);
                 finish();
-            }, true));
+            }, !isIniailizeAll));
         }
 
         private IEnumerator InitializeDataManager(bool isForce, ProgressContext progress, Action onComplete, Action<Exception> onError, bool isCheckPlayerOnly = false) {
