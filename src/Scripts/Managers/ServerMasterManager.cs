@@ -817,6 +817,42 @@ namespace Selririx.Pocoran.Managers
         }
 
         /// <summary>
+        /// アイテムセットの既定の衣装. セットのうちヌード時に着用している枠(AvatarSelectFreeBrain.DefaultOutfitTargetLayer)を
+        /// 占めるアイテムを着せ、その枠の既定アイテムにする. アイテムのレイヤーはバンドルから読む. 着せ替え画像はまだ無い
+        /// </summary>
+        public void GetItemSetDefaultOutfit(List<long> itemIds, Action<UserOutfit, UserDefaultOutfit, byte[]> onComplete, Action<Exception> onError) {
+            var outfit = new UserOutfit();
+            var defaultOutfit = new UserDefaultOutfit();
+            int rest = itemIds.Count;
+            if (rest == 0) {
+                onComplete(outfit, defaultOutfit, new byte[0]);
+                return;
+            }
+            foreach (var itemId in itemIds) {
+                var id = itemId;
+                Selririx.Framework.SingletonMonoBehaviour<ManekinAssetBundleManager>.Instance.Load(id, (data) => {
+                    var targets = data.layers.FindAll((l) => Selririx.Pocoran.Brains.AvatarSelectFreeBrain.DefaultOutfitTargetLayer.Contains(l));
+                    if (targets.Count > 0) {
+                        var item = new UserOutfitData();
+                        item.ownedIdentifiedItemId = -id;
+                        item.itemId = id;
+                        item.layers = new List<long>(data.layers);
+                        outfit.items.Add(item);
+                        foreach (var layer in targets) {
+                            var required = new LayerRequiredItem();
+                            required.layer = layer;
+                            required.itemId = id;
+                            defaultOutfit.requiredItems.Add(required);
+                        }
+                    }
+                    if (--rest == 0) {
+                        onComplete(outfit, defaultOutfit, new byte[0]);
+                    }
+                }, onError);
+            }
+        }
+
+        /// <summary>
         /// タブと条件に合致するバナーを取得する
         /// </summary>
         /// <param name="now"></param>

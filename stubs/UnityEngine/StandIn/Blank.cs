@@ -96,7 +96,7 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth));
+                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth, f.Name));
                     continue;
                 }
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;

@@ -2,8 +2,11 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), else
-// JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c; a
+// name may carry the class of its component, one derived from the list's type: a:Class), a part as the class of the
+// component that the scene's object carried, or as the path of the object that the scene pointed at (/Root/a/b, in the
+// same scene or prefab, built before it), else JSON. Blank applies the line when it builds the object's component blank;
+// # starts a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,9 +71,10 @@ namespace UnityEngine.StandIn
             return false;
         }
 
-        internal static object Parse(Type ft, string value, GameObject host, int depth)
+        internal static object Parse(Type ft, string value, GameObject host, int depth, string name)
         {
             if (ft == typeof(string)) return value;
+            if (typeof(Component).IsAssignableFrom(ft)) return Part(ft, value, host, depth, name);
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
             Type element = ft.IsArray ? ft.GetElementType()
@@ -78,11 +82,7 @@ namespace UnityEngine.StandIn
             if (element != null && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
             {
                 var names = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).ToArray();
-                var parts = names.Select(n =>
-                {
-                    var child = Blank.MakeChild(host, n, depth + 1);
-                    return element == typeof(GameObject) ? (object)child : child.AddComponent(element);
-                }).ToArray();
+                var parts = names.Select(n => element == typeof(GameObject) ? (object)Blank.MakeChild(host, n, depth + 1) : Part(element, n, host, depth, null)).ToArray();
                 if (ft.IsArray)
                 {
                     var a = Array.CreateInstance(element, parts.Length);
@@ -94,6 +94,24 @@ namespace UnityEngine.StandIn
                 return l;
             }
             return Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft);
+        }
+
+        // A part of the given type: the object at a path of names from the root (/Root/a/b), or a blank child (named after
+        // the field, or "name:Class" in a list) with the named class's component.
+        static Component Part(Type type, string value, GameObject host, int depth, string field)
+        {
+            if (value.StartsWith("/", StringComparison.Ordinal))
+            {
+                var names = value.Substring(1).Split('/');
+                var t = host.transform.root;
+                if (Plain(t.name) != names[0]) return null;
+                for (int i = 1; i < names.Length && t != null; i++) t = t.m_Children.Find(c => c.name == names[i]);
+                return t == null ? null : t.gameObject.m_Components.FirstOrDefault(c => type.IsInstanceOfType(c));
+            }
+            int colon = value.IndexOf(':');
+            string child = field ?? (colon < 0 ? value : value.Substring(0, colon));
+            Type part = colon >= 0 ? Blank.FindType(value.Substring(colon + 1)) : field != null ? Blank.FindType(value) : type;
+            return Blank.MakeChild(host, child, depth + 1).AddComponent(part);
         }
     }
 }

@@ -71,8 +71,17 @@ namespace Selririx.Pocoran.Brains {
       }
     }
 
+    /// <summary>
+    /// 最初に選べるアイテム(マスタの初期選択肢)
+    /// </summary>
+    private List<InitialChoiceModel> atomList {
+      get { return ApplicationMonoBehaviour<ServerMasterManager>.Instance.InitialChoice; }
+    }
+
     private void Start() {
       SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
+      btnReset.SetAction(btn_OnClickReset);
+      btnNext.SetAction(_ => fsm.GoNext());
     }
 
     protected override IEnumerator EndOfInitialize() {
@@ -85,7 +94,7 @@ namespace Selririx.Pocoran.Brains {
         this.binary = binary;
 
         // マネキン設定
-        ApplicationMonoBehaviour<ManekinManager>.Instance.CreatePlayer(content => {
+        ApplicationMonoBehaviour<ManekinManager>.Instance.GetPlayerManekin(content => {
           content.Put(objManekinParent.transform, true);
           manekin = content.TextureController;
           manekin.InitTutorialManekin(outfit, defaultOutfit, binary);
@@ -95,12 +104,15 @@ namespace Selririx.Pocoran.Brains {
 
       yield return new WaitUntil(() => equiped != null);
 
-      arrowItem.If(() => scrollItem.horizontalScrollbar.gameObject.activeSelf);
-      arrowItem.If(() => scrollItem.horizontalNormalizedPosition < 1.0f);
-      arrowItem.If(() => scrollItem.horizontalNormalizedPosition > 0.05f);
-      arrowTab.If(() => scrollTab.content.sizeDelta.x > 1081);
-      arrowTab.If(() => scrollTab.horizontalNormalizedPosition < 1.0f);
-      arrowTab.If(() => scrollTab.horizontalNormalizedPosition > 0.05f);
+      TabTutorialItemController.SetUp(equiped, itemIds);
+      itemContainer.Init<TabTutorialItemController>(TabTutorialItemController.itemArgs, itemContainer_OnClick, () => IsIdle);
+
+      arrowItem.Init(() => scrollItem.horizontalScrollbar.gameObject.activeSelf,
+        () => scrollItem.horizontalNormalizedPosition < 1.0f,
+        () => scrollItem.horizontalNormalizedPosition > 0.05f);
+      arrowTab.Init(() => scrollTab.content.sizeDelta.x > 1081,
+        () => scrollTab.horizontalNormalizedPosition < 1.0f,
+        () => scrollTab.horizontalNormalizedPosition > 0.05f);
 
       // 称号表示のFadename
       fadeName = new Subject<string>();

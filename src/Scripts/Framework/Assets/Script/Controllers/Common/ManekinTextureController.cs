@@ -737,6 +737,19 @@ namespace Selririx.Pocoran.Controllers.Common
 					SetDefaultItem(defaultItemId, onComplete, onError);
 				} else {
 					SetPixels(()=>{
+						// 着たものを反映する
+						_equipment.Clear();
+						outfit.items.Clear();
+						equipedOwnedIds.Clear();
+						itemIds.Clear();
+						foreach (var e in equipment) {
+							_equipment[e.Key] = e.Value;
+							outfit.items.AddIfNotExists(e.Value);
+							equipedOwnedIds.AddIfNotExists(e.Value.ownedIdentifiedItemId);
+							itemIds.AddIfNotExists(e.Value.itemId);
+						}
+						outfit.InvalidateAttributes();
+						RefreshSlot();
 						isComplete = true;
 					if (_onComplete != null) {
 						_onComplete();
