@@ -1,7 +1,8 @@
 // Stand-in only (no such class in Unity): the device's touch for the player and tests. It sends pointer input straight to a
 // named object as Unity's input module would after its raycast: enter, down, potential drag, drag, up, click, drop, exit,
 // each to the object's handlers or the first parent that handles it. Button, Toggle, InputField... react through their own
-// handlers. The project's code never calls it.
+// handlers. The touch is the mouse of Input too (pressed at the object's place on the screen, moved, released), and a tap
+// holds the press for a frame, as a finger does. The project's code never calls it.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -17,6 +18,7 @@ namespace UnityEngine.EventSystems
         public static void Click(GameObject target)
         {
             Down(target);
+            StandIn.EngineLoop.RunFrames(1);
             Up();
         }
 
@@ -26,6 +28,7 @@ namespace UnityEngine.EventSystems
         {
             if (s_Data != null) Up();
             if (target != null && Blocked(target)) target = null;
+            Input.PressMouse(0, screenPosition);
             var es = EventSystem.current;
             var data = new PointerEventData(es);
             data.button = PointerEventData.InputButton.Left;
@@ -65,6 +68,7 @@ namespace UnityEngine.EventSystems
             if (data == null) return;
             data.delta = screenPosition - data.position;
             data.position = screenPosition;
+            Input.mousePosition = screenPosition;
             if (data.pointerDrag == null) return;
             if (!data.dragging)
             {
@@ -92,6 +96,7 @@ namespace UnityEngine.EventSystems
             var data = s_Data;
             if (data == null) return;
             s_Data = null;
+            Input.ReleaseMouse(0, data.position);
             data.delta = Vector2.zero;
             var hit = data.pointerCurrentRaycast;
             hit.gameObject = over;

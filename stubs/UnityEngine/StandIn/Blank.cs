@@ -75,14 +75,16 @@ namespace UnityEngine.StandIn
             return t;
         }
 
-        // A blank child object of host, in its scene (with a RectTransform under a RectTransform).
+        // A blank child object of host, in its scene (with a RectTransform under a RectTransform). One named for a prefab
+        // (gridItemPrefab, prefabSeed) is what the code instantiates: a prefab asset, as the scene held it, not in the scene.
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
             g.m_Blank = true; g.m_BlankDepth = depth;
-            if (host.m_IsAsset) g.MakeAsset();
+            bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
-            g.m_Transform.SetParent(host.m_Transform, false);
+            if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
             return g;
         }
 

@@ -2,8 +2,9 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), else
-// JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// a number, a bool, a string as it stands, a part or an array or list of parts as names of blank children made for it
+// (a,b,c; "name:Class" when the scene held a component of a class derived from the field's: the part holds that class,
+// and no other component is added to it on ask), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -73,16 +74,23 @@ namespace UnityEngine.StandIn
             if (ft == typeof(string)) return value;
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
-            Type element = ft.IsArray ? ft.GetElementType()
+            bool single = ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft);
+            Type element = single ? ft : ft.IsArray ? ft.GetElementType()
                 : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
             if (element != null && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
             {
                 var names = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).ToArray();
                 var parts = names.Select(n =>
                 {
-                    var child = Blank.MakeChild(host, n, depth + 1);
-                    return element == typeof(GameObject) ? (object)child : child.AddComponent(element);
+                    int colon = n.IndexOf(':');
+                    var child = Blank.MakeChild(host, colon > 0 ? n.Substring(0, colon) : n, depth + 1);
+                    if (element == typeof(GameObject)) return (object)child;
+                    if (colon < 0) return child.AddComponent(element);
+                    var part = child.AddComponent(Blank.FindType(n.Substring(colon + 1)));
+                    child.m_Blank = false; // it holds the class the scene named, and no other part on ask
+                    return part;
                 }).ToArray();
+                if (single) return parts.FirstOrDefault();
                 if (ft.IsArray)
                 {
                     var a = Array.CreateInstance(element, parts.Length);

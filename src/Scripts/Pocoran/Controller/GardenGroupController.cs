@@ -38,6 +38,15 @@ namespace Selririx.Pocoran.Controller
             }
         }
 
+        /// <summary>
+        /// 花壇の情報を受け取ってから、お庭アイテムを並べる
+        /// </summary>
+        public void Initialize(List<UserGarden> userGardens, Dictionary<long, FlowerBed> flowerBedMap)
+        {
+            usersFlowerBedMap = flowerBedMap;
+            Init(userGardens, null, null);
+        }
+
 		#region LoadEditScene
 
 		public override void LoadEditScene(Selririx.Pocoran.Controllers.GridItemController gridItemController)

@@ -114,5 +114,7 @@ namespace Selririx.Pocoran.Models
     {
         public long visitorId;
         public string visitorMessage;
+        /// <summary>受け取り済みなら 1</summary>
+        public int ReceiveFlg;
     }
 }

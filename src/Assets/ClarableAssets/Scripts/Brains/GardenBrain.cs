@@ -44,6 +44,19 @@ namespace Selririx.Pocoran.Brains
 
         protected override IEnumerator EndOfReady()
         {
+            InitGridField();
+            userIslandList = UserDataManager.Instance.GetIsland();
+            userGardenList = UserDataManager.Instance.GetGarden();
+            userFlowerBedMap = UserDataManager.Instance.GetFlowerBedMap();
+            islandBaseParent.Initialize(userIslandList, true);
+            gardenGroupController.Initialize(userGardenList, userFlowerBedMap);
+            KadanManager.Instance.Initialzie(visitorGroupController);
+            btnPatrol.SetAction(patrol =>
+            {
+                fsm.GoBusy();
+                patrol.RandomVisit(error => fsm.GoIdle(), () => fsm.GoIdle());
+            });
+
             var userGardenNaturalObjects = UserDataManager.Instance.GetGardenNaturalObjects();
             naturalObjectGroupController.Initialize(userGardenNaturalObjects, userIslandList, true);
             CommunicationManager.Instance.Clear();

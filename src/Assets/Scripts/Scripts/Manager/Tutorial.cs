@@ -205,6 +205,16 @@ namespace Selririx.Pocoran.Manager
             return pkgId != -1 && pkgId < np.LastPackageId;
         }
 
+        /// <summary>
+        /// 進行中の通常ストーリー(ストーリーID:パッケージID)の一覧
+        /// </summary>
+        public static string GetScenarios()
+        {
+            return string.Join(", ", TutorialStoryManager.Instance.normalStory
+                .Where(s => s.IsPlayable)
+                .Select(s => s.StoryId + ":" + s.GetUserData().PackageId).ToArray());
+        }
+
         public static StoryModel GetNewFieldTutorialStoryModel()
         {
             return ApplicationMonoBehaviour<UserDataManager>

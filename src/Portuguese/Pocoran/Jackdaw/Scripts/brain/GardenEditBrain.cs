@@ -70,6 +70,7 @@ namespace Selririx.Pocoran.Brains
 
 		protected override IEnumerator EndOfReady ()
 		{
+			InitGridField();
 			// 島の配置取得
 			List<UserIsland> userIslandList = ApplicationMonoBehaviour<UserDataManager>.Instance.GetIsland();
 

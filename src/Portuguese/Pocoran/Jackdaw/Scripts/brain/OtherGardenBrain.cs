@@ -123,6 +123,7 @@ namespace Selririx.Pocoran.Brains
 
 		protected override IEnumerator EndOfReady ()
 		{
+			InitGridField();
 			// 島の配置取得
 			List<UserIsland> userIslandList = userIslands;
 			// 自然物の配置取得
@@ -131,10 +132,8 @@ namespace Selririx.Pocoran.Brains
 			yield return new WaitForNormalTutorial ();
 
 			Debug.LogWarningFormat("Load GardemEdit Tutorial from OtherGardenBrain: {0}", Tutorial.GetScenarios ());
+			gardenGroupController.OwnerUserId = hostUserId;
 			gardenGroupController.Initialize(userGardens, flowerBedMap);
-			foreach (ResourceMortgageItemController itemController in gardenGroupController.GetComponentsInChildren<ResourceMortgageItemController>()) {
-				itemController.SetActiveCamera (false);
-			}
 
 			// 島ブロックの作成
 			islandBaseParent.Initialize(userIslandList, true);
@@ -153,22 +152,13 @@ namespace Selririx.Pocoran.Brains
 
 			userVisits = userVisits.FindAll(m => m.ReceiveFlg == 0);
 			if(userVisits.Count > 0) {
-				otherUserInformation.IsVisited = true;
+				otherUserInformation.isVisited = true;
 			} else {
-				otherUserInformation.IsVisited = false;
+				otherUserInformation.isVisited = false;
 			}
 
-			GameObject obj = ApplicationMonoBehaviour<UserDataManager>.Instance.GainCapacity != null ? 
-				ResourceGainCapacityMenu.CreateForDisplay (rootTransform, ApplicationMonoBehaviour<UserDataManager>.Instance.GainCapacity) : gainCapacityPrefab.Instantiate (rootTransform);
-
-			gainCapacity = obj.GetComponent<ResourceMortgageItemController> ().CreateComponent<ResourceGainCapacityMenu> ();
-			gainCapacity.SetData (otherUserInformation.ProfileID);
-
-			// 拡張ロケーションが必要なコンポーネントに渡す(gainCapacitySlot)
-			ItemStatusController[] statusCtrlList = this.transform.parent.GetComponentsInChildren<ItemStatusController>(true);
-			foreach(ItemStatusController ctrl in statusCtrlList) {
-				ctrl.SetExtentionLocation(this.gainCapacity.transform);
-			}
+			gainCapacity = Instantiate(gainCapacityPrefab, transform);
+			gainCapacity.Check();
 
 			if (isAutoWaterning) {
 				Watering ();
