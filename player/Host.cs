@@ -110,6 +110,16 @@ namespace Pocoran.Player
             return true;
         }
 
+        // A drag from the active object so named to the place on the screen where the other one is, released there.
+        public static bool Drag(string name, string toName)
+        {
+            var target = Find(name);
+            var to = Find(toName);
+            if (target == null || to == null) return false;
+            StandInPointer.Drag(target, StandInPointer.ScreenPointOf(target), StandInPointer.ScreenPointOf(to));
+            return true;
+        }
+
         static GameObject Find(string path)
         {
             var names = path.Split('/');

@@ -3,6 +3,7 @@
 //   look        the active scene and the active objects with their texts
 //   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn)
 //   hold NAME   a long press on the active object so named
+//   drag NAME TO  a drag from the active object so named to where the object TO is
 //   frames N    runs N frames
 //   quit        ends
 using System;
@@ -48,6 +49,11 @@ namespace Pocoran.Player
                         if (words.Length < 2 || !Host.Hold(words[1], HoldFrames)) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "drag":
+                        var names = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        if (names.Length != 2 || !Host.Drag(names[0], names[1])) Console.WriteLine("drag NAME TO: both must be shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "frames":
                         int n;
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
@@ -57,7 +63,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | hold NAME | frames N | quit");
+                        Console.WriteLine("look | tap NAME | hold NAME | drag NAME TO | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

@@ -1,8 +1,8 @@
 // Stand-in only (no such class in Unity): the device's touch for the player and tests. It sends pointer input straight to a
 // named object as Unity's input module would after its raycast: enter, down, potential drag, drag, up, click, drop, exit,
 // each to the object's handlers or the first parent that handles it. Button, Toggle, InputField... react through their own
-// handlers. The touch is the mouse of Input too (pressed at the object's place on the screen, moved, released), and a tap
-// holds the press for a frame, as a finger does. The project's code never calls it.
+// handlers. The touch is Input's finger too (its touch and mouse: pressed at the object's place on the screen, moved,
+// released), and a tap holds the press for a frame, as a finger does. The project's code never calls it.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -28,7 +28,7 @@ namespace UnityEngine.EventSystems
         {
             if (s_Data != null) Up();
             if (target != null && Blocked(target)) target = null;
-            Input.PressMouse(0, screenPosition);
+            Input.PressFinger(screenPosition);
             var es = EventSystem.current;
             var data = new PointerEventData(es);
             data.button = PointerEventData.InputButton.Left;
@@ -68,7 +68,7 @@ namespace UnityEngine.EventSystems
             if (data == null) return;
             data.delta = screenPosition - data.position;
             data.position = screenPosition;
-            Input.mousePosition = screenPosition;
+            Input.MoveFinger(screenPosition);
             if (data.pointerDrag == null) return;
             if (!data.dragging)
             {
@@ -96,7 +96,7 @@ namespace UnityEngine.EventSystems
             var data = s_Data;
             if (data == null) return;
             s_Data = null;
-            Input.ReleaseMouse(0, data.position);
+            Input.ReleaseFinger(data.position);
             data.delta = Vector2.zero;
             var hit = data.pointerCurrentRaycast;
             hit.gameObject = over;
@@ -123,13 +123,14 @@ namespace UnityEngine.EventSystems
             if (data.eventSystem != null) data.eventSystem.pointerOverObject = null;
         }
 
-        // A press at 'from', a drag in 'steps' moves to 'to', and a release over the object.
+        // A press at 'from', a drag in 'steps' moves to 'to' (a frame each, as a finger moves), and a release over the object.
         public static void Drag(GameObject target, Vector2 from, Vector2 to) { Drag(target, from, to, 5); }
 
         public static void Drag(GameObject target, Vector2 from, Vector2 to, int steps)
         {
             Down(target, from);
-            for (int i = 1; i <= steps; i++) Move(Vector2.Lerp(from, to, (float)i / steps));
+            StandIn.EngineLoop.RunFrames(1);
+            for (int i = 1; i <= steps; i++) { Move(Vector2.Lerp(from, to, (float)i / steps)); StandIn.EngineLoop.RunFrames(1); }
             Up(target);
         }
 

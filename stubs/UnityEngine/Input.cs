@@ -78,16 +78,28 @@ namespace UnityEngine
         public static void ReleaseKey(KeyCode key) { if (s_Held.Remove(key)) s_NextUp.Add(key); }
         public static void PressMouse(int button, Vector3 position) { mousePosition = position; PressKey(KeyCode.Mouse0 + button); }
         public static void ReleaseMouse(int button, Vector3 position) { mousePosition = position; ReleaseKey(KeyCode.Mouse0 + button); }
+        // A finger on the screen, as the device's touch: the mouse (button 0) and touch 0, which begins in the next frame,
+        // stays, moves, and ends in the frame after it is lifted.
+        public static void PressFinger(Vector3 position) { PressMouse(0, position); SetFinger(position, TouchPhase.Began); }
+        public static void MoveFinger(Vector3 position) { mousePosition = position; if (s_NextFinger.HasValue || s_Touches.Count > 0) SetFinger(position, s_NextFinger ?? TouchPhase.Moved); }
+        public static void ReleaseFinger(Vector3 position) { ReleaseMouse(0, position); SetFinger(position, TouchPhase.Ended); }
+        static TouchPhase? s_NextFinger;
+        static Vector2 s_FingerPosition;
+        static void SetFinger(Vector3 position, TouchPhase phase) { s_FingerPosition = position; s_NextFinger = phase; }
 
         internal static void BeginFrame()
         {
             s_Down.Clear(); s_Up.Clear();
             s_Down.UnionWith(s_NextDown); s_Up.UnionWith(s_NextUp);
             s_NextDown.Clear(); s_NextUp.Clear();
+            if (s_NextFinger.HasValue) SetTouches(new Touch { fingerId = 0, position = s_FingerPosition, rawPosition = s_FingerPosition, tapCount = 1, phase = s_NextFinger.Value });
+            else if (s_Touches.Count == 1 && s_Touches[0].fingerId == 0 && s_Touches[0].phase == TouchPhase.Ended) s_Touches.Clear();
+            else if (s_Touches.Count == 1 && s_Touches[0].fingerId == 0 && s_Touches[0].phase != TouchPhase.Stationary) { var t = s_Touches[0]; t.phase = TouchPhase.Stationary; s_Touches[0] = t; }
+            s_NextFinger = null;
         }
         internal static void Reset()
         {
-            s_Touches.Clear(); s_Held.Clear(); s_Down.Clear(); s_Up.Clear(); s_NextDown.Clear(); s_NextUp.Clear(); s_Axes.Clear();
+            s_Touches.Clear(); s_NextFinger = null; s_Held.Clear(); s_Down.Clear(); s_Up.Clear(); s_NextDown.Clear(); s_NextUp.Clear(); s_Axes.Clear();
             mousePosition = Vector3.zero; mouseScrollDelta = Vector2.zero; inputString = "";
         }
     }

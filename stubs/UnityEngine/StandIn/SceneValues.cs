@@ -4,7 +4,7 @@
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
 // a number, a bool, a string as it stands, a part or an array or list of parts as names of blank children made for it
 // (a,b,c; "name:Class" when the scene held a component of a class derived from the field's: the part holds that class,
-// and no other component is added to it on ask), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// and no other component is added to it on ask; "." for the object itself), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -75,6 +75,7 @@ namespace UnityEngine.StandIn
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
             bool single = ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft);
+            if (single && value == ".") return ft == typeof(GameObject) ? (object)host : host.GetComponent(ft) ?? host.AddComponent(ft);
             Type element = single ? ft : ft.IsArray ? ft.GetElementType()
                 : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
             if (element != null && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))

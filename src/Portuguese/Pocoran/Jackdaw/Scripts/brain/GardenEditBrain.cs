@@ -64,6 +64,10 @@ namespace Selririx.Pocoran.Brains
 		protected override IEnumerator EndOfInitialize()
 		{
 			cameraMoveManager.EventInit ();
+			resetButton.onClick = btn => gardenGroupEditController.OnReset(btn, fsm);
+			removeButton.onClick = btn => gardenGroupEditController.OnRemove(btn, fsm);
+			saveButton.onClick = btn => gardenGroupEditController.OnSave(btn, fsm);
+			header.Init(ExitEditMode, null);
 
 			yield break;
 		}
