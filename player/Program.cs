@@ -5,6 +5,7 @@
 //   hold NAME   a long press on the active object so named
 //   slide NAME V  drags the shown slider so named to the value V
 //   type NAME TEXT  types the text into the shown input field so named (TEXT may be empty)
+//   drag NAME TO  a drag from the active object so named to where the object TO is
 //   frames N    runs N frames
 //   quit        ends
 using System;
@@ -62,6 +63,11 @@ namespace Pocoran.Player
                         if (tv.Length == 0 || !Host.Type(tv[0], tv.Length > 1 ? tv[1] : "")) Console.WriteLine("nothing named " + (tv.Length == 0 ? "" : tv[0]) + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "drag":
+                        var names = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        if (names.Length != 2 || !Host.Drag(names[0], names[1])) Console.WriteLine("drag NAME TO: both must be shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "frames":
                         int n;
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
@@ -71,7 +77,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | hold NAME | slide NAME V | type NAME TEXT | frames N | quit");
+                        Console.WriteLine("look | tap NAME | hold NAME | drag NAME TO | slide NAME V | type NAME TEXT | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

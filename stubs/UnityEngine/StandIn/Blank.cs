@@ -75,18 +75,25 @@ namespace UnityEngine.StandIn
             return t;
         }
 
-        // A blank child object of host, in its scene (with a RectTransform under a RectTransform).
+        // A blank child object of host, in its scene (with a RectTransform under a RectTransform). One named for a prefab
+        // (gridItemPrefab, prefabSeed) is what the code instantiates: a prefab asset, as the scene held it, not in the scene.
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
             g.m_Blank = true; g.m_BlankDepth = depth;
-            if (host.m_IsAsset) g.MakeAsset();
+            bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
-            g.m_Transform.SetParent(host.m_Transform, false);
+            if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
             return g;
         }
 
-        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); }
+        internal static void Fill(Component c, int depth)
+        {
+            SceneValues.BeginBuild();
+            try { FillObject(c, c.m_GameObject, depth); }
+            finally { SceneValues.EndBuild(); }
+        }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
 
         static void FillObject(object target, GameObject host, int depth)
@@ -96,7 +103,7 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth, f.Name));
+                    SceneValues.Set(target, f, host, held, depth);
                     continue;
                 }
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
