@@ -86,7 +86,12 @@ namespace UnityEngine.StandIn
             return g;
         }
 
-        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); }
+        internal static void Fill(Component c, int depth)
+        {
+            SceneValues.BeginBuild();
+            try { FillObject(c, c.m_GameObject, depth); }
+            finally { SceneValues.EndBuild(); }
+        }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
 
         static void FillObject(object target, GameObject host, int depth)
@@ -96,7 +101,8 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth));
+                    if (SceneValues.IsReference(held)) SceneValues.Refer(target, f, host, held);
+                    else f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth));
                     continue;
                 }
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
@@ -134,8 +140,8 @@ namespace UnityEngine.StandIn
             .GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null))
             .ToDictionary(o => o.Value);
 
-        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it: such a field holds
-        // what the code makes at run time, not what a scene held, so it stays empty.
+        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it (null aside): such a field
+        // holds what the code makes at run time, not what a scene held, so it stays empty.
         static bool SetByOwnCode(FieldInfo f)
         {
             if (f.DeclaringType.Assembly == typeof(Blank).Assembly) return false; // the engine's own parts: a scene sets them
@@ -156,13 +162,16 @@ namespace UnityEngine.StandIn
             byte[] il;
             try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { return; }
             if (il == null) return;
+            var last = System.Reflection.Emit.OpCodes.Nop;
             for (int i = 0; i < il.Length;)
             {
                 short code = il[i] == 0xFE && i + 1 < il.Length ? (short)(0xFE00 | il[i + 1]) : il[i];
                 System.Reflection.Emit.OpCode op;
                 if (!s_OpCodes.TryGetValue(code, out op)) return;
                 i += op.Size;
-                if (op == System.Reflection.Emit.OpCodes.Stfld)
+                bool storesNull = last == System.Reflection.Emit.OpCodes.Ldnull; // letting go of a part is not making one
+                last = op;
+                if (op == System.Reflection.Emit.OpCodes.Stfld && !storesNull)
                 {
                     try
                     {

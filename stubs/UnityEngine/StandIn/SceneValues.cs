@@ -2,8 +2,10 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), else
-// JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// a number, a bool, a string as it stands, a part or an array or list of parts as names of blank children made for it
+// (a,b,c; name:Class where the field names an abstract class), a part held elsewhere in the same root as @path from the
+// root (set once the root's parts are built), else JSON. Blank applies the line when it builds the object's component
+// blank; # starts a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,21 +70,61 @@ namespace UnityEngine.StandIn
             return false;
         }
 
+        static bool IsPart(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
+
+        // A blank child for a part: "name" or "name:Class".
+        static object Part(GameObject host, string spec, Type t, int depth)
+        {
+            int colon = spec.IndexOf(':');
+            var child = Blank.MakeChild(host, colon < 0 ? spec : spec.Substring(0, colon), depth + 1);
+            return t == typeof(GameObject) ? (object)child : child.AddComponent(colon < 0 ? t : Blank.FindType(spec.Substring(colon + 1)));
+        }
+
+        // Parts held elsewhere in the root (@path): set once the outermost blank build ends, when every part is there.
+        static readonly List<Action> s_Pending = new List<Action>();
+        static int s_Building;
+        internal static void BeginBuild() { s_Building++; }
+        internal static void EndBuild()
+        {
+            if (--s_Building > 0) return;
+            var pending = s_Pending.ToArray();
+            s_Pending.Clear();
+            foreach (var set in pending) set();
+        }
+
+        internal static bool IsReference(string value) { return value.StartsWith("@", StringComparison.Ordinal); }
+
+        internal static void Refer(object target, FieldInfo f, GameObject host, string value)
+        {
+            s_Pending.Add(() =>
+            {
+                var root = host.transform;
+                while (root.parent != null) root = root.parent;
+                var names = value.Substring(1).Split('/');
+                Transform t = Plain(root.name) == names[0] ? root : null;
+                for (int i = 1; i < names.Length && t != null; i++)
+                {
+                    Transform next = null;
+                    foreach (Transform c in t) if (Plain(c.name) == names[i]) { next = c; break; }
+                    t = next;
+                }
+                if (t == null) return;
+                f.SetValue(target, f.FieldType == typeof(GameObject) ? (object)t.gameObject : t.gameObject.GetComponent(f.FieldType));
+            });
+        }
+
         internal static object Parse(Type ft, string value, GameObject host, int depth)
         {
             if (ft == typeof(string)) return value;
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
+            if (IsPart(ft)) return Part(host, value.Trim(), ft, depth);
             Type element = ft.IsArray ? ft.GetElementType()
                 : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
-            if (element != null && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
+            if (element != null && IsPart(element))
             {
                 var names = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).ToArray();
-                var parts = names.Select(n =>
-                {
-                    var child = Blank.MakeChild(host, n, depth + 1);
-                    return element == typeof(GameObject) ? (object)child : child.AddComponent(element);
-                }).ToArray();
+                var parts = names.Select(n => Part(host, n, element, depth)).ToArray();
                 if (ft.IsArray)
                 {
                     var a = Array.CreateInstance(element, parts.Length);

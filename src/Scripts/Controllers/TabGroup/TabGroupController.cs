@@ -11,6 +11,11 @@ namespace Selririx.Pocoran.Controller
         public List<TabBaseCellController> tabs = new List<TabBaseCellController>();
         public List<GameObject> blanks = new List<GameObject>();
         public OnTabChange onTabChange;
+        /// <summary>初めの表示(最初に選ぶタブ). 一覧の準備ができたら呼ぶ</summary>
+        public Action onFirst;
+        /// <summary>一覧を作り直す間, タブの画像も更新するか</summary>
+        [NonSerialized]
+        public bool UpdateImages;
 
         private TabBaseCellController current = null;
         private RectTransform parent = null;

@@ -87,10 +87,20 @@ namespace Selririx.Pocoran.Brains
 			return !string.IsNullOrEmpty(sceneName) && !nonStoryTarget.Contains(sceneName) && Support.CheckUserDataFlag();
 		}
 
+		/// <summary>初期化の最後の処理が待機(Idle)を待って進むシーンか. その時は処理を待たずに準備・待機へ進む</summary>
+		protected virtual bool IsEndOfInitializeAfterIdle { get { return false; } }
+
 		/// <summary>初期化. 終わったら Ready へ</summary>
 		protected virtual IEnumerator OnInitialize()
 		{
-			yield return EndOfInitialize();
+			if (IsEndOfInitializeAfterIdle)
+			{
+				StartCoroutine(EndOfInitialize());
+			}
+			else
+			{
+				yield return EndOfInitialize();
+			}
 			if (IsAutoDestroyTips)
 			{
 				PreloadManagerRoot.Instance.DisableTipsManager();

@@ -3,8 +3,10 @@ namespace Selririx.Pocoran.Controller
 	using System;
 	using System.Collections.Generic;
 	using Selririx.Framework;
+	using Selririx.Pocoran.Controllers.Common;
 	using Selririx.Pocoran.Manager;
 	using Selririx.Pocoran.Managers;
+	using Selririx.Pocoran.Models;
 	using UniRx;
 	using UnityEngine;
 	using UnityEngine.UI;
@@ -142,6 +144,11 @@ namespace Selririx.Pocoran.Controller
 		/// </summary>
 		public Action<TabLineItemContainerController> onUpdateLines;
 
+		/// <summary>
+		/// 消費アイテムを押した時(初期化で渡す).
+		/// </summary>
+		public Action<TabConsumeBagItemController> onInit;
+
 		private void Awake()
 		{
 			this.OnChangeContents = new Subject<TabLineItemContainerController>();
@@ -220,6 +227,24 @@ namespace Selririx.Pocoran.Controller
 			{
 				onComplete();
 			}
+		}
+
+		/// <summary>
+		/// データだけで初期化(押した時はアイテムの target へ知らせる).
+		/// </summary>
+		public void Create(Dictionary<string, List<Dictionary<string, object>>> datas)
+		{
+			this.Init(datas, null, null);
+		}
+
+		/// <summary>
+		/// 交換所へのボタン. シリーズが一つなら詳細へ, 複数ならシリーズ一覧へ.
+		/// </summary>
+		public void SetExchange(List<ItemExchangeSeries> series, Action<UIImageButton> onSeries, Action<UIImageButton> onDetail)
+		{
+			var btn = this.transform.Find("Exchange").GetComponent<UIImageButton>();
+			btn.SetAction(series.Count > 1 ? onSeries : onDetail);
+			btn.gameObject.SetActive(series.Count > 0);
 		}
 
 		public string GetCurrentKey()

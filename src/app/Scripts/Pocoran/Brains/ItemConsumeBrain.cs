@@ -34,6 +34,8 @@ namespace Selririx.Pocoran.Brains {
 			SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
 		}
 
+		protected override bool IsEndOfInitializeAfterIdle { get { return true; } }
+
 		protected override IEnumerator EndOfInitialize() { 
 			this.gameObject.SetActive(true);
 			this.itemContainer.gameObject.SetActive(false);
@@ -71,6 +73,13 @@ namespace Selririx.Pocoran.Brains {
 
 				this.categoryTab.SetTab(category);
 			};
+
+			// 所持アイテムの一覧を作って, 初めのタブを選ぶ
+			TabConsumeBagItemController.SetUp();
+			this.itemContainer.Init<TabConsumeBagItemController>(TabConsumeBagItemController.itemArgs, this.itemContainer.onInit, () => this.IsIdle);
+			this.itemContainer.gameObject.SetActive(true);
+			this.categoryTab.Init(() => this.IsIdle);
+			this.categoryTab.onFirst();
 			yield break;
 		}
 

@@ -164,10 +164,10 @@ namespace Selririx.Pocoran.Brains {
 			// エグジットカウンターのデータを作る
 			// モデルクラスをつくらない理由は、この画面上でのみ使う独特なデータだから
 			var currentTime = ApplicationMonoBehaviour<Selririx.Pocoran.Manager.DateTimeManager>.Instance.GetTime ();
-			var level = UserDataManager.Instance.GetLevel();
-			List<ItemExchangeSeries> exchanges = UserDataManager.Instance.GetExchangeSeries();
+			var level = UserDataManager.Instance.GetCurrentLevel().level;
+			List<ItemExchangeSeries> exchanges = new List<ItemExchangeSeries>(ServerMasterManager.Instance.GetItemExchangeSeries());
 			exchanges.RemoveAll(a => !a.IsMoveEnable(currentTime, elements));
-            exchanges.Sort((a1, a2) => { return a1.DocumentId.CompareTo(a2.DocumentId); });
+            exchanges.Sort((a1, a2) => { return a1.seriesId.CompareTo(a2.seriesId); });
             if(exchanges.Count > 0) {
                 exchangeSeries = exchanges[0];
                 itemContainer.SetExchange(exchanges, (btn) => {
