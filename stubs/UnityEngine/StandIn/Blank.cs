@@ -85,6 +85,7 @@ namespace UnityEngine.StandIn
             if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
             if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
+            SceneValues.MakeChildren(g, depth);
             return g;
         }
 

@@ -9,7 +9,8 @@
 //   Class               (a single part) a blank child named after the field, carrying the named class;
 //   .                   the object that holds the field;
 //   @Root/a/b           the part that the scene pointed at elsewhere in the same root, set once the root is built.
-// Blank applies the line when it builds the object's component blank; # starts a comment.
+// Blank applies the line when it builds the object's component blank; # starts a comment. The field "children" names
+// the children that the scene held under a blank object (the cells of a scroll's content): a list of parts as above.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,6 +92,15 @@ namespace UnityEngine.StandIn
             for (int i = 0; i < names.Length - 1; i++) host = Blank.MakeChild(host, names[i], ++depth);
             var child = Blank.MakeChild(host, names[names.Length - 1], depth + 1);
             return t == typeof(GameObject) ? (object)child : child.AddComponent(named ?? t);
+        }
+
+        // The children that the scene held under this object, named by the field "children" (name, or name:Class).
+        internal static void MakeChildren(GameObject g, int depth)
+        {
+            string value;
+            if (!TryGet(g, "children", out value)) return;
+            foreach (var entry in value.Split(','))
+                Part(g, entry.Trim(), entry.IndexOf(':') < 0 ? typeof(GameObject) : typeof(Component), depth, null);
         }
 
         // Parts held elsewhere in the root (@path): set once the outermost blank build ends, when every part is there.
