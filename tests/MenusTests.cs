@@ -24,6 +24,7 @@ namespace Pocoran.Tests
             Assert.Contains("txtName \"ともだちの部屋を3回訪問する\"", screen);
             Assert.Contains("txtPercent \"1/3\"", screen);
             Assert.Contains("txtName \"イベントのおでかけを5回する\"", screen);
+            Assert.Equal("banner_quest_event", Object.FindObjectOfType<BannerCellController>().info.id);
             screen = TapAndLook("normalContainer/cellPrefab(Clone)");
             Assert.Contains("txtTerm \"おでかけしてみよう\"", screen);
             Assert.Contains("txtQuantity \"100個\"", screen);
@@ -52,7 +53,7 @@ namespace Pocoran.Tests
         }
 
         [Fact]
-        public void BannersOfTheMenuAndTheQuestListLeadToTheirWebPage()
+        public void BannersOfTheMenuAndItemTopGoWhereTheirActionUrlSays()
         {
             StartInTheRoom();
             Look();
@@ -60,12 +61,13 @@ namespace Pocoran.Tests
             TapAndLook("banners/btnBanner");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /news/event.html");
             Object.FindObjectsOfType<WebViewController>().Last(w => w.transform.parent.name == "containerTransform").OnClickCloseButton();
-            TapAndLook("btnQuest");
-            var cell = Object.FindObjectOfType<BannerCellController>();
-            Assert.Equal("banner_quest_event", cell.info.id);
+            TapAndLook("bottomMenu/btnItem");
+            TapAndLook("ItemTop/bottomBanner/btnBanner");
+            Assert.Contains("https://app.example/", Application.OpenedUrls);
             int before = Host.Server.Requests.Count(r => r.ToString() == "GET /news/event.html");
-            TapAndLook("m_Content/0");
+            string screen = TapAndLook("ItemTop/topBanner/wrapedScroll/m_Content/0");
             Assert.Equal(before + 1, Host.Server.Requests.Count(r => r.ToString() == "GET /news/event.html"));
+            Assert.Contains("page \"https://app.example/news/event.html\"", screen);
         }
 
         [Fact]

@@ -94,13 +94,14 @@ namespace UnityEngine.StandIn
             return t == typeof(GameObject) ? (object)child : child.AddComponent(named ?? t);
         }
 
-        // The children that the scene held under this object, named by the field "children" (name, or name:Class).
+        // The children that the scene held under this object, named by the field "children" (name, or name:Class). Each is
+        // a prefab's copy placed there (the cells of a scroll), built blank from its own top as the prefab is.
         internal static void MakeChildren(GameObject g, int depth)
         {
             string value;
             if (!TryGet(g, "children", out value)) return;
             foreach (var entry in value.Split(','))
-                Part(g, entry.Trim(), entry.IndexOf(':') < 0 ? typeof(GameObject) : typeof(Component), depth, null);
+                Part(g, entry.Trim(), entry.IndexOf(':') < 0 ? typeof(GameObject) : typeof(Component), -1, null);
         }
 
         // Parts held elsewhere in the root (@path): set once the outermost blank build ends, when every part is there.

@@ -192,6 +192,8 @@ namespace Selririx.Pocoran.Brains
         }
         protected override IEnumerator EndOfInitialize()
         {
+            topBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
+            bottomBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
             // 初期化完了を待って
             yield return new WaitUntil(() => this.IsIdle);
 
@@ -201,8 +203,6 @@ namespace Selririx.Pocoran.Brains
             GachaTrialSchedule trial = ServerMasterManager.Instance.GetGachaTrialSchedule();
             TrialGachaOpenImage.SetActive(trial != null && trial.IsOpen(now));
 
-            topBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
-            bottomBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
             UserStatus bannerStatus = UserDataManager.Instance.GetStatus();
             BannerModel bottom = ServerMasterManager.Instance.GetBanner(now, BannerModel.Placement.shop_bottom, bannerStatus);
             if(bottom != null)
