@@ -95,6 +95,16 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void UsersTrophiesShowInTheProfilePopup()
+        {
+            StartInTheRoom();
+            TapAndLook("btnSwitch");
+            TapAndLook("btnProfile");
+            var icons = Object.FindObjectOfType<TrophyUIController>().GetComponentsInChildren<UnityEngine.UI.Image>();
+            Assert.Equal(new[] { "はじめてのおでかけ", "おしゃれさん" }, icons.Where(i => i.enabled && i.sprite != null).Select(i => i.name));
+        }
+
+        [Fact]
         public void TipsWhileLoadingComeFromTheLoadingViewsMasterData()
         {
             StartInTheRoom();
