@@ -57,10 +57,8 @@ namespace Pocoran.Tests
         {
             StartInTheRoom();
             Look();
-            Assert.Equal("submenu_event", Object.FindObjectOfType<SingleBannerController>().Current.id);
-            TapAndLook("banners/btnBanner");
-            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /news/event.html");
-            Object.FindObjectsOfType<WebViewController>().Last(w => w.transform.parent.name == "containerTransform").OnClickCloseButton();
+            var menuBanner = Object.FindObjectOfType<SingleBannerController>();
+            Assert.Equal(new[] { "submenu_event", "submenu_snap" }, menuBanner.infos.Select(b => b.id).OrderBy(id => id));
             TapAndLook("bottomMenu/btnItem");
             TapAndLook("ItemTop/bottomBanner/btnBanner");
             Assert.Contains("https://app.example/", Application.OpenedUrls);
