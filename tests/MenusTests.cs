@@ -34,6 +34,25 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void QuestClearedByAPagesFinishLinkShowsItsRewardAndMarksThePresents()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "GET", "news", "event.html"),
+                "<html><body><a href=\"colome:///invite/friend/finish?questId=301\">招待を投稿する</a></body></html>");
+            Directory.CreateDirectory(Path.Combine(server, "GET", "api", "users", "@me", "quest", "history"));
+            File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "quest", "history", "301.json"),
+                "{\"id\":205,\"kind\":\"normal\",\"name\":\"ともだちを招待する\",\"hints\":[{\"icon\":\"\",\"text\":\"ともだちを招待しよう\"}],"
+                + "\"presents\":[{\"kind\":\"diamond\",\"itemId\":0,\"quantity\":10}],\"amount\":1,\"current\":1}");
+            StartInTheRoom(server);
+            TapAndLook("btnQuest");
+            TapAndLook("m_Content/0");
+            string screen = TapAndLook("招待を投稿する");
+            Assert.Contains("txtName \"ともだちを招待する\"", screen);
+            Assert.Contains("txtQuantity \"10個\"", screen);
+            Assert.True(Selririx.Pocoran.Manager.BrowsStatusManager.Instance.IsRequired(Selririx.Pocoran.Manager.BrowsStatusManager.Key.Present));
+        }
+
+        [Fact]
         public void WelcomeQuestOfTheUsersStoryShowsItsDetailInTheRoom()
         {
             string server = Copy("server");

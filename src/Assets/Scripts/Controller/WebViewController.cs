@@ -266,7 +266,7 @@ namespace Selririx.Pocoran.Controller
 							var model = new Model.ResponseMessageAchievedQuest();
 							var dict = new Dictionary<string, object>();
 							dict.Add(model.Key, new Models.QuestModel[1]{quest});
-							model.Execute(dict);
+							this.StartCoroutine(model.Execute(dict));
 							this.Close();
 						}
 						, e => {
