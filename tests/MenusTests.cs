@@ -46,10 +46,11 @@ namespace Pocoran.Tests
             StartInTheRoom(server);
             TapAndLook("btnQuest");
             TapAndLook("m_Content/0");
+            int presents = Host.Server.Requests.Count(r => r.ToString() == "GET /api/users/@me/presents");
             string screen = TapAndLook("招待を投稿する");
             Assert.Contains("txtName \"ともだちを招待する\"", screen);
             Assert.Contains("txtQuantity \"10個\"", screen);
-            Assert.True(Selririx.Pocoran.Manager.BrowsStatusManager.Instance.IsRequired(Selririx.Pocoran.Manager.BrowsStatusManager.Key.Present));
+            Assert.Equal(presents + 1, Host.Server.Requests.Count(r => r.ToString() == "GET /api/users/@me/presents")); // the present box reloads with the reward
         }
 
         [Fact]
