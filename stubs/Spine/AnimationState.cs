@@ -1,5 +1,6 @@
 // Stand-in for the Spine runtime (Spine.AnimationState, TrackEntry, AnimationStateData): keeps each track's animation,
-// advances it by the time it is given, raises Start, Complete (each loop) and End (when replaced or cleared); poses nothing.
+// advances it by the time it is given, raises Start, Complete (each loop) and End (when replaced or cleared, or when a
+// non-looping animation with nothing queued has reached its end); poses nothing.
 using System.Collections.Generic;
 
 namespace Spine
@@ -95,6 +96,9 @@ namespace Spine
                     next.time = over > 0 ? over : 0;
                     SetCurrent(i, next);
                 }
+                // as the runtime does: a non-looping animation with nothing after it ends (End) once it has reached its end
+                else if (i < tracks.Count && tracks[i] == current && current.next == null && !current.Loop && prev >= end)
+                    ClearTrack(i);
             }
         }
 

@@ -75,6 +75,9 @@ public class SkeletonRenderer : MonoBehaviour
         if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
         else skeleton.Skin = data.DefaultSkin;
         valid = true;
+        // the mesh it would build, drawn by nothing: blank art covers what a blank sprite does (64 pixels, 100 a unit)
+        var filter = GetComponent<MeshFilter>();
+        if (filter != null && filter.mesh == null) filter.mesh = new Mesh { name = name, bounds = new Bounds(Vector3.zero, new Vector3(0.64f, 0.64f, 0f)) };
         OnReset?.Invoke(this);
     }
 

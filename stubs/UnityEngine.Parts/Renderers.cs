@@ -88,6 +88,12 @@ namespace UnityEngine
 
     public sealed class MeshRenderer : Renderer
     {
+        // The box of the mesh that its MeshFilter holds.
+        protected override Bounds LocalBounds()
+        {
+            var filter = gameObject.GetComponent<MeshFilter>();
+            return filter != null && filter.mesh != null ? filter.mesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
+        }
     }
 
     public sealed class LineRenderer : Renderer

@@ -4,7 +4,8 @@
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
 // a number, a bool, a string as it stands, a part or an array or list of parts as names of blank children made for it
 // (a,b,c; "name:Class" when the scene held a component of a class derived from the field's: the part holds that class,
-// and no other component is added to it on ask; "." for the object itself), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// and no other component is added to it on ask; "name (off)" for a part the scene held inactive; "." for the object
+// itself), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -83,8 +84,11 @@ namespace UnityEngine.StandIn
                 var names = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).ToArray();
                 var parts = names.Select(n =>
                 {
+                    bool off = n.EndsWith(" (off)", StringComparison.Ordinal);
+                    if (off) n = n.Substring(0, n.Length - 6);
                     int colon = n.IndexOf(':');
                     var child = Blank.MakeChild(host, colon > 0 ? n.Substring(0, colon) : n, depth + 1);
+                    if (off) child.SetActive(false);
                     if (element == typeof(GameObject)) return (object)child;
                     if (colon < 0) return child.AddComponent(element);
                     var part = child.AddComponent(Blank.FindType(n.Substring(colon + 1)));
