@@ -140,6 +140,7 @@ namespace Selririx.Pocoran.Brains
 
 			// きたない土の作成
 			KadanManager.Instance.Initialzie();
+			KadanManager.Instance.InitializeOther(new List<FlowerBed>(flowerBedMap.Values));
 
 			#if !UNITY_EDITOR
 			for (int i = 0; i < gardenGroupController.transform.childCount; i++) {
