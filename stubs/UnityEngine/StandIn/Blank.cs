@@ -75,18 +75,26 @@ namespace UnityEngine.StandIn
             return t;
         }
 
-        // A blank child object of host, in its scene (with a RectTransform under a RectTransform).
+        // A blank child object of host, in its scene (with a RectTransform under a RectTransform). One named for a prefab
+        // (gridItemPrefab, prefabSeed) is what the code instantiates: a prefab asset, as the scene held it, not in the scene.
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
             g.m_Blank = true; g.m_BlankDepth = depth;
-            if (host.m_IsAsset) g.MakeAsset();
+            bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
-            g.m_Transform.SetParent(host.m_Transform, false);
+            if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
+            SceneValues.MakeChildren(g, depth);
             return g;
         }
 
-        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); }
+        internal static void Fill(Component c, int depth)
+        {
+            SceneValues.BeginBuild();
+            try { FillObject(c, c.m_GameObject, depth); }
+            finally { SceneValues.EndBuild(); }
+        }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
 
         static void FillObject(object target, GameObject host, int depth)
@@ -96,7 +104,7 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth, f.Name));
+                    SceneValues.Set(target, f, host, held, depth);
                     continue;
                 }
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
@@ -134,8 +142,8 @@ namespace UnityEngine.StandIn
             .GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null))
             .ToDictionary(o => o.Value);
 
-        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it: such a field holds
-        // what the code makes at run time, not what a scene held, so it stays empty.
+        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it (null aside): such a field
+        // holds what the code makes at run time, not what a scene held, so it stays empty.
         static bool SetByOwnCode(FieldInfo f)
         {
             if (f.DeclaringType.Assembly == typeof(Blank).Assembly) return false; // the engine's own parts: a scene sets them
@@ -156,13 +164,16 @@ namespace UnityEngine.StandIn
             byte[] il;
             try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { return; }
             if (il == null) return;
+            var last = System.Reflection.Emit.OpCodes.Nop;
             for (int i = 0; i < il.Length;)
             {
                 short code = il[i] == 0xFE && i + 1 < il.Length ? (short)(0xFE00 | il[i + 1]) : il[i];
                 System.Reflection.Emit.OpCode op;
                 if (!s_OpCodes.TryGetValue(code, out op)) return;
                 i += op.Size;
-                if (op == System.Reflection.Emit.OpCodes.Stfld)
+                bool storesNull = last == System.Reflection.Emit.OpCodes.Ldnull; // letting go of a part is not making one
+                last = op;
+                if (op == System.Reflection.Emit.OpCodes.Stfld && !storesNull)
                 {
                     try
                     {
