@@ -62,7 +62,7 @@ namespace Pocoran.Tests
             Assert.Contains("message \"ダイヤが購入できませんでした\"", screen);
             Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/purchase/confirm"));
             screen = TapAndLook("CLOSE");
-            Assert.Contains("txtValue \"0\"", screen);
+            Assert.Contains("txtValue \"30\"", screen);
         }
     }
 }
