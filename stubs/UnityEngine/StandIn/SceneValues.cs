@@ -2,10 +2,17 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, a part or an array or list of parts as names of blank children made for it
-// (a,b,c; "name:Class" when the scene held a component of a class derived from the field's: the part holds that class,
-// and no other component is added to it on ask; "name (off)" for a part the scene held inactive; "." for the object
-// itself), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// a number, a bool, a string as it stands, JSON for the rest. A part (a component or GameObject field), or each entry of a
+// list of parts (a,b,c), is one of:
+//   name, a/b/name      a blank child so named (under blank objects a and b) carrying the field's class;
+//   name:Class          the same, carrying the named class (one derived from the field's);
+//   Class               (a single part) a blank child named after the field, carrying the named class;
+//   .                   the object that holds the field;
+//   @Root/a/b           the part that the scene pointed at elsewhere in the same root, set once the root is built;
+//   ... (off)           (after a made part) the scene held it inactive;
+//   ... (only)          (after a made part) it holds the class the scene named and no other part is added to it on ask.
+// Blank applies the line when it builds the object's component blank; # starts a comment. The field "children" names
+// the children that the scene held under a blank object (the cells of a scroll's content): a list of parts as above.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -70,32 +77,83 @@ namespace UnityEngine.StandIn
             return false;
         }
 
-        internal static object Parse(Type ft, string value, GameObject host, int depth)
+        static bool IsPart(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
+
+        // A part made for a field (field: its name, for a single part) or for an entry of a list of parts (field null).
+        static object Part(GameObject host, string spec, Type t, int depth, string field)
+        {
+            if (spec == ".") return t == typeof(GameObject) ? (object)host : host.GetComponent(t);
+            bool off = spec.EndsWith(" (off)", StringComparison.Ordinal), only = spec.EndsWith(" (only)", StringComparison.Ordinal);
+            if (off || only) spec = spec.Substring(0, spec.LastIndexOf(' '));
+            int colon = spec.IndexOf(':');
+            Type named = colon >= 0 ? Blank.FindType(spec.Substring(colon + 1)) : null;
+            if (colon < 0 && field != null && t != typeof(GameObject))
+            {
+                var asClass = Blank.FindType(spec);
+                if (asClass != null && t.IsAssignableFrom(asClass)) { named = asClass; spec = field; }
+            }
+            var names = (colon < 0 ? spec : spec.Substring(0, colon)).Split('/');
+            for (int i = 0; i < names.Length - 1; i++) host = Blank.MakeChild(host, names[i], ++depth);
+            var child = Blank.MakeChild(host, names[names.Length - 1], depth + 1);
+            if (off) child.SetActive(false);
+            var part = t == typeof(GameObject) ? (object)child : child.AddComponent(named ?? t);
+            if (only) child.m_Blank = false;
+            return part;
+        }
+
+        // The children that the scene held under this object, named by the field "children" (name, or name:Class).
+        internal static void MakeChildren(GameObject g, int depth)
+        {
+            string value;
+            if (!TryGet(g, "children", out value)) return;
+            foreach (var entry in value.Split(','))
+                Part(g, entry.Trim(), entry.IndexOf(':') < 0 ? typeof(GameObject) : typeof(Component), depth, null);
+        }
+
+        // Parts held elsewhere in the root (@path): set once the outermost blank build ends, when every part is there.
+        static readonly List<Action> s_Pending = new List<Action>();
+        static int s_Building;
+        internal static void BeginBuild() { s_Building++; }
+        internal static void EndBuild()
+        {
+            if (--s_Building > 0) return;
+            var pending = s_Pending.ToArray();
+            s_Pending.Clear();
+            foreach (var set in pending) set();
+        }
+
+        // Sets the field from the line's value; a reference to a part elsewhere waits for the end of the build.
+        internal static void Set(object target, FieldInfo f, GameObject host, string value, int depth)
+        {
+            if (!value.StartsWith("@", StringComparison.Ordinal)) { f.SetValue(target, Parse(f.FieldType, value, host, depth, f.Name)); return; }
+            s_Pending.Add(() =>
+            {
+                var root = host.transform;
+                while (root.parent != null) root = root.parent;
+                var names = value.Substring(1).Split('/');
+                Transform t = Plain(root.name) == names[0] ? root : null;
+                for (int i = 1; i < names.Length && t != null; i++)
+                {
+                    Transform next = null;
+                    foreach (Transform c in t) if (Plain(c.name) == names[i]) { next = c; break; }
+                    t = next;
+                }
+                if (t == null) return;
+                f.SetValue(target, f.FieldType == typeof(GameObject) ? (object)t.gameObject : t.gameObject.GetComponent(f.FieldType));
+            });
+        }
+
+        static object Parse(Type ft, string value, GameObject host, int depth, string field)
         {
             if (ft == typeof(string)) return value;
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
-            bool single = ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft);
-            if (single && value == ".") return ft == typeof(GameObject) ? (object)host : host.GetComponent(ft) ?? host.AddComponent(ft);
-            Type element = single ? ft : ft.IsArray ? ft.GetElementType()
+            if (IsPart(ft)) return Part(host, value.Trim(), ft, depth, field);
+            Type element = ft.IsArray ? ft.GetElementType()
                 : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
-            if (element != null && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
+            if (element != null && IsPart(element))
             {
-                var names = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).ToArray();
-                var parts = names.Select(n =>
-                {
-                    bool off = n.EndsWith(" (off)", StringComparison.Ordinal);
-                    if (off) n = n.Substring(0, n.Length - 6);
-                    int colon = n.IndexOf(':');
-                    var child = Blank.MakeChild(host, colon > 0 ? n.Substring(0, colon) : n, depth + 1);
-                    if (off) child.SetActive(false);
-                    if (element == typeof(GameObject)) return (object)child;
-                    if (colon < 0) return child.AddComponent(element);
-                    var part = child.AddComponent(Blank.FindType(n.Substring(colon + 1)));
-                    child.m_Blank = false; // it holds the class the scene named, and no other part on ask
-                    return part;
-                }).ToArray();
-                if (single) return parts.FirstOrDefault();
+                var parts = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).Select(n => Part(host, n, element, depth, null)).ToArray();
                 if (ft.IsArray)
                 {
                     var a = Array.CreateInstance(element, parts.Length);

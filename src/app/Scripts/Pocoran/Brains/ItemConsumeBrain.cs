@@ -71,6 +71,13 @@ namespace Selririx.Pocoran.Brains {
 
 				this.categoryTab.SetTab(category);
 			};
+
+			// 所持アイテムの一覧を作って, 初めのタブを選ぶ
+			TabConsumeBagItemController.SetUp();
+			this.itemContainer.Init<TabConsumeBagItemController>(TabConsumeBagItemController.itemArgs, this.itemContainer.onInit, () => this.IsIdle);
+			this.itemContainer.gameObject.SetActive(true);
+			this.categoryTab.Init(() => this.IsIdle);
+			this.categoryTab.onFirst();
 			yield break;
 		}
 
