@@ -3,7 +3,7 @@
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
 // a number, a bool, a string as it stands, a part or an array or list of parts as names of blank children made for it
-// (a,b,c; name:Class where the field names an abstract class), a part held elsewhere in the same root as @path from the
+// (a,b,c; name:Class where the field names an abstract class; a/b under a blank a), a part held elsewhere in the same root as @path from the
 // root (set once the root's parts are built), else JSON. Blank applies the line when it builds the object's component
 // blank; # starts a comment.
 using System;
@@ -72,11 +72,13 @@ namespace UnityEngine.StandIn
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
 
-        // A blank child for a part: "name" or "name:Class".
+        // A blank child for a part: "name" or "name:Class"; a path of names (a/b) puts it under blank objects so named.
         static object Part(GameObject host, string spec, Type t, int depth)
         {
             int colon = spec.IndexOf(':');
-            var child = Blank.MakeChild(host, colon < 0 ? spec : spec.Substring(0, colon), depth + 1);
+            var names = (colon < 0 ? spec : spec.Substring(0, colon)).Split('/');
+            for (int i = 0; i < names.Length - 1; i++) host = Blank.MakeChild(host, names[i], ++depth);
+            var child = Blank.MakeChild(host, names[names.Length - 1], depth + 1);
             return t == typeof(GameObject) ? (object)child : child.AddComponent(colon < 0 ? t : Blank.FindType(spec.Substring(colon + 1)));
         }
 

@@ -248,6 +248,8 @@ namespace Selririx.Pocoran.Manager
 				}, error => {
 					Debug.LogError ("GetCacheTexture32() UserAvatarTexture Load error");
 				});
+			} else if (onComplete != null) {
+				onComplete (cache);
 			}
 		}
 

@@ -107,6 +107,21 @@ namespace Selririx.Pocoran.Brains {
                 () => fsm.SendEvent("TAP_BACK"),
                 () => fsm.ActiveStateName == "Idle"
             );
+            btnReset.SetAction(_ => fsm.SendEvent("TAP_LOAD_AVATAR"), () => IsIdle);
+            btnRemove.SetAction(_ => fsm.SendEvent("TAP_SET_BEGINER"), () => IsIdle);
+            btnSave.SetAction(_ => fsm.SendEvent("TAP_SAVE"), () => IsIdle);
+            btnExchange.SetAction(_ => fsm.SendEvent("TAP_EXCHANGE"), () => IsIdle);
+            btnSendGift.SetAction(_ => fsm.SendEvent("TAP_SEND_GIFT"), () => IsIdle);
+
+            // 選んだアイテムの名前
+            fadeName = new Subject<string>();
+            fadeName.Subscribe(value => {
+                objName.DOKill();
+                objName.DOFade(string.IsNullOrEmpty(value) ? 0 : 1, .5f);
+                if (!string.IsNullOrEmpty(value)) {
+                    txtSelected.text = value;
+                }
+            }).AddTo(this);
 
             elements.Clear();
 
@@ -204,6 +219,11 @@ namespace Selririx.Pocoran.Brains {
                 });
             }
             
+            // 持っているお着がえアイテムをタブごとに
+            categoryInfoMap = new TabFashionItemController.TabFashionItemControllerInfo();
+            categoryInfoMap.Initialize(equiped, otherEquped);
+            tabCategory.Init(() => IsIdle);
+
             tabCategory.UpdateImages = true;
             if(!itemContainer.IsInit()){
                 itemContainer.Create(categoryInfoMap);
@@ -350,6 +370,49 @@ namespace Selririx.Pocoran.Brains {
 			SendGiftBrain.PackSceneParam (arg, true);
 			GoScene(SceneManager.SceneName.SendGift, new Dictionary<string, object>());
 		}
+
+        // アイテムが押されたら着る・脱ぐ
+        void itemContainer_OnClick(TabBaseItemController btn) {
+            var item = btn as TabFashionItemController;
+            if (!IsIdle || item == null) return;
+            long worn = item.ownedIdentifiedItemIdList.Find(id => equiped.Contains(id));
+            long selectable = item.GetSelectableItem();
+            if (worn == 0 && (selectable == 0 || !IsEquipable(selectable))) return;
+
+            fsm.GoBusy();
+            Action success = () => {
+                if (worn == 0) {
+                    fadeName.OnNext(item.master.GetItemName());
+                    PlayAvatarAnimation(item.itemId);
+                } else {
+                    fadeName.OnNext(string.Empty);
+                    AnimationStop();
+                }
+                CreateWearingItems();
+                if (IsShowWearing) {
+                    itemContainer.Show("all-wearing");
+                } else {
+                    itemContainer.Refresh();
+                }
+                GoIdle();
+            };
+            Action<Exception> failer = _ => GoIdle();
+
+            if (worn != 0) {
+                manekin.Remove(worn, success, failer);
+            } else {
+                manekin.Set(selectable, item.itemId, success, failer);
+            }
+        }
+
+        // 保存ボタンが押されたら
+        void OnSave() {
+            PopupCover.Instance.Show(name);
+            manekin.Save(GoIdle, error => {
+                AlertManager.Instance.ShowAlert(AlertManager.AlertMessage.NETWORK_ERROR);
+                GoIdle();
+            });
+        }
 
         void GoIdle() {
             fsm.SendEvent("IDLE");

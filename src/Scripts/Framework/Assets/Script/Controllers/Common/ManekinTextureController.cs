@@ -728,6 +728,16 @@ namespace Selririx.Pocoran.Controllers.Common
 				foreach(var l in layers) {
 					equipment[l] = item;
 				}
+				// 着ているアイテムを付け替えたものにする
+				equipedOwnedIds.Clear();
+				itemIds.Clear();
+				outfit.items.Clear();
+				foreach (var i in equipment.Values) {
+					equipedOwnedIds.AddIfNotExists(i.ownedIdentifiedItemId);
+					itemIds.AddIfNotExists(i.itemId);
+					outfit.items.AddIfNotExists(i);
+				}
+				outfit.InvalidateAttributes();
 
 				// Defaultのアクセ・髪が無効になるので有効にしなければならないかどうか
 				var equiped = new List<long>(equipment.Keys);

@@ -1,0 +1,81 @@
+using System.IO;
+using Pocoran.Player;
+using Selririx.Framework;
+using Selririx.Pocoran.Managers;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Pocoran.Tests
+{
+    // The item screens, reached from the Room through the bottom menu's btnItem and ItemTop's buttons.
+    public class ItemTests : PlayerTest
+    {
+        public ItemTests(ITestOutputHelper output) : base(output) { }
+
+        string ToItemTop(string server = null)
+        {
+            StartInTheRoom(server);
+            string screen = TapAndLook("bottomMenu/btnItem");
+            Assert.Equal("ItemTop", Host.ActiveScene);
+            return screen;
+        }
+
+        [Fact]
+        public void AConsumableShowsItsCountFromTheUserData()
+        {
+            ToItemTop();
+            string screen = TapAndLook("BtnFood");
+            Assert.Contains("りんご [tap]", screen);
+            Assert.DoesNotContain("すべりだい", screen);
+            screen = TapAndLook("りんご");
+            Assert.Contains("txtCount \"所持数：3\"", screen);
+            TapAndLook("moveablePrefab(Clone)/Button1");
+            screen = TapAndLook("athletics");
+            Assert.Contains("すべりだい [tap]", screen);
+        }
+
+        [Fact]
+        public void AnOutfitChangeIsSavedAndTheRoomWearsIt()
+        {
+            ToItemTop();
+            TapAndLook("BtnFashion");
+            string screen = TapAndLook("しましまTシャツ");
+            Assert.Contains("txtSelected \"しましまTシャツ\"", screen);
+            TapAndLook("btnSave");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/outfits/1" && r.Body.Contains("1001"));
+            TapAndLook("header/btnBack");
+            Assert.Equal("ItemTop", Host.ActiveScene);
+            TapAndLook("ItemTop/menu/btnRoom");
+            Assert.Equal("Room", Host.ActiveScene);
+            Assert.Contains(ApplicationMonoBehaviour<UserDataManager>.Instance.GetOutfit()[0].items, i => i.itemId == 1001);
+        }
+
+        [Fact]
+        public void LeavingAnUnsavedOutfitAsksFirst()
+        {
+            ToItemTop();
+            TapAndLook("BtnFashion");
+            TapAndLook("しましまTシャツ");
+            string screen = TapAndLook("header/btnBack");
+            Assert.Contains("アバターの変更は破棄されます。", screen);
+            TapAndLook("CANCEL");
+            Assert.Equal("AvatarItem", Host.ActiveScene);
+            TapAndLook("header/btnBack");
+            TapAndLook("OK_ORANGE");
+            Assert.Equal("ItemTop", Host.ActiveScene);
+        }
+
+        [Fact]
+        public void AnOutfitThatFailsToSaveSaysSoAndStays()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "outfits", "1.json.status"), "500");
+            ToItemTop(server);
+            TapAndLook("BtnFashion");
+            TapAndLook("しましまTシャツ");
+            string screen = TapAndLook("btnSave");
+            Assert.Contains("通信に失敗しました", screen);
+            Assert.Equal("AvatarItem", Host.ActiveScene);
+        }
+    }
+}
