@@ -47,6 +47,8 @@ namespace Selririx.Pocoran.Brains {
             }
         }
 
+        protected override bool IsEndOfInitializeAfterIdle { get { return true; } }
+
         protected override IEnumerator EndOfInitialize() {
             Action<Exception> onError = error => {
                 ApplicationMonoBehaviour<SceneManager>.Instance.Back();

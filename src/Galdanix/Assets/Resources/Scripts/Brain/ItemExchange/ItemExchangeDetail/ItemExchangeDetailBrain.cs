@@ -82,6 +82,14 @@ namespace Selririx.Pocoran.Brains {
                 ApplicationMonoBehaviour<SceneManager>.Instance.Back();
             }, () => isReady);
 
+            // シリーズのカタログを並べる
+            series = args["info"] as ItemExchangeSeries;
+            TabExchnageItemController.SetUp(series, ApplicationMonoBehaviour<DateTimeManager>.Instance.GetManagedTime());
+            itemContainer.Init<TabExchnageItemController>(TabExchnageItemController.itemArgs, btn => {
+                tappedButton = btn;
+                fsm.TapItem();
+            }, () => IsIdle);
+
             Sort(args.ContainsKey("Sorted"));
             isReady = true;
 
@@ -90,6 +98,28 @@ namespace Selririx.Pocoran.Brains {
 
         private void OnIdle() {
             PopupCover.Instance.Hide(name);
+        }
+
+        /// <summary>
+        ///     交換の確認.
+        /// </summary>
+        private void OnShowConfirmPopup() {
+            PopupCover.Instance.Show(name);
+            var prefab = Resources.Load<ItemExchangeConfirmPopupController>(POPUP_CONFIRM_PATH);
+            SingletonMonoBehaviour<PopupManager>.Instance.Create(prefab).Init(tappedButton.catalog, dus, () => dup(null), () => fsm.GoIdle());
+        }
+
+        /// <summary>
+        ///     交換する.
+        /// </summary>
+        private void OnExchange() {
+            SingletonMonoBehaviour<ShopManager>.Instance.Exchange(tappedButton.catalog, () => {
+                TabExchnageItemController.CreateSortedCatalogs();
+                itemContainer.Refresh();
+                var popup = SingletonMonoBehaviour<PopupManager>.Instance.Create(Resources.Load<BasePopup>(POPUP_COMPLETE_PATH));
+                popup.SetAction(() => fsm.GoIdle());
+                popup.Open();
+            }, dut);
         }
 
         private void Sort(bool value) {
