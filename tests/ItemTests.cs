@@ -39,15 +39,15 @@ namespace Pocoran.Tests
         {
             ToItemTop();
             TapAndLook("BtnFashion");
-            string screen = TapAndLook("しましまTシャツ");
-            Assert.Contains("txtSelected \"しましまTシャツ\"", screen);
+            string screen = TapAndLook("ワンピース");
+            Assert.Contains("txtSelected \"ワンピース\"", screen);
             TapAndLook("btnSave");
-            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/outfits/1" && r.Body.Contains("1001"));
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/outfits/1" && r.Body.Contains("1002"));
             TapAndLook("header/btnBack");
             Assert.Equal("ItemTop", Host.ActiveScene);
             TapAndLook("ItemTop/menu/btnRoom");
             Assert.Equal("Room", Host.ActiveScene);
-            Assert.Contains(ApplicationMonoBehaviour<UserDataManager>.Instance.GetOutfit()[0].items, i => i.itemId == 1001);
+            Assert.Contains(ApplicationMonoBehaviour<UserDataManager>.Instance.GetOutfit()[0].items, i => i.itemId == 1002);
         }
 
         [Fact]
@@ -55,7 +55,7 @@ namespace Pocoran.Tests
         {
             ToItemTop();
             TapAndLook("BtnFashion");
-            TapAndLook("しましまTシャツ");
+            TapAndLook("ワンピース");
             string screen = TapAndLook("header/btnBack");
             Assert.Contains("アバターの変更は破棄されます。", screen);
             TapAndLook("CANCEL");
@@ -72,7 +72,7 @@ namespace Pocoran.Tests
             File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "outfits", "1.json.status"), "500");
             ToItemTop(server);
             TapAndLook("BtnFashion");
-            TapAndLook("しましまTシャツ");
+            TapAndLook("ワンピース");
             string screen = TapAndLook("btnSave");
             Assert.Contains("通信に失敗しました", screen);
             Assert.Equal("AvatarItem", Host.ActiveScene);

@@ -75,14 +75,17 @@ namespace UnityEngine.StandIn
             return t;
         }
 
-        // A blank child object of host, in its scene (with a RectTransform under a RectTransform).
+        // A blank child object of host, in its scene (with a RectTransform under a RectTransform). One named for a prefab
+        // (gridItemPrefab, prefabSeed) is what the code instantiates: a prefab asset, as the scene held it, not in the scene.
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
             g.m_Blank = true; g.m_BlankDepth = depth;
-            if (host.m_IsAsset) g.MakeAsset();
+            bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
-            g.m_Transform.SetParent(host.m_Transform, false);
+            if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
+            SceneValues.MakeChildren(g, depth);
             return g;
         }
 
@@ -101,8 +104,7 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    if (SceneValues.IsReference(held)) SceneValues.Refer(target, f, host, held);
-                    else f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth));
+                    SceneValues.Set(target, f, host, held, depth);
                     continue;
                 }
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;

@@ -24,6 +24,12 @@ namespace Selririx.Pocoran.Brains
 			"Splash", "Title", "Preload", "NameRegist", "AvatarSelectSimple", "AvatarSelectFree", "field", "Outing"
 		};
 
+		/// <summary>初期化の最後の処理が待機(Idle)を待つシーン. その終わりを待たずに Ready へ進む</summary>
+		public static readonly List<string> idleAwaitingInitialize = new List<string>
+		{
+			"ShopTop", "ItemConsume"
+		};
+
 		/// <summary>BGM</summary>
 		public SoundManager bgm;
 
@@ -87,13 +93,10 @@ namespace Selririx.Pocoran.Brains
 			return !string.IsNullOrEmpty(sceneName) && !nonStoryTarget.Contains(sceneName) && Support.CheckUserDataFlag();
 		}
 
-		/// <summary>初期化の最後の処理が待機(Idle)を待って進むシーンか. その時は処理を待たずに準備・待機へ進む</summary>
-		protected virtual bool IsEndOfInitializeAfterIdle { get { return false; } }
-
 		/// <summary>初期化. 終わったら Ready へ</summary>
 		protected virtual IEnumerator OnInitialize()
 		{
-			if (IsEndOfInitializeAfterIdle)
+			if (idleAwaitingInitialize.Contains(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name))
 			{
 				StartCoroutine(EndOfInitialize());
 			}

@@ -34,8 +34,6 @@ namespace Selririx.Pocoran.Brains {
 			SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
 		}
 
-		protected override bool IsEndOfInitializeAfterIdle { get { return true; } }
-
 		protected override IEnumerator EndOfInitialize() { 
 			this.gameObject.SetActive(true);
 			this.itemContainer.gameObject.SetActive(false);

@@ -728,16 +728,6 @@ namespace Selririx.Pocoran.Controllers.Common
 				foreach(var l in layers) {
 					equipment[l] = item;
 				}
-				// 着ているアイテムを付け替えたものにする
-				equipedOwnedIds.Clear();
-				itemIds.Clear();
-				outfit.items.Clear();
-				foreach (var i in equipment.Values) {
-					equipedOwnedIds.AddIfNotExists(i.ownedIdentifiedItemId);
-					itemIds.AddIfNotExists(i.itemId);
-					outfit.items.AddIfNotExists(i);
-				}
-				outfit.InvalidateAttributes();
 
 				// Defaultのアクセ・髪が無効になるので有効にしなければならないかどうか
 				var equiped = new List<long>(equipment.Keys);
@@ -747,6 +737,19 @@ namespace Selririx.Pocoran.Controllers.Common
 					SetDefaultItem(defaultItemId, onComplete, onError);
 				} else {
 					SetPixels(()=>{
+						// 着たものを反映する
+						_equipment.Clear();
+						outfit.items.Clear();
+						equipedOwnedIds.Clear();
+						itemIds.Clear();
+						foreach (var e in equipment) {
+							_equipment[e.Key] = e.Value;
+							outfit.items.AddIfNotExists(e.Value);
+							equipedOwnedIds.AddIfNotExists(e.Value.ownedIdentifiedItemId);
+							itemIds.AddIfNotExists(e.Value.itemId);
+						}
+						outfit.InvalidateAttributes();
+						RefreshSlot();
 						isComplete = true;
 					if (_onComplete != null) {
 						_onComplete();
