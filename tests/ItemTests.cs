@@ -77,5 +77,39 @@ namespace Pocoran.Tests
             Assert.Contains("通信に失敗しました", screen);
             Assert.Equal("AvatarItem", Host.ActiveScene);
         }
+
+        [Fact]
+        public void AnExchangeFromItsSeriesPutsTheNewItemInTheBag()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/ItemExchange");
+            Assert.Equal("ItemExchangeSeries", Host.ActiveScene);
+            string screen = TapAndLook("btnPrefab(Clone)");
+            Assert.Equal("ItemExchangeDetail", Host.ActiveScene);
+            Assert.Contains("しましまくつ [tap]", screen);
+            screen = TapAndLook("しましまぼうし");
+            Assert.Contains("availableItemName \"しましまぼうし\"", screen);
+            TapAndLook("ItemExchangeConfirmPopup(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/item-exchanges/1");
+            TapAndLook("ItemExchangeCompletePopup(Clone)/Button0");
+            TapAndLook("bottomMenu/btnItem");
+            screen = TapAndLook("BtnFashion");
+            Assert.Contains("しましまぼうし [tap]", screen);
+            Assert.DoesNotContain("ワンピース", screen);
+        }
+
+        [Fact]
+        public void AnExchangeTheUserCannotAffordSaysWhyAndSendsNothing()
+        {
+            ToItemTop();
+            TapAndLook("BtnFashion");
+            TapAndLook("btnExchange");
+            Assert.Equal("ItemExchangeDetail", Host.ActiveScene);
+            string screen = TapAndLook("しましまくつ");
+            Assert.Contains("txtReason \"交換に必要なアイテムの数が足りません\"", screen);
+            TapAndLook("ItemExchangeConfirmPopup(Clone)/Button0");
+            Assert.DoesNotContain(Host.Server.Requests, r => r.ToString().StartsWith("POST /api/users/@me/item-exchanges"));
+        }
     }
 }

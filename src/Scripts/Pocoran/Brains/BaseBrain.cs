@@ -27,7 +27,7 @@ namespace Selririx.Pocoran.Brains
 		/// <summary>初期化の最後の処理が待機(Idle)を待つシーン. その終わりを待たずに Ready へ進む</summary>
 		public static readonly List<string> idleAwaitingInitialize = new List<string>
 		{
-			"ShopTop", "ItemConsume"
+			"ShopTop", "ItemConsume", "ItemExchangeSeries"
 		};
 
 		/// <summary>BGM</summary>

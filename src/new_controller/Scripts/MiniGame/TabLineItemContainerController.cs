@@ -230,14 +230,6 @@ namespace Selririx.Pocoran.Controller
 		}
 
 		/// <summary>
-		/// データだけで初期化(押した時はアイテムの target へ知らせる).
-		/// </summary>
-		public void Create(Dictionary<string, List<Dictionary<string, object>>> datas)
-		{
-			this.Init(datas, null, null);
-		}
-
-		/// <summary>
 		/// 交換所へのボタン. シリーズが一つなら詳細へ, 複数ならシリーズ一覧へ.
 		/// </summary>
 		public void SetExchange(List<ItemExchangeSeries> series, Action<UIImageButton> onSeries, Action<UIImageButton> onDetail)

@@ -226,7 +226,7 @@ namespace Selririx.Pocoran.Brains {
 
             tabCategory.UpdateImages = true;
             if(!itemContainer.IsInit()){
-                itemContainer.Create(categoryInfoMap);
+                itemContainer.Init<TabFashionItemController>(categoryInfoMap, itemContainer_OnClick, () => IsIdle);
             }
             itemContainer.Refresh();
 
@@ -372,9 +372,7 @@ namespace Selririx.Pocoran.Brains {
 		}
 
         // アイテムが押されたら着る・脱ぐ
-        void itemContainer_OnClick(TabBaseItemController btn) {
-            var item = btn as TabFashionItemController;
-            if (!IsIdle || item == null) return;
+        void itemContainer_OnClick(TabFashionItemController item) {
             long worn = item.ownedIdentifiedItemIdList.Find(id => equiped.Contains(id));
             long selectable = item.GetSelectableItem();
             if (worn == 0 && (selectable == 0 || !IsEquipable(selectable))) return;

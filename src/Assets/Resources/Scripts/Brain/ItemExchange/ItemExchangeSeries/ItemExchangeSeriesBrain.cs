@@ -47,8 +47,6 @@ namespace Selririx.Pocoran.Brains {
             }
         }
 
-        protected override bool IsEndOfInitializeAfterIdle { get { return true; } }
-
         protected override IEnumerator EndOfInitialize() {
             Action<Exception> onError = error => {
                 ApplicationMonoBehaviour<SceneManager>.Instance.Back();
