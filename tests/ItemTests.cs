@@ -104,9 +104,12 @@ namespace Pocoran.Tests
         {
             ToItemTop();
             TapAndLook("BtnFashion");
+            string screen = TapAndLook("itemContainer/Exchange");
+            Assert.Contains("txtMessage \"レベルが足りないため交換できません\"", screen);
+            Assert.Equal("AvatarItem", Host.ActiveScene);
             TapAndLook("btnExchange");
             Assert.Equal("ItemExchangeDetail", Host.ActiveScene);
-            string screen = TapAndLook("しましまくつ");
+            screen = TapAndLook("しましまくつ");
             Assert.Contains("txtReason \"交換に必要なアイテムの数が足りません\"", screen);
             TapAndLook("ItemExchangeConfirmPopup(Clone)/Button0");
             Assert.DoesNotContain(Host.Server.Requests, r => r.ToString().StartsWith("POST /api/users/@me/item-exchanges"));
