@@ -114,5 +114,23 @@ namespace Pocoran.Tests
             TapAndLook("ItemExchangeConfirmPopup(Clone)/Button0");
             Assert.DoesNotContain(Host.Server.Requests, r => r.ToString().StartsWith("POST /api/users/@me/item-exchanges"));
         }
+
+        [Fact]
+        public void AGardenItemEvolvesThroughItsTreeInGardenEdit()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnGarden");
+            HoldAndLook("400005");
+            Assert.Equal("GardenEdit", Host.ActiveScene);
+            string screen = TapAndLook("shinkaButton");
+            Assert.Contains("itemNameText \"ベンチ\"", screen);
+            Assert.Contains("owned1 \"所持 : 3\"", screen);
+            screen = TapAndLook("shinkaPopup(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString().StartsWith("POST /api/users/@me/items/2005/evolve?700001=3"));
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/islands/1/items");
+            Assert.Contains("400006 [tap]", screen);
+            Assert.DoesNotContain("400005 [tap]", screen);
+            Assert.Equal(2, OwnedItemManager.Instance.GetCommodityItemCount(700001));
+        }
     }
 }

@@ -47,9 +47,10 @@ namespace UnityEngine.EventSystems
             // a press anywhere but on the selected object (or on nothing) drops the selection, as Unity's input module does
             var selectable = ExecuteEvents.GetEventHandler<ISelectHandler>(target);
             if (selectable != es.currentSelectedGameObject) es.SetSelectedGameObject(null, data);
+            // the UI object under the finger stays so until the next press, as the pointer stays where it was released
+            es.pointerOverObject = target != null && target.transform is RectTransform ? target : null;
             if (target == null) return data;
 
-            es.pointerOverObject = target.transform is RectTransform ? target : null;
             Enter(target, data);
 
             var pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
@@ -120,7 +121,6 @@ namespace UnityEngine.EventSystems
             s_Entered.Clear();
             data.pointerEnter = null;
             data.hovered.Clear();
-            if (data.eventSystem != null) data.eventSystem.pointerOverObject = null;
         }
 
         // A press at 'from', a drag in 'steps' moves to 'to' (a frame each, as a finger moves), and a release over the object.

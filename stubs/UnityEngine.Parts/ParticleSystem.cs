@@ -103,7 +103,8 @@ namespace UnityEngine
         public EmissionModule emission { get { return new EmissionModule(this); } }
 
         public float duration { get { return m_Duration; } }
-        public bool loop { get; set; } = true;
+        [SerializeField] bool looping = true; // a prefab holds it (main.loop)
+        public bool loop { get { return looping; } set { looping = value; } }
         public bool playOnAwake { get; set; } = true;
         public float startLifetime { get { return m_StartLifetime.constant; } set { m_StartLifetime = value; } }
         public float startDelay { get { return m_StartDelay.constant; } set { m_StartDelay = value; } }
