@@ -90,11 +90,18 @@ namespace Pocoran.Player
         }
 
         // Taps the active object so named; false when none is shown. The name may be a path of names (Popup(Clone)/btn),
-        // as many objects share a name: the last names the object, the ones before it the objects above it.
+        // as many objects share a name: the last names the object, the ones before it the objects above it. A tap on an
+        // object that handles no pointer is a touch of the screen where it shows, which the code reads itself (Input).
         public static bool Tap(string name)
         {
             var target = Find(name);
             if (target == null) return false;
+            if (ExecuteEvents.GetEventHandler<IPointerClickHandler>(target) == null && ExecuteEvents.GetEventHandler<IPointerDownHandler>(target) == null)
+            {
+                Vector2 at = StandInPointer.ScreenPointOf(target);
+                Input.PressMouse(0, at);
+                Input.ReleaseMouse(0, at);
+            }
             StandInPointer.Click(target);
             return true;
         }

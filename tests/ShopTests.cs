@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Pocoran.Player;
+using Selririx.Pocoran.Managers;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -63,6 +64,50 @@ namespace Pocoran.Tests
             Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/purchase/confirm"));
             screen = TapAndLook("CLOSE");
             Assert.Contains("txtValue \"0\"", screen);
+        }
+
+        // GachaSeries from the shop top, its one series, GachaDetail, the roll.
+        void OpenTheGacha()
+        {
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/Gacha");
+            TapAndLook("btnPrefab(Clone)");
+            Assert.Equal("GachaDetail", Host.ActiveScene);
+            TapAndLook("btnRoll");
+        }
+
+        [Fact]
+        public void AGachaRollWithDiamondsShowsThePrizeAndTheUserHasIt()
+        {
+            server = WithDiamonds(100);
+            OpenTheGacha();
+            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/diamond");
+            string screen = TapAndLook("seaPrefab(Clone)");
+            Assert.Contains("txtName \"いちごのリボン\"", screen);
+            Assert.Contains("diamondValue \"50\"", screen);
+            Assert.True(OwnedItemManager.Instance.HasIdentifiedItem(1601));
+        }
+
+        [Fact]
+        public void AGachaRollWithoutEnoughDiamondsOffersToBuyThemAndSendsNothing()
+        {
+            OpenTheGacha();
+            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            Assert.True(Host.Tap("DiamondShortPopup(Clone)/Button1"));
+            Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/v2/users/@me/gacha/"));
+        }
+
+        string server;
+
+        // A copy of the server's data where the user holds the given diamonds.
+        string WithDiamonds(long diamonds)
+        {
+            string copy = Copy("server");
+            string status = Path.Combine(copy, "GET", "api", "users", "@me", "status.json");
+            File.WriteAllText(status, File.ReadAllText(status).Replace("\"diamond\": 0", "\"diamond\": " + diamonds));
+            return copy;
         }
     }
 }

@@ -385,7 +385,7 @@ namespace Selririx.Pocoran.Utils {
 		public void RegistrationDataAtLocalDB(object obj, bool _pass = false) {
 			if (obj == null)
 				return;
-			if (obj.GetType().BaseType.Equals (typeof(RecordBase)) || _pass) {
+			if (CheckField (obj.GetType ()) || _pass) {
 				//取得したデータのクラスがベースクラスを継承しているのか。もしくは直接当クラスで呼んでる場合(_passがtrueの場合)
 				ExecuteRegistDataAtLocalDB (obj, obj.GetType ());
 			} else {

@@ -4,7 +4,7 @@
 // sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
 // lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
 // empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
-// sets stays as it is: it holds what the code makes at run time, which no scene held. A value that the scene held for the
+// sets (other than to null) stays as it is: it holds what the code makes at run time, which no scene held. A value that the scene held for the
 // field (SceneValues) is set in place of the blank one.
 using System;
 using System.Collections;
@@ -156,13 +156,14 @@ namespace UnityEngine.StandIn
             byte[] il;
             try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { return; }
             if (il == null) return;
+            var previous = System.Reflection.Emit.OpCodes.Nop;
             for (int i = 0; i < il.Length;)
             {
                 short code = il[i] == 0xFE && i + 1 < il.Length ? (short)(0xFE00 | il[i + 1]) : il[i];
                 System.Reflection.Emit.OpCode op;
                 if (!s_OpCodes.TryGetValue(code, out op)) return;
                 i += op.Size;
-                if (op == System.Reflection.Emit.OpCodes.Stfld)
+                if (op == System.Reflection.Emit.OpCodes.Stfld && previous != System.Reflection.Emit.OpCodes.Ldnull) // a release (= null) makes nothing
                 {
                     try
                     {
@@ -171,6 +172,7 @@ namespace UnityEngine.StandIn
                     }
                     catch (Exception) { }
                 }
+                previous = op;
                 switch (op.OperandType)
                 {
                     case System.Reflection.Emit.OperandType.InlineNone: break;

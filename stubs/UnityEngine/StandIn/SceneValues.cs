@@ -2,8 +2,9 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), else
-// JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), of art
+// (clips, sprites...) as names of blank placeholders, else JSON. Blank applies the line when it builds the object's
+// component blank; # starts a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -75,11 +76,12 @@ namespace UnityEngine.StandIn
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
             Type element = ft.IsArray ? ft.GetElementType()
                 : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
-            if (element != null && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
+            if (element != null && typeof(Object).IsAssignableFrom(element))
             {
                 var names = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).ToArray();
                 var parts = names.Select(n =>
                 {
+                    if (element != typeof(GameObject) && !typeof(Component).IsAssignableFrom(element)) return Resources.Blank(n, element);
                     var child = Blank.MakeChild(host, n, depth + 1);
                     return element == typeof(GameObject) ? (object)child : child.AddComponent(element);
                 }).ToArray();

@@ -82,6 +82,10 @@ namespace Selririx.Pocoran.Brains {
                 }
                 return;
             }
+            if (rollType == GachaRollType.Diamond && !series.IsDiamondEnable()) {
+                SingletonMonoBehaviour<PurchaseManager>.Instance.ShowDiamondShortPopup(() => Roll(rollType, reserved, isContinue), GoIdle);
+                return;
+            }
 
             SingletonMonoBehaviour<ShopManager>.Instance.Gacha(series, rollType, result => {
                 header.Refresh();

@@ -89,8 +89,8 @@ namespace Selririx.Pocoran.Brains {
                         } else {
                             this.fsm.GoIdle();
                             if (obj.info.IsPeriod(now)) {
-                                this.fsm.Positive();
                                 nextArgs["info"] = obj.info;
+                                this.fsm.Positive();
                             }
                         }
                     },
