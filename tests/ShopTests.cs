@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Pocoran.Player;
+using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
 using Xunit;
 using Xunit.Abstractions;
@@ -80,7 +81,7 @@ namespace Pocoran.Tests
         [Fact]
         public void AGachaRollWithDiamondsShowsThePrizeAndTheUserHasIt()
         {
-            server = WithDiamonds(100);
+            server = WithStatus("\"diamond\": 0", "\"diamond\": 100");
             OpenTheGacha();
             TapAndLook("confirmPopupPrefab(Clone)/Button0");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/diamond");
@@ -99,14 +100,45 @@ namespace Pocoran.Tests
             Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/v2/users/@me/gacha/"));
         }
 
+        [Fact]
+        public void TheGardenShopShowsItsCatalogByTabAndTradesCandyForAnItem()
+        {
+            OpenTheGardenShop();
+            TapAndLook("木のベンチ");
+            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/shop/purchase" && r.Body.Contains("1621"));
+            Assert.Equal(70, UserDataManager.Instance.GetStatus().candy);
+            Assert.True(OwnedItemManager.Instance.HasIdentifiedItem(1621));
+        }
+
+        [Fact]
+        public void TheGardenShopWithoutEnoughCandySaysSoAndSendsNothing()
+        {
+            server = WithStatus("\"candy\": 100", "\"candy\": 10");
+            OpenTheGardenShop();
+            string screen = TapAndLook("木のベンチ");
+            Assert.Contains("必要なアイテムが不足しています。", screen);
+            Host.Tap("confirmPopupPrefab(Clone)/Button0");
+            Look();
+            Assert.DoesNotContain(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/shop/purchase");
+        }
+
+        void OpenTheGardenShop()
+        {
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/Garden");
+            Assert.Contains("木のベンチ [tap]", TapAndLook("tabs/building"));
+        }
+
         string server;
 
-        // A copy of the server's data where the user holds the given diamonds.
-        string WithDiamonds(long diamonds)
+        // A copy of the server's data where the user's status reads otherwise.
+        string WithStatus(string from, string to)
         {
             string copy = Copy("server");
             string status = Path.Combine(copy, "GET", "api", "users", "@me", "status.json");
-            File.WriteAllText(status, File.ReadAllText(status).Replace("\"diamond\": 0", "\"diamond\": " + diamonds));
+            File.WriteAllText(status, File.ReadAllText(status).Replace(from, to));
             return copy;
         }
     }

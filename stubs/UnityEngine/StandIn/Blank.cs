@@ -96,7 +96,7 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth));
+                    SceneValues.Set(target, f, held, host, depth);
                     continue;
                 }
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
@@ -211,7 +211,12 @@ namespace UnityEngine.StandIn
             {
                 if (host == null || depth >= MaxDepth || ft.IsAbstract || ft.IsInterface) return null;
                 if (ft == typeof(GameObject)) return MakeChild(host, name, depth + 1);
-                if (typeof(Component).IsAssignableFrom(ft)) return MakeChild(host, name, depth + 1).AddComponent(ft);
+                if (typeof(Component).IsAssignableFrom(ft))
+                {
+                    var part = MakeChild(host, name, depth + 1).AddComponent(ft);
+                    SceneValues.Built(part);
+                    return part;
+                }
                 return null;
             }
             if (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && depth < MaxDepth + 2

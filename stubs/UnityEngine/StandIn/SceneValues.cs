@@ -2,9 +2,10 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), of art
-// (clips, sprites...) as names of blank placeholders, else JSON. Blank applies the line when it builds the object's
-// component blank; # starts a comment.
+// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c; name:Class
+// where the field names a base class), of art (clips, sprites...) as names of blank placeholders, a part by the name of its
+// class (for a field of a base class), another object of the same scene or prefab as /its/path/from/the/root, else JSON.
+// Blank applies the line when it builds the object's component blank; # starts a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -69,9 +70,49 @@ namespace UnityEngine.StandIn
             return false;
         }
 
-        internal static object Parse(Type ft, string value, GameObject host, int depth)
+        // Another object of the same scene or prefab, "/path/from/root": set now if it is built, else once Blank builds it.
+        static readonly List<(object target, FieldInfo field, GameObject root, string path)> s_Pending = new List<(object, FieldInfo, GameObject, string)>();
+
+        internal static void Set(object target, FieldInfo f, string value, GameObject host, int depth)
+        {
+            if (!value.StartsWith("/", StringComparison.Ordinal) || !typeof(Component).IsAssignableFrom(f.FieldType))
+            {
+                f.SetValue(target, Parse(f.FieldType, value, host, depth, f.Name));
+                return;
+            }
+            var root = host.transform.root;
+            var found = root.Find(value.Substring(1));
+            var c = found != null ? found.GetComponent(f.FieldType) : null;
+            if (c != null) f.SetValue(target, c);
+            else lock (s_Pending) s_Pending.Add((target, f, root.gameObject, value.Substring(1)));
+        }
+
+        // A part that Blank has just built: the references that waited for it.
+        internal static void Built(Component c)
+        {
+            lock (s_Pending)
+            {
+                if (s_Pending.Count == 0) return;
+                string path = null;
+                for (var t = c.transform; t.parent != null; t = t.parent) path = path == null ? t.name : t.name + "/" + path;
+                s_Pending.RemoveAll(p =>
+                {
+                    if (p.root != c.transform.root.gameObject || p.path != path || !p.field.FieldType.IsInstanceOfType(c)) return false;
+                    p.field.SetValue(p.target, c);
+                    return true;
+                });
+            }
+        }
+
+        internal static object Parse(Type ft, string value, GameObject host, int depth, string name = null)
         {
             if (ft == typeof(string)) return value;
+            if (typeof(Component).IsAssignableFrom(ft))
+            {
+                // a part whose class the field leaves open (an item prefab of some kind): the class it held, built blank
+                var part = Blank.FindType(value);
+                if (part != null && ft.IsAssignableFrom(part)) return Blank.MakeChild(host, name ?? value, depth + 1).AddComponent(part);
+            }
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
             Type element = ft.IsArray ? ft.GetElementType()
@@ -82,8 +123,10 @@ namespace UnityEngine.StandIn
                 var parts = names.Select(n =>
                 {
                     if (element != typeof(GameObject) && !typeof(Component).IsAssignableFrom(element)) return Resources.Blank(n, element);
-                    var child = Blank.MakeChild(host, n, depth + 1);
-                    return element == typeof(GameObject) ? (object)child : child.AddComponent(element);
+                    int colon = n.IndexOf(':');
+                    var part = colon > 0 ? Blank.FindType(n.Substring(colon + 1)) : element;
+                    var child = Blank.MakeChild(host, colon > 0 ? n.Substring(0, colon) : n, depth + 1);
+                    return element == typeof(GameObject) ? (object)child : child.AddComponent(part);
                 }).ToArray();
                 if (ft.IsArray)
                 {

@@ -42,6 +42,7 @@ namespace Selririx.Pocoran.Brains
         {
             SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
             SceneManager.Instance.SetSceneEndCallback(FinalizeScene);
+            this.tabs.Init(() => this.fsm.IsIdle());
         }
 
         private void FinalizeScene()
