@@ -131,6 +131,22 @@ namespace Pocoran.Tests
             Assert.Contains("木のベンチ [tap]", TapAndLook("tabs/building"));
         }
 
+        [Fact]
+        public void TheLikeLevelShopListsItsLevelsItemsAndTradesOne()
+        {
+            server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
+                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6002,\"itemId\":1612}},\"requirement\":{\"candy\":20}}");
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/LikeLevel");
+            Assert.Contains("txtName \"ハートのランプ\"", TapAndLook("itemPrefab(Clone)/buyButton"));
+            string screen = TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            Assert.Contains("message \"交換しました\"", screen);
+            Assert.Equal(80, UserDataManager.Instance.GetStatus().candy);
+            Assert.True(OwnedItemManager.Instance.HasIdentifiedItem(1612));
+        }
+
         string server;
 
         // A copy of the server's data where the user's status reads otherwise.

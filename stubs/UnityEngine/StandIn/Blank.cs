@@ -2,10 +2,11 @@
 // its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
 // Component or GameObject fields with a blank child object named after the field (depth-limited), art (textures,
 // sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
-// lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
-// empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
-// sets (other than to null) stays as it is: it holds what the code makes at run time, which no scene held. A value that the scene held for the
-// field (SceneValues) is set in place of the blank one.
+// lists of [Serializable] data with one (an empty list of data from an initializer too), the empty slots of an array of
+// parts that an initializer sized with blank parts, other arrays and lists with empty ones, strings with "",
+// [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
+// sets (other than to null) stays as it is: it holds what the code makes at run time, which no scene held. A value that
+// the scene held for the field (SceneValues) is set in place of the blank one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -86,7 +87,14 @@ namespace UnityEngine.StandIn
             return g;
         }
 
-        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); }
+        internal static void Fill(Component c, int depth)
+        {
+            // a part of the UI (a scene value "transform RectTransform" names it) has a RectTransform
+            string held;
+            if (!(c is Transform) && !(c.m_GameObject.m_Transform is RectTransform) && SceneValues.TryGet(c.m_GameObject, "transform", out held) && held == "RectTransform")
+                c.m_GameObject.AddComponent<RectTransform>();
+            FillObject(c, c.m_GameObject, depth);
+        }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
 
         static void FillObject(object target, GameObject host, int depth)
@@ -106,6 +114,13 @@ namespace UnityEngine.StandIn
                     // The entries a scene held for a list of data (an initializer leaves it empty): one, blank.
                     object entry = Make(f.FieldType.GetGenericArguments()[0], f.Name, host, depth);
                     if (entry != null) entries.Add(entry);
+                    continue;
+                }
+                if (v is Array slots && host != null && IsPart(f.FieldType.GetElementType()))
+                {
+                    // The parts a scene held in the slots of an array that an initializer sized (new Image[4]).
+                    for (int i = 0; i < slots.Length; i++)
+                        if (slots.GetValue(i) == null) slots.SetValue(Make(f.FieldType.GetElementType(), f.Name + i, host, depth), i);
                     continue;
                 }
                 if (v != null && !(v is Object && !(Object)v)) continue;

@@ -5,7 +5,8 @@
 // a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c; name:Class
 // where the field names a base class), of art (clips, sprites...) as names of blank placeholders, a part by the name of its
 // class (for a field of a base class), another object of the same scene or prefab as /its/path/from/the/root, else JSON.
-// Blank applies the line when it builds the object's component blank; # starts a comment.
+// The field "transform" with the value RectTransform makes the object a part of the UI. Blank applies the line when it
+// builds the object's component blank; # starts a comment.
 using System;
 using System.Collections;
 using System.Collections.Generic;
