@@ -2,11 +2,19 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c; name:Class
-// where the field names a base class), of art (clips, sprites...) as names of blank placeholders, a part by the name of its
-// class (for a field of a base class), another object of the same scene or prefab as /its/path/from/the/root, else JSON.
+// a number, a bool, a string as it stands, an array or list of art (clips, sprites...) as the names of blank placeholders,
+// JSON for the rest. A part (a component or GameObject field), or each entry of a
+// list of parts (a,b,c), is one of:
+//   name, a/b/name      a blank child so named (under blank objects a and b) carrying the field's class;
+//   name:Class          the same, carrying the named class (one derived from the field's);
+//   Class               (a single part) a blank child named after the field, carrying the named class;
+//   .                   the object that holds the field;
+//   @Root/a/b           the part that the scene pointed at elsewhere in the same root, set once the root is built;
+//   ... (off)           (after a made part) the scene held it inactive;
+//   ... (only)          (after a made part) it holds the class the scene named and no other part is added to it on ask.
 // The field "transform" with the value RectTransform makes the object a part of the UI. Blank applies the line when it
-// builds the object's component blank; # starts a comment.
+// builds the object's component blank; # starts a comment. The field "children" names
+// the children that the scene held under a blank object (the cells of a scroll's content): a list of parts as above.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -71,64 +79,95 @@ namespace UnityEngine.StandIn
             return false;
         }
 
-        // Another object of the same scene or prefab, "/path/from/root": set now if it is built, else once Blank builds it.
-        static readonly List<(object target, FieldInfo field, GameObject root, string path)> s_Pending = new List<(object, FieldInfo, GameObject, string)>();
+        static bool IsPart(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
 
-        internal static void Set(object target, FieldInfo f, string value, GameObject host, int depth)
+        // A part made for a field (field: its name, for a single part) or for an entry of a list of parts (field null).
+        static object Part(GameObject host, string spec, Type t, int depth, string field)
         {
-            if (!value.StartsWith("/", StringComparison.Ordinal) || !typeof(Component).IsAssignableFrom(f.FieldType))
+            if (spec == ".") return t == typeof(GameObject) ? (object)host : host.GetComponent(t);
+            bool off = spec.EndsWith(" (off)", StringComparison.Ordinal), only = spec.EndsWith(" (only)", StringComparison.Ordinal);
+            if (off || only) spec = spec.Substring(0, spec.LastIndexOf(' '));
+            int colon = spec.IndexOf(':');
+            Type named = colon >= 0 ? Blank.FindType(spec.Substring(colon + 1)) : null;
+            if (colon < 0 && field != null && t != typeof(GameObject))
             {
-                f.SetValue(target, Parse(f.FieldType, value, host, depth, f.Name));
-                return;
+                var asClass = Blank.FindType(spec);
+                if (asClass != null && t.IsAssignableFrom(asClass)) { named = asClass; spec = field; }
             }
-            var root = host.transform.root;
-            var found = root.Find(value.Substring(1));
-            var c = found != null ? found.GetComponent(f.FieldType) : null;
-            if (c != null) f.SetValue(target, c);
-            else lock (s_Pending) s_Pending.Add((target, f, root.gameObject, value.Substring(1)));
+            var names = (colon < 0 ? spec : spec.Substring(0, colon)).Split('/');
+            for (int i = 0; i < names.Length - 1; i++) host = Blank.MakeChild(host, names[i], ++depth);
+            var child = Blank.MakeChild(host, names[names.Length - 1], depth + 1);
+            if (off) child.SetActive(false);
+            var part = t == typeof(GameObject) ? (object)child : child.AddComponent(named ?? t);
+            if (only) child.m_Blank = false;
+            return part;
         }
 
-        // A part that Blank has just built: the references that waited for it.
-        internal static void Built(Component c)
+        // The children that the scene held under this object, named by the field "children" (name, or name:Class). Each is
+        // a prefab's copy placed there (the cells of a scroll), built blank from its own top as the prefab is.
+        internal static void MakeChildren(GameObject g, int depth)
         {
-            lock (s_Pending)
+            string value;
+            if (!TryGet(g, "children", out value)) return;
+            foreach (var entry in value.Split(','))
+                Part(g, entry.Trim(), entry.IndexOf(':') < 0 ? typeof(GameObject) : typeof(Component), -1, null);
+        }
+
+        // Parts held elsewhere in the root (@path): set once the outermost blank build ends, when every part is there.
+        static readonly List<Action> s_Pending = new List<Action>();
+        static int s_Building;
+        internal static void BeginBuild() { s_Building++; }
+        internal static void EndBuild()
+        {
+            if (--s_Building > 0) return;
+            var pending = s_Pending.ToArray();
+            s_Pending.Clear();
+            foreach (var set in pending) set();
+        }
+
+        // Sets the field from the line's value; a reference to a part elsewhere waits for the end of the build.
+        internal static void Set(object target, FieldInfo f, GameObject host, string value, int depth)
+        {
+            if (!value.StartsWith("@", StringComparison.Ordinal)) { f.SetValue(target, Parse(f.FieldType, value, host, depth, f.Name)); return; }
+            s_Pending.Add(() =>
             {
-                if (s_Pending.Count == 0) return;
-                string path = null;
-                for (var t = c.transform; t.parent != null; t = t.parent) path = path == null ? t.name : t.name + "/" + path;
-                s_Pending.RemoveAll(p =>
+                var root = host.transform;
+                while (root.parent != null) root = root.parent;
+                var names = value.Substring(1).Split('/');
+                Transform t = Plain(root.name) == names[0] ? root : null;
+                for (int i = 1; i < names.Length && t != null; i++)
                 {
-                    if (p.root != c.transform.root.gameObject || p.path != path || !p.field.FieldType.IsInstanceOfType(c)) return false;
-                    p.field.SetValue(p.target, c);
-                    return true;
-                });
-            }
+                    Transform next = null;
+                    foreach (Transform c in t) if (Plain(c.name) == names[i]) { next = c; break; }
+                    t = next;
+                }
+                if (t == null) return;
+                f.SetValue(target, f.FieldType == typeof(GameObject) ? (object)t.gameObject : t.gameObject.GetComponent(f.FieldType));
+            });
         }
 
-        internal static object Parse(Type ft, string value, GameObject host, int depth, string name = null)
+        static object Parse(Type ft, string value, GameObject host, int depth, string field)
         {
             if (ft == typeof(string)) return value;
-            if (typeof(Component).IsAssignableFrom(ft))
-            {
-                // a part whose class the field leaves open (an item prefab of some kind): the class it held, built blank
-                var part = Blank.FindType(value);
-                if (part != null && ft.IsAssignableFrom(part)) return Blank.MakeChild(host, name ?? value, depth + 1).AddComponent(part);
-            }
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
+            if (IsPart(ft)) return Part(host, value.Trim(), ft, depth, field);
             Type element = ft.IsArray ? ft.GetElementType()
                 : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
-            if (element != null && typeof(Object).IsAssignableFrom(element))
+            if (element != null && typeof(Object).IsAssignableFrom(element) && !IsPart(element))
             {
-                var names = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).ToArray();
-                var parts = names.Select(n =>
-                {
-                    if (element != typeof(GameObject) && !typeof(Component).IsAssignableFrom(element)) return Resources.Blank(n, element);
-                    int colon = n.IndexOf(':');
-                    var part = colon > 0 ? Blank.FindType(n.Substring(colon + 1)) : element;
-                    var child = Blank.MakeChild(host, colon > 0 ? n.Substring(0, colon) : n, depth + 1);
-                    return element == typeof(GameObject) ? (object)child : child.AddComponent(part);
-                }).ToArray();
+                // art (clips, sprites...) that the scene held, by names: blank placeholders
+                var art = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).Select(n => Resources.Blank(n, element)).ToArray();
+                var a = Array.CreateInstance(element, art.Length);
+                for (int i = 0; i < art.Length; i++) a.SetValue(art[i], i);
+                if (ft.IsArray) return a;
+                var l = (IList)Activator.CreateInstance(ft);
+                foreach (var p in art) l.Add(p);
+                return l;
+            }
+            if (element != null && IsPart(element))
+            {
+                var parts = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).Select(n => Part(host, n, element, depth, null)).ToArray();
                 if (ft.IsArray)
                 {
                     var a = Array.CreateInstance(element, parts.Length);

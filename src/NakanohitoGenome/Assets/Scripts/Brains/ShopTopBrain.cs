@@ -192,6 +192,8 @@ namespace Selririx.Pocoran.Brains
         }
         protected override IEnumerator EndOfInitialize()
         {
+            topBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
+            bottomBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
             // 初期化完了を待って
             yield return new WaitUntil(() => this.IsIdle);
 

@@ -64,12 +64,17 @@ namespace Selririx.Pocoran.Brains
 		protected override IEnumerator EndOfInitialize()
 		{
 			cameraMoveManager.EventInit ();
+			resetButton.onClick = btn => gardenGroupEditController.OnReset(btn, fsm);
+			removeButton.onClick = btn => gardenGroupEditController.OnRemove(btn, fsm);
+			saveButton.onClick = btn => gardenGroupEditController.OnSave(btn, fsm);
+			header.Init(ExitEditMode, null);
 
 			yield break;
 		}
 
 		protected override IEnumerator EndOfReady ()
 		{
+			InitGridField();
 			// 島の配置取得
 			List<UserIsland> userIslandList = ApplicationMonoBehaviour<UserDataManager>.Instance.GetIsland();
 
