@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Pocoran.Player;
 using Selririx.Pocoran.Manager;
 using Selririx.Pocoran.Managers;
@@ -81,7 +82,7 @@ namespace Pocoran.Tests
         [Fact]
         public void AGachaRollWithDiamondsShowsThePrizeAndTheUserHasIt()
         {
-            server = WithStatus("\"diamond\": 0", "\"diamond\": 100");
+            server = WithStatus("diamond", 100);
             OpenTheGacha();
             TapAndLook("confirmPopupPrefab(Clone)/Button0");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/diamond");
@@ -114,7 +115,7 @@ namespace Pocoran.Tests
         [Fact]
         public void TheGardenShopWithoutEnoughCandySaysSoAndSendsNothing()
         {
-            server = WithStatus("\"candy\": 100", "\"candy\": 10");
+            server = WithStatus("candy", 10);
             OpenTheGardenShop();
             string screen = TapAndLook("木のベンチ");
             Assert.Contains("必要なアイテムが不足しています。", screen);
@@ -149,12 +150,12 @@ namespace Pocoran.Tests
 
         string server;
 
-        // A copy of the server's data where the user's status reads otherwise.
-        string WithStatus(string from, string to)
+        // A copy of the server's data where the user holds another count of diamonds or candy.
+        string WithStatus(string field, long count)
         {
             string copy = Copy("server");
             string status = Path.Combine(copy, "GET", "api", "users", "@me", "status.json");
-            File.WriteAllText(status, File.ReadAllText(status).Replace(from, to));
+            File.WriteAllText(status, Regex.Replace(File.ReadAllText(status), "\"" + field + "\": *\\d+", "\"" + field + "\": " + count));
             return copy;
         }
     }
