@@ -148,6 +148,35 @@ namespace Pocoran.Tests
             Assert.True(OwnedItemManager.Instance.HasIdentifiedItem(1612));
         }
 
+        void OpenSendGift()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnItem");
+            TapAndLook("ItemTop/BtnFashion");
+            TapAndLook("btnSendGift");
+            Assert.Equal("SendGift", Host.ActiveScene);
+        }
+
+        [Fact]
+        public void SendGiftListsTheGiftUsersAndAFriendIsChosen()
+        {
+            OpenSendGift();
+            Assert.Contains("nameText \"ともだち\"", TapAndLook("selectFriendButton"));
+            Assert.Contains(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/users/@me/gift/users?page=1"));
+            TapAndLook("cellPrefab(Clone)/selectButton");
+            Assert.Contains("txtSelected \"ともだち\"", TapAndLook("GiftFriendSelectPopup(Clone)/Button0"));
+        }
+
+        [Fact]
+        public void AGiftReceivedShowsItsSendersMessage()
+        {
+            OpenSendGift();
+            TapAndLook("switchItemTypeButton");
+            string screen = TapAndLook("しましまシャツ");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /api/users/@me/gift/7");
+            Assert.Contains("senderMessageText \"いつもありがとう\"", screen);
+        }
+
         string server;
 
         // A copy of the server's data where the user holds another count of diamonds or candy.

@@ -151,6 +151,7 @@ namespace Selririx.Pocoran.Brains {
 
 			// キーボードが閉じられた時にキャレットが飛ばされるのを確認する方法が不明なため
 			// キーボードが閉じられたタイミングで位置を戻すことで対応
+			friendScroller.OnSelect.Subscribe(OnSelectFriend).AddTo(this.gameObject);
 			messageField.OnEndEditAsObservable().Subscribe(_ => {
 				messageField.caretPosition = 0;
 				messageField.ForceLabelUpdate();
