@@ -93,6 +93,19 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void ATrialRollIsReservedAndItsPrizeBoughtWithDiamonds()
+        {
+            OpenTheGacha();
+            string screen = TapAndLook("confirmPopupPrefab(Clone)/Button3");
+            Assert.Contains("purchaseConfirmText \"30 ダイヤで購入しますか？\"", screen);
+            TapAndLook("trialConfirmPopupPrefab(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gacha/receive/9001");
+            screen = TapAndLook("seaPrefab(Clone)");
+            Assert.Contains("diamondValue \"0\"", screen);
+            Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(5002));
+        }
+
+        [Fact]
         public void AGachaRollWithoutEnoughDiamondsOffersToBuyThemAndSendsNothing()
         {
             OpenTheGacha();
