@@ -93,6 +93,16 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void AGachaTicketRollsTheGachaAndIsSpent()
+        {
+            OpenTheGacha();
+            TapAndLook("confirmPopupPrefab(Clone)/Button1");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/gachaTicket" && r.Body.Contains("ticketType=common"));
+            Assert.Contains("txtName \"いちごのリボン\"", TapAndLook("seaPrefab(Clone)"));
+            Assert.Empty(UserDataManager.Instance.GetTicket());
+        }
+
+        [Fact]
         public void ATrialRollIsReservedAndItsPrizeBoughtWithDiamonds()
         {
             OpenTheGacha();
