@@ -200,6 +200,26 @@ namespace Pocoran.Tests
             Assert.Contains("senderMessageText \"いつもありがとう\"", screen);
         }
 
+        [Fact]
+        public void GachaRecycleTradesTwoChosenItemsForANewOne()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/GachaRecycle");
+            TapAndLook("switchItemTypeButton");
+            TapAndLook("いちごのリボン");
+            TapAndLook("GiftItemSelectPopup(Clone)/Button0");
+            TapAndLook("secondItemBGBtn");
+            TapAndLook("しましまシャツ");
+            TapAndLook("GiftItemSelectPopup(Clone)/Button0");
+            TapAndLook("execGachaBtn");
+            TapAndLook("GachaRecycleExecConfirmPopup(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gacha/recycle" && r.Body.Contains("1701") && r.Body.Contains("1702"));
+            TapAndLook("recycleAnimController(Clone)");
+            Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(5004));
+            Assert.Null(OwnedItemManager.Instance.GetIdentifiedItemById(1701));
+        }
+
         string server;
 
         // A copy of the server's data where the user holds another count of diamonds or candy.
