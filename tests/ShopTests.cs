@@ -220,6 +220,38 @@ namespace Pocoran.Tests
             Assert.Null(OwnedItemManager.Instance.GetIdentifiedItemById(1701));
         }
 
+        void OpenTheInteriorShop()
+        {
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            Assert.Contains("木のいす [tap]", TapAndLook("ShopTop/Interior"));
+        }
+
+        [Fact]
+        public void TheInteriorShopBuysFurnitureWithDiamondsAndOffersToPlaceIt()
+        {
+            server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
+                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6003,\"itemId\":1611}},\"requirement\":{\"diamond\":20}}");
+            OpenTheInteriorShop();
+            Assert.Contains("txtItemName \"木のいす\"", TapAndLook("木のいす"));
+            string screen = TapAndLook("buyPopupPrefab(Clone)/Button0");
+            Assert.Contains("diamondValue \"10\"", screen);
+            Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(6003));
+            Assert.True(Host.Tap("movePopup(Clone)/Button1"));
+        }
+
+        [Fact]
+        public void TheInteriorShopWithoutEnoughDiamondsOffersToBuyThem()
+        {
+            server = WithStatus("diamond", 10);
+            OpenTheInteriorShop();
+            TapAndLook("木のいす");
+            Assert.True(Host.Tap("DiamondShortPopup(Clone)/Button1"));
+            Look();
+            Assert.DoesNotContain(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/shop/purchase");
+        }
+
         string server;
 
         // A copy of the server's data where the user holds another count of diamonds or candy.

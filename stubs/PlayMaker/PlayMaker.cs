@@ -1,6 +1,6 @@
 // Stand-in for PlayMaker (PlayMakerFSM and HutongGames.PlayMaker): the state graphs lived in the scenes and are not rebuilt.
 // An event enters the state that it names (IDLE -> Idle, TAP_ITEM -> TapItem), or the one that the FSM's transitions give
-// for it; entering a state sets ActiveStateName and sends
+// for it (from any state, or from the active one); entering a state sets ActiveStateName and sends
 // the message On<State> to the FSM's object (or its nearest parent with a handler). The FSM starts in Init (OnInit) and, when no component handles OnInit, goes on to Idle.
 using System;
 using System.Collections.Generic;
@@ -145,18 +145,23 @@ namespace HutongGames.PlayMaker
 public class PlayMakerFSM : MonoBehaviour
 {
     readonly HutongGames.PlayMaker.Fsm fsm = new HutongGames.PlayMaker.Fsm();
-    /// <summary>The graph's transitions where an event leads to a state other than the one it names: "EVENT=State;..." (a scene-held value).</summary>
+    /// <summary>The graph's transitions where an event leads to a state other than the one it names: "EVENT=State;..." (a scene-held value),
+    /// or "From/EVENT=State" where the event leads elsewhere from the state From.</summary>
     public string transitions = "";
 
-    /// <summary>The state that the event leads to.</summary>
+    /// <summary>The state that the event leads to from the active state.</summary>
     public string StateOf(string eventName)
     {
+        string from = fsm.ActiveStateName + "/" + eventName, any = null;
         foreach (var t in transitions.Split(';'))
         {
             int eq = t.IndexOf('=');
-            if (eq > 0 && t.Substring(0, eq).Trim() == eventName) return t.Substring(eq + 1).Trim();
+            if (eq <= 0) continue;
+            string key = t.Substring(0, eq).Trim();
+            if (key == from) return t.Substring(eq + 1).Trim();
+            if (key == eventName && any == null) any = t.Substring(eq + 1).Trim();
         }
-        return HutongGames.PlayMaker.Fsm.StateNameOf(eventName);
+        return any ?? HutongGames.PlayMaker.Fsm.StateNameOf(eventName);
     }
 
     public HutongGames.PlayMaker.Fsm Fsm { get { fsm.Owner = this; return fsm; } }

@@ -42,6 +42,7 @@ namespace Selririx.Pocoran.Brains
         {
             SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
             SceneManager.Instance.SetSceneEndCallback(FinalizeScene);
+            this.tabCategory.Init(() => IsIdle);
         }
 
         private void FinalizeScene()
@@ -85,6 +86,11 @@ namespace Selririx.Pocoran.Brains
                 recommend.AddRange(showcase.shopItems);
             }
             
+            TabInteriorShopItemController.Setup(this.interiorItemShowcase, this.recommendItemShowcase);
+            Action<TabInteriorShopItemController> onTap = (btn) => { this.tappedButton = btn; this.fsm.TapItem(); };
+            this.itemContainer.Init<TabInteriorShopItemController>(TabInteriorShopItemController.itemArgs, onTap, null);
+            this.recommendContainer.Init<TabInteriorShopItemController>(TabInteriorShopItemController.recommendItemArgs, onTap, null);
+
             bool hasPurchaseableItem = false;
             int selectedIndex = 0;
             for (int i = 0; i < itemVal.Count; i++)
@@ -99,11 +105,6 @@ namespace Selririx.Pocoran.Brains
                 }
             }
             
-            TabInteriorShopItemController.Setup(this.interiorItemShowcase, this.recommendItemShowcase);
-            Action<TabInteriorShopItemController> onTap = (btn) => { this.tappedButton = btn; this.fsm.TapItem(); };
-            this.itemContainer.Init<TabInteriorShopItemController>(TabInteriorShopItemController.itemArgs, onTap, null);
-            this.recommendContainer.Init<TabInteriorShopItemController>(TabInteriorShopItemController.recommendItemArgs, onTap, null);
-
             if (hasPurchaseableItem == false)
             {
                 TabBaseCellController findTab = this.tabCategory.tabs.Find(a => a.key == this._parent);
@@ -139,6 +140,26 @@ namespace Selririx.Pocoran.Brains
             {
                 this.fsm.Positive();
             }
+        }
+
+        private void OnShowBuyPopup()
+        {
+            PopupManager.Instance.Create<InteriorShopConfirmPopupController>(this.buyPopupPrefab)
+                .Init(this.tappedButton.GetShopItem(), () => { this.fsm.Positive(); }, () => { this.fsm.GoIdle(); });
+        }
+
+        private void OnShowDiamondShortPopup()
+        {
+            SingletonMonoBehaviour<PurchaseManager>.Instance.ShowDiamondShortPopup(() => { this.fsm.GoIdle(); }, () => { this.fsm.GoIdle(); });
+        }
+
+        private void OnShowMovePopup()
+        {
+            this.header.Refresh();
+            TextPopup popup = PopupManager.Instance.Create<TextPopup>(this.movePopup);
+            popup.SetAction(() => { this.fsm.Positive(); }, () => { this.fsm.GoIdle(); }, () => { this.fsm.GoIdle(); });
+            popup.SetCoverClickedAction(() => { this.fsm.GoIdle(); });
+            popup.Open();
         }
 
         private void OnConnectBuyInteriorItemAPI()
