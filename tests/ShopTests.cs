@@ -252,6 +252,25 @@ namespace Pocoran.Tests
             Assert.DoesNotContain(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/shop/purchase");
         }
 
+        [Fact]
+        public void TheAvatarShopTriesOnAnItemSellsItForDiamondsAndOffersTheWardrobe()
+        {
+            server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
+                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6004,\"itemId\":1603}},\"requirement\":{\"diamond\":20}}");
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/Avatar");
+            Assert.Contains("txtSelected \"ほしのワンピース\"", TapAndLook("ほしのワンピース"));
+            Assert.Contains("txtTotalDiamond \"20\"", TapAndLook("btnBuy"));
+            string screen = TapAndLook("FashionShopConfirmPopup(Clone)/Button0");
+            Assert.Contains("購入が完了しました。\\nお着がえページに移動しますか？", screen);
+            Assert.Contains("diamondValue \"10\"", screen);
+            Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(6004));
+            TapAndLook("buyEndPopupPrefab(Clone)/Button0");
+            Assert.Equal("AvatarItem", Host.ActiveScene);
+        }
+
         string server;
 
         // A copy of the server's data where the user holds another count of diamonds or candy.

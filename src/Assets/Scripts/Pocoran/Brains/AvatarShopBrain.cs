@@ -108,6 +108,60 @@ namespace Selririx.Pocoran.Brains
             header.ReleaseImages();
         }
 
+        protected override IEnumerator EndOfInitialize()
+        {
+            btnBuy.SetAction(OnBuyClick, CanBuyClick);
+            btnReset.SetAction(OnAvatarClick, CanAvatarClick);
+            btnRemove.SetAction(OnBeginnerClick, CanBeginnerClick);
+
+            // 選んだアイテムの名前
+            fadeName = new Subject<string>();
+            fadeName.Subscribe(OnNameChaned).AddTo(this);
+            fadeName.Throttle(TimeSpan.FromSeconds(2)).Subscribe(OnNameComplete).AddTo(this);
+
+            outfit = ApplicationMonoBehaviour<UserDataManager>.Instance.GetOutfit();
+            ApplicationMonoBehaviour<ManekinManager>.Instance.GetPlayerManekin(a =>
+            {
+                a.Put(objManekinParent.transform, true, null, 0);
+                manekin = a.TextureController;
+                equiped = manekin.equipedOwnedIds;
+                LoadOutfit(0, null);
+            });
+            while (equiped == null)
+            {
+                yield return null;
+            }
+
+            // ショップの品揃えをタブごとに
+            fashionItemShowcase = ServerMasterManager.Instance.GetFashionItemShowcase();
+            TabFashionShopItemController.Setup(equiped, fashionItemShowcase);
+            tabCategory.Init(() => IsIdle);
+            itemContainer.Init<TabFashionShopItemController>(TabFashionShopItemController.itemArgs, OnItemClick, () => IsIdle);
+            tabCategory.SetTab("all");
+        }
+
+        /// <summary>
+        /// 選んだアイテムを試着する
+        /// </summary>
+        void OnItemClick(TabFashionShopItemController item)
+        {
+            FashionItem shopItem = item.GetShopItem();
+            if (shopItem == null || IsSameItemSelected(shopItem))
+            {
+                return;
+            }
+            fsm.SendEvent("BUSY");
+            manekin.Set(item.ownedIdentifiedItemId, item.itemId, () =>
+            {
+                AddSelected(shopItem);
+                fadeName.OnNext(shopItem.GetName());
+                PlayAvatarAnimation(item.itemId);
+                CreateWearingItems();
+                itemContainer.Refresh();
+                GoIdle();
+            }, error => GoIdle());
+        }
+
         #region IReadyState
         protected override IEnumerator EndOfReady()
         {
