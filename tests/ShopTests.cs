@@ -14,20 +14,18 @@ namespace Pocoran.Tests
     {
         public ShopTests(ITestOutputHelper output) : base(output) { }
 
-        [Theory]
-        [InlineData("Gacha", "GachaSeries")]
-        [InlineData("Avatar", "AvatarShop")]
-        [InlineData("Interior", "InteriorItemShop")]
-        [InlineData("Garden", "GardenShop")]
-        [InlineData("LikeLevel", "LikeLevelShop")]
-        [InlineData("GachaRecycle", "GachaRecycle")]
-        [InlineData("ItemExchange", "ItemExchangeSeries")]
-        public void EachShopTopButtonLeadsToItsScreen(string button, string scene)
+        [Fact]
+        public void EachShopTopButtonLeadsToItsScreen()
         {
             StartInTheRoom();
-            TapAndLook("bottomMenu/btnShop");
-            TapAndLook("ShopTop/" + button);
-            Assert.Equal(scene, Host.ActiveScene);
+            var routes = new[] { "Gacha", "GachaSeries", "Avatar", "AvatarShop", "Interior", "InteriorItemShop", "Garden", "GardenShop",
+                "LikeLevel", "LikeLevelShop", "GachaRecycle", "GachaRecycle", "ItemExchange", "ItemExchangeSeries" };
+            for (int i = 0; i < routes.Length; i += 2)
+            {
+                TapAndLook("bottomMenu/btnShop");
+                TapAndLook("ShopTop/" + routes[i]);
+                Assert.Equal(routes[i + 1], Host.ActiveScene);
+            }
         }
 
         [Fact]
