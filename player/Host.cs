@@ -1,6 +1,6 @@
 // The host's part of the start, as Unity does it for this game: the game server stand-in on a data folder, the device's
 // storage, each scene name registered with the brain it holds, the scene Splash loaded, and frames run. Then the device's
-// screen and touch: what is shown (Look) and a tap on a named object (Tap).
+// screen and touch: what is shown (Look), a tap on a named object (Tap) and the keyboard (Type).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -76,7 +76,7 @@ namespace Pocoran.Player
 
         static void Describe(GameObject obj, int depth, StringBuilder sb)
         {
-            var text = obj.GetComponents<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+            var text = obj.GetComponents<Component>().OfType<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
             bool tappable = obj.GetComponents<Component>().Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
             if (depth == 0 || text != null || tappable)
             {
@@ -107,6 +107,18 @@ namespace Pocoran.Player
             StandInPointer.Down(target);
             EngineLoop.RunFrames(frames);
             StandInPointer.Up();
+            return true;
+        }
+
+        // Types into the active input field so named, as the device's keyboard does: a tap on the field, the text, then done.
+        public static bool Type(string name, string text)
+        {
+            var target = Find(name);
+            var field = target == null ? null : target.GetComponent<InputField>();
+            if (field == null) return false;
+            StandInPointer.Click(target);
+            field.text = text;
+            field.DeactivateInputField();
             return true;
         }
 

@@ -3,6 +3,7 @@
 //   look        the active scene and the active objects with their texts
 //   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn)
 //   hold NAME   a long press on the active object so named
+//   type NAME TEXT  types TEXT into the input field so named (a tap on it, the text, then done)
 //   frames N    runs N frames
 //   quit        ends
 using System;
@@ -48,6 +49,11 @@ namespace Pocoran.Player
                         if (words.Length < 2 || !Host.Hold(words[1], HoldFrames)) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "type":
+                        string[] field = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, 2);
+                        if (field.Length < 2 || !Host.Type(field[0], field[1])) Console.WriteLine("nothing named " + (field.Length == 0 ? "" : field[0]) + " takes text");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "frames":
                         int n;
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
@@ -57,7 +63,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | hold NAME | frames N | quit");
+                        Console.WriteLine("look | tap NAME | hold NAME | type NAME TEXT | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

@@ -1,7 +1,10 @@
 // Stand-in for the game's servers (API, auth, payment and CDN hosts of GlobalSettings): a loopback HTTP server
 // that answers each request with the file stored for its method and path under a data folder; not the real servers.
 //
-// Mapping (query ignored for the lookup, path percent-decoded, "/" alone is "index"):
+// Mapping (path percent-decoded, "/" alone is "index"):
+//   METHOD /a/b?q -> DATA/METHOD/a/b?k=v.json if each k=v of its name is in the query q or the posted form (the server's
+//                    answer for those parameters, e.g. GET /api/x?page=2&order=name -> DATA/GET/api/x?page=2.json);
+//                    else the query is ignored:
 //   METHOD /a/b  ->  DATA/METHOD/a/b        if that file exists (e.g. GET /cdn/x.png -> DATA/GET/cdn/x.png)
 //                ->  DATA/METHOD/a/b.json   otherwise          (e.g. GET /api/users/@me -> DATA/GET/api/users/@me.json)
 //   A file FILE.status beside the chosen file (DATA/GET/api/x.json.status, or DATA/GET/api/x.status when there is no
@@ -90,7 +93,9 @@ namespace Pocoran.StandIn
                 int status = 404;
                 byte[] bytes = new byte[0];
                 string type = "text/plain";
-                string file = Find(method, Uri.UnescapeDataString(req.Url.AbsolutePath));
+                string form = (req.ContentType ?? "").StartsWith("application/x-www-form-urlencoded", StringComparison.Ordinal) ? body : "";
+                var query = Array.ConvertAll((req.Url.Query.TrimStart('?') + "&" + form).Split('&'), p => Uri.UnescapeDataString(p.Replace('+', ' ')));
+                string file = Find(method, Uri.UnescapeDataString(req.Url.AbsolutePath), query);
                 if (file != null)
                 {
                     status = 200;
@@ -107,13 +112,18 @@ namespace Pocoran.StandIn
         }
 
         // The file (or the status-only name) that answers METHOD path, or null.
-        string Find(string method, string path)
+        string Find(string method, string path, string[] query)
         {
             string rel = path.Trim('/');
             if (rel.Length == 0) rel = "index";
             string root = Path.Combine(DataFolder, method);
             string basePath = Path.GetFullPath(Path.Combine(root, rel.Replace('/', Path.DirectorySeparatorChar)));
             if (!basePath.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal)) return null;
+            string dir = Path.GetDirectoryName(basePath), name = Path.GetFileName(basePath) + "?";
+            if (Directory.Exists(dir))
+                foreach (var f in Directory.GetFiles(dir, "*.json"))
+                    if (Path.GetFileName(f).StartsWith(name, StringComparison.Ordinal)
+                        && Array.TrueForAll(Path.GetFileNameWithoutExtension(f).Substring(name.Length).Split('&'), p => Array.IndexOf(query, p) >= 0)) return f;
             if (File.Exists(basePath)) return basePath;
             if (File.Exists(basePath + ".json") || File.Exists(basePath + ".json.status")) return basePath + ".json";
             if (File.Exists(basePath + ".status")) return basePath;

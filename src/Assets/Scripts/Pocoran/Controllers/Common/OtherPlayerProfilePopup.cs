@@ -21,6 +21,7 @@ namespace Selririx.Pocoran.Controllers.Common
 		public Text txtName;
 		public Text txtLevel;
 		public Text txtMessage;
+		public RawImage imgAvatar;
 		public UICommonButton btnVisit;
 		public UICommonButton btnFriendRequest;
 		public UICommonButton btnBlock;
@@ -93,6 +94,18 @@ namespace Selririx.Pocoran.Controllers.Common
 			if (txtName != null) txtName.text = info.userProfile.name;
 			if (txtLevel != null) txtLevel.text = "Lv." + info.userProfile.level;
 			if (txtMessage != null) txtMessage.text = info.userProfile.hostingMessage;
+			if (btnLike != null) btnLike.gameObject.SetActive(info.IsNonLiked);
+			if (imgAvatar != null && info.userAvatarImage != null)
+			{
+				// 相手のコーデ(アバターのテクスチャ)
+				info.userAvatarImage.Load(bytes =>
+				{
+					var texture = new Texture2D(0, 0, TextureFormat.ARGB32, false);
+					texture.LoadImage(bytes);
+					imgAvatar.texture = texture;
+					imgAvatar.enabled = true;
+				}, error => Debug.LogWarning(error));
+			}
 		}
 
 		/// <summary>相手の部屋へ行く</summary>
@@ -123,12 +136,20 @@ namespace Selririx.Pocoran.Controllers.Common
 			}, error => PopupManager.Instance.ShowErrorPopup("友だち申請を送れませんでした", null));
 		}
 
+		/// <summary>相手のコーデにいいねする</summary>
 		private void LikeTo()
 		{
-			if (onLikeTo != null)
+			if (info == null) return;
+			new LikeOtherUserDao().SendLikedInfo(info.outfitAlbumId, error => Debug.LogWarning(error), () =>
 			{
-				onLikeTo();
-			}
+				info.SetStatusLiked();
+				info.CountUpLikeCount();
+				btnLike.gameObject.SetActive(false);
+				if (onLikeTo != null)
+				{
+					onLikeTo();
+				}
+			});
 		}
 
 		private void Block()
