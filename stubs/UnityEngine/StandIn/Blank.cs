@@ -132,7 +132,7 @@ namespace UnityEngine.StandIn
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
 
         // Art that a scene held (textures, sprites, sounds, materials): a blank placeholder.
-        static bool IsArt(Type t)
+        internal static bool IsArt(Type t)
         {
             return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material);
         }

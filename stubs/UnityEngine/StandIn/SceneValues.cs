@@ -2,8 +2,8 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, JSON for the rest. A part (a component or GameObject field), or each entry of a
-// list of parts (a,b,c), is one of:
+// a number, a bool, a string as it stands, an array of art (sprites...) as blank ones so named (a,b,c), JSON for the rest.
+// A part (a component or GameObject field), or each entry of a list of parts (a,b,c), is one of:
 //   name, a/b/name      a blank child so named (under blank objects a and b) carrying the field's class;
 //   name:Class          the same, carrying the named class (one derived from the field's);
 //   Class               (a single part) a blank child named after the field, carrying the named class;
@@ -144,6 +144,14 @@ namespace UnityEngine.StandIn
             if (IsPart(ft)) return Part(host, value.Trim(), ft, depth, field);
             Type element = ft.IsArray ? ft.GetElementType()
                 : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+            if (ft.IsArray && Blank.IsArt(element))
+            {
+                // art that the scene held, one blank placeholder a name (a,b,c)
+                var art = value.Split(',').Select(n => Resources.Blank(n.Trim(), element)).ToArray();
+                var a = Array.CreateInstance(element, art.Length);
+                for (int i = 0; i < art.Length; i++) a.SetValue(art[i], i);
+                return a;
+            }
             if (element != null && IsPart(element))
             {
                 var parts = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).Select(n => Part(host, n, element, depth, null)).ToArray();

@@ -11,6 +11,7 @@ namespace Selririx.Pocoran.Util
 	/// バナーやWebViewから来るURLを開く
 	/// uniwebview://link?url=... はアプリ内のWebViewで、http(s) はWebViewかブラウザで開く
 	/// colome://login?userId=...&userName=...&password=... はSNSログインで渡されたユーザーで始める
+	/// colome://coordinate-snap/{ガチャシリーズID} はメニューのコーデスナップを開く
 	/// </summary>
 	public static class UrlSchemeUtil
 	{
@@ -18,6 +19,7 @@ namespace Selririx.Pocoran.Util
 		private const string LinkPrefix = WebViewScheme + "://link?url=";
 		private const string BrowserPrefix = WebViewScheme + "://launch-browser?url=";
 		private const string LoginPrefix = GlobalSettings.ApplicationName + "://login?";
+		private const string CoordinateSnapPrefix = GlobalSettings.ApplicationName + "://coordinate-snap/";
 
 		/// <summary>
 		/// WebViewで表示するURLか
@@ -44,6 +46,11 @@ namespace Selririx.Pocoran.Util
 			{
 				var args = new UniWebViewMessage(url).args;
 				TitleBrain.StartLoginWith(long.Parse(args["userId"]), args["userName"], args["password"]);
+				return;
+			}
+			if (url.StartsWith(CoordinateSnapPrefix))
+			{
+				Selririx.Pocoran.Controllers.Common.CoordeSnapMenu.Instance.Open(long.Parse(url.Substring(CoordinateSnapPrefix.Length)), onClosed);
 				return;
 			}
 			if (url.StartsWith(LinkPrefix) || (inApp && IsWebView(url)))
