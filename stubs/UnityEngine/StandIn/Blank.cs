@@ -80,12 +80,12 @@ namespace UnityEngine.StandIn
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
-            g.m_Blank = true; g.m_BlankDepth = depth;
             bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            g.m_Blank = true; g.m_BlankDepth = prefab ? 0 : depth; // a prefab is a root of its own
             if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
             if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
-            SceneValues.MakeChildren(g, depth);
+            SceneValues.MakeChildren(g, g.m_BlankDepth);
             return g;
         }
 
