@@ -8,7 +8,9 @@
 //   name:Class          the same, carrying the named class (one derived from the field's);
 //   Class               (a single part) a blank child named after the field, carrying the named class;
 //   .                   the object that holds the field;
-//   @Root/a/b           the part that the scene pointed at elsewhere in the same root, set once the root is built.
+//   @Root/a/b           the part that the scene pointed at elsewhere in the same root, set once the root is built;
+//   ... (off)           (after a made part) the scene held it inactive;
+//   ... (only)          (after a made part) it holds the class the scene named and no other part is added to it on ask.
 // Blank applies the line when it builds the object's component blank; # starts a comment. The field "children" names
 // the children that the scene held under a blank object (the cells of a scroll's content): a list of parts as above.
 using System;
@@ -81,6 +83,8 @@ namespace UnityEngine.StandIn
         static object Part(GameObject host, string spec, Type t, int depth, string field)
         {
             if (spec == ".") return t == typeof(GameObject) ? (object)host : host.GetComponent(t);
+            bool off = spec.EndsWith(" (off)", StringComparison.Ordinal), only = spec.EndsWith(" (only)", StringComparison.Ordinal);
+            if (off || only) spec = spec.Substring(0, spec.LastIndexOf(' '));
             int colon = spec.IndexOf(':');
             Type named = colon >= 0 ? Blank.FindType(spec.Substring(colon + 1)) : null;
             if (colon < 0 && field != null && t != typeof(GameObject))
@@ -91,16 +95,20 @@ namespace UnityEngine.StandIn
             var names = (colon < 0 ? spec : spec.Substring(0, colon)).Split('/');
             for (int i = 0; i < names.Length - 1; i++) host = Blank.MakeChild(host, names[i], ++depth);
             var child = Blank.MakeChild(host, names[names.Length - 1], depth + 1);
-            return t == typeof(GameObject) ? (object)child : child.AddComponent(named ?? t);
+            if (off) child.SetActive(false);
+            var part = t == typeof(GameObject) ? (object)child : child.AddComponent(named ?? t);
+            if (only) child.m_Blank = false;
+            return part;
         }
 
-        // The children that the scene held under this object, named by the field "children" (name, or name:Class).
+        // The children that the scene held under this object, named by the field "children" (name, or name:Class). Each is
+        // a prefab's copy placed there (the cells of a scroll), built blank from its own top as the prefab is.
         internal static void MakeChildren(GameObject g, int depth)
         {
             string value;
             if (!TryGet(g, "children", out value)) return;
             foreach (var entry in value.Split(','))
-                Part(g, entry.Trim(), entry.IndexOf(':') < 0 ? typeof(GameObject) : typeof(Component), depth, null);
+                Part(g, entry.Trim(), entry.IndexOf(':') < 0 ? typeof(GameObject) : typeof(Component), -1, null);
         }
 
         // Parts held elsewhere in the root (@path): set once the outermost blank build ends, when every part is there.
