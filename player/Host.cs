@@ -80,15 +80,10 @@ namespace Pocoran.Player
 
         static void Describe(GameObject obj, int depth, StringBuilder sb)
         {
-<<<<<<< HEAD
-            var text = obj.GetComponents<Component>().OfType<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            bool tappable = obj.GetComponents<Component>().Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
-=======
             // what the object holds (asking a blank object for a Text would make it one)
             var parts = obj.GetComponents<Component>();
             var text = parts.OfType<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
             bool tappable = parts.Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
->>>>>>> main
             if (depth == 0 || text != null || tappable)
             {
                 sb.Append(new string(' ', depth * 2)).Append(obj.name);
