@@ -1,7 +1,7 @@
 // Stand-in for the game's servers (API, auth, payment and CDN hosts of GlobalSettings): a loopback HTTP server
 // that answers each request with the file stored for its method and path under a data folder; not the real servers.
 //
-// Mapping (path percent-decoded, "/" alone is "index"):
+// Mapping (path percent-decoded, "/" alone is "index", as is a folder's own path: /help -> DATA/GET/help/index):
 //   METHOD /a/b?q -> DATA/METHOD/a/b?k=v.json if each k=v of its name is in the query q or the posted form (the server's
 //                    answer for those parameters, e.g. GET /api/x?page=2&order=name -> DATA/GET/api/x?page=2.json);
 //                    else the query is ignored:
@@ -127,6 +127,7 @@ namespace Pocoran.StandIn
             if (File.Exists(basePath)) return basePath;
             if (File.Exists(basePath + ".json") || File.Exists(basePath + ".json.status")) return basePath + ".json";
             if (File.Exists(basePath + ".status")) return basePath;
+            if (File.Exists(Path.Combine(basePath, "index"))) return Path.Combine(basePath, "index");
             return null;
         }
 
