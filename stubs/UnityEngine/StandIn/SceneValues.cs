@@ -2,7 +2,8 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array of art (sprites...) as blank ones so named (a,b,c), JSON for the rest.
+// a number, a bool, a string as it stands, an array of art (sprites...) as blank ones so named (a,b,c), JSON for the rest
+// (data as Unity serializes it: public and [SerializeField] fields).
 // A part (a component or GameObject field), or each entry of a list of parts (a,b,c), is one of:
 //   name, a/b/name      a blank child so named (under blank objects a and b) carrying the field's class;
 //   name:Class          the same, carrying the named class (one derived from the field's);
@@ -173,7 +174,8 @@ namespace UnityEngine.StandIn
                 foreach (var p in parts) l.Add(p);
                 return l;
             }
-            return Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft);
+            // data as Unity serializes it (public and [SerializeField] fields); a data asset's own JSON as it stands
+            return typeof(Object).IsAssignableFrom(ft) ? Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft) : JsonUtility.FromJson(value, ft);
         }
     }
 }

@@ -64,7 +64,8 @@ namespace Selririx.Pocoran.Controller
             {
                 bool created = i >= items.Count;
                 var item = created ? CreateItem() : items[i];
-                item.Bind(isHostUser, models[i], activeContest);
+                // コンテストの表示はエントリーしたコーデだけ
+                item.Bind(isHostUser, models[i], models[i].contestEntryModel != null ? activeContest : null);
                 if (created && item.AvatarPart != null)
                 {
                     item.AvatarPart.OnTitleEdit.Subscribe(t => OnListItemTitleChanging.OnNext(Tuple.Create(t.Item1.Model, t.Item2))).AddTo(item.gameObject);
