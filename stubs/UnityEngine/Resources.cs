@@ -33,7 +33,13 @@ namespace UnityEngine
             if (!s_Cache.TryGetValue(key, out o) || !o)
                 s_Cache[key] = o = Blank(path, onPrefab ? typeof(GameObject) : type);
             if (o == null) return null;
-            if (typeof(Component).IsAssignableFrom(type)) return ((GameObject)o).GetComponent(type);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                // a component that holds UI parts was made on a UI object: the prefab's root is a RectTransform
+                var g = (GameObject)o;
+                if (!(g.transform is RectTransform) && StandIn.Blank.HoldsUi(type)) g.AddComponent<RectTransform>();
+                return g.GetComponent(type);
+            }
             return o;
         }
 

@@ -131,6 +131,16 @@ namespace UnityEngine.StandIn
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
 
+        // Whether a component holds UI parts (a RectTransform or a UI control among its serialized fields).
+        internal static bool HoldsUi(Type type)
+        {
+            return SerializedFields(type).Any(f =>
+            {
+                var t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+                return t == typeof(RectTransform) || typeof(EventSystems.UIBehaviour).IsAssignableFrom(t);
+            });
+        }
+
         // Art that a scene held (textures, sprites, sounds, materials, animation clips): a blank placeholder.
         internal static bool IsArt(Type t)
         {
