@@ -1,0 +1,123 @@
+using System.IO;
+using System.Linq;
+using Pocoran.Player;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Pocoran.Tests
+{
+    // The outfit album (from the profile popup), its contest entry, the snap and everyone's outfit from the menu's
+    // coordinate snap banner, and the like level detail.
+    public class AlbumTests : PlayerTest
+    {
+        public AlbumTests(ITestOutputHelper output) : base(output) { }
+
+        // The profile popup's album button; the album shows its help page the first time, closed by its link.
+        string OpenTheAlbum(string server = null)
+        {
+            StartInTheRoom(server);
+            TapAndLook("rightMenu/btnSwitch");
+            TapAndLook("rightMenu/btnProfile");
+            Assert.Contains("page \"https://api.app.example/help/14\"", TapAndLook("popupPrefab(Clone)/coordeAlbumButton"));
+            return TapAndLook("閉じる");
+        }
+
+        bool Asked(string request)
+        {
+            return Host.Server.Requests.Any(r => r.ToString() == request);
+        }
+
+        [Fact]
+        public void TheAlbumListsTheOutfitsThatAreUnlockedLockedAndDeleted()
+        {
+            string screen = OpenTheAlbum();
+            Assert.Contains("m_TextComponent \"おでかけ\"", screen);
+            Assert.Contains("likeCountText \"イイネを押された回数：   5\"", screen);
+            TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/optionMenuBtn");
+            TapAndLook("lockBtn");
+            Assert.True(Asked("POST /api/users/@me/outfit-album/102/lock/unlocked"));
+            TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/optionMenuBtn");
+            TapAndLook("lockBtn");
+            Assert.True(Asked("POST /api/users/@me/outfit-album/102/lock/locked"));
+            TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/optionMenuBtn");
+            TapAndLook("lockBtn");
+            TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/optionMenuBtn");
+            Assert.Contains("message \"コーデを削除してもよろしいでしょうか？\"", TapAndLook("deleteBtn"));
+            screen = TapAndLook("OK");
+            Assert.True(Asked("POST /api/users/@me/outfit-album/102/delete"));
+            Assert.DoesNotContain("\"おでかけ\"", screen);
+        }
+
+        [Fact]
+        public void AFailedDeleteIsAnsweredWithTheErrorPopupAndTheOutfitStays()
+        {
+            string server = Copy("server");
+            File.Delete(Path.Combine(server, "POST", "api", "users", "@me", "outfit-album", "102", "delete.json"));
+            File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "outfit-album.json"),
+                File.ReadAllText(Path.Combine(server, "GET", "api", "users", "@me", "outfit-album.json")).Replace("\"locked\"", "\"unlocked\""));
+            OpenTheAlbum(server);
+            TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/optionMenuBtn");
+            TapAndLook("deleteBtn");
+            Assert.Contains("通信エラーが発生しました", TapAndLook("OK"));
+            Assert.Contains("m_TextComponent \"おでかけ\"", TapAndLook("CANCEL"));
+        }
+
+        [Fact]
+        public void TheTitleIsSentAndCommentsAreListedSentAndDeleted()
+        {
+            OpenTheAlbum();
+            Assert.True(Host.Type("itemPrefab(Clone)/avatarPlacementNode/avatarPartPrefab(Clone)/titleText", "ゆきのひコーデ"));
+            Look();
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/outfit-album/info" && r.Body.Contains("%E3%82%86%E3%81%8D"));
+            string screen = TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/commentButton");
+            Assert.Contains("messageText \"すてきなコーデ！\"", screen);
+            Assert.Contains("messageText \"ありがとう\"", screen);
+            Assert.True(Host.Type("commentInputField", "にあってる！"));
+            TapAndLook("sendButton");
+            Assert.True(Asked("POST /api/users/@me/outfit-album-comment/102/send"));
+            HoldAndLook("cellPrefab(Clone)/contentsTransparentBG");
+            screen = TapAndLook("deleteBalloon");
+            Assert.True(Asked("POST /api/users/@me/outfit-album-comment/1/delete"));
+            Assert.DoesNotContain("messageText \"ありがとう\"", screen);
+        }
+
+        [Fact]
+        public void TheContestEntryIsShownAndCancelled()
+        {
+            string screen = OpenTheAlbum();
+            Assert.Contains("headerText \"ふゆのコーデコンテスト 予選\"", screen);
+            Assert.Contains("message \"このコーデのエントリーを\\n解除しますか？\"", TapAndLook("dropEntryButton"));
+            screen = TapAndLook("OK");
+            Assert.True(Asked("POST /api/users/@me/contest/11/entry-cancel"));
+            Assert.DoesNotContain("ふゆのコーデコンテスト", screen);
+        }
+
+        [Fact]
+        public void TheSnapBannerOpensTheSnapMenuWithEveryonesOutfitAndTheRanking()
+        {
+            StartInTheRoom();
+            Assert.DoesNotContain("buttonSnap", Look());
+            Assert.Contains("buttonSnap [tap]", TapAndLook("leftMenu/banners/btnBanner"));
+            string screen = TapAndLook("CoordeSnapMenu(Clone)/Root/buttonSnap");
+            Assert.True(Asked("GET /api/users/@me/gacha/1/outfit-samples"));
+            Assert.Contains("avatarThumbnailBtn [tap]", screen);
+            TapAndLook("coverView");
+            TapAndLook("leftMenu/banners/btnBanner");
+            TapAndLook("CoordeSnapMenu(Clone)/Root/buttonSnap2");
+            screen = TapAndLook("閉じる");
+            Assert.Contains("textName \"ともだち\"", screen);
+            Assert.Contains("textLikeCount \"イイネを押された数：12\"", screen);
+        }
+
+        [Fact]
+        public void TheLikeLevelDetailShowsTheLevelAndTheLikesToTheNext()
+        {
+            StartInTheRoom();
+            TapAndLook("rightMenu/btnSwitch");
+            TapAndLook("rightMenu/btnProfile");
+            string screen = TapAndLook("popupPrefab(Clone)/likeLevelDetailButton");
+            Assert.Contains("txtCurrent \"ブロンズ\"", screen);
+            Assert.Contains("txtNext \"あと10いいね\"", screen);
+        }
+    }
+}
