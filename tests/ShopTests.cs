@@ -156,7 +156,7 @@ namespace Pocoran.Tests
         [Fact]
         public void TheLikeLevelShopListsItsLevelsItemsAndTradesOne()
         {
-            server = Copy("server");
+            server = WithStatus("likeLevelId", 2); // the rookie shop is the second like level's
             File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
                 "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6002,\"itemId\":1612}},\"requirement\":{\"candy\":20}}");
             StartInTheRoom(server);

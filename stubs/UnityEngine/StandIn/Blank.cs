@@ -80,12 +80,12 @@ namespace UnityEngine.StandIn
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
-            g.m_Blank = true; g.m_BlankDepth = depth;
             bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            g.m_Blank = true; g.m_BlankDepth = prefab ? 0 : depth; // a prefab is a root of its own
             if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
             if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
-            SceneValues.MakeChildren(g, depth);
+            SceneValues.MakeChildren(g, g.m_BlankDepth);
             return g;
         }
 
@@ -142,8 +142,18 @@ namespace UnityEngine.StandIn
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
 
+        // Whether a component holds UI parts (a RectTransform or a UI control among its serialized fields).
+        internal static bool HoldsUi(Type type)
+        {
+            return SerializedFields(type).Any(f =>
+            {
+                var t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+                return t == typeof(RectTransform) || typeof(EventSystems.UIBehaviour).IsAssignableFrom(t);
+            });
+        }
+
         // Art that a scene held (textures, sprites, sounds, materials, animation clips): a blank placeholder.
-        static bool IsArt(Type t)
+        internal static bool IsArt(Type t)
         {
             return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material) || t == typeof(AnimationClip);
         }

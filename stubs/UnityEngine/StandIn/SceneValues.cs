@@ -178,7 +178,8 @@ namespace UnityEngine.StandIn
                 foreach (var p in parts) l.Add(p);
                 return l;
             }
-            return Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft);
+            // data as Unity serializes it (public and [SerializeField] fields); a data asset's own JSON as it stands
+            return typeof(Object).IsAssignableFrom(ft) ? Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft) : JsonUtility.FromJson(value, ft);
         }
     }
 }
