@@ -43,7 +43,7 @@ namespace Pocoran.Player
             Server = null;
         }
 
-        // Each scene holds the brain named after it (Title: TitleBrain, Room: RoomBrain...); Splash holds SplashScreenBrain.
+        // Each scene holds the brain named after it (Title: TitleBrain, Room: RoomBrain...); Splash holds SplashScreenBrain, field OutingBrain.
         public static void RegisterScenes()
         {
             var brains = typeof(Selririx.Pocoran.Brain.SplashScreenBrain).Assembly.GetTypes()
@@ -56,6 +56,8 @@ namespace Pocoran.Player
                 string scene = brain.Name.Substring(0, brain.Name.Length - "Brain".Length);
                 if (scene.Length > 0 && named.Add(scene)) UnityEngine.SceneManagement.SceneManager.RegisterScene(scene, brain);
             }
+            // The outing's scene is named "field" (PhotonUtil.LoadLevel) and held OutingBrain.
+            UnityEngine.SceneManagement.SceneManager.RegisterScene("field", typeof(Selririx.Pocoran.Brains.OutingBrain));
         }
 
         public static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
@@ -76,8 +78,10 @@ namespace Pocoran.Player
 
         static void Describe(GameObject obj, int depth, StringBuilder sb)
         {
-            var text = obj.GetComponents<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            bool tappable = obj.GetComponents<Component>().Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
+            // (GetComponents<Text> would give a blank object a Text: looking changes nothing)
+            var parts = obj.GetComponents<Component>();
+            var text = parts.OfType<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+            bool tappable = parts.Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
             if (depth == 0 || text != null || tappable)
             {
                 sb.Append(new string(' ', depth * 2)).Append(obj.name);
@@ -97,6 +101,15 @@ namespace Pocoran.Player
             if (target == null) return false;
             StandInPointer.Click(target);
             return true;
+        }
+
+        // A tap on the screen at a point (x from the left, y from the bottom) where no object is shown: the ground of a field.
+        // The touch goes down there for a frame, then up.
+        public static void TapAt(Vector2 screen)
+        {
+            Input.PressMouse(0, screen);
+            EngineLoop.RunFrames(1);
+            Input.ReleaseMouse(0, screen);
         }
 
         // A long press on the active object so named: the pointer stays down for the given frames, then comes up.

@@ -2,6 +2,7 @@
 //   dotnet run --project player [-- --server DIR] [--storage DIR]
 //   look        the active scene and the active objects with their texts
 //   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn)
+//   tap X Y     a tap on the screen at that point where no object is (the ground of a field)
 //   hold NAME   a long press on the active object so named
 //   frames N    runs N frames
 //   quit        ends
@@ -41,7 +42,11 @@ namespace Pocoran.Player
                         Console.Write(Host.Look());
                         break;
                     case "tap":
-                        if (words.Length < 2 || !Host.Tap(words[1])) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
+                        float x, y;
+                        string[] at = words.Length < 2 ? new string[0] : words[1].Split(' ');
+                        if (at.Length == 2 && float.TryParse(at[0], out x) && float.TryParse(at[1], out y))
+                        { Host.TapAt(new UnityEngine.Vector2(x, y)); EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        else if (words.Length < 2 || !Host.Tap(words[1])) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
                     case "hold":
@@ -57,7 +62,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | hold NAME | frames N | quit");
+                        Console.WriteLine("look | tap NAME | tap X Y | hold NAME | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

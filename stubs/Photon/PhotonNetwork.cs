@@ -1,7 +1,7 @@
 // Stand-in for Photon PUN classic (PhotonNetwork, NetworkingPeer, PhotonHandler): offline. Connecting, joining and creating
 // rooms succeed; their callbacks (OnConnectedToPhoton, OnJoinedLobby, OnJoinedRoom, ...) are sent as messages to the scene's
 // objects' components on the next frame (the engine's frame event), as PUN does; RPCs and raised events reach this client's own views and OnEventCall. There are no
-// other players unless a test adds one (StandInAddPlayer).
+// other players unless a test adds one (StandInAddPlayer) and what that player makes (StandInInstantiate).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -325,7 +325,8 @@ public static class PhotonNetwork
         return p;
     }
 
-    /// <summary>Stand-in only: a player leaves the current room (the lowest remaining ID becomes master if it was master).</summary>
+    /// <summary>Stand-in only: a player leaves the current room (the lowest remaining ID becomes master if it was master); what
+    /// that player made goes with them (autoCleanUpPlayerObjects).</summary>
     public static void StandInRemovePlayer(PhotonPlayer p)
     {
         if (room == null || p == null || p.isLocal || !room.players.Remove(p)) return;
@@ -336,6 +337,8 @@ public static class PhotonNetwork
         {
             SendMonoMessage("OnPhotonPlayerDisconnected", p);
             if (wasMaster) SendMonoMessage("OnMasterClientSwitched", masterClient);
+            if (autoCleanUpPlayerObjects)
+                foreach (var v in Object.FindObjectsOfType<PhotonView>()) if (v.ownerId == p.ID) Object.Destroy(v.gameObject);
         });
     }
 
@@ -367,16 +370,24 @@ public static class PhotonNetwork
     /// <summary>Makes the prefab of Resources at prefabName (with a PhotonView owned by this client) and sends it OnPhotonInstantiate.</summary>
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group) => Instantiate(prefabName, position, rotation, group, null);
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)
+        => InstantiateAs(player, AllocateViewID(), prefabName, position, rotation, data);
+
+    /// <summary>Stand-in only: what another player in the room made with PhotonNetwork.Instantiate appears here, owned by that
+    /// player (its RPCs, buffered or not, a test sends with the view's ExecuteRpc and that player as the sender).</summary>
+    public static GameObject StandInInstantiate(PhotonPlayer owner, string prefabName, Vector3 position, Quaternion rotation, object[] data = null)
+        => InstantiateAs(owner, owner.ID * MAX_VIEW_IDS + (++lastUsedViewSubId % MAX_VIEW_IDS), prefabName, position, rotation, data);
+
+    static GameObject InstantiateAs(PhotonPlayer owner, int viewID, string prefabName, Vector3 position, Quaternion rotation, object[] data)
     {
         var prefab = Resources.Load<GameObject>(prefabName);
         if (prefab == null) { UnityEngine.Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder."); return null; }
         var go = (GameObject)Object.Instantiate(prefab, position, rotation);
         var view = go.GetComponent<PhotonView>() ?? go.AddComponent<PhotonView>();
-        view.viewID = AllocateViewID();
-        view.ownerId = player.ID;
+        view.viewID = viewID;
+        view.ownerId = owner.ID;
         view.instantiationId = view.viewID;
         view.instantiationData = data;
-        go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(player, networkingPeer.ServerTimeInMilliSeconds, view), SendMessageOptions.DontRequireReceiver);
+        go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(owner, networkingPeer.ServerTimeInMilliSeconds, view), SendMessageOptions.DontRequireReceiver);
         return go;
     }
     public static GameObject InstantiateSceneObject(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)

@@ -1,5 +1,7 @@
 // Stand-in for ProCamera2D (Com.LuisPedroFonseca.ProCamera2D: ProCamera2D, BasePC2D, CameraTarget): holds the targets and
-// settings set on it; MoveCameraInstantlyToPosition places the camera object; it does not follow targets by itself.
+// settings set on it; MoveCameraInstantlyToPosition places the camera object; while enabled it follows its targets (their
+// position with offsets, weighed by their influences) by the follow smoothness. ProCamera2D sat on the scene's main camera:
+// it moves that camera (objects built blank may carry it apart from the camera).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -32,6 +34,24 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         public bool Enabled { get { return enabled; } set { enabled = value; } }
 
         void Awake() { if (instance == null) instance = this; }
+
+        void LateUpdate()
+        {
+            float x = 0f, y = 0f, h = 0f, v = 0f;
+            foreach (var t in CameraTargets)
+            {
+                if (t.TargetTransform == null) continue;
+                x += (t.TargetTransform.position.x + t.TargetOffset.x) * t.TargetInfluenceH; h += t.TargetInfluenceH;
+                y += (t.TargetTransform.position.y + t.TargetOffset.y) * t.TargetInfluenceV; v += t.TargetInfluenceV;
+            }
+            var cam = Camera.main.transform;
+            var p = cam.position;
+            IsMoving = false;
+            if (FollowHorizontal && h > 0f) p.x = Mathf.Lerp(p.x, x / h + OverallOffset.x, Mathf.Clamp01(Time.deltaTime / Mathf.Max(HorizontalFollowSmoothness, 1e-4f)));
+            if (FollowVertical && v > 0f) p.y = Mathf.Lerp(p.y, y / v + OverallOffset.y, Mathf.Clamp01(Time.deltaTime / Mathf.Max(VerticalFollowSmoothness, 1e-4f)));
+            IsMoving = p != cam.position;
+            cam.position = p;
+        }
 
         public CameraTarget AddCameraTarget(Transform targetTransform, float targetInfluenceH = 1f, float targetInfluenceV = 1f, float duration = 0f, Vector2 targetOffset = default(Vector2))
         {

@@ -2,7 +2,8 @@
 // blank assets (as Resources gives them, one per name and type). LoadFromFile needs the file to exist, as Unity does.
 // Stand-in convention: a bundle file that is text lists its assets, one "name" or "name:TypeName" a line (the type
 // defaults to GameObject, '#' starts a comment); those are what LoadAllAssets and GetAllAssetNames give. LoadAsset gives
-// any asked name.
+// any asked name. A line "name.unity:Component" is a scene of a streamed-scene bundle: once the bundle is loaded, the scene
+// so named can be loaded, built blank with its root carrying that component.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +31,8 @@ namespace UnityEngine
         static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
         readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>();
         byte[] m_Data;
-        public bool isStreamedSceneAssetBundle { get { return false; } }
+        readonly List<string> m_Scenes = new List<string>();
+        public bool isStreamedSceneAssetBundle { get { return m_Scenes.Count > 0; } }
         public Object mainAsset { get { return LoadAsset(name, typeof(GameObject)); } }
 
         internal static AssetBundle FromBytes(string name, byte[] data)
@@ -39,6 +41,12 @@ namespace UnityEngine
             s_Loaded.Add(b);
             foreach (var e in Manifest(data))
             {
+                if (e.Key.EndsWith(".unity"))
+                {
+                    b.m_Scenes.Add(e.Key.Substring(0, e.Key.Length - ".unity".Length));
+                    SceneManagement.SceneManager.RegisterScene(b.m_Scenes[b.m_Scenes.Count - 1], StandIn.Blank.FindType(e.Value));
+                    continue;
+                }
                 var t = e.Value == null ? typeof(GameObject) : StandIn.Blank.FindType(e.Value);
                 if (t != null && typeof(Object).IsAssignableFrom(t)) b.LoadAsset(e.Key, t);
                 else Debug.LogWarning("AssetBundle " + name + ": unknown type " + e.Value);
@@ -101,7 +109,7 @@ namespace UnityEngine
         public AssetBundleRequest LoadAllAssetsAsync() { var r = new AssetBundleRequest { m_All = LoadAllAssets() }; r.Begin(); return r; }
         public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { var r = new AssetBundleRequest { m_All = LoadAllAssets<T>() }; r.Begin(); return r; }
         public string[] GetAllAssetNames() { return m_Assets.Keys.Select(k => k.Substring(k.IndexOf('|') + 1)).Distinct().ToArray(); }
-        public string[] GetAllScenePaths() { return new string[0]; }
+        public string[] GetAllScenePaths() { return m_Scenes.Select(n => "Assets/Scenes/" + n + ".unity").ToArray(); }
         public void Unload(bool unloadAllLoadedObjects)
         {
             StandIn.Life.RemoveRef(s_Loaded, this);

@@ -25,6 +25,9 @@ namespace UnityEngine
         internal int m_BlankDepth;
         // Stand-in only: a prefab asset (Resources, AssetBundle): in no scene, gets no lifecycle calls.
         internal bool m_IsAsset;
+        // Stand-in only: the blank prefab asset this object is a copy of; a component that a copy is asked for, the prefab
+        // held, so later copies carry it too.
+        internal GameObject m_Prefab;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }
@@ -131,7 +134,10 @@ namespace UnityEngine
         internal Component Blankly(Component found, Type type)
         {
             if (found == null && m_Blank && !m_Destroyed && type != null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
+            {
+                if (m_Prefab != null && !m_Prefab.m_Destroyed && m_Prefab.Find(type) == null) m_Prefab.AddComponent(type);
                 return AddComponent(type);
+            }
             return found;
         }
         Component Find(Type type)

@@ -1,7 +1,8 @@
 // Stand-in only: builds objects "blank" as a scene or prefab would hold them. A component added to a blank object gets
 // its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
 // Component or GameObject fields with a blank child object named after the field (depth-limited), art (textures,
-// sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
+// sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder (in a data asset, a prefab field
+// with a blank prefab), arrays of art or parts and
 // lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
 // empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
 // sets stays as it is: it holds what the code makes at run time, which no scene held. A value that the scene held for the
@@ -207,6 +208,12 @@ namespace UnityEngine.StandIn
             }
             if (typeof(Object).IsAssignableFrom(ft))
             {
+                if (host == null && !ft.IsAbstract && IsPart(ft))
+                {
+                    // a prefab that a data asset refers to: a blank prefab
+                    var prefab = GameObject.CreateAsset(name);
+                    return ft == typeof(GameObject) ? (object)prefab : prefab.GetComponent(ft);
+                }
                 if (host == null || depth >= MaxDepth || ft.IsAbstract || ft.IsInterface) return null;
                 if (ft == typeof(GameObject)) return MakeChild(host, name, depth + 1);
                 if (typeof(Component).IsAssignableFrom(ft)) return MakeChild(host, name, depth + 1).AddComponent(ft);

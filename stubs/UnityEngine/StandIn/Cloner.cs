@@ -36,6 +36,7 @@ namespace UnityEngine.StandIn
             foreach (var p in pairs) CopyFields(p.Key, p.Value, map);
             foreach (var p in pairs) if (!(p.Value is Transform)) p.Value.StandInAttached();
             root.name = srcGo.name + "(Clone)";
+            if (srcGo.m_IsAsset && srcGo.m_Blank) root.m_Prefab = srcGo;
 
             var rt = root.m_Transform;
             if (parent != null)

@@ -211,6 +211,12 @@ namespace Selririx.Pocoran.Brains
 		}
 
 		protected override IEnumerator EndOfInitialize() {
+			// シーンの引数(PhotonUtil.PackSceneParameter)
+			var sceneParam = SceneManager.Instance.currentScene.info;
+			FieldId = (long)sceneParam[PhotonUtil.FieldId];
+			roomId = sceneParam.ContainsKey(PhotonUtil.RoomId) ? (string)sceneParam[PhotonUtil.RoomId] : null;
+			// お出かけ広場の共通メニュー. 押せるのは CanTapMenu の間
+			SingletonMonoBehaviour<Controllers.Common.Menu>.Instance.Init(() => fsm.GoBusy(), () => fsm.GoIdle(), () => CanTapMenu);
 			// field内のコントローラとモデルを接続する。
 			var field = ServerMasterManager.Instance.GetField().FirstOrDefault (f => f.id == FieldId);
 
@@ -230,6 +236,9 @@ namespace Selririx.Pocoran.Brains
 			} });
 			// マッチング中のアラート
 			StartCoroutine(AlertManager.Instance.ShowAlert("マッチング中...", () => { return false; }, AlertManager.ShowAnchor.CenterBottom));
+			matchingRoomKey = initInfo.result.matchingRoomKey;
+			PhotonManager.Instance.Initialize(roomId);
+			yield return PhotonManager.Instance.ConnectAndJoin(matchingRoomKey).ToYieldInstruction();
 			// シーンのロード待ち
 			yield return InternalLoadAdditiveScene(field, initInfo.result);
 			sceneManager.stack.Pop();
@@ -238,6 +247,8 @@ namespace Selririx.Pocoran.Brains
 			if (UIScrollListController.Instance.contents.activeInHierarchy) {
 				UIScrollListController.Instance.OnTapCloseButton ();
 			}
+			// ぷにゅぅの依頼
+			PunyuQuestController.Initialize();
 			if(PunyuQuestRecord.Instance.ThunksAutoFlag == true){
 				initInfo.result.autoPlayInfo.displayPosition = PunyuQuestController.Instance.GetAutoPlayPos();
 			}
@@ -368,6 +379,8 @@ namespace Selririx.Pocoran.Brains
 			var hideCountDown = FieldWorker.Working && FieldWorker.HideCountDown;
 			if (!Tutorial.IsNewFieldTutorial() && !Tutorial.Is(101, -1, Tutorial.Operator.Equal) && !hideCountDown)
 			{
+				// 待機中に操作がなければカウントダウンを出す
+				SingletonMonoBehaviour<CountDownManager>.Instance.Inisialize(_ => IsIdle, null);
 				SingletonMonoBehaviour<CountDownManager>.Instance.CountStart();
 			}
 			SingletonMonoBehaviour<CameraMoveManager>.Instance.term = () => PopupCover.Instance.IsShow == false;

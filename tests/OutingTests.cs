@@ -1,0 +1,127 @@
+using System.IO;
+using System.Linq;
+using Pocoran.Player;
+using Selririx.Pocoran.Brains;
+using Selririx.Pocoran.Common;
+using Selririx.Pocoran.Controller;
+using Selririx.Pocoran.Managers.Outing;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Pocoran.Tests
+{
+    // The outing: the Room's treasure button, through Preload, to the field scene (OutingBrain) and its Photon room.
+    public class OutingTests : PlayerTest
+    {
+        public OutingTests(ITestOutputHelper output) : base(output) { }
+
+        string EnterTheField(string server = null)
+        {
+            StartInTheRoom(server);
+            return TapAndLook("bottomMenu/btnTreasure");
+        }
+
+        // Another player in the field's room: their figure made as theirs, and their buffered IDRpc (the user's id).
+        static PhotonPlayer AddPlayer(long userId, out GameObject figure)
+        {
+            var player = PhotonNetwork.StandInAddPlayer("p" + userId);
+            figure = PhotonNetwork.StandInInstantiate(player, GlobalSettings.OutingPlayerPrefabPath, Vector3.zero, Quaternion.identity);
+            figure.GetComponent<PhotonView>().ExecuteRpc("IDRpc", new object[] { userId }, player);
+            return player;
+        }
+
+        [Fact]
+        public void TheTreasureButtonLeadsToTheFieldWithItsRoomJoinedAndTheRoomButtonBack()
+        {
+            string screen = EnterTheField();
+            Assert.Equal("field", Host.ActiveScene);
+            Assert.True(OutingBrain.Instance.IsIdle);
+            Assert.Equal(1, OutingBrain.Instance.FieldId);
+            Assert.True(PhotonNetwork.inRoom);
+            Assert.Equal("field1", PhotonNetwork.room.customProperties["fieldId"]);
+            Assert.True(OutingPlayerManager.Instance.PlayerController.IsShow);
+            Assert.Contains("txtMessage \"お出かけ広場に入りました\"", screen);
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/field/1/enter");
+            TapAndLook("bottomMenu/btnRoom");
+            Assert.Equal("Room", Host.ActiveScene);
+            Assert.False(PhotonNetwork.inRoom);
+        }
+
+        [Fact]
+        public void ATapOnTheGroundWalksTheFigureThereAndTheCameraFollows()
+        {
+            EnterTheField();
+            var figure = OutingPlayerManager.Instance.PlayerController;
+            var ground = Camera.main.ScreenToWorldPoint(new Vector3(375, 900, 0));
+            Host.TapAt(new Vector2(375, 900));
+            Look();
+            Assert.Equal(new Vector3(ground.x, ground.y, 0), figure.LastPosition);
+            Assert.True(figure.IsMoving);
+            Assert.True(figure.CurrentPosition.y > 0);
+            Assert.Equal(figure.CurrentPosition.y + 2f, Camera.main.transform.position.y, 1);
+        }
+
+        [Fact]
+        public void AnotherPlayerShowsUpWithTheirFigureNameAndGreetingBalloonAndLeaves()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnGarden");
+            TapAndLook("bottomMenu/btnTreasure");
+            var other = AddPlayer(3, out _);
+            EngineLoop.RunFrames(600);
+            string screen = Look();
+            var figure = OutingPlayerManager.Instance.OtherPlayerControllers.Single();
+            Assert.Equal(3, figure.UserId);
+            Assert.True(figure.IsShow);
+            Assert.Contains("txtNormal \"おでかけさん\"", screen);
+            Assert.NotNull(figure.greetingBalloonController);
+            PhotonNetwork.StandInRemovePlayer(other);
+            screen = Look();
+            Assert.Empty(OutingPlayerManager.Instance.OtherPlayerControllers);
+            Assert.DoesNotContain("おでかけさん", screen);
+        }
+
+        [Fact]
+        public void GesturesPlayOnTheSendersFigureThroughTheirRpc()
+        {
+            EnterTheField();
+            string screen = TapAndLook("OutingPlayer(Clone)");
+            Assert.Contains("txtLabel \"やっほー\"", screen);
+            Assert.Contains("txtLabel \"キラキラ\"", screen);
+            Assert.True(Host.Tap("balloon/container/cellPrefab(Clone)"));
+            EngineLoop.RunFrames(10);
+            var balloon = Object.FindObjectOfType<CommonTextBalloon>();
+            Assert.Equal(OutingPlayerManager.Instance.PlayerController.Overhead.position.x, balloon.transform.position.x);
+            AddPlayer(3, out var otherFigure);
+            otherFigure.GetComponent<PhotonView>().ExecuteRpc("ExecuteGestureRpc", new object[] { "gesture_500002_command_asset" }, PhotonNetwork.otherPlayers[0]);
+            Look();
+            var stamp = GameObject.Find("uiPrefab(Clone)");
+            Assert.Equal(otherFigure.GetComponent<Selririx.Pocoran.Controllers.OutingPlayerController>().Overhead.position, stamp.transform.position);
+        }
+
+        [Fact]
+        public void ThePunyuShowsItsRequestAndATapSendsTheFigureToIt()
+        {
+            string screen = EnterTheField();
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /api/users/@me/punyu-quest");
+            var punyu = PunyuQuestController.Instance;
+            Assert.True(punyu.gameObject.activeSelf);
+            TapAndLook("PunyuQuest(Clone)/prefabPunyu(Clone)");
+            Assert.True(OutingBrain.Instance.IsIdle);
+            Assert.Equal(new Vector3(punyu.posPunyu.x, punyu.posPunyu.y, 0), OutingPlayerManager.Instance.PlayerController.LastPosition);
+        }
+
+        [Fact]
+        public void AFieldThatCannotBeReadStopsInPreloadWithTheAlert()
+        {
+            string server = Copy("server");
+            StartInTheRoom(server);
+            File.WriteAllText(Path.Combine(server, "POST", "api", "v2", "users", "@me", "field", "1.json.status"), "500");
+            string screen = TapAndLook("bottomMenu/btnTreasure");
+            Assert.Equal("Preload", Host.ActiveScene);
+            Assert.Contains("message \"通信エラーが発生しました", screen);
+        }
+    }
+}
