@@ -113,6 +113,52 @@ namespace Pocoran.Tests
             Assert.Equal(new Vector3(punyu.posPunyu.x, punyu.posPunyu.y, 0), OutingPlayerManager.Instance.PlayerController.LastPosition);
         }
 
+        int Sent(string request)
+        {
+            return Host.Server.Requests.Count(r => r.ToString() == request);
+        }
+
+        [Fact]
+        public void AFieldTaskIsPreparedStartedAndAccomplished()
+        {
+            EnterTheField();
+            string screen = TapAndLook("fieldobject_switch(Clone)");
+            Assert.Contains("text2 \"必要ポイント：5pt\"", screen);
+            Assert.Equal("Task", OutingBrain.Instance.fsm.ActiveStateName);
+            TapAndLook("simpleImageConfirmPopupPrefab(Clone)/Button1");
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/102/prepare"));
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/102/start"));
+            Assert.Equal(1, Sent("POST /api/users/@me/field-tasks/5002/accomplish"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+        }
+
+        [Fact]
+        public void AResolvedTaskGivesItsCandyAndComesBackAfterItsRecastTime()
+        {
+            EnterTheField();
+            string screen = TapAndLook("fieldobject_food(Clone)");
+            Assert.Contains("txtValue \"130\"", screen);
+            screen = TapAndLook("fieldobject_food(Clone)");
+            Assert.Contains("txtTime \"00:00:", screen);
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/101/resolve"));
+            EngineLoop.RunFrames(900);
+            screen = TapAndLook("fieldobject_food(Clone)");
+            Assert.Equal(2, Sent("POST /api/users/@me/field-objects/101/resolve"));
+            Assert.Contains("txtValue \"160\"", screen);
+        }
+
+        [Fact]
+        public void AResolveThatTheServerRefusesSaysSoAndGivesNothing()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "field-objects", "101", "resolve.json.status"), "400");
+            EnterTheField(server);
+            string screen = TapAndLook("fieldobject_food(Clone)");
+            Assert.Contains("txtMessage \"通信に失敗しました。\"", screen);
+            Assert.Contains("txtValue \"100\"", screen);
+            Assert.True(OutingBrain.Instance.IsIdle);
+        }
+
         [Fact]
         public void AFieldThatCannotBeReadStopsInPreloadWithTheAlert()
         {

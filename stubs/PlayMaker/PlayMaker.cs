@@ -145,18 +145,23 @@ namespace HutongGames.PlayMaker
 public class PlayMakerFSM : MonoBehaviour
 {
     readonly HutongGames.PlayMaker.Fsm fsm = new HutongGames.PlayMaker.Fsm();
-    /// <summary>The graph's transitions where an event leads to a state other than the one it names: "EVENT=State;..." (a scene-held value).</summary>
+    /// <summary>The graph's transitions where an event leads to a state other than the one it names: "EVENT=State;..." (a scene-held
+    /// value); "From:EVENT=State" where the event leads elsewhere from that state than from the others.</summary>
     public string transitions = "";
 
-    /// <summary>The state that the event leads to.</summary>
+    /// <summary>The state that the event leads to from the active state.</summary>
     public string StateOf(string eventName)
     {
+        string any = null;
         foreach (var t in transitions.Split(';'))
         {
             int eq = t.IndexOf('=');
-            if (eq > 0 && t.Substring(0, eq).Trim() == eventName) return t.Substring(eq + 1).Trim();
+            if (eq <= 0) continue;
+            string key = t.Substring(0, eq).Trim(), to = t.Substring(eq + 1).Trim();
+            if (key == ActiveStateName + ":" + eventName) return to;
+            if (key == eventName && any == null) any = to;
         }
-        return HutongGames.PlayMaker.Fsm.StateNameOf(eventName);
+        return any ?? HutongGames.PlayMaker.Fsm.StateNameOf(eventName);
     }
 
     public HutongGames.PlayMaker.Fsm Fsm { get { fsm.Owner = this; return fsm; } }

@@ -11,7 +11,7 @@ namespace UniRx
     {
         public struct Overload { }
 
-        static readonly Action<Exception> Rethrow = ex => { throw ex; };
+        static readonly Action<Exception> Rethrow = ex => { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw(); };
         static readonly Action Nop = () => { };
 
         public static IDisposable Subscribe<T>(this IObservable<T> source, Overload _ = default(Overload))

@@ -254,7 +254,7 @@ namespace UnityEngine
             return null;
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
+        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault() ?? SceneValues.Tagged(tag); }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return EngineLoop.LiveGameObjects().Where(g => g.activeInHierarchy && g.CompareTag(tag)).ToArray();

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Transform): not the engine; the object hierarchy (parent, children, sibling
-// order, Find by path) and local/world position, rotation and scale with real math for the program's code.
+// order, Find by path; on a blank object, Find and GetChild give the children that its code asks for) and local/world
+// position, rotation and scale with real math for the program's code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,6 +26,8 @@ namespace UnityEngine
         public int childCount { get { return m_Children.Count; } }
         public Transform GetChild(int index)
         {
+            // a blank object held the children that its code takes by index
+            while (index >= m_Children.Count && index >= 0 && m_GameObject.m_Blank) StandIn.Blank.MakeChild(m_GameObject, "child" + m_Children.Count, m_GameObject.m_BlankDepth + 1);
             if (index < 0 || index >= m_Children.Count) throw new UnityException("Transform child out of bounds");
             return m_Children[index];
         }

@@ -5,7 +5,8 @@
 // with a blank prefab), arrays of art or parts and
 // lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
 // empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
-// sets stays as it is: it holds what the code makes at run time, which no scene held. A value that the scene held for the
+// sets stays as it is: it holds what the code makes at run time, which no scene held (a component's field; a data class's
+// own setters do not count). A value that the scene held for the
 // field (SceneValues) is set in place of the blank one.
 using System;
 using System.Collections;
@@ -100,7 +101,7 @@ namespace UnityEngine.StandIn
                     f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth));
                     continue;
                 }
-                if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
+                if (target is Component && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
                 object v = f.GetValue(target);
                 if (v is IList entries && entries.Count == 0 && IsDataList(f.FieldType) && host != null)
                 {

@@ -3,7 +3,8 @@
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
 // a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), else
-// JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// JSON. Blank applies the line when it builds the object's component blank; # starts a comment. A path "tag:Tag" names
+// an object found by its tag (Tagged).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -66,6 +67,23 @@ namespace UnityEngine.StandIn
             foreach (var e in list)
                 if (paths.Contains(e.Key)) { value = e.Value; return true; }
             return false;
+        }
+
+        // An object that the scene held and the code finds by its tag, built blank when first asked for: the line
+        // "tag:Tag<TAB>components<TAB>Type,Type" (its components).
+        internal static GameObject Tagged(string tag)
+        {
+            List<KeyValuePair<string, string>> list;
+            if (!Table.TryGetValue("components", out list)) return null;
+            foreach (var e in list)
+            {
+                if (e.Key != "tag:" + tag) continue;
+                var g = Blank.BuildRoot(tag, null);
+                g.tag = tag;
+                foreach (var n in e.Value.Split(',')) g.AddComponent(Blank.FindType(n.Trim()));
+                return g;
+            }
+            return null;
         }
 
         internal static object Parse(Type ft, string value, GameObject host, int depth)

@@ -255,6 +255,9 @@ namespace Selririx.Pocoran.Brains
 			foreach (var id in initInfo.result.responseLostFieldObjectIds)
 				taskObjectGroupController.RemoveTaskObject (id);
 
+			// フィールドオブジェクトのマスタと、シーンに置かれたお遊びオブジェクト
+			OutingObjectMasterManager.Instance.Initialize();
+			nonTaskObjectGroupController.Initialize();
 			taskObjectGroupController.Load(initInfo.result.mappedFieldObjects);
 
 			// プレイヤーキャラ作成
@@ -667,6 +670,29 @@ namespace Selririx.Pocoran.Brains
 				isSuccess => fsm.SendEvent (isSuccess ? "GO_NEXT" : "IDLE"),
 				ex => PlayMakerExtensions.Idle(fsm)
 			);
+		}
+
+		/// <summary>
+		/// タスクの条件(利用可否・消費・必要アイテム・コーデ)を確かめて、始めるか参加する
+		/// </summary>
+		void OnTask () {
+			taskObjectGroupController.ConfirmRequirement(
+				isJoin => fsm.SendEvent (isJoin ? "TASK_JOIN" : "TASK_START"),
+				() => PlayMakerExtensions.Idle(fsm));
+		}
+
+		/// <summary>
+		/// タスク達成. 解決して報酬を受け取る
+		/// </summary>
+		void OnPositive () {
+			taskObjectGroupController.TaskSuccess (() => taskObjectGroupController.TaskEnd (() => PlayMakerExtensions.Idle(fsm), OnError));
+		}
+
+		/// <summary>
+		/// タスク失敗
+		/// </summary>
+		void OnNegative () {
+			taskObjectGroupController.TaskFail (() => taskObjectGroupController.TaskEnd (() => PlayMakerExtensions.Idle(fsm), OnError));
 		}
 
 		/// <summary>
