@@ -160,6 +160,26 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void ARaidBossFromTheInitAnswerIsPolledAttackedAndEnds()
+        {
+            string server = Copy("server");
+            EnterTheField(server);
+            var boss = Object.FindObjectOfType<RaidBaseController>();
+            Assert.Equal(701, boss.Id);
+            Assert.True(Sent("POST /api/users/@me/boss/701") > 1);
+            bool hit = false;
+            UniRx.ObservableSubscribeExtensions.Subscribe(boss.OnTryAddCountAsObservable, x => hit = x);
+            // the first tap aims at the boss, the next (standing by it) attacks
+            TapAndLook("raid_boss(Clone)/raidCollider");
+            TapAndLook("raid_boss(Clone)/raidCollider");
+            Assert.True(hit);
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "boss", "701.json"),
+                "{\"entry\":{\"result\":{\"bossInstanceId\":701,\"status\":\"achieved\",\"currentCount\":3,\"countToArchieve\":3}}}");
+            Look();
+            Assert.True(boss == null);
+        }
+
+        [Fact]
         public void AFieldThatCannotBeReadStopsInPreloadWithTheAlert()
         {
             string server = Copy("server");

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.AssetBundle and its requests): not the engine; a bundle is a named set of
 // blank assets (as Resources gives them, one per name and type). LoadFromFile needs the file to exist, as Unity does.
 // Stand-in convention: a bundle file that is text lists its assets, one "name" or "name:TypeName" a line (the type
-// defaults to GameObject, '#' starts a comment); those are what LoadAllAssets and GetAllAssetNames give. LoadAsset gives
+// defaults to GameObject; a prefab's components as "name:TypeA,TypeB"; '#' starts a comment); those are what LoadAllAssets and GetAllAssetNames give. LoadAsset gives
 // any asked name. A line "name.unity:Component" is a scene of a streamed-scene bundle: once the bundle is loaded, the scene
 // so named can be loaded, built blank with its root carrying that component.
 using System;
@@ -47,9 +47,12 @@ namespace UnityEngine
                     SceneManagement.SceneManager.RegisterScene(b.m_Scenes[b.m_Scenes.Count - 1], StandIn.Blank.FindType(e.Value));
                     continue;
                 }
-                var t = e.Value == null ? typeof(GameObject) : StandIn.Blank.FindType(e.Value);
-                if (t != null && typeof(Object).IsAssignableFrom(t)) b.LoadAsset(e.Key, t);
-                else Debug.LogWarning("AssetBundle " + name + ": unknown type " + e.Value);
+                foreach (var type in (e.Value ?? "").Split(','))
+                {
+                    var t = e.Value == null ? typeof(GameObject) : StandIn.Blank.FindType(type.Trim());
+                    if (t != null && typeof(Object).IsAssignableFrom(t)) b.LoadAsset(e.Key, t);
+                    else Debug.LogWarning("AssetBundle " + name + ": unknown type " + type);
+                }
             }
             return b;
         }

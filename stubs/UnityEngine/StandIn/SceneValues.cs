@@ -2,7 +2,8 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), else
+// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), one
+// part as the name of its blank child (name:Type where the field names an abstract kind), else
 // JSON. Blank applies the line when it builds the object's component blank; # starts a comment. A path "tag:Tag" names
 // an object found by its tag (Tagged).
 using System;
@@ -110,6 +111,14 @@ namespace UnityEngine.StandIn
                 var l = (IList)Activator.CreateInstance(ft);
                 foreach (var p in parts) l.Add(p);
                 return l;
+            }
+            if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
+            {
+                // one part: the blank child made for it, "name:Type" where the field names an abstract kind
+                var nameAndType = value.Split(':');
+                var part = Blank.MakeChild(host, nameAndType[0].Trim(), depth + 1);
+                if (ft == typeof(GameObject)) return part;
+                return part.AddComponent(nameAndType.Length > 1 ? Blank.FindType(nameAndType[1].Trim()) : ft);
             }
             return Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft);
         }
