@@ -133,18 +133,29 @@ namespace Pocoran.Tests
         }
 
         [Fact]
-        public void AResolvedTaskGivesItsCandyAndComesBackAfterItsRecastTime()
+        public void AResolvedTaskGivesItsCandyAndComesBackForDiamondsOrAfterItsRecastTime()
         {
-            EnterTheField();
+            string server = Copy("server");
+            string status = Path.Combine(server, "GET", "api", "users", "@me", "status.json");
+            File.WriteAllText(status, File.ReadAllText(status).Replace("\"diamond\": 0", "\"diamond\": 10"));
+            EnterTheField(server);
             string screen = TapAndLook("fieldobject_food(Clone)");
             Assert.Contains("txtValue \"130\"", screen);
             screen = TapAndLook("fieldobject_food(Clone)");
             Assert.Contains("txtTime \"00:00:", screen);
             Assert.Equal(1, Sent("POST /api/users/@me/field-objects/101/resolve"));
-            EngineLoop.RunFrames(900);
+            TapAndLook("timeBarPopupPrefab(Clone)/btnPromote");
+            screen = TapAndLook("diamondConfirmPopupPrefab(Clone)/Button0");
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/101/recast"));
+            Assert.Contains("txtValue \"5\"", screen);
             screen = TapAndLook("fieldobject_food(Clone)");
-            Assert.Equal(2, Sent("POST /api/users/@me/field-objects/101/resolve"));
             Assert.Contains("txtValue \"160\"", screen);
+            TapAndLook("fieldobject_food(Clone)");
+            Assert.Equal(2, Sent("POST /api/users/@me/field-objects/101/resolve"));
+            EngineLoop.RunFrames(1200);
+            screen = TapAndLook("fieldobject_food(Clone)");
+            Assert.Equal(3, Sent("POST /api/users/@me/field-objects/101/resolve"));
+            Assert.Contains("txtValue \"190\"", screen);
         }
 
         [Fact]
