@@ -1,6 +1,6 @@
 // The host's part of the start, as Unity does it for this game: the game server stand-in on a data folder, the device's
 // storage, each scene name registered with the brain it holds, the scene Splash loaded, and frames run. Then the device's
-// screen and touch: what is shown (Look) and a tap on a named object (Tap).
+// screen and touch: what is shown (Look, with a shown web view's page and its links) and a tap on a named object or link (Tap).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +20,9 @@ namespace Pocoran.Player
 
         public static GameServer Server { get; private set; }
 
+        // The device's push notification token (the device has registered for push).
+        public const string DeviceToken = "pocoran-device-token";
+
         // Starts the server stand-in on serverData and the engine on the storage folder (a new empty one when null).
         public static void Start(string serverData, string storage)
         {
@@ -32,6 +35,7 @@ namespace Pocoran.Player
             }
             Environment.SetEnvironmentVariable("STANDIN_DATA", storage);
             EngineLoop.Reset();
+            AndroidJavaObject.Host.DeviceToken = DeviceToken;
             RegisterScenes();
             UnityEngine.SceneManagement.SceneManager.LoadScene(FirstScene);
         }
@@ -78,7 +82,7 @@ namespace Pocoran.Player
 
         static void Describe(GameObject obj, int depth, StringBuilder sb)
         {
-            // (GetComponents<Text> would give a blank object a Text: looking changes nothing)
+            // what the object holds (asking a blank object for a Text would make it one)
             var parts = obj.GetComponents<Component>();
             var text = parts.OfType<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
             bool tappable = parts.Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
@@ -87,7 +91,17 @@ namespace Pocoran.Player
                 sb.Append(new string(' ', depth * 2)).Append(obj.name);
                 if (tappable) sb.Append(" [tap]");
                 if (text != null) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+                var slider = obj.GetComponents<Component>().OfType<Slider>().FirstOrDefault();
+                if (slider != null) sb.Append(" value ").Append(slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 sb.AppendLine();
+            }
+            var page = obj.GetComponents<Component>().OfType<UniWebView>().FirstOrDefault();
+            if (page != null && page.IsShowing)
+            {
+                var title = System.Text.RegularExpressions.Regex.Match(page.StandInPageText, "<title>(.*?)</title>").Groups[1].Value;
+                sb.Append(new string(' ', depth * 2 + 2)).Append("page \"").Append(page.currentUrl).Append("\" \"").Append(title).AppendLine("\"");
+                foreach (var link in Links(page))
+                    sb.Append(new string(' ', depth * 2 + 4)).Append(link.Key).Append(" [tap] -> ").AppendLine(link.Value);
             }
             foreach (Transform child in obj.transform)
                 if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, sb);
@@ -98,7 +112,7 @@ namespace Pocoran.Player
         public static bool Tap(string name)
         {
             var target = Find(name);
-            if (target == null) return false;
+            if (target == null) return FollowLink(name);
             StandInPointer.Click(target);
             return true;
         }
@@ -107,9 +121,9 @@ namespace Pocoran.Player
         // The touch goes down there for a frame, then up.
         public static void TapAt(Vector2 screen)
         {
-            Input.PressMouse(0, screen);
+            StandInPointer.Down(null, screen);
             EngineLoop.RunFrames(1);
-            Input.ReleaseMouse(0, screen);
+            StandInPointer.Up(null);
         }
 
         // A long press on the active object so named: the pointer stays down for the given frames, then comes up.
@@ -120,6 +134,53 @@ namespace Pocoran.Player
             StandInPointer.Down(target);
             EngineLoop.RunFrames(frames);
             StandInPointer.Up();
+            return true;
+        }
+
+        // Types the text into the shown input field so named (it takes the text and is left), as the device's keyboard does.
+        public static bool Type(string name, string text)
+        {
+            var target = Find(name);
+            if (target == null) return false;
+            StandInPointer.Type(target, text);
+            return true;
+        }
+
+        // Moves the shown slider so named to the value, as the user's drag along it does; false when none is shown.
+        public static bool Slide(string name, float value)
+        {
+            var target = Find(name);
+            var slider = target == null ? null : target.GetComponents<Component>().OfType<Slider>().FirstOrDefault();
+            if (slider == null) return false;
+            slider.value = value;
+            return true;
+        }
+
+        // The links of a web view's page (their text and address), as the page shows them.
+        static IEnumerable<KeyValuePair<string, string>> Links(UniWebView page)
+        {
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(page.StandInPageText,
+                "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", System.Text.RegularExpressions.RegexOptions.Singleline))
+                yield return new KeyValuePair<string, string>(System.Net.WebUtility.HtmlDecode(m.Groups[2].Value.Trim()), System.Net.WebUtility.HtmlDecode(m.Groups[1].Value));
+        }
+
+        // A tap on a link of a shown web view's page, by the link's text.
+        static bool FollowLink(string text)
+        {
+            foreach (var page in EngineLoop.LiveGameObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponents<Component>().OfType<UniWebView>().FirstOrDefault()))
+                if (page != null && page.IsShowing)
+                    foreach (var link in Links(page))
+                        if (link.Key == text) { page.StandInNavigate(link.Value); return true; }
+            return false;
+        }
+
+        // A drag from the active object so named to the place on the screen where the other one is, released there.
+        public static bool Drag(string name, string toName)
+        {
+            var target = Find(name);
+            var to = Find(toName);
+            if (target == null || to == null) return false;
+            StandInPointer.Drag(target, StandInPointer.ScreenPointOf(target), StandInPointer.ScreenPointOf(to));
             return true;
         }
 

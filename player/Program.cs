@@ -1,9 +1,12 @@
 // The start of the game: the host's part (see Host), then typed lines as the device's screen and touch.
 //   dotnet run --project player [-- --server DIR] [--storage DIR]
-//   look        the active scene and the active objects with their texts
-//   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn)
+//   look        the active scene and the active objects with their texts (a web view: its page and the page's links)
+//   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn), or a shown page's link
 //   tap X Y     a tap on the screen at that point where no object is (the ground of a field)
 //   hold NAME   a long press on the active object so named
+//   slide NAME V  drags the shown slider so named to the value V
+//   type NAME TEXT  types the text into the shown input field so named (TEXT may be empty)
+//   drag NAME TO  a drag from the active object so named to where the object TO is
 //   frames N    runs N frames
 //   quit        ends
 using System;
@@ -53,6 +56,23 @@ namespace Pocoran.Player
                         if (words.Length < 2 || !Host.Hold(words[1], HoldFrames)) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "slide":
+                        string[] sv = words.Length < 2 ? new string[0] : words[1].Split(' ');
+                        float v;
+                        if (sv.Length != 2 || !float.TryParse(sv[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v)) Console.WriteLine("slide NAME VALUE");
+                        else if (!Host.Slide(sv[0], v)) Console.WriteLine("nothing named " + sv[0] + " is shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
+                    case "type":
+                        string[] tv = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, 2);
+                        if (tv.Length == 0 || !Host.Type(tv[0], tv.Length > 1 ? tv[1] : "")) Console.WriteLine("nothing named " + (tv.Length == 0 ? "" : tv[0]) + " is shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
+                    case "drag":
+                        var names = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        if (names.Length != 2 || !Host.Drag(names[0], names[1])) Console.WriteLine("drag NAME TO: both must be shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "frames":
                         int n;
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
@@ -62,7 +82,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | tap X Y | hold NAME | frames N | quit");
+                        Console.WriteLine("look | tap NAME | tap X Y | hold NAME | drag NAME TO | slide NAME V | type NAME TEXT | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

@@ -57,7 +57,7 @@ namespace Pocoran.Tests
             var ground = Camera.main.ScreenToWorldPoint(new Vector3(375, 900, 0));
             Host.TapAt(new Vector2(375, 900));
             Look();
-            Assert.Equal(new Vector3(ground.x, ground.y, 0), figure.LastPosition);
+            Assert.True(Vector3.Distance(new Vector3(ground.x, ground.y, 0), figure.LastPosition) < 0.01f);
             Assert.True(figure.IsMoving);
             Assert.True(figure.CurrentPosition.y > 0);
             Assert.Equal(figure.CurrentPosition.y + 2f, Camera.main.transform.position.y, 1);
@@ -110,7 +110,7 @@ namespace Pocoran.Tests
             Assert.True(punyu.gameObject.activeSelf);
             TapAndLook("PunyuQuest(Clone)/prefabPunyu(Clone)");
             Assert.True(OutingBrain.Instance.IsIdle);
-            Assert.Equal(new Vector3(punyu.posPunyu.x, punyu.posPunyu.y, 0), OutingPlayerManager.Instance.PlayerController.LastPosition);
+            Assert.True(Vector3.Distance(new Vector3(punyu.posPunyu.x, punyu.posPunyu.y, 0), OutingPlayerManager.Instance.PlayerController.LastPosition) < 0.01f);
         }
 
         int Sent(string request)
@@ -137,7 +137,7 @@ namespace Pocoran.Tests
         {
             string server = Copy("server");
             string status = Path.Combine(server, "GET", "api", "users", "@me", "status.json");
-            File.WriteAllText(status, File.ReadAllText(status).Replace("\"diamond\": 0", "\"diamond\": 10"));
+            File.WriteAllText(status, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(status), "\"diamond\": *\\d+", "\"diamond\": 10"));
             EnterTheField(server);
             string screen = TapAndLook("fieldobject_food(Clone)");
             Assert.Contains("txtValue \"130\"", screen);

@@ -1,8 +1,8 @@
 // Stand-in only: builds objects "blank" as a scene or prefab would hold them. A component added to a blank object gets
 // its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
 // Component or GameObject fields with a blank child object named after the field (depth-limited), art (textures,
-// sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder (in a data asset, a prefab field
-// with a blank prefab), arrays of art or parts and
+// sprites, sounds, materials, animation clips) and data assets (ScriptableObject) with a blank placeholder (in a data
+// asset, a prefab field with a blank prefab), arrays of art or parts and
 // lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
 // empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
 // sets stays as it is: it holds what the code makes at run time, which no scene held (a component's field; a data class's
@@ -77,18 +77,26 @@ namespace UnityEngine.StandIn
             return t;
         }
 
-        // A blank child object of host, in its scene (with a RectTransform under a RectTransform).
+        // A blank child object of host, in its scene (with a RectTransform under a RectTransform). One named for a prefab
+        // (gridItemPrefab, prefabSeed) is what the code instantiates: a prefab asset, as the scene held it, not in the scene.
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
             g.m_Blank = true; g.m_BlankDepth = depth;
-            if (host.m_IsAsset) g.MakeAsset();
+            bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
-            g.m_Transform.SetParent(host.m_Transform, false);
+            if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
+            SceneValues.MakeChildren(g, depth);
             return g;
         }
 
-        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); }
+        internal static void Fill(Component c, int depth)
+        {
+            SceneValues.BeginBuild();
+            try { FillObject(c, c.m_GameObject, depth); }
+            finally { SceneValues.EndBuild(); }
+        }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
 
         static void FillObject(object target, GameObject host, int depth)
@@ -98,7 +106,7 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth));
+                    SceneValues.Set(target, f, host, held, depth);
                     continue;
                 }
                 if (target is Component && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
@@ -125,10 +133,10 @@ namespace UnityEngine.StandIn
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
 
-        // Art that a scene held (textures, sprites, sounds, materials): a blank placeholder.
+        // Art that a scene held (textures, sprites, sounds, materials, animation clips): a blank placeholder.
         static bool IsArt(Type t)
         {
-            return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material);
+            return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material) || t == typeof(AnimationClip);
         }
 
         static readonly Dictionary<Type, HashSet<(Module, int)>> s_SetFields = new Dictionary<Type, HashSet<(Module, int)>>();
@@ -136,8 +144,8 @@ namespace UnityEngine.StandIn
             .GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null))
             .ToDictionary(o => o.Value);
 
-        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it: such a field holds
-        // what the code makes at run time, not what a scene held, so it stays empty.
+        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it (null aside): such a field
+        // holds what the code makes at run time, not what a scene held, so it stays empty.
         static bool SetByOwnCode(FieldInfo f)
         {
             if (f.DeclaringType.Assembly == typeof(Blank).Assembly) return false; // the engine's own parts: a scene sets them
@@ -158,13 +166,16 @@ namespace UnityEngine.StandIn
             byte[] il;
             try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { return; }
             if (il == null) return;
+            var last = System.Reflection.Emit.OpCodes.Nop;
             for (int i = 0; i < il.Length;)
             {
                 short code = il[i] == 0xFE && i + 1 < il.Length ? (short)(0xFE00 | il[i + 1]) : il[i];
                 System.Reflection.Emit.OpCode op;
                 if (!s_OpCodes.TryGetValue(code, out op)) return;
                 i += op.Size;
-                if (op == System.Reflection.Emit.OpCodes.Stfld)
+                bool storesNull = last == System.Reflection.Emit.OpCodes.Ldnull; // letting go of a part is not making one
+                last = op;
+                if (op == System.Reflection.Emit.OpCodes.Stfld && !storesNull)
                 {
                     try
                     {
