@@ -47,7 +47,7 @@ namespace Pocoran.Player
             Server = null;
         }
 
-        // Each scene holds the brain named after it (Title: TitleBrain, Room: RoomBrain...); Splash holds SplashScreenBrain.
+        // Each scene holds the brain named after it (Title: TitleBrain, Room: RoomBrain...); Splash holds SplashScreenBrain, field OutingBrain.
         public static void RegisterScenes()
         {
             var brains = typeof(Selririx.Pocoran.Brain.SplashScreenBrain).Assembly.GetTypes()
@@ -60,6 +60,8 @@ namespace Pocoran.Player
                 string scene = brain.Name.Substring(0, brain.Name.Length - "Brain".Length);
                 if (scene.Length > 0 && named.Add(scene)) UnityEngine.SceneManagement.SceneManager.RegisterScene(scene, brain);
             }
+            // The outing's scene is named "field" (PhotonUtil.LoadLevel) and held OutingBrain.
+            UnityEngine.SceneManagement.SceneManager.RegisterScene("field", typeof(Selririx.Pocoran.Brains.OutingBrain));
         }
 
         public static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
@@ -120,6 +122,15 @@ namespace Pocoran.Player
             }
             StandInPointer.Click(target);
             return true;
+        }
+
+        // A tap on the screen at a point (x from the left, y from the bottom) where no object is shown: the ground of a field.
+        // The touch goes down there for a frame, then up.
+        public static void TapAt(Vector2 screen)
+        {
+            StandInPointer.Down(null, screen);
+            EngineLoop.RunFrames(1);
+            StandInPointer.Up(null);
         }
 
         // A long press on the active object so named: the pointer stays down for the given frames, then comes up.

@@ -15,6 +15,7 @@
 // The field "transform" with the value RectTransform makes the object a part of the UI. Blank applies the line when it
 // builds the object's component blank; # starts a comment. The field "children" names
 // the children that the scene held under a blank object (the cells of a scroll's content): a list of parts as above.
+// A path "tag:Tag" with the field "components" names an object that the code finds by its tag (Tagged).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -77,6 +78,23 @@ namespace UnityEngine.StandIn
             foreach (var e in list)
                 if (paths.Contains(e.Key)) { value = e.Value; return true; }
             return false;
+        }
+
+        // An object that the scene held and the code finds by its tag, built blank when first asked for: the line
+        // "tag:Tag<TAB>components<TAB>Type,Type" (its components).
+        internal static GameObject Tagged(string tag)
+        {
+            List<KeyValuePair<string, string>> list;
+            if (!Table.TryGetValue("components", out list)) return null;
+            foreach (var e in list)
+            {
+                if (e.Key != "tag:" + tag) continue;
+                var g = Blank.BuildRoot(tag, null);
+                g.tag = tag;
+                foreach (var n in e.Value.Split(',')) g.AddComponent(Blank.FindType(n.Trim()));
+                return g;
+            }
+            return null;
         }
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
