@@ -47,7 +47,7 @@ namespace Pocoran.Player
             Server = null;
         }
 
-        // Each scene holds the brain named after it (Title: TitleBrain, Room: RoomBrain...); Splash holds SplashScreenBrain.
+        // Each scene holds the brain named after it (Title: TitleBrain, Room: RoomBrain...); Splash holds SplashScreenBrain, field OutingBrain.
         public static void RegisterScenes()
         {
             var brains = typeof(Selririx.Pocoran.Brain.SplashScreenBrain).Assembly.GetTypes()
@@ -60,6 +60,8 @@ namespace Pocoran.Player
                 string scene = brain.Name.Substring(0, brain.Name.Length - "Brain".Length);
                 if (scene.Length > 0 && named.Add(scene)) UnityEngine.SceneManagement.SceneManager.RegisterScene(scene, brain);
             }
+            // The outing's scene is named "field" (PhotonUtil.LoadLevel) and held OutingBrain.
+            UnityEngine.SceneManagement.SceneManager.RegisterScene("field", typeof(Selririx.Pocoran.Brains.OutingBrain));
         }
 
         public static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
@@ -106,13 +108,29 @@ namespace Pocoran.Player
         }
 
         // Taps the active object so named; false when none is shown. The name may be a path of names (Popup(Clone)/btn),
-        // as many objects share a name: the last names the object, the ones before it the objects above it.
+        // as many objects share a name: the last names the object, the ones before it the objects above it. A tap on an
+        // object that handles no pointer is a touch of the screen where it shows, which the code reads itself (Input).
         public static bool Tap(string name)
         {
             var target = Find(name);
             if (target == null) return FollowLink(name);
+            if (ExecuteEvents.GetEventHandler<IPointerClickHandler>(target) == null && ExecuteEvents.GetEventHandler<IPointerDownHandler>(target) == null)
+            {
+                Vector2 at = StandInPointer.ScreenPointOf(target);
+                Input.PressMouse(0, at);
+                Input.ReleaseMouse(0, at);
+            }
             StandInPointer.Click(target);
             return true;
+        }
+
+        // A tap on the screen at a point (x from the left, y from the bottom) where no object is shown: the ground of a field.
+        // The touch goes down there for a frame, then up.
+        public static void TapAt(Vector2 screen)
+        {
+            StandInPointer.Down(null, screen);
+            EngineLoop.RunFrames(1);
+            StandInPointer.Up(null);
         }
 
         // A long press on the active object so named: the pointer stays down for the given frames, then comes up.

@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Pocoran.Player;
+using Selririx.Pocoran.Manager;
+using Selririx.Pocoran.Managers;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -11,20 +14,18 @@ namespace Pocoran.Tests
     {
         public ShopTests(ITestOutputHelper output) : base(output) { }
 
-        [Theory]
-        [InlineData("Gacha", "GachaSeries")]
-        [InlineData("Avatar", "AvatarShop")]
-        [InlineData("Interior", "InteriorItemShop")]
-        [InlineData("Garden", "GardenShop")]
-        [InlineData("LikeLevel", "LikeLevelShop")]
-        [InlineData("GachaRecycle", "GachaRecycle")]
-        [InlineData("ItemExchange", "ItemExchangeSeries")]
-        public void EachShopTopButtonLeadsToItsScreen(string button, string scene)
+        [Fact]
+        public void EachShopTopButtonLeadsToItsScreen()
         {
             StartInTheRoom();
-            TapAndLook("bottomMenu/btnShop");
-            TapAndLook("ShopTop/" + button);
-            Assert.Equal(scene, Host.ActiveScene);
+            var routes = new[] { "Gacha", "GachaSeries", "Avatar", "AvatarShop", "Interior", "InteriorItemShop", "Garden", "GardenShop",
+                "LikeLevel", "LikeLevelShop", "GachaRecycle", "GachaRecycle", "ItemExchange", "ItemExchangeSeries" };
+            for (int i = 0; i < routes.Length; i += 2)
+            {
+                TapAndLook("bottomMenu/btnShop");
+                TapAndLook("ShopTop/" + routes[i]);
+                Assert.Equal(routes[i + 1], Host.ActiveScene);
+            }
         }
 
         [Fact]
@@ -63,6 +64,220 @@ namespace Pocoran.Tests
             Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/purchase/confirm"));
             screen = TapAndLook("CLOSE");
             Assert.Contains("txtValue \"30\"", screen);
+        }
+
+        // GachaSeries from the shop top, its one series, GachaDetail, the roll.
+        void OpenTheGacha()
+        {
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/Gacha");
+            TapAndLook("btnPrefab(Clone)");
+            Assert.Equal("GachaDetail", Host.ActiveScene);
+            TapAndLook("btnRoll");
+        }
+
+        [Fact]
+        public void AGachaRollWithDiamondsShowsThePrizeAndTheUserHasIt()
+        {
+            server = WithStatus("diamond", 100);
+            OpenTheGacha();
+            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/diamond");
+            string screen = TapAndLook("seaPrefab(Clone)");
+            Assert.Contains("txtName \"いちごのリボン\"", screen);
+            Assert.Contains("diamondValue \"50\"", screen);
+            Assert.True(OwnedItemManager.Instance.HasIdentifiedItem(1601));
+        }
+
+        [Fact]
+        public void AGachaTicketRollsTheGachaAndIsSpent()
+        {
+            OpenTheGacha();
+            TapAndLook("confirmPopupPrefab(Clone)/Button1");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/gachaTicket" && r.Body.Contains("ticketType=common"));
+            Assert.Contains("txtName \"いちごのリボン\"", TapAndLook("seaPrefab(Clone)"));
+            Assert.Empty(UserDataManager.Instance.GetTicket());
+        }
+
+        [Fact]
+        public void ATrialRollIsReservedAndItsPrizeBoughtWithDiamonds()
+        {
+            OpenTheGacha();
+            string screen = TapAndLook("confirmPopupPrefab(Clone)/Button3");
+            Assert.Contains("purchaseConfirmText \"30 ダイヤで購入しますか？\"", screen);
+            TapAndLook("trialConfirmPopupPrefab(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gacha/receive/9001");
+            screen = TapAndLook("seaPrefab(Clone)");
+            Assert.Contains("diamondValue \"0\"", screen);
+            Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(5002));
+        }
+
+        [Fact]
+        public void AGachaRollWithoutEnoughDiamondsOffersToBuyThemAndSendsNothing()
+        {
+            OpenTheGacha();
+            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            Assert.True(Host.Tap("DiamondShortPopup(Clone)/Button1"));
+            Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/v2/users/@me/gacha/"));
+        }
+
+        [Fact]
+        public void TheGardenShopShowsItsCatalogByTabAndTradesCandyForAnItem()
+        {
+            OpenTheGardenShop();
+            TapAndLook("木のベンチ");
+            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/shop/purchase" && r.Body.Contains("1621"));
+            Assert.Equal(70, UserDataManager.Instance.GetStatus().candy);
+            Assert.True(OwnedItemManager.Instance.HasIdentifiedItem(1621));
+        }
+
+        [Fact]
+        public void TheGardenShopWithoutEnoughCandySaysSoAndSendsNothing()
+        {
+            server = WithStatus("candy", 10);
+            OpenTheGardenShop();
+            string screen = TapAndLook("木のベンチ");
+            Assert.Contains("必要なアイテムが不足しています。", screen);
+            Host.Tap("confirmPopupPrefab(Clone)/Button0");
+            Look();
+            Assert.DoesNotContain(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/shop/purchase");
+        }
+
+        void OpenTheGardenShop()
+        {
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/Garden");
+            Assert.Contains("木のベンチ [tap]", TapAndLook("tabs/building"));
+        }
+
+        [Fact]
+        public void TheLikeLevelShopListsItsLevelsItemsAndTradesOne()
+        {
+            server = WithStatus("likeLevelId", 2); // the rookie shop is the second like level's
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
+                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6002,\"itemId\":1612}},\"requirement\":{\"candy\":20}}");
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/LikeLevel");
+            Assert.Contains("txtName \"ハートのランプ\"", TapAndLook("itemPrefab(Clone)/buyButton"));
+            string screen = TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            Assert.Contains("message \"交換しました\"", screen);
+            Assert.Equal(80, UserDataManager.Instance.GetStatus().candy);
+            Assert.True(OwnedItemManager.Instance.HasIdentifiedItem(1612));
+        }
+
+        void OpenSendGift()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnItem");
+            TapAndLook("ItemTop/BtnFashion");
+            TapAndLook("btnSendGift");
+            Assert.Equal("SendGift", Host.ActiveScene);
+        }
+
+        [Fact]
+        public void SendGiftListsTheGiftUsersAndAFriendIsChosen()
+        {
+            OpenSendGift();
+            Assert.Contains("nameText \"ともだち\"", TapAndLook("selectFriendButton"));
+            Assert.Contains(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/users/@me/gift/users?page=1"));
+            TapAndLook("cellPrefab(Clone)/selectButton");
+            Assert.Contains("txtSelected \"ともだち\"", TapAndLook("GiftFriendSelectPopup(Clone)/Button0"));
+        }
+
+        [Fact]
+        public void AGiftReceivedShowsItsSendersMessage()
+        {
+            OpenSendGift();
+            TapAndLook("switchItemTypeButton");
+            string screen = TapAndLook("しましまシャツ");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /api/users/@me/gift/7");
+            Assert.Contains("senderMessageText \"いつもありがとう\"", screen);
+        }
+
+        [Fact]
+        public void GachaRecycleTradesTwoChosenItemsForANewOne()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/GachaRecycle");
+            TapAndLook("switchItemTypeButton");
+            TapAndLook("いちごのリボン");
+            TapAndLook("GiftItemSelectPopup(Clone)/Button0");
+            TapAndLook("secondItemBGBtn");
+            TapAndLook("しましまシャツ");
+            TapAndLook("GiftItemSelectPopup(Clone)/Button0");
+            TapAndLook("execGachaBtn");
+            TapAndLook("GachaRecycleExecConfirmPopup(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gacha/recycle" && r.Body.Contains("1701") && r.Body.Contains("1702"));
+            TapAndLook("recycleAnimController(Clone)");
+            Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(5004));
+            Assert.Null(OwnedItemManager.Instance.GetIdentifiedItemById(1701));
+        }
+
+        void OpenTheInteriorShop()
+        {
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            Assert.Contains("木のいす [tap]", TapAndLook("ShopTop/Interior"));
+        }
+
+        [Fact]
+        public void TheInteriorShopBuysFurnitureWithDiamondsAndOffersToPlaceIt()
+        {
+            server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
+                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6003,\"itemId\":1611}},\"requirement\":{\"diamond\":20}}");
+            OpenTheInteriorShop();
+            Assert.Contains("txtItemName \"木のいす\"", TapAndLook("木のいす"));
+            string screen = TapAndLook("buyPopupPrefab(Clone)/Button0");
+            Assert.Contains("diamondValue \"10\"", screen);
+            Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(6003));
+            Assert.True(Host.Tap("movePopup(Clone)/Button1"));
+        }
+
+        [Fact]
+        public void TheInteriorShopWithoutEnoughDiamondsOffersToBuyThem()
+        {
+            server = WithStatus("diamond", 10);
+            OpenTheInteriorShop();
+            TapAndLook("木のいす");
+            Assert.True(Host.Tap("DiamondShortPopup(Clone)/Button1"));
+            Look();
+            Assert.DoesNotContain(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/shop/purchase");
+        }
+
+        [Fact]
+        public void TheAvatarShopTriesOnAnItemSellsItForDiamondsAndOffersTheWardrobe()
+        {
+            server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
+                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6004,\"itemId\":1603}},\"requirement\":{\"diamond\":20}}");
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/Avatar");
+            Assert.Contains("txtSelected \"ほしのワンピース\"", TapAndLook("ほしのワンピース"));
+            Assert.Contains("txtTotalDiamond \"20\"", TapAndLook("btnBuy"));
+            string screen = TapAndLook("FashionShopConfirmPopup(Clone)/Button0");
+            Assert.Contains("購入が完了しました。\\nお着がえページに移動しますか？", screen);
+            Assert.Contains("diamondValue \"10\"", screen);
+            Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(6004));
+            TapAndLook("buyEndPopupPrefab(Clone)/Button0");
+            Assert.Equal("AvatarItem", Host.ActiveScene);
+        }
+
+        string server;
+
+        // A copy of the server's data where the user holds another count of diamonds or candy.
+        string WithStatus(string field, long count)
+        {
+            string copy = Copy("server");
+            string status = Path.Combine(copy, "GET", "api", "users", "@me", "status.json");
+            File.WriteAllText(status, Regex.Replace(File.ReadAllText(status), "\"" + field + "\": *\\d+", "\"" + field + "\": " + count));
+            return copy;
         }
     }
 }

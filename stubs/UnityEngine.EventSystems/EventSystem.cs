@@ -32,7 +32,7 @@ namespace UnityEngine.EventSystems
         public bool alreadySelecting { get { return m_SelectionGuard; } }
         public bool isFocused { get { return true; } }
 
-        // The object under the pointer while StandInPointer sends a press (UI objects only, as Unity's raycast of the UI).
+        // The object under the finger that StandInPointer pressed last (null: the press was on nothing).
         internal GameObject pointerOverObject;
 
         protected override void OnEnable() { base.OnEnable(); if (s_Current == null) s_Current = this; }
@@ -55,14 +55,15 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
         public bool IsPointerOverGameObject(int pointerId) { return pointerOverObject != null; }
 
-        // The UI objects under the pointer: the pressed UI object and its parents, nearest first (no geometry is kept).
+        // The objects under the pointer: the pressed UI object and its UI parents, nearest first, or the pressed object of the
+        // world (a physics raycaster's hit); no geometry is kept.
         public void RaycastAll(PointerEventData eventData, System.Collections.Generic.List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
             int depth = 0;
             for (var t = pointerOverObject != null ? pointerOverObject.transform : null; t != null; t = t.parent)
             {
-                if (!(t is RectTransform)) break;
+                if (!(t is RectTransform) && raycastResults.Count > 0) break;
                 raycastResults.Add(new RaycastResult { gameObject = t.gameObject, module = null, depth = depth++, index = raycastResults.Count, screenPosition = eventData.position, worldPosition = t.position });
             }
         }

@@ -2,7 +2,8 @@
 // named object as Unity's input module would after its raycast: enter, down, potential drag, drag, up, click, drop, exit,
 // each to the object's handlers or the first parent that handles it. Button, Toggle, InputField... react through their own
 // handlers. The touch is Input's finger too (its touch and mouse: pressed at the object's place on the screen, moved,
-// released), and a tap holds the press for a frame, as a finger does. The project's code never calls it.
+// released), and a tap holds the press for a frame, as a finger does; the pressed object stays under the finger (the
+// EventSystem's raycast) until the next press. The project's code never calls it.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -47,8 +48,7 @@ namespace UnityEngine.EventSystems
             // a press anywhere but on the selected object (or on nothing) drops the selection, as Unity's input module does
             var selectable = ExecuteEvents.GetEventHandler<ISelectHandler>(target);
             if (selectable != es.currentSelectedGameObject) es.SetSelectedGameObject(null, data);
-            // the UI object under the finger stays so until the next press, as the pointer stays where it was released
-            es.pointerOverObject = target != null && target.transform is RectTransform ? target : null;
+            es.pointerOverObject = target;
             if (target == null) return data;
 
             Enter(target, data);

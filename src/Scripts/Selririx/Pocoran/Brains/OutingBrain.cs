@@ -211,6 +211,12 @@ namespace Selririx.Pocoran.Brains
 		}
 
 		protected override IEnumerator EndOfInitialize() {
+			// シーンの引数(PhotonUtil.PackSceneParameter)
+			var sceneParam = SceneManager.Instance.currentScene.info;
+			FieldId = (long)sceneParam[PhotonUtil.FieldId];
+			roomId = sceneParam.ContainsKey(PhotonUtil.RoomId) ? (string)sceneParam[PhotonUtil.RoomId] : null;
+			// お出かけ広場の共通メニュー. 押せるのは CanTapMenu の間
+			SingletonMonoBehaviour<Controllers.Common.Menu>.Instance.Init(() => fsm.GoBusy(), () => fsm.GoIdle(), () => CanTapMenu);
 			// field内のコントローラとモデルを接続する。
 			var field = ServerMasterManager.Instance.GetField().FirstOrDefault (f => f.id == FieldId);
 
@@ -230,6 +236,9 @@ namespace Selririx.Pocoran.Brains
 			} });
 			// マッチング中のアラート
 			StartCoroutine(AlertManager.Instance.ShowAlert("マッチング中...", () => { return false; }, AlertManager.ShowAnchor.CenterBottom));
+			matchingRoomKey = initInfo.result.matchingRoomKey;
+			PhotonManager.Instance.Initialize(roomId);
+			yield return PhotonManager.Instance.ConnectAndJoin(matchingRoomKey).ToYieldInstruction();
 			// シーンのロード待ち
 			yield return InternalLoadAdditiveScene(field, initInfo.result);
 			sceneManager.stack.Pop();
@@ -238,12 +247,17 @@ namespace Selririx.Pocoran.Brains
 			if (UIScrollListController.Instance.contents.activeInHierarchy) {
 				UIScrollListController.Instance.OnTapCloseButton ();
 			}
+			// ぷにゅぅの依頼
+			PunyuQuestController.Initialize();
 			if(PunyuQuestRecord.Instance.ThunksAutoFlag == true){
 				initInfo.result.autoPlayInfo.displayPosition = PunyuQuestController.Instance.GetAutoPlayPos();
 			}
 			foreach (var id in initInfo.result.responseLostFieldObjectIds)
 				taskObjectGroupController.RemoveTaskObject (id);
 
+			// フィールドオブジェクトのマスタと、シーンに置かれたお遊びオブジェクト
+			OutingObjectMasterManager.Instance.Initialize();
+			nonTaskObjectGroupController.Initialize();
 			taskObjectGroupController.Load(initInfo.result.mappedFieldObjects);
 
 			// プレイヤーキャラ作成
@@ -368,6 +382,8 @@ namespace Selririx.Pocoran.Brains
 			var hideCountDown = FieldWorker.Working && FieldWorker.HideCountDown;
 			if (!Tutorial.IsNewFieldTutorial() && !Tutorial.Is(101, -1, Tutorial.Operator.Equal) && !hideCountDown)
 			{
+				// 待機中に操作がなければカウントダウンを出す
+				SingletonMonoBehaviour<CountDownManager>.Instance.Inisialize(_ => IsIdle, null);
 				SingletonMonoBehaviour<CountDownManager>.Instance.CountStart();
 			}
 			SingletonMonoBehaviour<CameraMoveManager>.Instance.term = () => PopupCover.Instance.IsShow == false;
@@ -654,6 +670,29 @@ namespace Selririx.Pocoran.Brains
 				isSuccess => fsm.SendEvent (isSuccess ? "GO_NEXT" : "IDLE"),
 				ex => PlayMakerExtensions.Idle(fsm)
 			);
+		}
+
+		/// <summary>
+		/// タスクの条件(利用可否・消費・必要アイテム・コーデ)を確かめて、始めるか参加する
+		/// </summary>
+		void OnTask () {
+			taskObjectGroupController.ConfirmRequirement(
+				isJoin => fsm.SendEvent (isJoin ? "TASK_JOIN" : "TASK_START"),
+				() => PlayMakerExtensions.Idle(fsm));
+		}
+
+		/// <summary>
+		/// タスク達成. 解決して報酬を受け取る
+		/// </summary>
+		void OnPositive () {
+			taskObjectGroupController.TaskSuccess (() => taskObjectGroupController.TaskEnd (() => PlayMakerExtensions.Idle(fsm), OnError));
+		}
+
+		/// <summary>
+		/// タスク失敗
+		/// </summary>
+		void OnNegative () {
+			taskObjectGroupController.TaskFail (() => taskObjectGroupController.TaskEnd (() => PlayMakerExtensions.Idle(fsm), OnError));
 		}
 
 		/// <summary>
