@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Selririx.Framework;
+using Selririx.Pocoran.Utils;
 using Selririx.Pocoran.Model;
 using Selririx.Pocoran.Models;
 
@@ -21,6 +23,10 @@ namespace Selririx.Pocoran.Dao
 
 		public void Request(List<UserRoomSetting> settings, Action<BlankResponse> onNext, Action<Exception> onError)
 		{
+			// 部屋に戻った時も同じ設定になるよう端末のデータも書き換える
+			var rdb = ApplicationMonoBehaviour<Rdb>.Instance;
+			rdb.DeleteAll<UserRoomSetting>();
+			rdb.InsertDataAll(settings);
 			foreach (var setting in settings)
 			{
 				var postData = new Dictionary<string, string>();

@@ -86,7 +86,18 @@ namespace UnityEngine.StandIn
             return g;
         }
 
-        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); }
+        // A part that the code names a prefab (a field ending in "Prefab") was an asset that the scene pointed at, not one of
+        // its objects: a blank prefab, outside the scene, that the code instantiates.
+        internal static GameObject MakePart(GameObject host, string name, int depth)
+        {
+            if (!name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase)) return MakeChild(host, name, depth);
+            var g = GameObject.CreateAsset(name);
+            g.m_BlankDepth = depth;
+            if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
+            return g;
+        }
+
+        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); SceneValues.MakeTagged(c, depth); }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
 
         static void FillObject(object target, GameObject host, int depth)
@@ -96,7 +107,7 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth));
+                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth, f.Name));
                     continue;
                 }
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
@@ -208,8 +219,8 @@ namespace UnityEngine.StandIn
             if (typeof(Object).IsAssignableFrom(ft))
             {
                 if (host == null || depth >= MaxDepth || ft.IsAbstract || ft.IsInterface) return null;
-                if (ft == typeof(GameObject)) return MakeChild(host, name, depth + 1);
-                if (typeof(Component).IsAssignableFrom(ft)) return MakeChild(host, name, depth + 1).AddComponent(ft);
+                if (ft == typeof(GameObject)) return MakePart(host, name, depth + 1);
+                if (typeof(Component).IsAssignableFrom(ft)) return MakePart(host, name, depth + 1).AddComponent(ft);
                 return null;
             }
             if (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && depth < MaxDepth + 2

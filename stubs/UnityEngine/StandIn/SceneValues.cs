@@ -2,8 +2,11 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), else
-// JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), a part
+// as the class of the component that the scene's object carried (one derived from the field's type), else JSON. Blank
+// applies the line when it builds the object's component blank; # starts a comment. A line whose field is "tag" names a
+// child that the scene or prefab held with that tag (Owner/child, Owner the class of a component on the object above it):
+// the child is made blank with its tag when that component is built blank, for the code that finds it by its tag.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,9 +71,23 @@ namespace UnityEngine.StandIn
             return false;
         }
 
-        internal static object Parse(Type ft, string value, GameObject host, int depth)
+        internal static void MakeTagged(Component c, int depth)
+        {
+            List<KeyValuePair<string, string>> list;
+            if (!Table.TryGetValue("tag", out list)) return;
+            foreach (var e in list)
+            {
+                int slash = e.Key.LastIndexOf('/');
+                if (slash <= 0 || e.Key.Substring(0, slash) != c.GetType().Name) continue;
+                string child = e.Key.Substring(slash + 1);
+                if (!c.transform.m_Children.Exists(t => t.name == child)) Blank.MakeChild(c.gameObject, child, depth + 1).tag = e.Value;
+            }
+        }
+
+        internal static object Parse(Type ft, string value, GameObject host, int depth, string name)
         {
             if (ft == typeof(string)) return value;
+            if (typeof(Component).IsAssignableFrom(ft)) return Blank.MakePart(host, name, depth + 1).AddComponent(Blank.FindType(value));
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
             Type element = ft.IsArray ? ft.GetElementType()

@@ -70,7 +70,7 @@ namespace Selririx.Pocoran.Controllers {
                     nameController = SingletonMonoBehaviour<PlayerBalloonManager>.Instance.CreatePlayerName(info.userProfile.name, info.IsFriend, gridWalkController.pivot);
                     nameController.gameObject.SetActive(this.isManekinVisibled);
                 }
-            }, null);
+            }, UnityEngine.Debug.LogException);
 
             visitorGroupController = groupController;
         }

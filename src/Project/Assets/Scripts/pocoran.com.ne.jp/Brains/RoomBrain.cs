@@ -166,6 +166,8 @@ namespace Selririx.Pocoran.Brains
 			}
 
 			stampEntrance.Init();
+			StartCoroutine(GreetingReady());
+			Instantiate(gainCapacityPrefab, transform).Check();
 
 			yield return new WaitWhile(
 				() => PreloadManagerRoot.Instance.tipsManager.isActiveAndEnabled
