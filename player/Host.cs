@@ -110,6 +110,24 @@ namespace Pocoran.Player
             return true;
         }
 
+        // A drag from the active object so named to another: pressed on the first, moved over the frames to where the
+        // second shows, and released over it (a drop there).
+        public static bool Drag(string from, string to, int frames)
+        {
+            var source = Find(from);
+            var target = Find(to);
+            if (source == null || target == null) return false;
+            Vector2 start = StandInPointer.ScreenPointOf(source), end = StandInPointer.ScreenPointOf(target);
+            StandInPointer.Down(source, start);
+            for (int i = 1; i <= frames; i++)
+            {
+                StandInPointer.Move(Vector2.Lerp(start, end, (float)i / frames));
+                EngineLoop.RunFrames(1);
+            }
+            StandInPointer.Up(target);
+            return true;
+        }
+
         static GameObject Find(string path)
         {
             var names = path.Split('/');

@@ -3,6 +3,7 @@
 //   look        the active scene and the active objects with their texts
 //   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn)
 //   hold NAME   a long press on the active object so named
+//   drag NAME TO   a drag from the active object so named to another, released over it
 //   frames N    runs N frames
 //   quit        ends
 using System;
@@ -15,6 +16,7 @@ namespace Pocoran.Player
     {
         const int FramesAfterInput = 150;
         const int HoldFrames = 120;
+        const int DragFrames = 10;
 
         public static int Main(string[] args)
         {
@@ -48,6 +50,11 @@ namespace Pocoran.Player
                         if (words.Length < 2 || !Host.Hold(words[1], HoldFrames)) Console.WriteLine("nothing named " + (words.Length < 2 ? "" : words[1]) + " is shown");
                         else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "drag":
+                        string[] ends = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+                        if (ends.Length < 2 || !Host.Drag(ends[0], ends[1], DragFrames)) Console.WriteLine("drag NAME TO: both must be shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "frames":
                         int n;
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
@@ -57,7 +64,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | hold NAME | frames N | quit");
+                        Console.WriteLine("look | tap NAME | hold NAME | drag NAME TO | frames N | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

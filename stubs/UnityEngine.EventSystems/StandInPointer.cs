@@ -1,7 +1,8 @@
 // Stand-in only (no such class in Unity): the device's touch for the player and tests. It sends pointer input straight to a
 // named object as Unity's input module would after its raycast: enter, down, potential drag, drag, up, click, drop, exit,
 // each to the object's handlers or the first parent that handles it. Button, Toggle, InputField... react through their own
-// handlers. The project's code never calls it.
+// handlers; the pointer's place is the mouse position (Input.mousePosition), as a touch is on the device. The project's code
+// never calls it.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -34,6 +35,7 @@ namespace UnityEngine.EventSystems
             data.position = screenPosition;
             data.pressPosition = screenPosition;
             data.delta = Vector2.zero;
+            Input.mousePosition = screenPosition;
             var hit = new RaycastResult { gameObject = target, screenPosition = screenPosition, worldPosition = target != null ? target.transform.position : Vector3.zero };
             data.pointerCurrentRaycast = hit;
             data.pointerPressRaycast = hit;
@@ -65,6 +67,7 @@ namespace UnityEngine.EventSystems
             if (data == null) return;
             data.delta = screenPosition - data.position;
             data.position = screenPosition;
+            Input.mousePosition = screenPosition;
             if (data.pointerDrag == null) return;
             if (!data.dragging)
             {

@@ -83,6 +83,24 @@ namespace Selririx.Pocoran.Brains
             nameplate.text = otherUserInformation.userProfile.GetName() + " の部屋";
         }
 
+        /// <summary>マス目を作り、相手の家具と相手のまねきんを並べる</summary>
+        protected override IEnumerator EndOfInitialize()
+        {
+            InitGridField();
+            interiorGroupController.OwnerUserId = roomHostUserId;
+            interiorGroupController.Init(userRooms, null, null);
+            btnLight.SetSwitchState(userRoomSettings[0].IsLightOn);
+
+            otherRoomHostPlayer = Instantiate(otherRoomHostPlayerPrefab);
+            otherRoomHostPlayer.userRoomList = userRooms;
+            otherRoomHostPlayer.hostUserInfomation = otherUserInformation;
+            otherRoomHostPlayer.Initialize(roomHostUserId);
+
+            yield return new WaitUntil(() => interiorGroupController.IsInitAll() && otherRoomHostPlayer.manekin != null);
+            PreloadManagerRoot.Instance.DisableTipsManager(isAnimate: true, isForceFinished: true);
+            PreloadManagerRoot.Instance.DisableLodingPunyu();
+        }
+
         protected override IEnumerator EndOfReady()
         {
             stampEntrance.Init();
@@ -393,11 +411,12 @@ namespace Selririx.Pocoran.Brains
             SingletonMonoBehaviour<GridManager>.Instance.Initialize(fieldRange, state);
         }
 
-        /// <summary>あいさつ・水やりの回数とボタンを出す</summary>
+        /// <summary>あいさつ・おすそ分け・水やりのボタンと回数を出す</summary>
         void InitActivityButtons()
         {
             gainCapacity = Instantiate(gainCapacityPrefab, transform);
             gainCapacity.greetingButton.SetAction(OnClickActivityButton);
+            gainCapacity.donateButton.SetAction(button => Donating());
             gainCapacity.wateringButton.SetAction(OnClickWatering);
             gainCapacity.Check();
         }

@@ -106,6 +106,7 @@ namespace Selririx.Pocoran.Controllers.Common
 			{
 				var args = new Dictionary<string, object>();
 				args["roomHostUserId"] = userId;
+				args["roomTerritoryId"] = 0L; // 指定なし: 相手のホームの部屋
 				SceneManager.Instance.Load(SceneManager.SceneName.OtherRoom, args);
 			};
 			Close();
