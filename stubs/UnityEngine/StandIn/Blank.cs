@@ -87,10 +87,15 @@ namespace UnityEngine.StandIn
         }
 
         // A part that the code names a prefab (a field ending in "Prefab") was an asset that the scene pointed at, not one of
-        // its objects: a blank prefab, outside the scene, that the code instantiates.
+        // its objects: a blank prefab, outside the scene, that the code instantiates. Another part is the child so named (one
+        // that a scene value pointing at it made first), else a new blank child.
         internal static GameObject MakePart(GameObject host, string name, int depth)
         {
-            if (!name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase)) return MakeChild(host, name, depth);
+            if (!name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
+            {
+                var made = host.m_Transform.m_Children.Find(t => t.name == name);
+                return made != null ? made.gameObject : MakeChild(host, name, depth);
+            }
             var g = GameObject.CreateAsset(name);
             g.m_BlankDepth = depth;
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
@@ -146,7 +151,8 @@ namespace UnityEngine.StandIn
             .ToDictionary(o => o.Value);
 
         // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it: such a field holds
-        // what the code makes at run time, not what a scene held, so it stays empty.
+        // what the code makes at run time, not what a scene held, so it stays empty. Clearing it (storing null) is not
+        // making it.
         static bool SetByOwnCode(FieldInfo f)
         {
             if (f.DeclaringType.Assembly == typeof(Blank).Assembly) return false; // the engine's own parts: a scene sets them
@@ -167,13 +173,16 @@ namespace UnityEngine.StandIn
             byte[] il;
             try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { return; }
             if (il == null) return;
+            var last = System.Reflection.Emit.OpCodes.Nop;
             for (int i = 0; i < il.Length;)
             {
                 short code = il[i] == 0xFE && i + 1 < il.Length ? (short)(0xFE00 | il[i + 1]) : il[i];
                 System.Reflection.Emit.OpCode op;
                 if (!s_OpCodes.TryGetValue(code, out op)) return;
                 i += op.Size;
-                if (op == System.Reflection.Emit.OpCodes.Stfld)
+                bool cleared = last == System.Reflection.Emit.OpCodes.Ldnull;
+                last = op;
+                if (op == System.Reflection.Emit.OpCodes.Stfld && !cleared)
                 {
                     try
                     {
@@ -220,7 +229,7 @@ namespace UnityEngine.StandIn
             {
                 if (host == null || depth >= MaxDepth || ft.IsAbstract || ft.IsInterface) return null;
                 if (ft == typeof(GameObject)) return MakePart(host, name, depth + 1);
-                if (typeof(Component).IsAssignableFrom(ft)) return MakePart(host, name, depth + 1).AddComponent(ft);
+                if (typeof(Component).IsAssignableFrom(ft)) return MakePart(host, name, depth + 1).GetComponent(ft);
                 return null;
             }
             if (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && depth < MaxDepth + 2

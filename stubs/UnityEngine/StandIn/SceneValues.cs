@@ -2,11 +2,13 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c), a part
-// as the class of the component that the scene's object carried (one derived from the field's type), else JSON. Blank
-// applies the line when it builds the object's component blank; # starts a comment. A line whose field is "tag" names a
-// child that the scene or prefab held with that tag (Owner/child, Owner the class of a component on the object above it):
-// the child is made blank with its tag when that component is built blank, for the code that finds it by its tag.
+// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c; a name
+// may add the class of the part's component, a:Class), a part as the class of the component that the scene's object carried
+// (one derived from the field's type) or as the path of names of another object of the same scene or prefab that it pointed
+// at (Root/a/b, Root/a/b:Class, or Root:Class for a part on the root itself), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
+// A line whose field is "tag" names a child that the scene or prefab held with that tag (Owner/child, Owner the class of a
+// component on the object above it): the child is made blank with its tag when that component is built blank, for the code
+// that finds it by its tag.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -84,10 +86,25 @@ namespace UnityEngine.StandIn
             }
         }
 
+        // The object at a path of names from the root of host's scene object or prefab (the first name is the root's), made
+        // blank where the scene held it and nothing has made it yet.
+        static GameObject PartAt(GameObject host, string[] names)
+        {
+            var t = host.transform;
+            while (t.parent != null) t = t.parent;
+            for (int i = 1; i < names.Length; i++) t = Blank.MakePart(t.gameObject, names[i], t.gameObject.m_BlankDepth + 1).transform;
+            return t.gameObject;
+        }
+
         internal static object Parse(Type ft, string value, GameObject host, int depth, string name)
         {
             if (ft == typeof(string)) return value;
-            if (typeof(Component).IsAssignableFrom(ft)) return Blank.MakePart(host, name, depth + 1).AddComponent(Blank.FindType(value));
+            if (typeof(Component).IsAssignableFrom(ft) && (value.Contains("/") || value.Contains(":")))
+            {
+                var named = value.Split(':');
+                return PartAt(host, named[0].Split('/')).GetComponent(named.Length > 1 ? Blank.FindType(named[1]) : ft);
+            }
+            if (typeof(Component).IsAssignableFrom(ft)) return Blank.MakePart(host, name, depth + 1).GetComponent(Blank.FindType(value));
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
             Type element = ft.IsArray ? ft.GetElementType()
@@ -97,8 +114,9 @@ namespace UnityEngine.StandIn
                 var names = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).ToArray();
                 var parts = names.Select(n =>
                 {
-                    var child = Blank.MakeChild(host, n, depth + 1);
-                    return element == typeof(GameObject) ? (object)child : child.AddComponent(element);
+                    var named = n.Split(':');
+                    var child = Blank.MakeChild(host, named[0], depth + 1);
+                    return element == typeof(GameObject) ? (object)child : child.AddComponent(named.Length > 1 ? Blank.FindType(named[1]) : element);
                 }).ToArray();
                 if (ft.IsArray)
                 {

@@ -41,6 +41,11 @@ namespace Selririx.Pocoran.Brains {
 			get { return this.fsm.ActiveStateName == "Idle"; }
 		}
 
+		protected override void Awake() {
+			base.Awake();
+			this.fsm = GetComponent<PlayMakerFSM>();
+		}
+
 		private void SetContainerPosition(bool show) {
 			float anchoredY = (show) ? 1040 : 304;
 			if(this.categoryTabs.transform.GetComponent<RectTransform>().anchoredPosition.y != anchoredY) {
@@ -126,6 +131,8 @@ namespace Selririx.Pocoran.Brains {
 		}
 
 		void OnIdle() {
+			// 並べ終えた一覧を出す
+			this.itemContainer.gameObject.SetActive(true);
 			// アイテム個数更新のためのリフレッシュ
 			this.Refresh();
 		}
