@@ -76,8 +76,10 @@ namespace Pocoran.Player
 
         static void Describe(GameObject obj, int depth, StringBuilder sb)
         {
-            var text = obj.GetComponents<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
-            bool tappable = obj.GetComponents<Component>().Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
+            // the parts the object has (asking a blank object for a part it lacks would make one)
+            var parts = obj.GetComponents<Component>();
+            var text = parts.OfType<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+            bool tappable = parts.Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
             if (depth == 0 || text != null || tappable)
             {
                 sb.Append(new string(' ', depth * 2)).Append(obj.name);

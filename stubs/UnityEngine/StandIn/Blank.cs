@@ -68,7 +68,8 @@ namespace UnityEngine.StandIn
             {
                 Type[] ts;
                 try { ts = a.GetTypes(); } catch (ReflectionTypeLoadException e) { ts = e.Types.Where(x => x != null).ToArray(); }
-                t = ts.FirstOrDefault(x => x.FullName == name) ?? ts.FirstOrDefault(x => x.Name == name);
+                // by its short name, only the engine's objects and parts (other libraries in the process hold classes so named)
+                t = ts.FirstOrDefault(x => x.FullName == name) ?? ts.FirstOrDefault(x => x.Name == name && typeof(Object).IsAssignableFrom(x));
                 if (t != null) break;
             }
             lock (s_Types) s_Types[name] = t;

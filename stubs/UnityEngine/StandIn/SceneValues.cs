@@ -1,14 +1,15 @@
 // Stand-in only: the values and wiring that the scenes and prefabs held, read from one plain file that ships beside the
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
-// The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
-// names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, an array or list of parts as names of blank children made for it (a,b,c; a name
-// may add the class of the part's component, a:Class), a part as the class of the component that the scene's object carried
-// (one derived from the field's type) or as the path of names of another object of the same scene or prefab that it pointed
-// at (Root/a/b, Root/a/b:Class, or Root:Class for a part on the root itself), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment.
-// A line whose field is "tag" names a child that the scene or prefab held with that tag (Owner/child, Owner the class of a
-// component on the object above it): the child is made blank with its tag when that component is built blank, for the code
-// that finds it by its tag.
+// The path starts at the scene's or prefab's root object, or at an object that carries the named component
+// (BottomMenu/btnRoom names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the
+// field's type: an enum by name, a number, a bool, a string as it stands, an array or list of parts as names of blank
+// children made for it (a,b,c; a name may add the class of the part's component, a:Class), a part as the class of the
+// component that the scene's object carried (one derived from the field's type) or as the path of names of another
+// object of the same scene or prefab that it pointed at (Root/a/b, Root/a/b:Class, or Root:Class for a part on the root
+// itself), else JSON. Blank applies the line when it builds the object's component blank; # starts a comment. A line
+// whose field is "tag" names a child that the scene or prefab held with that tag (Owner/child, Owner the class of a
+// component on the object above it): the child is made blank with its tag when that component is built blank, for the
+// code that finds it by its tag.
 using System;
 using System.Collections;
 using System.Collections.Generic;
