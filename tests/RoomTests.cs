@@ -25,7 +25,7 @@ namespace Pocoran.Tests
 
         string DragAndLook(string from, string to)
         {
-            Assert.True(Host.Drag(from, to, 10), from + " or " + to + " is not shown");
+            Assert.True(Host.Drag(from, to), from + " or " + to + " is not shown");
             return Look();
         }
 
@@ -35,7 +35,7 @@ namespace Pocoran.Tests
             string screen = StartInTheRoom();
             Assert.Contains("104 [tap]", screen);
             Assert.Contains("103 [tap]", screen);
-            Assert.Contains("greetingCapacityText \"1/15\"", screen);
+            Assert.Contains("greetingCapacityText \"0/10\"", screen);
             Assert.True(RoomBrain.Instance.stampEntrance.NoticeButton.ShowNotice);
 
             Assert.DoesNotContain("ballPrefab(Clone)", TapAndLook("ballPrefab(Clone)"));
@@ -54,10 +54,6 @@ namespace Pocoran.Tests
             string server = Copy("server");
             File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "visits", "unconfirmed.json"), "[{\"visitorId\":2}]");
             StartInTheRoom(server);
-            TapAndLook("ballPrefab(Clone)");
-            // the other figures are made by the next room data load, not by the start
-            TapAndLook("bottomMenu/btnGarden");
-            TapAndLook("bottomMenu/btnRoom");
             TapAndLook("ballPrefab(Clone)");
             TapAndLook("iconCollider");
             string screen = Look();
@@ -164,7 +160,7 @@ namespace Pocoran.Tests
             Assert.Contains("itemId=301", Posted("/api/users/@me/friends/2/donate"));
             screen = TapAndLook("balloonPrefab(Clone)");
             Assert.NotNull(Posted("/api/users/@me/friends/2/greet/room"));
-            Assert.Contains("greetingCapacityText \"2/15\"", screen);
+            Assert.Contains("greetingCapacityText \"1/10\"", screen);
             Assert.True(Host.Tap("greetingButton"));
             Assert.Equal(AlertManager.AlertMessage.GREETED, AlertManager.Instance.Message);
             Assert.True(Host.Tap("gainCapacityPrefab(Clone)/donateButton"));

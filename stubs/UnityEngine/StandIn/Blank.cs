@@ -1,7 +1,7 @@
 // Stand-in only: builds objects "blank" as a scene or prefab would hold them. A component added to a blank object gets
 // its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
 // Component or GameObject fields with a blank child object named after the field (depth-limited), art (textures,
-// sprites, sounds, materials) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
+// sprites, sounds, materials, animation clips) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
 // lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
 // empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
 // sets stays as it is: it holds what the code makes at run time, which no scene held. A value that the scene held for the
@@ -76,34 +76,26 @@ namespace UnityEngine.StandIn
             return t;
         }
 
-        // A blank child object of host, in its scene (with a RectTransform under a RectTransform).
+        // A blank child object of host, in its scene (with a RectTransform under a RectTransform). One named for a prefab
+        // (gridItemPrefab, prefabSeed) is what the code instantiates: a prefab asset, as the scene held it, not in the scene.
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
             g.m_Blank = true; g.m_BlankDepth = depth;
-            if (host.m_IsAsset) g.MakeAsset();
+            bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
-            g.m_Transform.SetParent(host.m_Transform, false);
+            if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
+            SceneValues.MakeChildren(g, depth);
             return g;
         }
 
-        // A part that the code names a prefab (a field ending in "Prefab") was an asset that the scene pointed at, not one of
-        // its objects: a blank prefab, outside the scene, that the code instantiates. Another part is the child so named (one
-        // that a scene value pointing at it made first), else a new blank child.
-        internal static GameObject MakePart(GameObject host, string name, int depth)
+        internal static void Fill(Component c, int depth)
         {
-            if (!name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
-            {
-                var made = host.m_Transform.m_Children.Find(t => t.name == name);
-                return made != null ? made.gameObject : MakeChild(host, name, depth);
-            }
-            var g = GameObject.CreateAsset(name);
-            g.m_BlankDepth = depth;
-            if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
-            return g;
+            SceneValues.BeginBuild();
+            try { FillObject(c, c.m_GameObject, depth); SceneValues.MakeTagged(c, depth); }
+            finally { SceneValues.EndBuild(); }
         }
-
-        internal static void Fill(Component c, int depth) { FillObject(c, c.m_GameObject, depth); SceneValues.MakeTagged(c, depth); }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
 
         static void FillObject(object target, GameObject host, int depth)
@@ -113,7 +105,7 @@ namespace UnityEngine.StandIn
                 string held;
                 if (target is Component && SceneValues.TryGet(host, f.Name, out held))
                 {
-                    f.SetValue(target, SceneValues.Parse(f.FieldType, held, host, depth, f.Name));
+                    SceneValues.Set(target, f, host, held, depth);
                     continue;
                 }
                 if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
@@ -140,10 +132,10 @@ namespace UnityEngine.StandIn
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
 
-        // Art that a scene held (textures, sprites, sounds, materials): a blank placeholder.
+        // Art that a scene held (textures, sprites, sounds, materials, animation clips): a blank placeholder.
         static bool IsArt(Type t)
         {
-            return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material);
+            return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material) || t == typeof(AnimationClip);
         }
 
         static readonly Dictionary<Type, HashSet<(Module, int)>> s_SetFields = new Dictionary<Type, HashSet<(Module, int)>>();
@@ -151,9 +143,8 @@ namespace UnityEngine.StandIn
             .GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null))
             .ToDictionary(o => o.Value);
 
-        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it: such a field holds
-        // what the code makes at run time, not what a scene held, so it stays empty. Clearing it (storing null) is not
-        // making it.
+        // Whether the code of the field's class (its methods, coroutines and lambdas) stores into it (null aside): such a field
+        // holds what the code makes at run time, not what a scene held, so it stays empty.
         static bool SetByOwnCode(FieldInfo f)
         {
             if (f.DeclaringType.Assembly == typeof(Blank).Assembly) return false; // the engine's own parts: a scene sets them
@@ -181,9 +172,9 @@ namespace UnityEngine.StandIn
                 System.Reflection.Emit.OpCode op;
                 if (!s_OpCodes.TryGetValue(code, out op)) return;
                 i += op.Size;
-                bool cleared = last == System.Reflection.Emit.OpCodes.Ldnull;
+                bool storesNull = last == System.Reflection.Emit.OpCodes.Ldnull; // letting go of a part is not making one
                 last = op;
-                if (op == System.Reflection.Emit.OpCodes.Stfld && !cleared)
+                if (op == System.Reflection.Emit.OpCodes.Stfld && !storesNull)
                 {
                     try
                     {
@@ -229,8 +220,8 @@ namespace UnityEngine.StandIn
             if (typeof(Object).IsAssignableFrom(ft))
             {
                 if (host == null || depth >= MaxDepth || ft.IsAbstract || ft.IsInterface) return null;
-                if (ft == typeof(GameObject)) return MakePart(host, name, depth + 1);
-                if (typeof(Component).IsAssignableFrom(ft)) return MakePart(host, name, depth + 1).GetComponent(ft);
+                if (ft == typeof(GameObject)) return MakeChild(host, name, depth + 1);
+                if (typeof(Component).IsAssignableFrom(ft)) return MakeChild(host, name, depth + 1).AddComponent(ft);
                 return null;
             }
             if (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && depth < MaxDepth + 2

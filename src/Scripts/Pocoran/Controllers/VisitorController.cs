@@ -70,7 +70,7 @@ namespace Selririx.Pocoran.Controllers {
                     nameController = SingletonMonoBehaviour<PlayerBalloonManager>.Instance.CreatePlayerName(info.userProfile.name, info.IsFriend, gridWalkController.pivot);
                     nameController.gameObject.SetActive(this.isManekinVisibled);
                 }
-            }, UnityEngine.Debug.LogException);
+            }, Debug.LogException);
 
             visitorGroupController = groupController;
         }

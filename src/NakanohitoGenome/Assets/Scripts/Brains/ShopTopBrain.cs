@@ -159,6 +159,11 @@ namespace Selririx.Pocoran.Brains
             }
 
             ApplicationMonoBehaviour<SceneManager>.Instance.SetSceneEndCallback(FinalizeScene);
+
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                buttons[i].SetAction(LoadScene, () => IsIdle);
+            }
         }
 
         private void FinalizeScene()
@@ -187,6 +192,8 @@ namespace Selririx.Pocoran.Brains
         }
         protected override IEnumerator EndOfInitialize()
         {
+            topBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
+            bottomBanner.SetAction(fsm.GoBusy, fsm.GoIdle, () => IsIdle);
             // 初期化完了を待って
             yield return new WaitUntil(() => this.IsIdle);
 
