@@ -75,9 +75,8 @@ namespace Pocoran.Tests
             Look(); // the host comes to the door and the donation popup opens
             TapAndLook("coverView");
             TapAndLook("103/interior_103(Clone)");
-            var scene = SceneManager.Instance.currentScene;
-            Assert.Equal("OtherGarden", scene.SceneName);
-            Assert.Equal(2L, scene.info["hostUserId"]);
+            Assert.Equal("OtherGarden", Host.ActiveScene);
+            Assert.Equal(2L, SceneManager.Instance.currentScene.info["hostUserId"]);
         }
 
         [Fact]
@@ -171,7 +170,7 @@ namespace Pocoran.Tests
         }
 
         [Fact]
-        public void WateringInAFriendsRoomGoesToTheFriendsGardenToWater()
+        public void WateringInAFriendsRoomWatersInTheFriendsGarden()
         {
             StartInTheRoom();
             TapAndLook("ballPrefab(Clone)");
@@ -179,9 +178,11 @@ namespace Pocoran.Tests
             Look(); // the host comes to the door and the donation popup opens
             TapAndLook("coverView");
             TapAndLook("wateringButton");
-            var scene = SceneManager.Instance.currentScene;
-            Assert.Equal("OtherGarden", scene.SceneName);
-            Assert.Equal("true", scene.info["watering"]);
+            string screen = Look();
+            Assert.Equal("OtherGarden", Host.ActiveScene);
+            Assert.Equal("true", SceneManager.Instance.currentScene.info["watering"]);
+            Assert.NotNull(Posted("/api/users/@me/friends/2/water"));
+            Assert.Contains("wateringCapacityText \"1/10\"", screen);
         }
     }
 }
