@@ -49,7 +49,7 @@ namespace Pocoran.Tests
         }
 
         [Fact]
-        public void AVisitorAtTheDoorComesInWhenTheInterphoneIsTapped()
+        public void AVisitorAtTheDoorComesInWhenTheInterphoneIsTappedAndTheirProfileVisitsTheirRoom()
         {
             string server = Copy("server");
             File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "visits", "unconfirmed.json"), "[{\"visitorId\":2}]");
@@ -60,6 +60,12 @@ namespace Pocoran.Tests
             Assert.NotNull(Posted("/api/users/@me/visitors/2/confirm"));
             Assert.Contains("visi 2", screen);
             Assert.Contains("txtNormal \"ともだち\"", screen);
+
+            // the visitor's profile visits their room (the home room, as the profile names none)
+            Assert.Contains("txtName \"ともだち\"", TapAndLook("TouchTarget"));
+            TapAndLook("btnVisit");
+            Assert.Equal("OtherRoom", Host.ActiveScene);
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /api/users/2/rooms/1/items");
         }
 
         [Fact]
