@@ -39,7 +39,7 @@ namespace Pocoran.Tests
             Assert.True(RoomBrain.Instance.stampEntrance.NoticeButton.ShowNotice);
 
             Assert.DoesNotContain("ballPrefab(Clone)", TapAndLook("ballPrefab(Clone)"));
-            Assert.Equal(105, UserDataManager.Instance.GetStatus().candy);
+            Assert.Equal(110, UserDataManager.Instance.GetStatus().candy);
 
             TapAndLook("btnLight");
             Assert.Contains("light=0", Posted("/api/users/@me/rooms/setting"));

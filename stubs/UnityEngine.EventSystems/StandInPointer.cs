@@ -2,7 +2,8 @@
 // named object as Unity's input module would after its raycast: enter, down, potential drag, drag, up, click, drop, exit,
 // each to the object's handlers or the first parent that handles it. Button, Toggle, InputField... react through their own
 // handlers. The touch is Input's finger too (its touch and mouse: pressed at the object's place on the screen, moved,
-// released), and a tap holds the press for a frame, as a finger does. The project's code never calls it.
+// released), and a tap holds the press for a frame, as a finger does; the pressed object stays under the finger (the
+// EventSystem's raycast) until the next press. The project's code never calls it.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -47,9 +48,9 @@ namespace UnityEngine.EventSystems
             // a press anywhere but on the selected object (or on nothing) drops the selection, as Unity's input module does
             var selectable = ExecuteEvents.GetEventHandler<ISelectHandler>(target);
             if (selectable != es.currentSelectedGameObject) es.SetSelectedGameObject(null, data);
+            es.pointerOverObject = target;
             if (target == null) return data;
 
-            es.pointerOverObject = es.lastOverObject = target.transform is RectTransform ? target : null;
             Enter(target, data);
 
             var pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
@@ -120,7 +121,6 @@ namespace UnityEngine.EventSystems
             s_Entered.Clear();
             data.pointerEnter = null;
             data.hovered.Clear();
-            if (data.eventSystem != null) data.eventSystem.pointerOverObject = null;
         }
 
         // A press at 'from', a drag in 'steps' moves to 'to' (a frame each, as a finger moves), and a release over the object

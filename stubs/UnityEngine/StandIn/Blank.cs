@@ -1,10 +1,12 @@
 // Stand-in only: builds objects "blank" as a scene or prefab would hold them. A component added to a blank object gets
 // its null serialized fields (public or [SerializeField]; not static, readonly or [NonSerialized]) filled before Awake:
 // Component or GameObject fields with a blank child object named after the field (depth-limited), art (textures,
-// sprites, sounds, materials, animation clips) and data assets (ScriptableObject) with a blank placeholder, arrays of art or parts and
-// lists of [Serializable] data with one (an empty list of data from an initializer too), other arrays and lists with
-// empty ones, strings with "", [Serializable] classes with new instances (filled the same way). An object or list field that the class's own code
-// sets stays as it is: it holds what the code makes at run time, which no scene held. A value that the scene held for the
+// sprites, sounds, materials, animation clips) and data assets (ScriptableObject) with a blank placeholder (in a data
+// asset, a prefab field with a blank prefab), arrays of art or parts and lists of [Serializable] data with one (an empty
+// list of data from an initializer too), the empty slots of an array of parts that an initializer sized with blank parts,
+// other arrays and lists with empty ones, strings with "", [Serializable] classes with new instances (filled the same
+// way). An object or list field that the class's own code sets stays as it is: it holds what the code makes at run time,
+// which no scene held (a component's field; a data class's own setters do not count). A value that the scene held for the
 // field (SceneValues) is set in place of the blank one.
 using System;
 using System.Collections;
@@ -81,19 +83,23 @@ namespace UnityEngine.StandIn
         internal static GameObject MakeChild(GameObject host, string name, int depth)
         {
             var g = new GameObject(name);
-            g.m_Blank = true; g.m_BlankDepth = depth;
             bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            g.m_Blank = true; g.m_BlankDepth = prefab ? 0 : depth; // a prefab is a root of its own
             if (host.m_IsAsset || prefab) g.MakeAsset();
             if (host.m_Transform is RectTransform) g.AddComponent<RectTransform>();
             if (!prefab) g.m_Transform.SetParent(host.m_Transform, false);
-            SceneValues.MakeChildren(g, depth);
+            SceneValues.MakeChildren(g, g.m_BlankDepth);
             return g;
         }
 
         internal static void Fill(Component c, int depth)
         {
+            // a part of the UI (the scene value "transform RectTransform" names it) has a RectTransform
+            string held;
+            if (!(c is Transform) && !(c.m_GameObject.m_Transform is RectTransform) && SceneValues.TryGet(c.m_GameObject, "transform", out held) && held == "RectTransform")
+                c.m_GameObject.AddComponent<RectTransform>();
             SceneValues.BeginBuild();
-            try { FillObject(c, c.m_GameObject, depth); SceneValues.MakeTagged(c, depth); }
+            try { FillObject(c, c.m_GameObject, depth); }
             finally { SceneValues.EndBuild(); }
         }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
@@ -108,13 +114,20 @@ namespace UnityEngine.StandIn
                     SceneValues.Set(target, f, host, held, depth);
                     continue;
                 }
-                if (host != null && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
+                if (target is Component && (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(IList).IsAssignableFrom(f.FieldType)) && SetByOwnCode(f)) continue;
                 object v = f.GetValue(target);
                 if (v is IList entries && entries.Count == 0 && IsDataList(f.FieldType) && host != null)
                 {
                     // The entries a scene held for a list of data (an initializer leaves it empty): one, blank.
                     object entry = Make(f.FieldType.GetGenericArguments()[0], f.Name, host, depth);
                     if (entry != null) entries.Add(entry);
+                    continue;
+                }
+                if (v is Array slots && host != null && IsPart(f.FieldType.GetElementType()))
+                {
+                    // The parts a scene held in the slots of an array that an initializer sized (new Image[4]).
+                    for (int i = 0; i < slots.Length; i++)
+                        if (slots.GetValue(i) == null) slots.SetValue(Make(f.FieldType.GetElementType(), f.Name + i, host, depth), i);
                     continue;
                 }
                 if (v != null && !(v is Object && !(Object)v)) continue;
@@ -132,8 +145,18 @@ namespace UnityEngine.StandIn
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }
 
+        // Whether a component holds UI parts (a RectTransform or a UI control among its serialized fields).
+        internal static bool HoldsUi(Type type)
+        {
+            return SerializedFields(type).Any(f =>
+            {
+                var t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+                return t == typeof(RectTransform) || typeof(EventSystems.UIBehaviour).IsAssignableFrom(t);
+            });
+        }
+
         // Art that a scene held (textures, sprites, sounds, materials, animation clips): a blank placeholder.
-        static bool IsArt(Type t)
+        internal static bool IsArt(Type t)
         {
             return t == typeof(Texture) || t == typeof(Texture2D) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material) || t == typeof(AnimationClip);
         }
@@ -219,6 +242,12 @@ namespace UnityEngine.StandIn
             }
             if (typeof(Object).IsAssignableFrom(ft))
             {
+                if (host == null && !ft.IsAbstract && IsPart(ft))
+                {
+                    // a prefab that a data asset refers to: a blank prefab
+                    var prefab = GameObject.CreateAsset(name);
+                    return ft == typeof(GameObject) ? (object)prefab : prefab.GetComponent(ft);
+                }
                 if (host == null || depth >= MaxDepth || ft.IsAbstract || ft.IsInterface) return null;
                 if (ft == typeof(GameObject)) return MakeChild(host, name, depth + 1);
                 if (typeof(Component).IsAssignableFrom(ft)) return MakeChild(host, name, depth + 1).AddComponent(ft);

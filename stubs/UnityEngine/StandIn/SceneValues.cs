@@ -2,7 +2,8 @@
 // program (Resources/SceneValues.txt). Each line: the object's path of names, its field, and the value, split by tabs.
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
-// a number, a bool, a string as it stands, JSON for the rest. A part (a component or GameObject field), or each entry of a
+// a number, a bool, a string as it stands, an array or list of art (clips, sprites...) as the names of blank placeholders,
+// JSON for the rest. A part (a component or GameObject field), or each entry of a
 // list of parts (a,b,c), is one of:
 //   name, a/b/name      a blank child so named (under blank objects a and b) carrying the field's class;
 //   name:Class          the same, carrying the named class (one derived from the field's);
@@ -11,10 +12,10 @@
 //   @Root/a/b           the part that the scene pointed at elsewhere in the same root, set once the root is built;
 //   ... (off)           (after a made part) the scene held it inactive;
 //   ... (only)          (after a made part) it holds the class the scene named and no other part is added to it on ask.
-// Blank applies the line when it builds the object's component blank; # starts a comment. The field "children" names
-// the children that the scene held under a blank object (the cells of a scroll's content): a list of parts as above. The
-// field "tag" names a child that the scene or prefab held with that tag (Owner/child, Owner the class of a component on the
-// object above it): it is made blank with its tag when that component is built blank, for the code that finds it by tag.
+// The field "transform" with the value RectTransform makes the object a part of the UI. Blank applies the line when it
+// builds the object's component blank; # starts a comment. The field "children" names
+// the children that the scene held under a blank object (the cells of a scroll's content): a list of parts as above.
+// A path "tag:Tag" with the field "components" names an object that the code finds by its tag (Tagged).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,6 +80,23 @@ namespace UnityEngine.StandIn
             return false;
         }
 
+        // An object that the scene held and the code finds by its tag, built blank when first asked for: the line
+        // "tag:Tag<TAB>components<TAB>Type,Type" (its components).
+        internal static GameObject Tagged(string tag)
+        {
+            List<KeyValuePair<string, string>> list;
+            if (!Table.TryGetValue("components", out list)) return null;
+            foreach (var e in list)
+            {
+                if (e.Key != "tag:" + tag) continue;
+                var g = Blank.BuildRoot(tag, null);
+                g.tag = tag;
+                foreach (var n in e.Value.Split(',')) g.AddComponent(Blank.FindType(n.Trim()));
+                return g;
+            }
+            return null;
+        }
+
         static bool IsPart(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
 
         // A part made for a field (field: its name, for a single part) or for an entry of a list of parts (field null).
@@ -111,19 +129,6 @@ namespace UnityEngine.StandIn
             if (!TryGet(g, "children", out value)) return;
             foreach (var entry in value.Split(','))
                 Part(g, entry.Trim(), entry.IndexOf(':') < 0 ? typeof(GameObject) : typeof(Component), -1, null);
-        }
-
-        internal static void MakeTagged(Component c, int depth)
-        {
-            List<KeyValuePair<string, string>> list;
-            if (!Table.TryGetValue("tag", out list)) return;
-            foreach (var e in list)
-            {
-                int slash = e.Key.LastIndexOf('/');
-                if (slash <= 0 || e.Key.Substring(0, slash) != c.GetType().Name) continue;
-                string child = e.Key.Substring(slash + 1);
-                if (!c.transform.m_Children.Exists(t => t.name == child)) Blank.MakeChild(c.gameObject, child, depth + 1).tag = e.Value;
-            }
         }
 
         // Parts held elsewhere in the root (@path): set once the outermost blank build ends, when every part is there.
@@ -167,6 +172,17 @@ namespace UnityEngine.StandIn
             if (IsPart(ft)) return Part(host, value.Trim(), ft, depth, field);
             Type element = ft.IsArray ? ft.GetElementType()
                 : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+            if (element != null && typeof(Object).IsAssignableFrom(element) && !IsPart(element))
+            {
+                // art (clips, sprites...) that the scene held, by names: blank placeholders
+                var art = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).Select(n => Resources.Blank(n, element)).ToArray();
+                var a = Array.CreateInstance(element, art.Length);
+                for (int i = 0; i < art.Length; i++) a.SetValue(art[i], i);
+                if (ft.IsArray) return a;
+                var l = (IList)Activator.CreateInstance(ft);
+                foreach (var p in art) l.Add(p);
+                return l;
+            }
             if (element != null && IsPart(element))
             {
                 var parts = value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0).Select(n => Part(host, n, element, depth, null)).ToArray();
@@ -180,7 +196,8 @@ namespace UnityEngine.StandIn
                 foreach (var p in parts) l.Add(p);
                 return l;
             }
-            return Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft);
+            // data as Unity serializes it (public and [SerializeField] fields); a data asset's own JSON as it stands
+            return typeof(Object).IsAssignableFrom(ft) ? Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft) : JsonUtility.FromJson(value, ft);
         }
     }
 }
