@@ -123,15 +123,16 @@ namespace UnityEngine.EventSystems
             data.hovered.Clear();
         }
 
-        // A press at 'from', a drag in 'steps' moves to 'to' (a frame each, as a finger moves), and a release over the object.
-        public static void Drag(GameObject target, Vector2 from, Vector2 to) { Drag(target, from, to, 5); }
+        // A press at 'from', a drag in 'steps' moves to 'to' (a frame each, as a finger moves), and a release over the object
+        // (or over the one where the drag ends).
+        public static void Drag(GameObject target, Vector2 from, Vector2 to, GameObject over = null) { Drag(target, from, to, 5, over); }
 
-        public static void Drag(GameObject target, Vector2 from, Vector2 to, int steps)
+        public static void Drag(GameObject target, Vector2 from, Vector2 to, int steps, GameObject over = null)
         {
             Down(target, from);
             StandIn.EngineLoop.RunFrames(1);
             for (int i = 1; i <= steps; i++) { Move(Vector2.Lerp(from, to, (float)i / steps)); StandIn.EngineLoop.RunFrames(1); }
-            Up(target);
+            Up(over ?? target);
         }
 
         // Typing into an InputField (on the object or a parent): its text becomes the given one, then editing ends.
