@@ -132,5 +132,21 @@ namespace Pocoran.Tests
             Assert.DoesNotContain("400005 [tap]", screen);
             Assert.Equal(2, OwnedItemManager.Instance.GetCommodityItemCount(700001));
         }
+
+        [Fact]
+        public void AnInteriorItemEvolvesThroughItsTreeInRoomEdit()
+        {
+            StartInTheRoom();
+            TapAndLook("ballPrefab(Clone)");
+            HoldAndLook("104");
+            Assert.Equal("RoomEdit", Host.ActiveScene);
+            Assert.Contains("itemNameText \"いす\"", TapAndLook("shinkaButton"));
+            string screen = TapAndLook("shinkaPopup(Clone)/Button0");
+            Assert.Contains(Host.Server.Requests, r => r.ToString().StartsWith("POST /api/users/@me/items/1004/evolve?700001=3"));
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/rooms/all/items");
+            Assert.Contains("txtMessage \"進化しました\"", screen);
+            Assert.Contains("106 [tap]", screen);
+            Assert.DoesNotContain("104 [tap]", screen);
+        }
     }
 }
