@@ -103,6 +103,20 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void AFriendsProfileVisitsTheirRoomWhereTheGreetingIsSent()
+        {
+            OpenTheFriendsPopup();
+            TapAndLook("friend:0/avatarThumbnailNode/AvatarThumbnail(Clone)");
+            string screen = TapAndLook("playerProfilePopupPrefab(Clone)/btnVisit");
+            Assert.Equal("OtherRoom", Host.ActiveScene);
+            Assert.Contains("nameplate \"ともだち の部屋\"", screen);
+            TapAndLook("coverView");
+            screen = TapAndLook("balloonPrefab(Clone)");
+            Assert.True(Asked("POST /api/users/@me/friends/2/greet/room"));
+            Assert.Contains("greetingCapacityText \"1/10\"", screen);
+        }
+
+        [Fact]
         public void AFailedFriendRequestIsAnsweredWithTheErrorPopups()
         {
             OpenTheFriendsPopup();
