@@ -192,10 +192,13 @@ namespace Pocoran.Player
             return true;
         }
 
+        // PATH#N names the Nth of the shown objects so named (the pages of a list, each holding the same names).
         static GameObject Find(string path)
         {
+            int hash = path.LastIndexOf('#'), nth;
+            if (hash <= 0 || !int.TryParse(path.Substring(hash + 1), out nth)) nth = 1; else path = path.Substring(0, hash);
             var names = path.Split('/');
-            return EngineLoop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && Named(g.transform, names));
+            return EngineLoop.LiveGameObjects().Where(g => g.activeInHierarchy && Named(g.transform, names)).Skip(nth - 1).FirstOrDefault();
         }
 
         static bool Named(Transform t, string[] names)

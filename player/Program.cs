@@ -2,6 +2,7 @@
 //   dotnet run --project player [-- --server DIR] [--storage DIR]
 //   look        the active scene and the active objects with their texts (a web view: its page and the page's links)
 //   tap NAME    clicks the active object so named (NAME may be a path of names: Popup(Clone)/btn), or a shown page's link
+//               (NAME#N: the Nth shown object so named, where pages of a list hold the same names)
 //   tap X Y     a tap on the screen at that point where no object is (the ground of a field)
 //   hold NAME   a long press on the active object so named
 //   slide NAME V  drags the shown slider so named to the value V

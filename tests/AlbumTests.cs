@@ -119,5 +119,25 @@ namespace Pocoran.Tests
             Assert.Contains("txtCurrent \"ブロンズ\"", screen);
             Assert.Contains("txtNext \"あと10いいね\"", screen);
         }
+
+        [Fact]
+        public void TheFieldsVoteObjectTakesATicketListsTheEntriesAndSendsOnePickAPage()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnTreasure");
+            Assert.Contains("text1 \"投票しますか？\"", TapAndLook("vote/eventCollider"));
+            Assert.True(Asked("GET /api/users/@me/vote/prepare/21"));
+            string screen = TapAndLook("simpleImageConfirmPopupControllerPrefab(Clone)/Button1");
+            Assert.True(Asked("POST /api/users/@me/vote/prepare/21"));
+            Assert.Contains("titleText \"クリスマスコーデコンテスト\"", screen);
+            Assert.Contains("title \"ツリーのドレス\"", screen);
+            const string pick = "voteTargetListPagePrefab(Clone)/item2/voteButton/button";
+            TapAndLook(pick);
+            Assert.Contains("pageText \"3/3\"", TapAndLook(pick + "#2"));
+            Assert.DoesNotContain("titleText", TapAndLook(pick + "#3"));
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/vote/21" && r.Body.Contains("contestVoteId=301") && r.Body.Contains("2102%2C2105%2C2108"));
+            Assert.Equal(2, Selririx.Pocoran.Managers.OwnedItemManager.Instance.GetCommodityItemCount(500010));
+            Assert.True(Selririx.Pocoran.Brains.OutingBrain.Instance.IsIdle);
+        }
     }
 }

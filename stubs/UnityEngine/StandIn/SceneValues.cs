@@ -116,6 +116,7 @@ namespace UnityEngine.StandIn
             for (int i = 0; i < names.Length - 1; i++) host = Blank.MakeChild(host, names[i], ++depth);
             var child = Blank.MakeChild(host, names[names.Length - 1], depth + 1);
             if (off) child.SetActive(false);
+            if (named != null && t == typeof(GameObject)) child.AddComponent(named);
             var part = t == typeof(GameObject) ? (object)child : child.AddComponent(named ?? t);
             if (only) child.m_Blank = false;
             return part;

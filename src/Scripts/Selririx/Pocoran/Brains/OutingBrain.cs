@@ -57,6 +57,8 @@ namespace Selririx.Pocoran.Brains
 
 		private TapObjectKind tapedObjectKind;
 
+		private IVoteObjectController tapedVoteObject;
+
 		private string roomId;
 
 		// お出かけ開始時のプレイヤーの位置
@@ -319,6 +321,7 @@ namespace Selririx.Pocoran.Brains
 					TapObjectKind objectKind;
 					voteGroupController.SetTapObject(out objectKind);
 					TapedObjectKind = objectKind;
+					tapedVoteObject = x;
 					fsm.SendEvent("TAP_VOTE_OBJECT");
 				});
 			}
@@ -586,6 +589,13 @@ namespace Selririx.Pocoran.Brains
 			
 			PlayMakerExtensions.Idle(fsm);
 			SingletonMonoBehaviour<FieldMapController>.Instance.MoveToTapPosition();
+		}
+
+		/// <summary>
+		/// 投票オブジェクトをタップしたとき. 閉じたらアイドルに戻る
+		/// </summary>
+		void OnTapVoteObject() {
+			voteGroupController.ShowVoteScenePopup(tapedVoteObject.ContestId, () => PlayMakerExtensions.Idle(fsm));
 		}
 
 		private void OnTapRaid()
