@@ -82,6 +82,17 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void AnEntrysDetailShowsItsItemsAndOffersToWearItOverTheFiguresOutfit()
+        {
+            OpenTheAlbum();
+            string screen = TapAndLook("Avatar");
+            Assert.True(Asked("GET /api/users/@me/outfit-album/102/detail"));
+            Assert.Contains("ワンピース [tap]", screen);
+            screen = TapAndLook("CoordinateAlbumProfile(Clone)/bgObject/avatarPlacementNode(Clone)/uiPart/okigaeButton");
+            Assert.Contains("message \"このコーデに着替えますか？\"", screen);
+        }
+
+        [Fact]
         public void TheContestEntryIsShownAndCancelled()
         {
             string screen = OpenTheAlbum();

@@ -270,6 +270,7 @@ namespace UnityEngine.StandIn
             var g = new GameObject(name);
             g.m_Blank = true;
             if (component != null) g.AddComponent(component);
+            SceneValues.MakeChildren(g, 0);
             return g;
         }
     }

@@ -1,4 +1,5 @@
 using Selririx.Pocoran.Managers;
+using Selririx.Pocoran.Util;
 
 namespace Selririx.Pocoran.Brains
 {
@@ -13,6 +14,8 @@ namespace Selririx.Pocoran.Brains
 
 			userRoomList = UserDataManager.Instance.GetRoom();
 			interiorGroupController.Init(userRoomList, null, IsVisitorIdle);
+			// 部屋を歩く自分のプレイヤー(シーンに置かれていた)
+			ColomeUtil.GetMyPlayer().Initialize(true);
 
 			if (btnLight != null)
 			{
