@@ -189,11 +189,25 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void AnItemChosenForAFriendIsSentWithTheMessage()
+        {
+            OpenSendGift();
+            TapAndLook("いちごのリボン");
+            TapAndLook("GiftItemSelectPopup(Clone)/Button0");
+            TapAndLook("cellPrefab(Clone)/selectButton");
+            TapAndLook("GiftFriendSelectPopup(Clone)/Button0");
+            Assert.True(Host.Type("messageField", "よろしくね"));
+            Assert.Contains("frindNameText \"ともだち\"", TapAndLook("confirmButton"));
+            Assert.Contains("message \"プレゼントを送りました\"", TapAndLook("GiftConfirmPopup(Clone)/Button0"));
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gift" && r.Body.Contains("ownedIdentifiedItemId=1701"));
+            Assert.DoesNotContain("いちごのリボン", TapAndLook("CLOSE"));
+        }
+
+        [Fact]
         public void AGiftReceivedShowsItsSendersMessage()
         {
             OpenSendGift();
-            TapAndLook("switchItemTypeButton");
-            string screen = TapAndLook("しましまシャツ");
+            string screen = TapAndLook("しましまシャツ#2");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "GET /api/users/@me/gift/7");
             Assert.Contains("senderMessageText \"いつもありがとう\"", screen);
         }
@@ -215,7 +229,7 @@ namespace Pocoran.Tests
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gacha/recycle" && r.Body.Contains("1701") && r.Body.Contains("1702"));
             TapAndLook("recycleAnimController(Clone)");
             Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(5004));
-            Assert.Null(OwnedItemManager.Instance.GetIdentifiedItemById(1701));
+            Assert.DoesNotContain("いちごのリボン", TapAndLook("CLOSE"));
         }
 
         void OpenTheInteriorShop()

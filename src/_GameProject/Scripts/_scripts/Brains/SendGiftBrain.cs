@@ -228,6 +228,11 @@ namespace Selririx.Pocoran.Brains {
 			yield return new WaitUntil(()=>{
 				return true;
 			});
+
+			// 条件がOKなので贈れる. 操作を出して最初の一覧を開く
+			canSendGift = true;
+			controlNode.SetActive(true);
+			SetPresentController(isFasionItemDefault ? (ItemTableController)fashionGiftItemController : interiorGiftItemController);
 		}
 
 		private void OnIdle(){
