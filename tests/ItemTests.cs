@@ -128,6 +128,7 @@ namespace Pocoran.Tests
             screen = TapAndLook("shinkaPopup(Clone)/Button0");
             Assert.Contains(Host.Server.Requests, r => r.ToString().StartsWith("POST /api/users/@me/items/2005/evolve?700001=3"));
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/islands/1/items");
+            Assert.Contains("txtMessage \"進化しました\"", screen);
             Assert.Contains("400006 [tap]", screen);
             Assert.DoesNotContain("400005 [tap]", screen);
             Assert.Equal(2, OwnedItemManager.Instance.GetCommodityItemCount(700001));

@@ -28,6 +28,11 @@ namespace Selririx.Pocoran.Brains {
 		public bool IsIdle {
 			get { return this.fsm.ActiveStateName == "Idle"; }
 		}
+
+		protected override void Awake() {
+			base.Awake();
+			this.fsm = GetComponent<PlayMakerFSM>();
+		}
 		private bool IsShowArrange {
 			get {
 				if (this.categoryTabs.Current != null) {
@@ -114,6 +119,8 @@ namespace Selririx.Pocoran.Brains {
 		}
 
 		void OnIdle() {
+			// 並べ終えた一覧を出す
+			this.itemContainer.gameObject.SetActive(true);
 			// アイテム個数更新のためのリフレッシュ
 			this.Refresh();
 		}
