@@ -38,8 +38,10 @@ namespace Pocoran.Tests
             Assert.Contains("greetingCapacityText \"0/10\"", screen);
             Assert.True(RoomBrain.Instance.stampEntrance.NoticeButton.ShowNotice);
 
-            Assert.DoesNotContain("ballPrefab(Clone)", TapAndLook("ballPrefab(Clone)"));
+            screen = TapAndLook("ballPrefab(Clone)");
+            Assert.DoesNotContain("ballPrefab(Clone)", screen);
             Assert.Equal(110, UserDataManager.Instance.GetStatus().candy);
+            Assert.Contains("txtValue \"110\"", screen);
 
             TapAndLook("btnLight");
             Assert.Contains("light=0", Posted("/api/users/@me/rooms/setting"));

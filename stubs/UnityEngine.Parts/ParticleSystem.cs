@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine.ParticleSystem and its modules): holds its settings and plays on the
-// engine's frames for its duration (looping until stopped), staying alive one start lifetime after emission ends;
-// no particles are simulated or drawn (particleCount is 0 and GetParticles gives none).
+// engine's frames for its duration (looping until stopped), staying alive one start lifetime after emission ends.
+// While it emits, particles are made at its rate and bursts (at the emitter, with the start size and lifetime) and live
+// for their lifetime; they do not move by themselves, the code reads and sets them (GetParticles, SetParticles); nothing
+// is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -98,6 +100,8 @@ namespace UnityEngine
         [NonSerialized] bool m_Playing, m_Emitting;
         [NonSerialized] float m_EmitEnd = float.NegativeInfinity;
         [NonSerialized] bool m_Started;
+        [NonSerialized] readonly List<Particle> m_Particles = new List<Particle>();
+        [NonSerialized] float m_EmitDue;
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
@@ -118,7 +122,7 @@ namespace UnityEngine
         public float playbackSpeed { get; set; } = 1f;
         public ParticleSystemSimulationSpace simulationSpace { get; set; }
         public float time { get; set; }
-        public int particleCount { get { return 0; } }
+        public int particleCount { get { return m_Particles.Count; } }
         public bool isPlaying { get { return m_Playing; } }
         public bool isStopped { get { return !m_Playing && !IsAlive(false); } }
         public bool isPaused { get; private set; }
@@ -158,17 +162,49 @@ namespace UnityEngine
                 if (p.m_Playing || p.isPaused || Time.time < p.m_EmitEnd + p.startLifetime) return true;
             return false;
         }
-        public int GetParticles(Particle[] particles) { return 0; }
-        public int GetParticles(Particle[] particles, int size) { return 0; }
-        public void SetParticles(Particle[] particles, int size) { }
-        public void SetParticles(Particle[] particles) { }
+        public int GetParticles(Particle[] particles) { return GetParticles(particles, particles.Length); }
+        public int GetParticles(Particle[] particles, int size)
+        {
+            int n = Math.Min(Math.Min(size, particles.Length), m_Particles.Count);
+            m_Particles.CopyTo(0, particles, 0, n);
+            return n;
+        }
+        public void SetParticles(Particle[] particles, int size)
+        {
+            m_Particles.Clear();
+            for (int i = 0; i < size && i < particles.Length; i++) if (particles[i].remainingLifetime > 0f) m_Particles.Add(particles[i]);
+        }
+        public void SetParticles(Particle[] particles) { SetParticles(particles, particles.Length); }
+
+        void Emit(int count)
+        {
+            for (int i = 0; i < count && m_Particles.Count < maxParticles; i++)
+                m_Particles.Add(new Particle { position = simulationSpace == ParticleSystemSimulationSpace.World ? transform.position : Vector3.zero,
+                    startSize = startSize, startColor = startColor, startLifetime = startLifetime, remainingLifetime = startLifetime });
+        }
 
         void Start() { if (!m_Started) { m_Started = true; if (playOnAwake && !m_Playing) PlaySelf(); } }
 
         void Update()
         {
+            float dt = Time.deltaTime * playbackSpeed;
+            for (int i = m_Particles.Count - 1; i >= 0; i--)
+            {
+                var p = m_Particles[i];
+                p.remainingLifetime -= dt;
+                if (p.remainingLifetime <= 0f) m_Particles.RemoveAt(i); else m_Particles[i] = p;
+            }
             if (!m_Playing) return;
-            time += Time.deltaTime * playbackSpeed;
+            float before = time;
+            time += dt;
+            if (m_Emitting && m_EmissionEnabled && time >= 0f)
+            {
+                m_EmitDue += emissionRate * dt;
+                int due = (int)m_EmitDue;
+                m_EmitDue -= due;
+                foreach (var b in m_Bursts) if (b.time >= before && b.time < time) due += b.minCount;
+                Emit(due);
+            }
             if (time < m_Duration) return;
             if (loop) { time = m_Duration > 0f ? time % m_Duration : 0f; return; }
             time = m_Duration;
