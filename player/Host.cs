@@ -144,6 +144,19 @@ namespace Pocoran.Player
             return true;
         }
 
+        // Real time passing on the device: frames run at their pace (one each Step of the clock) for the given seconds, so that
+        // what the code times by the clock (DateTime.Now: the figure's walk on the field) goes on as it does on the device.
+        public static void Wait(double seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int frame = 1; clock.Elapsed.TotalSeconds < seconds; frame++)
+            {
+                EngineLoop.RunFrames(1);
+                double ahead = frame * EngineLoop.Step - clock.Elapsed.TotalSeconds;
+                if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+            }
+        }
+
         // Types the text into the shown input field so named (it takes the text and is left), as the device's keyboard does.
         public static bool Type(string name, string text)
         {

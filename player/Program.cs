@@ -8,6 +8,7 @@
 //   type NAME TEXT  types the text into the shown input field so named (TEXT may be empty)
 //   drag NAME TO  a drag from the active object so named to where the object TO is
 //   frames N    runs N frames
+//   wait S      real time passing: frames at the device's pace for S seconds (the figure's walk on the field)
 //   quit        ends
 using System;
 using System.IO;
@@ -78,11 +79,16 @@ namespace Pocoran.Player
                         if (words.Length < 2 || !int.TryParse(words[1], out n)) Console.WriteLine("frames N");
                         else { EngineLoop.RunFrames(n); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
+                    case "wait":
+                        double s;
+                        if (words.Length < 2 || !double.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out s)) Console.WriteLine("wait SECONDS");
+                        else { Host.Wait(s); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        break;
                     case "quit":
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | tap X Y | hold NAME | drag NAME TO | slide NAME V | type NAME TEXT | frames N | quit");
+                        Console.WriteLine("look | tap NAME | tap X Y | hold NAME | drag NAME TO | slide NAME V | type NAME TEXT | frames N | wait S | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;
