@@ -4,6 +4,7 @@ using Pocoran.Player;
 using Selririx.Pocoran.Brains;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Controller;
+using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Managers.Outing;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -49,18 +50,26 @@ namespace Pocoran.Tests
             Assert.False(PhotonNetwork.inRoom);
         }
 
+        // The figure walks on the clock (OutingPlayerController: speed 0.02 a second), as real time passes on the device.
         [Fact]
-        public void ATapOnTheGroundWalksTheFigureThereAndTheCameraFollows()
+        public void ATapOnTheGroundWalksTheFigureThereInRealTimeAndItArrivesWithTheCameraFollowing()
         {
             EnterTheField();
             var figure = OutingPlayerManager.Instance.PlayerController;
-            var ground = Camera.main.ScreenToWorldPoint(new Vector3(375, 900, 0));
-            Host.TapAt(new Vector2(375, 900));
+            bool? arrived = null;
+            UniRx.ObservableSubscribeExtensions.Subscribe(OutingPlayerManager.Instance.OnMoveEndAsObservable, x => arrived = x);
+            var target = figure.CurrentPosition + new Vector3(0.16f, 0, 0);
+            var screen = Camera.main.WorldToScreenPoint(target);
+            Host.TapAt(new Vector2(screen.x, screen.y));
             Look();
-            Assert.True(Vector3.Distance(new Vector3(ground.x, ground.y, 0), figure.LastPosition) < 0.01f);
             Assert.True(figure.IsMoving);
-            Assert.True(figure.CurrentPosition.y > 0);
+            Assert.Null(arrived);
+            Host.Wait(8.5);
+            Assert.True(arrived);
+            Assert.False(figure.IsMoving);
+            Assert.True(Vector3.Distance(target, figure.CurrentPosition) < 0.01f);
             Assert.Equal(figure.CurrentPosition.y + 2f, Camera.main.transform.position.y, 1);
+            Assert.True(OutingBrain.Instance.IsIdle);
         }
 
         [Fact]
@@ -111,6 +120,72 @@ namespace Pocoran.Tests
             TapAndLook("PunyuQuest(Clone)/prefabPunyu(Clone)");
             Assert.True(OutingBrain.Instance.IsIdle);
             Assert.True(Vector3.Distance(new Vector3(punyu.posPunyu.x, punyu.posPunyu.y, 0), OutingPlayerManager.Instance.PlayerController.LastPosition) < 0.01f);
+        }
+
+        static string Motion(Selririx.Pocoran.Controllers.OutingPlayerController figure)
+        {
+            return figure.SkeletonAnimation.AnimationName;
+        }
+
+        // The field's action objects, one of each: the playground that the field's scene held under its group (slide, warp,
+        // bench, ride) and the trampoline, treasure and animal of its init answer, each played from a tap on it.
+        [Fact]
+        public void EachActionObjectOfTheFieldDoesWhatItsControllerDoes()
+        {
+            EnterTheField();
+            var figure = OutingPlayerManager.Instance.PlayerController;
+            Vector3 at = Camera.main.WorldToScreenPoint(figure.CurrentPosition);
+            Assert.True(Host.Tap("slide"));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("SlidingBed", Motion(figure));
+            Look();
+            Assert.True(OutingBrain.Instance.IsIdle);
+            Assert.Equal("stand", Motion(figure));
+
+            bool warped = false;
+            UniRx.ObservableSubscribeExtensions.Subscribe(GameObject.Find("warp").GetComponent<Selririx.Pocoran.Controllers.Quest.AliceInWarp>().OnFinishAsObservable, _ => warped = true);
+            Assert.True(Host.Tap("warp"));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("Fall", Motion(figure));
+            Look();
+            Assert.True(warped);
+            Assert.Equal(Vector3.one, figure.GetScale());
+
+            TapAndLook("bench");
+            Assert.Equal("SitDown2", Motion(figure));
+            Host.TapAt(at);
+            Look();
+            Assert.Equal("stand", Motion(figure));
+            TapAndLook("ride");
+            Assert.Equal("machine", figure.transform.parent.name);
+            Host.TapAt(at);
+            Look();
+            Assert.Null(figure.transform.parent);
+
+            string screen = TapAndLook("fieldobject_trampoline(Clone)");
+            Assert.Contains("txtMessage \"☆ヒアウィーゴー★\"", screen);
+            Assert.Equal("Athletic_Trampoline2", Motion(figure));
+            Host.TapAt(at);
+            EngineLoop.RunFrames(2);
+            // the bounce's art marks its end with an event (the trampoline jumps there)
+            figure.SkeletonAnimation.state.StandInRaiseEvent(0, new Spine.Event(0, new Spine.EventData("end") { String = "end" }));
+            Look();
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/field-objects/103/resolve" && r.Body.Contains("status=fieldobject3_status01"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            Assert.Equal(3, OwnedItemManager.Instance.GetCommodityItemCount(501));
+            screen = TapAndLook("fieldobject_treasure(Clone)");
+            Assert.Contains("imageName \"りんご\"", screen);
+            TapAndLook("newItemPopupPrefab(Clone)/Button0");
+            Assert.Equal(4, OwnedItemManager.Instance.GetCommodityItemCount(501));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            Assert.True(Host.Tap("fieldobject_animal(Clone)"));
+            EngineLoop.RunFrames(30);
+            Assert.Equal("Animal_Rare", Motion(figure));
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/105/resolve"));
+            Assert.True(OutingBrain.Instance.IsIdle);
         }
 
         int Sent(string request)
