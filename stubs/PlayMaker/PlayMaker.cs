@@ -1,6 +1,6 @@
 // Stand-in for PlayMaker (PlayMakerFSM and HutongGames.PlayMaker): the state graphs lived in the scenes and are not rebuilt.
 // An event enters the state that it names (IDLE -> Idle, TAP_ITEM -> TapItem), or the one that the FSM's transitions give
-// for it (from any state, or from the active one); entering a state sets ActiveStateName and sends
+// for it (from any state, or from the active one, where it may lead nowhere); entering a state sets ActiveStateName and sends
 // the message On<State> to the FSM's object (or its nearest parent with a handler). The FSM starts in Init (OnInit) and, when no component handles OnInit, goes on to Idle.
 using System;
 using System.Collections.Generic;
@@ -84,7 +84,8 @@ namespace HutongGames.PlayMaker
             Started = true;
             LastTransitionEvent = fsmEventName;
             var owner = Owner as PlayMakerFSM;
-            EnterState(owner != null ? owner.StateOf(fsmEventName) : StateNameOf(fsmEventName));
+            string state = owner != null ? owner.StateOf(fsmEventName) : StateNameOf(fsmEventName);
+            if (state.Length > 0) EnterState(state);
         }
         public void Event(FsmEvent fsmEvent) { if (fsmEvent != null) Event(fsmEvent.Name); }
 
@@ -146,7 +147,8 @@ public class PlayMakerFSM : MonoBehaviour
 {
     readonly HutongGames.PlayMaker.Fsm fsm = new HutongGames.PlayMaker.Fsm();
     /// <summary>The graph's transitions where an event leads to a state other than the one it names: "EVENT=State;..." (a scene-held value),
-    /// or "From/EVENT=State" where the event leads elsewhere from the state From.</summary>
+    /// or "From/EVENT=State" where the event leads elsewhere from the state From ("From/EVENT=": the state has no transition
+    /// for the event, which PlayMaker then drops).</summary>
     public string transitions = "";
 
     /// <summary>The state that the event leads to from the active state.</summary>

@@ -4,6 +4,7 @@
 // sprites, sounds, materials, animation clips) and data assets (ScriptableObject) with a blank placeholder (in a data
 // asset, a prefab field with a blank prefab), arrays of art or parts and lists of [Serializable] data with one (an empty
 // list of data from an initializer too), the empty slots of an array of parts that an initializer sized with blank parts,
+// the entries of data that an initializer made or sized with their blank parts (an empty slot with a blank entry),
 // other arrays and lists with empty ones, strings with "", [Serializable] classes with new instances (filled the same
 // way). An object or list field that the class's own code sets stays as it is: it holds what the code makes at run time,
 // which no scene held (a component's field; a data class's own setters do not count). A value that the scene held for the
@@ -102,6 +103,7 @@ namespace UnityEngine.StandIn
             finally { SceneValues.EndBuild(); }
         }
         internal static void FillPlain(object target, int depth) { FillObject(target, null, depth); }
+        internal static void FillData(object target, GameObject host, int depth) { FillObject(target, host, depth); }
 
         static void FillObject(object target, GameObject host, int depth)
         {
@@ -122,6 +124,15 @@ namespace UnityEngine.StandIn
                     if (entry != null) entries.Add(entry);
                     continue;
                 }
+                if (v is IList made && made.Count > 0 && host != null && IsData(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null))
+                {
+                    // The entries of data that an initializer made or sized (new Step { Anime = .. }, new Hand[3]): the scene
+                    // held each, with its parts (Unity holds no empty entry).
+                    var element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+                    for (int i = 0; i < made.Count; i++)
+                        if (made[i] == null) made[i] = Make(element, f.Name, host, depth); else FillObject(made[i], host, depth + 1);
+                    continue;
+                }
                 if (v is Array slots && host != null && IsPart(f.FieldType.GetElementType()))
                 {
                     // The parts a scene held in the slots of an array that an initializer sized (new Image[4]).
@@ -137,9 +148,12 @@ namespace UnityEngine.StandIn
 
         static bool IsDataList(Type t)
         {
-            if (!t.IsGenericType || t.GetGenericTypeDefinition() != typeof(List<>)) return false;
-            var e = t.GetGenericArguments()[0];
-            return e.IsClass && !typeof(Object).IsAssignableFrom(e) && e != typeof(string) && e.IsDefined(typeof(SerializableAttribute), false);
+            return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && IsData(t.GetGenericArguments()[0]);
+        }
+
+        static bool IsData(Type e)
+        {
+            return e != null && e.IsClass && !typeof(Object).IsAssignableFrom(e) && e != typeof(string) && e.IsDefined(typeof(SerializableAttribute), false);
         }
 
         static bool IsPart(Type t) { return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract); }

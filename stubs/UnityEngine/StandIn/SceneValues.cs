@@ -3,8 +3,8 @@
 // The path starts at the scene's or prefab's root object, or at an object that carries the named component (BottomMenu/btnRoom
 // names the btnRoom under any bottom menu); "(Clone)" is left out. A value is parsed for the field's type: an enum by name,
 // a number, a bool, a string as it stands, an array or list of art (clips, sprites...) as the names of blank placeholders,
-// JSON for the rest. A part (a component or GameObject field), or each entry of a
-// list of parts (a,b,c), is one of:
+// JSON for the rest (in data that holds parts, each part as a string, as below). A part (a component or GameObject field),
+// or each entry of a list of parts (a,b,c), is one of:
 //   name, a/b/name      a blank child so named (under blank objects a and b) carrying the field's class;
 //   name:Class          the same, carrying the named class (one derived from the field's);
 //   Class               (a single part) a blank child named after the field, carrying the named class;
@@ -164,6 +164,34 @@ namespace UnityEngine.StandIn
             });
         }
 
+        static bool HoldsParts(Type t)
+        {
+            return t.IsClass && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false)
+                && Blank.SerializedFields(t).Any(f => IsPart(f.FieldType) || (f.FieldType.IsArray && IsPart(f.FieldType.GetElementType())));
+        }
+
+        static object DataWithParts(Newtonsoft.Json.Linq.JToken json, Type t, GameObject host, int depth)
+        {
+            if (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)))
+            {
+                var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+                var items = json.Select(j => DataWithParts(j, e, host, depth)).ToArray();
+                var list = t.IsArray ? (IList)Array.CreateInstance(e, items.Length) : (IList)Activator.CreateInstance(t);
+                for (int i = 0; i < items.Length; i++) if (t.IsArray) list[i] = items[i]; else list.Add(items[i]);
+                return list;
+            }
+            object o = Activator.CreateInstance(t, true);
+            foreach (var f in Blank.SerializedFields(t))
+            {
+                var v = json[f.Name];
+                if (v == null) continue;
+                bool part = IsPart(f.FieldType) || (f.FieldType.IsArray && IsPart(f.FieldType.GetElementType()));
+                f.SetValue(o, part ? Parse(f.FieldType, (string)v, host, depth, f.Name) : v.ToObject(f.FieldType));
+            }
+            Blank.FillData(o, host, depth + 1);
+            return o;
+        }
+
         static object Parse(Type ft, string value, GameObject host, int depth, string field)
         {
             if (ft == typeof(string)) return value;
@@ -196,6 +224,8 @@ namespace UnityEngine.StandIn
                 foreach (var p in parts) l.Add(p);
                 return l;
             }
+            // data holding parts (Hand { Images, Button }): JSON in which each part is given as above
+            if (HoldsParts(element ?? ft)) return DataWithParts(Newtonsoft.Json.Linq.JToken.Parse(value), ft, host, depth);
             // data as Unity serializes it (public and [SerializeField] fields); a data asset's own JSON as it stands
             return typeof(Object).IsAssignableFrom(ft) ? Newtonsoft.Json.JsonConvert.DeserializeObject(value, ft) : JsonUtility.FromJson(value, ft);
         }
