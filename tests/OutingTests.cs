@@ -188,6 +188,46 @@ namespace Pocoran.Tests
             Assert.True(OutingBrain.Instance.IsIdle);
         }
 
+        // The mini games of the field's init answer, each from its object to its result sent: the labyrinth's start, the pool
+        // jumper (a tap as each jump lands) and janken (a hand until it is no draw).
+        [Fact]
+        public void EachMiniGamePlaysFromItsObjectAndSendsItsResult()
+        {
+            EnterTheField();
+            var figure = OutingPlayerManager.Instance.PlayerController;
+            string screen = TapAndLook("fieldobject_labyrinth(Clone)");
+            Assert.Equal(1, Sent("GET /api/users/@me/maze/availability/status"));
+            Assert.Contains("txtMessage \"☆迷路スタート★\"", screen);
+            Assert.Equal(Selririx.Pocoran.Controllers.Quest.LabyrinthStatus.Playing, Selririx.Pocoran.Controllers.Quest.Labyrinth.Status);
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/106/resolve"));
+
+            Assert.True(Host.Tap("fieldobject_pooljumper(Clone)"));
+            for (int frame = 0; Motion(figure) != "Jump_Hop_First" && frame < 600; frame++) EngineLoop.RunFrames(1);
+            Assert.Equal(1, Sent("GET /api/users/@me/quest/102011/status"));
+            float start = Time.time;
+            float[] total = { 1.782f, 1.056f, 1.056f, 1.056f, 1.056f }, landing = { 0.891f, 0.325f, 0.45f, 0.575f, 0.7f };
+            for (int step = 0; step < total.Length; start += total[step], step++)
+            {
+                while (Time.time < start + landing[step] + 0.1f) EngineLoop.RunFrames(1);
+                Host.TapAt(new Vector2(375, 600));
+            }
+            for (int frame = 0; Motion(figure) != "Glad" && frame < 300; frame++) EngineLoop.RunFrames(1);
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/107/resolve"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            TapAndLook("fieldobject_janken(Clone)");
+            for (int draw = 0; GameObject.Find("myJankenist") != null && draw < 20; draw++)
+            {
+                Assert.True(Host.Tap("myJankenist/rockButton"));
+                EngineLoop.RunFrames(75);
+            }
+            Assert.Contains(Motion(figure), new[] { "Glad", "Sad" });
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/108/resolve"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+        }
+
         int Sent(string request)
         {
             return Host.Server.Requests.Count(r => r.ToString() == request);
