@@ -228,6 +228,33 @@ namespace Pocoran.Tests
             Assert.True(OutingBrain.Instance.IsIdle);
         }
 
+        // Another player starts the rock that needs one more to push (their TaskInfoRpc): their help balloon takes the user's
+        // tap to the join, and the rock moves when the host ends it (their FinishNotifyRpc).
+        [Fact]
+        public void AnotherPlayersTaskIsJoinedFromTheirHelpBalloonAndAccomplished()
+        {
+            EnterTheField();
+            var other = AddPlayer(3, out _);
+            Look();
+            var rock = Object.FindObjectOfType<PushTaskObjectController>();
+            var view = rock.GetComponent<PhotonView>();
+            view.ExecuteRpc("TaskInfoRpc", new object[] { 5009L, 1, -1L, 1, new Selririx.Pocoran.Controllers.ParticipationInfo(rock.GetCurrentActionPoint(), other), other }, other);
+            string screen = Look();
+            Assert.Contains("text \"あと1人\"", screen);
+            // the help balloon (the greeting balloon over the same figure is made from the same prefab)
+            var help = Object.FindObjectsOfType<Selririx.Pocoran.Controllers.Quest.PlayerBalloonController>().Single(b => b.image.sprite != null && b.image.sprite.name == "outing_help");
+            UnityEngine.EventSystems.StandInPointer.Click(help.gameObject);
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-tasks/5009/join"));
+            Assert.Equal(2, rock.JoinCount);
+            Assert.Equal("PlayTask", OutingBrain.Instance.fsm.ActiveStateName);
+            view.ExecuteRpc("FinishNotifyRpc", new object[] { 5009L, true }, other);
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-tasks/5009/accomplish"));
+            Assert.False(rock.IsEnable());
+            Assert.True(OutingBrain.Instance.IsIdle);
+        }
+
         int Sent(string request)
         {
             return Host.Server.Requests.Count(r => r.ToString() == request);
