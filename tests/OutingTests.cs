@@ -251,7 +251,7 @@ namespace Pocoran.Tests
             view.ExecuteRpc("FinishNotifyRpc", new object[] { 5009L, true }, other);
             Look();
             Assert.Equal(1, Sent("POST /api/users/@me/field-tasks/5009/accomplish"));
-            Assert.False(rock.IsEnable());
+            Assert.False(rock.TapEnable);
             Assert.True(OutingBrain.Instance.IsIdle);
         }
 
