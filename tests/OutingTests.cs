@@ -128,11 +128,14 @@ namespace Pocoran.Tests
         }
 
         // The field's action objects, one of each: the playground that the field's scene held under its group (slide, warp,
-        // bench, ride) and the trampoline, treasure and animal of its init answer, each played from a tap on it.
+        // bench, ride) and the trampoline, treasure, pond (with the shop) and animal of its init answer, each from a tap on it.
         [Fact]
         public void EachActionObjectOfTheFieldDoesWhatItsControllerDoes()
         {
-            EnterTheField();
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
+                "{\"result\":{\"obtainedCommodity\":{\"itemId\":602,\"quantity\":1,\"obtainedAt\":\"2026-12-10T09:00:00\"}},\"requirement\":{\"candy\":20,\"diamond\":0}}");
+            EnterTheField(server);
             var figure = OutingPlayerManager.Instance.PlayerController;
             Vector3 at = Camera.main.WorldToScreenPoint(figure.CurrentPosition);
             Assert.True(Host.Tap("slide"));
@@ -178,6 +181,19 @@ namespace Pocoran.Tests
             Assert.Contains("imageName \"りんご\"", screen);
             TapAndLook("newItemPopupPrefab(Clone)/Button0");
             Assert.Equal(4, OwnedItemManager.Instance.GetCommodityItemCount(501));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            // the pond asks for a swim ring that the user lacks: the shop sells it, then the pond takes it
+            screen = TapAndLook("fieldobject_stand(Clone)");
+            Assert.Contains("txtQuantity \"0\"", screen);
+            screen = TapAndLook("itemConsumePrefab(Clone)/buttonContainer/buttonPrefab(Clone)");
+            Assert.Contains("txtName \"うきわ\"", screen);
+            screen = TapAndLook("confirmPopup(Clone)/Button0");
+            Assert.Equal(1, Sent("POST /api/users/@me/shop/purchase"));
+            Assert.Contains("txtQuantity \"1\"", screen);
+            TapAndLook("itemConsumePrefab(Clone)/buttonContainer/buttonPrefab(Clone)");
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/110/resolve"));
+            Assert.Equal(0, OwnedItemManager.Instance.GetCommodityItemCount(602));
             Assert.True(OutingBrain.Instance.IsIdle);
 
             Assert.True(Host.Tap("fieldobject_animal(Clone)"));
