@@ -194,13 +194,14 @@ namespace Pocoran.Player
             return false;
         }
 
-        // A drag from the active object so named to the place on the screen where the other one is, released there.
+        // A drag from the active object so named to the place on the screen where the other one is, released over it (a drop
+        // there).
         public static bool Drag(string name, string toName)
         {
             var target = Find(name);
             var to = Find(toName);
             if (target == null || to == null) return false;
-            StandInPointer.Drag(target, StandInPointer.ScreenPointOf(target), StandInPointer.ScreenPointOf(to));
+            StandInPointer.Drag(target, StandInPointer.ScreenPointOf(target), StandInPointer.ScreenPointOf(to), to);
             return true;
         }
 
