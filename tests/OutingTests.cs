@@ -127,8 +127,8 @@ namespace Pocoran.Tests
             return figure.SkeletonAnimation.AnimationName;
         }
 
-        // The field's action objects, one of each: the playground that the field's scene held under its group (slide, warp,
-        // bench, ride) and the trampoline, treasure, pond (with the shop) and animal of its init answer, each from a tap on it.
+        // The field's action objects, one of each: the playground that the field's scene held under its group (slide, swing,
+        // warp, bench, ride) and the trampoline, treasure, pond (with the shop) and animal of its init answer, each from a tap on it.
         [Fact]
         public void EachActionObjectOfTheFieldDoesWhatItsControllerDoes()
         {
@@ -144,6 +144,18 @@ namespace Pocoran.Tests
             Look();
             Assert.True(OutingBrain.Instance.IsIdle);
             Assert.Equal("stand", Motion(figure));
+
+            // the swing starts under the finger (a long press: a short tap's release would be the jump), swings, and jumps as the
+            // art marks its swing (an event) on the next tap
+            Assert.True(Host.Hold("swing/seat", 60));
+            EngineLoop.RunFrames(10);
+            Assert.Equal("Swing2", Motion(figure));
+            figure.SkeletonAnimation.state.StandInRaiseEvent(0, new Spine.Event(0, new Spine.EventData("normal") { String = "normal" }));
+            Host.TapAt(at);
+            EngineLoop.RunFrames(2);
+            Assert.Equal("Swing3_Jump_Normal", Motion(figure));
+            Look();
+            Assert.True(OutingBrain.Instance.IsIdle);
 
             bool warped = false;
             UniRx.ObservableSubscribeExtensions.Subscribe(GameObject.Find("warp").GetComponent<Selririx.Pocoran.Controllers.Quest.AliceInWarp>().OnFinishAsObservable, _ => warped = true);
