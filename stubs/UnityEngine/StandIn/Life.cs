@@ -11,7 +11,7 @@ namespace UnityEngine.StandIn
     {
         internal enum Phase { Start, Update, LateUpdate, FixedUpdate }
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        static readonly Dictionary<(Type, string, Type), MethodInfo> s_Methods = new Dictionary<(Type, string, Type), MethodInfo>();
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<(Type, string, Type), MethodInfo> s_Methods = new System.Collections.Concurrent.ConcurrentDictionary<(Type, string, Type), MethodInfo>();
 
         // Finds an instance method by name on the type or its bases (private ones too), with no parameter or with one
         // parameter that takes the value (or any when value is null).
@@ -19,8 +19,7 @@ namespace UnityEngine.StandIn
         {
             var key = (type, name, value == null ? null : value.GetType());
             MethodInfo m;
-            lock (s_Methods)
-                if (s_Methods.TryGetValue(key, out m)) return m;
+            if (s_Methods.TryGetValue(key, out m)) return m;
             for (var t = type; t != null && t != typeof(Object) && m == null; t = t.BaseType)
             {
                 foreach (var mi in t.GetMethods(Flags))
@@ -33,7 +32,7 @@ namespace UnityEngine.StandIn
                     foreach (var mi in t.GetMethods(Flags))
                         if (mi.Name == name && !mi.IsGenericMethodDefinition && mi.GetParameters().Length == 1) { m = mi; break; }
             }
-            lock (s_Methods) s_Methods[key] = m;
+            s_Methods[key] = m;
             return m;
         }
 
