@@ -4,6 +4,7 @@ using Pocoran.Player;
 using Selririx.Pocoran.Brains;
 using Selririx.Pocoran.Common;
 using Selririx.Pocoran.Controller;
+using Selririx.Pocoran.Managers;
 using Selririx.Pocoran.Managers.Outing;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -49,18 +50,26 @@ namespace Pocoran.Tests
             Assert.False(PhotonNetwork.inRoom);
         }
 
+        // The figure walks on the clock (OutingPlayerController: speed 0.02 a second), as real time passes on the device.
         [Fact]
-        public void ATapOnTheGroundWalksTheFigureThereAndTheCameraFollows()
+        public void ATapOnTheGroundWalksTheFigureThereInRealTimeAndItArrivesWithTheCameraFollowing()
         {
             EnterTheField();
             var figure = OutingPlayerManager.Instance.PlayerController;
-            var ground = Camera.main.ScreenToWorldPoint(new Vector3(375, 900, 0));
-            Host.TapAt(new Vector2(375, 900));
+            bool? arrived = null;
+            UniRx.ObservableSubscribeExtensions.Subscribe(OutingPlayerManager.Instance.OnMoveEndAsObservable, x => arrived = x);
+            var target = figure.CurrentPosition + new Vector3(0.16f, 0, 0);
+            var screen = Camera.main.WorldToScreenPoint(target);
+            Host.TapAt(new Vector2(screen.x, screen.y));
             Look();
-            Assert.True(Vector3.Distance(new Vector3(ground.x, ground.y, 0), figure.LastPosition) < 0.01f);
             Assert.True(figure.IsMoving);
-            Assert.True(figure.CurrentPosition.y > 0);
+            Assert.Null(arrived);
+            Host.Wait(8.5);
+            Assert.True(arrived);
+            Assert.False(figure.IsMoving);
+            Assert.True(Vector3.Distance(target, figure.CurrentPosition) < 0.01f);
             Assert.Equal(figure.CurrentPosition.y + 2f, Camera.main.transform.position.y, 1);
+            Assert.True(OutingBrain.Instance.IsIdle);
         }
 
         [Fact]
@@ -111,6 +120,167 @@ namespace Pocoran.Tests
             TapAndLook("PunyuQuest(Clone)/prefabPunyu(Clone)");
             Assert.True(OutingBrain.Instance.IsIdle);
             Assert.True(Vector3.Distance(new Vector3(punyu.posPunyu.x, punyu.posPunyu.y, 0), OutingPlayerManager.Instance.PlayerController.LastPosition) < 0.01f);
+        }
+
+        static string Motion(Selririx.Pocoran.Controllers.OutingPlayerController figure)
+        {
+            return figure.SkeletonAnimation.AnimationName;
+        }
+
+        // The field's action objects, one of each: the playground that the field's scene held under its group (slide, swing,
+        // warp, bench, ride) and the trampoline, treasure, pond (with the shop) and animal of its init answer, each from a tap on it.
+        [Fact]
+        public void EachActionObjectOfTheFieldDoesWhatItsControllerDoes()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
+                "{\"result\":{\"obtainedCommodity\":{\"itemId\":602,\"quantity\":1,\"obtainedAt\":\"2026-12-10T09:00:00\"}},\"requirement\":{\"candy\":20,\"diamond\":0}}");
+            EnterTheField(server);
+            var figure = OutingPlayerManager.Instance.PlayerController;
+            Vector3 at = Camera.main.WorldToScreenPoint(figure.CurrentPosition);
+            Assert.True(Host.Tap("slide"));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("SlidingBed", Motion(figure));
+            Look();
+            Assert.True(OutingBrain.Instance.IsIdle);
+            Assert.Equal("stand", Motion(figure));
+
+            // the swing starts under the finger (a long press: a short tap's release would be the jump), swings, and jumps as the
+            // art marks its swing (an event) on the next tap
+            Assert.True(Host.Hold("swing/seat", 60));
+            EngineLoop.RunFrames(10);
+            Assert.Equal("Swing2", Motion(figure));
+            figure.SkeletonAnimation.state.StandInRaiseEvent(0, new Spine.Event(0, new Spine.EventData("normal") { String = "normal" }));
+            Host.TapAt(at);
+            EngineLoop.RunFrames(2);
+            Assert.Equal("Swing3_Jump_Normal", Motion(figure));
+            Look();
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            bool warped = false;
+            UniRx.ObservableSubscribeExtensions.Subscribe(GameObject.Find("warp").GetComponent<Selririx.Pocoran.Controllers.Quest.AliceInWarp>().OnFinishAsObservable, _ => warped = true);
+            Assert.True(Host.Tap("warp"));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("Fall", Motion(figure));
+            Look();
+            Assert.True(warped);
+            Assert.Equal(Vector3.one, figure.GetScale());
+
+            TapAndLook("bench");
+            Assert.Equal("SitDown2", Motion(figure));
+            Host.TapAt(at);
+            Look();
+            Assert.Equal("stand", Motion(figure));
+            TapAndLook("ride");
+            Assert.Equal("machine", figure.transform.parent.name);
+            Host.TapAt(at);
+            Look();
+            Assert.Null(figure.transform.parent);
+
+            string screen = TapAndLook("fieldobject_trampoline(Clone)");
+            Assert.Contains("txtMessage \"☆ヒアウィーゴー★\"", screen);
+            Assert.Equal("Athletic_Trampoline2", Motion(figure));
+            Host.TapAt(at);
+            EngineLoop.RunFrames(2);
+            // the bounce's art marks its end with an event (the trampoline jumps there)
+            figure.SkeletonAnimation.state.StandInRaiseEvent(0, new Spine.Event(0, new Spine.EventData("end") { String = "end" }));
+            Look();
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/field-objects/103/resolve" && r.Body.Contains("status=fieldobject3_status01"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            Assert.Equal(3, OwnedItemManager.Instance.GetCommodityItemCount(501));
+            screen = TapAndLook("fieldobject_treasure(Clone)");
+            Assert.Contains("imageName \"りんご\"", screen);
+            TapAndLook("newItemPopupPrefab(Clone)/Button0");
+            Assert.Equal(4, OwnedItemManager.Instance.GetCommodityItemCount(501));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            // the pond asks for a swim ring that the user lacks: the shop sells it, then the pond takes it
+            screen = TapAndLook("fieldobject_stand(Clone)");
+            Assert.Contains("txtQuantity \"0\"", screen);
+            screen = TapAndLook("itemConsumePrefab(Clone)/buttonContainer/buttonPrefab(Clone)");
+            Assert.Contains("txtName \"うきわ\"", screen);
+            screen = TapAndLook("confirmPopup(Clone)/Button0");
+            Assert.Equal(1, Sent("POST /api/users/@me/shop/purchase"));
+            Assert.Contains("txtQuantity \"1\"", screen);
+            TapAndLook("itemConsumePrefab(Clone)/buttonContainer/buttonPrefab(Clone)");
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/110/resolve"));
+            Assert.Equal(0, OwnedItemManager.Instance.GetCommodityItemCount(602));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            Assert.True(Host.Tap("fieldobject_animal(Clone)"));
+            EngineLoop.RunFrames(30);
+            Assert.Equal("Animal_Rare", Motion(figure));
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/105/resolve"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+        }
+
+        // The mini games of the field's init answer, each from its object to its result sent: the labyrinth's start, the pool
+        // jumper (a tap as each jump lands) and janken (a hand until it is no draw).
+        [Fact]
+        public void EachMiniGamePlaysFromItsObjectAndSendsItsResult()
+        {
+            EnterTheField();
+            var figure = OutingPlayerManager.Instance.PlayerController;
+            string screen = TapAndLook("fieldobject_labyrinth(Clone)");
+            Assert.Equal(1, Sent("GET /api/users/@me/maze/availability/status"));
+            Assert.Contains("txtMessage \"☆迷路スタート★\"", screen);
+            Assert.Equal(Selririx.Pocoran.Controllers.Quest.LabyrinthStatus.Playing, Selririx.Pocoran.Controllers.Quest.Labyrinth.Status);
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/106/resolve"));
+
+            Assert.True(Host.Tap("fieldobject_pooljumper(Clone)"));
+            for (int frame = 0; Motion(figure) != "Jump_Hop_First" && frame < 600; frame++) EngineLoop.RunFrames(1);
+            Assert.Equal(1, Sent("GET /api/users/@me/quest/102011/status"));
+            float start = Time.time;
+            float[] total = { 1.782f, 1.056f, 1.056f, 1.056f, 1.056f }, landing = { 0.891f, 0.325f, 0.45f, 0.575f, 0.7f };
+            for (int step = 0; step < total.Length; start += total[step], step++)
+            {
+                while (Time.time < start + landing[step] + 0.1f) EngineLoop.RunFrames(1);
+                Host.TapAt(new Vector2(375, 600));
+            }
+            for (int frame = 0; Motion(figure) != "Glad" && frame < 300; frame++) EngineLoop.RunFrames(1);
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/107/resolve"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            TapAndLook("fieldobject_janken(Clone)");
+            for (int draw = 0; GameObject.Find("myJankenist") != null && draw < 20; draw++)
+            {
+                Assert.True(Host.Tap("myJankenist/rockButton"));
+                EngineLoop.RunFrames(75);
+            }
+            Assert.Contains(Motion(figure), new[] { "Glad", "Sad" });
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/108/resolve"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+        }
+
+        // Another player starts the rock that needs one more to push (their TaskInfoRpc): their help balloon takes the user's
+        // tap to the join, and the rock moves when the host ends it (their FinishNotifyRpc).
+        [Fact]
+        public void AnotherPlayersTaskIsJoinedFromTheirHelpBalloonAndAccomplished()
+        {
+            EnterTheField();
+            var other = AddPlayer(3, out _);
+            Look();
+            var rock = Object.FindObjectOfType<PushTaskObjectController>();
+            var view = rock.GetComponent<PhotonView>();
+            view.ExecuteRpc("TaskInfoRpc", new object[] { 5009L, 1, -1L, 1, new Selririx.Pocoran.Controllers.ParticipationInfo(rock.GetCurrentActionPoint(), other), other }, other);
+            string screen = Look();
+            Assert.Contains("text \"あと1人\"", screen);
+            // the help balloon (the greeting balloon over the same figure is made from the same prefab)
+            var help = Object.FindObjectsOfType<Selririx.Pocoran.Controllers.Quest.PlayerBalloonController>().Single(b => b.image.sprite != null && b.image.sprite.name == "outing_help");
+            UnityEngine.EventSystems.StandInPointer.Click(help.gameObject);
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-tasks/5009/join"));
+            Assert.Equal(2, rock.JoinCount);
+            Assert.Equal("PlayTask", OutingBrain.Instance.fsm.ActiveStateName);
+            view.ExecuteRpc("FinishNotifyRpc", new object[] { 5009L, true }, other);
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-tasks/5009/accomplish"));
+            Assert.False(rock.TapEnable);
+            Assert.True(OutingBrain.Instance.IsIdle);
         }
 
         int Sent(string request)
