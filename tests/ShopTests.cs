@@ -229,7 +229,7 @@ namespace Pocoran.Tests
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gacha/recycle" && r.Body.Contains("1701") && r.Body.Contains("1702"));
             TapAndLook("recycleAnimController(Clone)");
             Assert.NotNull(OwnedItemManager.Instance.GetIdentifiedItemById(5004));
-            Assert.DoesNotContain("いちごのリボン", TapAndLook("CLOSE"));
+            Assert.Null(OwnedItemManager.Instance.GetIdentifiedItemById(1701));
         }
 
         void OpenTheInteriorShop()
