@@ -21,12 +21,6 @@ namespace Pocoran.Tests
             return TapAndLook("bottomMenu/btnGarden");
         }
 
-        string DragAndLook(string name, string to)
-        {
-            Assert.True(Host.Drag(name, to), name + " or " + to + " is not shown");
-            return Look();
-        }
-
         static bool Sent(string request) { return Host.Server.Requests.Any(r => r.ToString() == request); }
 
         static string BedStatus() { return UnityEngine.Object.FindObjectsOfType<Kadan>().Single().status; }

@@ -61,6 +61,12 @@ namespace Pocoran.Tests
             return Look();
         }
 
+        protected string DragAndLook(string name, string to)
+        {
+            Assert.True(Host.Drag(name, to), name + " or " + to + " is not shown");
+            return Look();
+        }
+
         protected string Look()
         {
             EngineLoop.RunFrames(300);

@@ -23,12 +23,6 @@ namespace Pocoran.Tests
             return request == null ? null : WebUtility.UrlDecode(request.Body);
         }
 
-        string DragAndLook(string from, string to)
-        {
-            Assert.True(Host.Drag(from, to), from + " or " + to + " is not shown");
-            return Look();
-        }
-
         [Fact]
         public void TheRoomPlacesTheFurnitureCollectsTheGreetingBallAndKeepsTheLight()
         {
