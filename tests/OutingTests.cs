@@ -216,8 +216,9 @@ namespace Pocoran.Tests
             Assert.True(OutingBrain.Instance.IsIdle);
         }
 
-        // The mini games of the field's init answer, each from its object to its result sent: the labyrinth's start, the pool
-        // jumper (a tap as each jump lands) and janken (a hand until it is no draw).
+        // The mini games of the field's init answer, each from its object to its result sent: the labyrinth's start and its
+        // restart, the pool jumper (a tap as each jump lands), janken (a hand until it is no draw) and the slingshot (a pull
+        // back from it, the shot flying to the field's target).
         [Fact]
         public void EachMiniGamePlaysFromItsObjectAndSendsItsResult()
         {
@@ -228,6 +229,14 @@ namespace Pocoran.Tests
             Assert.Contains("txtMessage \"☆迷路スタート★\"", screen);
             Assert.Equal(Selririx.Pocoran.Controllers.Quest.LabyrinthStatus.Playing, Selririx.Pocoran.Controllers.Quest.Labyrinth.Status);
             Assert.Equal(1, Sent("POST /api/users/@me/field-objects/106/resolve"));
+            // walked on inside the labyrinth, the restart takes the figure back to the start
+            var labyrinth = Object.FindObjectOfType<Selririx.Pocoran.Controllers.Quest.LabyrinthStart>();
+            figure.WarpManekin(labyrinth.StartTeleporter.Destination + new Vector3(3, 2, 0));
+            screen = TapAndLook("labyrinthRestart");
+            Assert.Contains("message \"スタートに戻りますか？\"", screen);
+            screen = TapAndLook("basicPopupPrefab(Clone)/OK");
+            Assert.DoesNotContain("スタートに戻りますか", screen);
+            Assert.Equal(labyrinth.StartTeleporter.Destination, figure.CurrentPosition);
 
             Assert.True(Host.Tap("fieldobject_pooljumper(Clone)"));
             for (int frame = 0; Motion(figure) != "Jump_Hop_First" && frame < 600; frame++) EngineLoop.RunFrames(1);
@@ -253,6 +262,21 @@ namespace Pocoran.Tests
             Assert.Contains(Motion(figure), new[] { "Glad", "Sad" });
             Look();
             Assert.Equal(1, Sent("POST /api/users/@me/field-objects/108/resolve"));
+            Assert.True(OutingBrain.Instance.IsIdle);
+
+            var slingshot = GameObject.Find("fieldobject_slingshot(Clone)");
+            TapAndLook("fieldobject_slingshot(Clone)");
+            Assert.Equal("MagicWand_Guruguru", Motion(figure));
+            var from = UnityEngine.EventSystems.StandInPointer.ScreenPointOf(slingshot);
+            UnityEngine.EventSystems.StandInPointer.Drag(slingshot, from, from - new Vector2(0, 150));
+            Assert.Equal("MagicWand_Shot", Motion(figure));
+            var shot = Object.FindObjectOfType<SlingshotBullet>();
+            var pulled = shot.transform.position;
+            EngineLoop.RunFrames(5);
+            Assert.NotEqual(pulled, shot.transform.position);
+            for (int frame = 0; Sent("POST /api/users/@me/field-objects/111/resolve") == 0 && frame < 600; frame++) EngineLoop.RunFrames(1);
+            Look();
+            Assert.Equal(1, Sent("POST /api/users/@me/field-objects/111/resolve"));
             Assert.True(OutingBrain.Instance.IsIdle);
         }
 

@@ -240,14 +240,15 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
+            bool rooted = name[0] == '/';
             string path = name.TrimStart('/');
             int slash = path.IndexOf('/');
             string first = slash < 0 ? path : path.Substring(0, slash);
             foreach (var g in EngineLoop.LiveGameObjects())
             {
-                if (!g.activeInHierarchy) continue;
+                if (!g.activeInHierarchy || (rooted && g.m_Transform.m_Parent != null)) continue;
                 if (slash < 0) { if (g.name == path) return g; continue; }
-                if (g.m_Transform.m_Parent != null || g.name != first) continue;
+                if (g.name != first) continue;
                 var t = g.m_Transform.Find(path.Substring(slash + 1));
                 if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }

@@ -18,7 +18,8 @@ namespace Selririx.Pocoran.Controllers.Quest
         // TapColliderBasicでのタップ処理が動かなかったので独自処理
         public void Activate()
         {
-            // タップ処理
+            // タップ処理(押下もここで受ける. 親のスタートに押下を取られるとクリックが来ない)
+            this.GetOrAddComponent<ObservablePointerDownTrigger>(gameObject);
             this.GetOrAddComponent<ObservablePointerClickTrigger>(gameObject)
                 .OnPointerClickAsObservable()
                 .SubscribeWithState(this, (_ev, _this) =>
