@@ -205,6 +205,16 @@ namespace Pocoran.Player
             return true;
         }
 
+        // A drag from the active object so named to a point on the screen (x from the left, y from the bottom), released there
+        // (the slingshot's pull).
+        public static bool Drag(string name, Vector2 to)
+        {
+            var target = Find(name);
+            if (target == null) return false;
+            StandInPointer.Drag(target, StandInPointer.ScreenPointOf(target), to);
+            return true;
+        }
+
         // PATH#N names the Nth of the shown objects so named (the pages of a list, each holding the same names).
         static GameObject Find(string path)
         {

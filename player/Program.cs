@@ -7,7 +7,7 @@
 //   hold NAME   a long press on the active object so named
 //   slide NAME V  drags the shown slider so named to the value V
 //   type NAME TEXT  types the text into the shown input field so named (TEXT may be empty)
-//   drag NAME TO  a drag from the active object so named to where the object TO is
+//   drag NAME TO  a drag from the active object so named to where the object TO is (drag NAME X Y: to that point)
 //   frames N    runs N frames
 //   wait S      real time passing: frames at the device's pace for S seconds (the figure's walk on the field)
 //   quit        ends
@@ -72,8 +72,9 @@ namespace Pocoran.Player
                         break;
                     case "drag":
                         var names = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                        if (names.Length != 2 || !Host.Drag(names[0], names[1])) Console.WriteLine("drag NAME TO: both must be shown");
-                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
+                        if (names.Length == 3 && float.TryParse(names[1], out x) && float.TryParse(names[2], out y) && Host.Drag(names[0], new UnityEngine.Vector2(x, y))) { }
+                        else if (names.Length != 2 || !Host.Drag(names[0], names[1])) { Console.WriteLine("drag NAME TO | drag NAME X Y: NAME and TO must be shown"); break; }
+                        EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene);
                         break;
                     case "frames":
                         int n;
@@ -89,7 +90,7 @@ namespace Pocoran.Player
                         Host.Stop();
                         return 0;
                     default:
-                        Console.WriteLine("look | tap NAME | tap X Y | hold NAME | drag NAME TO | slide NAME V | type NAME TEXT | frames N | wait S | quit");
+                        Console.WriteLine("look | tap NAME | tap X Y | hold NAME | drag NAME TO | drag NAME X Y | slide NAME V | type NAME TEXT | frames N | wait S | quit");
                         break;
                 }
                 if (UnityEngine.Application.QuitRequested) break;

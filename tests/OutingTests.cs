@@ -267,8 +267,7 @@ namespace Pocoran.Tests
             var slingshot = GameObject.Find("fieldobject_slingshot(Clone)");
             TapAndLook("fieldobject_slingshot(Clone)");
             Assert.Equal("MagicWand_Guruguru", Motion(figure));
-            var from = UnityEngine.EventSystems.StandInPointer.ScreenPointOf(slingshot);
-            UnityEngine.EventSystems.StandInPointer.Drag(slingshot, from, from - new Vector2(0, 150));
+            Assert.True(Host.Drag("fieldobject_slingshot(Clone)", UnityEngine.EventSystems.StandInPointer.ScreenPointOf(slingshot) - new Vector2(0, 150)));
             Assert.Equal("MagicWand_Shot", Motion(figure));
             var shot = Object.FindObjectOfType<SlingshotBullet>();
             var pulled = shot.transform.position;
