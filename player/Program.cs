@@ -72,9 +72,10 @@ namespace Pocoran.Player
                         break;
                     case "drag":
                         var names = words.Length < 2 ? new string[0] : words[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                        if (names.Length == 3 && float.TryParse(names[1], out x) && float.TryParse(names[2], out y) && Host.Drag(names[0], new UnityEngine.Vector2(x, y))) { }
-                        else if (names.Length != 2 || !Host.Drag(names[0], names[1])) { Console.WriteLine("drag NAME TO | drag NAME X Y: NAME and TO must be shown"); break; }
-                        EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene);
+                        bool dragged = names.Length == 3 && float.TryParse(names[1], out x) && float.TryParse(names[2], out y)
+                            ? Host.Drag(names[0], new UnityEngine.Vector2(x, y)) : names.Length == 2 && Host.Drag(names[0], names[1]);
+                        if (!dragged) Console.WriteLine("drag NAME TO | drag NAME X Y: NAME and TO must be shown");
+                        else { EngineLoop.RunFrames(FramesAfterInput); Console.WriteLine("scene: " + Host.ActiveScene); }
                         break;
                     case "frames":
                         int n;
