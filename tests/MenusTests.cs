@@ -95,6 +95,8 @@ namespace Pocoran.Tests
             File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "banner", "submenu.json.status"), "500");
             StartInTheRoom(server);
             string screen = Look();
+            Assert.Equal("Room", Host.ActiveScene);
+            Assert.Contains("btnPatrol [tap]", screen);
             Assert.DoesNotContain("btnBanner", screen);
             Assert.DoesNotContain("message", screen);
         }

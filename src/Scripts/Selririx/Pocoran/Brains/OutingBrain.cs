@@ -220,7 +220,7 @@ namespace Selririx.Pocoran.Brains
 			// お出かけ広場の共通メニュー. 押せるのは CanTapMenu の間
 			SingletonMonoBehaviour<Controllers.Common.Menu>.Instance.Init(() => fsm.GoBusy(), () => fsm.GoIdle(), () => CanTapMenu);
 			// field内のコントローラとモデルを接続する。
-			var field = ServerMasterManager.Instance.GetField().FirstOrDefault (f => f.id == FieldId);
+			var field = UserDataManager.Instance.Fields.FirstOrDefault (f => f.id == FieldId);
 
 			bool isInitInfo = false;
 			FieldInitInfoResult initInfo = null;

@@ -97,7 +97,7 @@ namespace Selririx.Pocoran.Brains {
 				}
 				this.fsm.GoIdle();
 			}, null);
-			System.Action onFirst = () => {
+			this.categoryTabs.onFirst = () => {
 				var target = this.categoryTabs.tabs.Find(a => a.key == _parent);
 				if (target !=null) {
 					selectedCategoryTab = target as TabGroupCellController;
@@ -113,7 +113,7 @@ namespace Selririx.Pocoran.Brains {
 					this.SetContainerPosition(true);
 				};
 			};
-			onFirst();
+			this.categoryTabs.onFirst();
 
 			yield break;
 		}

@@ -109,7 +109,7 @@ namespace Selririx.Pocoran.Brains {
 			}, null);
 
 			// カテゴリータブ
-			System.Action onFirst = () => {
+			this.categoryTabs.onFirst = () => {
 				var target = this.categoryTabs.tabs.Find(a => a.key == _parent);
 				if(target != null) {
 					selectedCategoryTab = target as TabGroupCellController;
@@ -126,7 +126,7 @@ namespace Selririx.Pocoran.Brains {
 				};
 				this.fsm.GoIdle();
 			};
-			onFirst();
+			this.categoryTabs.onFirst();
 			yield break;
 		}
 

@@ -16,21 +16,13 @@ namespace Selririx.Pocoran.Controllers.Friend
     /// <summary>
     /// 届いた友だち申請のページ. 申請してきたユーザーを並べ、承認・拒否を知らせる
     /// </summary>
-    public class FriendApprovalListPageController : TabSwitchContentsController
+    public class FriendApprovalListPageController : BaseFriendRequestPageController
     {
         /// <summary>届いた申請としてローカルDBに残す時の種類</summary>
         public const string Kind = "approv";
 
-        public RectTransform main;
-        public RectTransform messageField;
-        public Text message;
         public Image noticeIcon;
-        public ScrollRect scroll;
         public FriendApprovalThumbnailController thumbnailPrefab;
-
-        private readonly FriendRequestDao friendRequestDao = new FriendRequestDao();
-        private readonly List<FriendApprovalThumbnailController> cells = new List<FriendApprovalThumbnailController>();
-        private int loadCount;
 
         private readonly Subject<UserProfile> onTapThumbnail = new Subject<UserProfile>();
         private readonly Subject<ProfileWithThumbnail> onTapApprovalButton = new Subject<ProfileWithThumbnail>();
@@ -58,48 +50,20 @@ namespace Selririx.Pocoran.Controllers.Friend
             this.Load(callback);
         }
 
-        public override void Close()
+        protected override string EmptyMessage
         {
-            this.loadCount++;
-            this.ClearCells();
-            this.main.gameObject.SetActive(false);
-            this.messageField.gameObject.SetActive(false);
-            base.Close();
+            get { return "届いている友だち申請はありません。"; }
         }
 
-        public override void Refresh()
+        protected override void GetList(Action<ProfileWithThumbnail[]> onNext, Action<Exception> onError)
         {
-            this.Load(null);
-        }
-
-        private void Load(Action<bool> callback)
-        {
-            var count = ++this.loadCount;
-            this.ClearCells();
-            this.main.gameObject.SetActive(true);
-            this.messageField.gameObject.SetActive(false);
-            this.friendRequestDao.GetRecievedFriendRequestList(list => {
-                if (count != this.loadCount)
-                {
-                    return;
-                }
-                this.SaveReceived(list);
-                this.SetList(list);
-                if (callback != null) { callback(true); }
-            }, ex => {
-                if (count != this.loadCount)
-                {
-                    return;
-                }
-                this.SetList(null);
-                if (callback != null) { callback(false); }
-            });
+            this.friendRequestDao.GetRecievedFriendRequestList(onNext, onError);
         }
 
         /// <summary>
         /// 届いた申請をローカルDBに残す (お知らせ印の判定に使う)
         /// </summary>
-        private void SaveReceived(ProfileWithThumbnail[] list)
+        protected override void OnLoaded(ProfileWithThumbnail[] list)
         {
             var rdb = ApplicationMonoBehaviour<Rdb>.Instance;
             foreach (var old in rdb.GetDataSync<ProfileWithThumbnail>().FindAll(x => x.kind == Kind))
@@ -117,38 +81,15 @@ namespace Selririx.Pocoran.Controllers.Friend
             }
         }
 
-        private void SetList(ProfileWithThumbnail[] list)
+        protected override Component CreateCell(ProfileWithThumbnail profileWithThumbnail)
         {
-            var isEmpty = list == null || list.Length == 0;
-            this.messageField.gameObject.SetActive(isEmpty);
-            this.message.text = isEmpty ? "届いている友だち申請はありません。" : string.Empty;
-            if (isEmpty)
-            {
-                return;
-            }
-            foreach (var profileWithThumbnail in list)
-            {
-                var cell = Instantiate(this.thumbnailPrefab);
-                cell.transform.SetParent(this.scroll.content, false);
-                cell.SetInfos(profileWithThumbnail);
-                cell.OnTapThumbnailAsObservable.Subscribe(onTapThumbnail).AddTo(cell.gameObject);
-                cell.OnTapApprovalButtonAsObservable.Subscribe(onTapApprovalButton).AddTo(cell.gameObject);
-                cell.OnTapRefuseButtonAsObservable.Subscribe(onTapRefuseButton).AddTo(cell.gameObject);
-                this.cells.Add(cell);
-            }
-            this.scroll.verticalNormalizedPosition = 1.0f;
-        }
-
-        private void ClearCells()
-        {
-            foreach (var cell in this.cells)
-            {
-                if (cell != null)
-                {
-                    Destroy(cell.gameObject);
-                }
-            }
-            this.cells.Clear();
+            var cell = Instantiate(this.thumbnailPrefab);
+            cell.transform.SetParent(this.scroll.content, false);
+            cell.SetInfos(profileWithThumbnail);
+            cell.OnTapThumbnailAsObservable.Subscribe(onTapThumbnail).AddTo(cell.gameObject);
+            cell.OnTapApprovalButtonAsObservable.Subscribe(onTapApprovalButton).AddTo(cell.gameObject);
+            cell.OnTapRefuseButtonAsObservable.Subscribe(onTapRefuseButton).AddTo(cell.gameObject);
+            return cell;
         }
     }
 }

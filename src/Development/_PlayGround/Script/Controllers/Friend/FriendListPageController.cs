@@ -14,27 +14,17 @@ namespace Selririx.Pocoran.Controllers.Friend
     /// <summary>
     /// 友だち一覧のページ. 検索・並び替えをして友だちのサムネイルを並べる
     /// </summary>
-    public class FriendListPageController : TabSwitchContentsController
+    public class FriendListPageController : BaseThumbnailScrollPageController
     {
-        // キャッシュできる最大数
-        private const int MAX_TEX_CACHE = 12;
-
         public RectTransform header;
-        public RectTransform main;
-        public RectTransform messageField;
         public RectTransform searchHeader;
         public Text friendCountText;
         public NarrowingHeaderController narrowingHeaderController;
 
-        public ScrollRect scroll;
-        public Text message;
         public Image noticeIcon;
         public FriendThumbnailController thumbnailPrefab;
-        public float thumbnailHeight = 200f;
 
-        private GameObject pageSession;
         private FriendListScrollController friendScrollController;
-        private TextureCache texCache;
 
         private readonly Subject<OtherUserInformation> onTapThumbnail = new Subject<OtherUserInformation>();
         private readonly Subject<UserProfile> onTapVisitButton = new Subject<UserProfile>();
@@ -57,12 +47,8 @@ namespace Selririx.Pocoran.Controllers.Friend
 
         public override void Open(Action<bool> callback)
         {
-            if (this.texCache == null)
-            {
-                this.texCache = gameObject.AddComponent<TextureCache>();
-                this.texCache.SetMaxCacheCount(MAX_TEX_CACHE);
-            }
-            this.ClearFriendList(true);
+            this.PrepareTexCache();
+            this.Clear(true);
 
             base.Open(callback);
 
@@ -80,7 +66,7 @@ namespace Selririx.Pocoran.Controllers.Friend
 
         public override void Close()
         {
-            this.ClearFriendList(true);
+            this.Clear(true);
             Resources.UnloadUnusedAssets();
 
             this.main.gameObject.SetActive(false);
@@ -100,7 +86,7 @@ namespace Selririx.Pocoran.Controllers.Friend
         /// </summary>
         private void ReloadFriendList(string keyword, OrderMethod order)
         {
-            this.ClearFriendList(false);
+            this.Clear(false);
 
             this.pageSession = new GameObject("FriendListSession");
             this.friendScrollController = this.scroll.gameObject.AddComponent<FriendListScrollController>();
@@ -128,24 +114,14 @@ namespace Selririx.Pocoran.Controllers.Friend
             });
         }
 
-        private void ClearFriendList(bool isClearCache)
+        protected override void ClearList()
         {
-            if (this.pageSession != null)
-            {
-                Destroy(this.pageSession);
-                this.pageSession = null;
-            }
             if (this.friendScrollController != null)
             {
                 this.friendScrollController.ClearAll();
                 Destroy(this.friendScrollController);
                 this.friendScrollController = null;
             }
-            if (isClearCache && this.texCache != null)
-            {
-                this.texCache.ClearAll();
-            }
-            this.scroll.verticalNormalizedPosition = 1.0f;
         }
     }
 }

@@ -12,29 +12,20 @@ namespace Selririx.Pocoran.Controllers.Friend
     /// <summary>
     /// ユーザーさがすのページ. おすすめのユーザー、またはキーワードで探したユーザーを並べる
     /// </summary>
-    public class UserSearchPageController : TabSwitchContentsController
+    public class UserSearchPageController : BaseThumbnailScrollPageController
     {
-        // キャッシュできる最大数
-        private const int MAX_TEX_CACHE = 12;
         public const string KindRecommend = "recommend";
         public const string KindSearch = "search";
 
-        public RectTransform main;
-        public RectTransform messageField;
         public InputField searchField;
         public Text subTitleText;
 
-        public ScrollRect scroll;
-        public Text message;
         public UserThumbnailController thumbnailPrefab;
-        public float thumbnailHeight = 200f;
 
         /// <summary>表示中の種類 (recommend / search)</summary>
         public string kindOfSearch = KindRecommend;
 
-        private GameObject pageSession;
         private UserThumbnailListController listController;
-        private TextureCache texCache;
 
         private readonly Subject<UserProfile> onTapThumbnail = new Subject<UserProfile>();
         private readonly Subject<UserProfile> onTapVisitButton = new Subject<UserProfile>();
@@ -46,11 +37,7 @@ namespace Selririx.Pocoran.Controllers.Friend
 
         public override void Open(Action<bool> callback)
         {
-            if (this.texCache == null)
-            {
-                this.texCache = gameObject.AddComponent<TextureCache>();
-                this.texCache.SetMaxCacheCount(MAX_TEX_CACHE);
-            }
+            this.PrepareTexCache();
             base.Open(callback);
 
             this.searchField.text = string.Empty;
@@ -132,24 +119,14 @@ namespace Selririx.Pocoran.Controllers.Friend
             }
         }
 
-        private void Clear(bool isClearCache)
+        protected override void ClearList()
         {
-            if (this.pageSession != null)
-            {
-                Destroy(this.pageSession);
-                this.pageSession = null;
-            }
             if (this.listController != null)
             {
                 this.listController.ClearAll();
                 Destroy(this.listController);
                 this.listController = null;
             }
-            if (isClearCache && this.texCache != null)
-            {
-                this.texCache.ClearAll();
-            }
-            this.scroll.verticalNormalizedPosition = 1.0f;
         }
     }
 }
