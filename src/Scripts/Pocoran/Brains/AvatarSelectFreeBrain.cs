@@ -81,7 +81,7 @@ namespace Selririx.Pocoran.Brains {
     private void Start() {
       SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
       btnReset.SetAction(btn_OnClickReset);
-      btnNext.SetAction(_ => fsm.GoNext());
+      btnNext.SetAction(_ => createPanel.Create(manekin.outfit, () => fsm.GoNext(), OnError));
     }
 
     protected override IEnumerator EndOfInitialize() {

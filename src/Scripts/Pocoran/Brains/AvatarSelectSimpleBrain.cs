@@ -32,7 +32,7 @@ namespace Selririx.Pocoran.Brain {
     private void Start() {
       SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
       btnChoice.SetAction(btnChoice_OnClick);
-      btnFree.SetAction(_ => btn_OnClickFree());
+      btnFree.SetAction(_ => createPanel.Create(manekins[0].TextureController.outfit, btn_OnClickFree, OnError));
     }
 
     #endregion

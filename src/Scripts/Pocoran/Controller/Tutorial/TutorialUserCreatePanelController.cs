@@ -1,4 +1,7 @@
+using System;
 using Selririx.Framework;
+using Selririx.Pocoran.Dao;
+using Selririx.Pocoran.Models;
 
 namespace Selririx.Pocoran.Controller
 {
@@ -7,5 +10,12 @@ namespace Selririx.Pocoran.Controller
 	/// </summary>
 	public class TutorialUserCreatePanelController : UIMonoBehaviour
 	{
+		/// <summary>
+		/// 選んだ服でユーザーを作る
+		/// </summary>
+		public void Create(UserOutfit outfit, Action onComplete, Action<Exception> onError)
+		{
+			new UserCreateDao().Request(outfit, onComplete, onError);
+		}
 	}
 }
