@@ -82,6 +82,7 @@ namespace Selririx.Pocoran.Brains {
       SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
       btnReset.SetAction(btn_OnClickReset);
       btnNext.SetAction(_ => createPanel.Create(manekin.outfit, () => fsm.GoNext(), OnError));
+      btnBack.SetAction(_ => ApplicationMonoBehaviour<SceneManager>.Instance.Back());
     }
 
     protected override IEnumerator EndOfInitialize() {
