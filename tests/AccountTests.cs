@@ -157,7 +157,7 @@ namespace Pocoran.Tests
         }
 
         [Fact]
-        public void NewUsersAvatarIsDressedUndressedResetAndGoesOnToPreload()
+        public void NewUsersAvatarIsDressedUndressedResetAndSignsUpIntoTheRoom()
         {
             StartOnTheTitle(null);
             TapAndLook("btnStart");
@@ -172,8 +172,11 @@ namespace Pocoran.Tests
             TapAndLook("ワンピース");
             TapAndLook("btnReset");
             Assert.Equal(new long[] { -1001 }, figure.outfit.GetEquipedIdentifiedId());
-            TapAndLook("btnNext");
-            Assert.Equal("Preload", Host.ActiveScene);
+            TapAndLook("ワンピース");
+            Assert.Contains("txtLevel \"Lv.1\"", Tap("btnNext", "txtLevel"));
+            Assert.Equal("Room", Host.ActiveScene);
+            Assert.Equal(1, Count("POST /api/users", "itemIds=1001%2C1002"));
+            Assert.Equal("poco0001", PlayerPrefs.GetString("user_login_id"));
         }
     }
 }
