@@ -58,6 +58,7 @@ namespace Selririx.Pocoran.Brains
         private void Start()
         {    
             CameraMoveManager.Instance.stopCameraMove = true;
+            header.Init(OnBack, () => IsIdle);
 
             if (SceneManager.Instance.currentScene == null)
             {

@@ -32,6 +32,7 @@ namespace Selririx.Pocoran.Brains {
 
 		void Start() {
 			SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
+			this.header.Init(() => SingletonMonoBehaviour<Selririx.Pocoran.Managers.SceneManager>.Instance.Back(), () => this.IsIdle);
 		}
 
 		protected override IEnumerator EndOfInitialize() { 

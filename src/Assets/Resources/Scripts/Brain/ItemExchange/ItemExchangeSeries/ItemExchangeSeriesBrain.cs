@@ -37,6 +37,7 @@ namespace Selririx.Pocoran.Brains {
 
         private void Start() {
             SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
+            header.Init(OnBack, () => IsIdle);
 
             SceneManager.Scene scene = ApplicationMonoBehaviour<SceneManager>.Instance.currentScene;
             if (scene == null) {
