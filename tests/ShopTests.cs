@@ -29,6 +29,18 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void TheHeaderBackLeadsFromAShopToTheShopTopAndOnToTheRoom()
+        {
+            StartInTheRoom();
+            TapAndLook("bottomMenu/btnShop");
+            TapAndLook("ShopTop/Garden");
+            TapAndLook("header/btnBack");
+            Assert.Equal("ShopTop", Host.ActiveScene);
+            TapAndLook("header/btnBack");
+            Assert.Equal("Room", Host.ActiveScene);
+        }
+
+        [Fact]
         public void TakingOnePresentSendsItAndAddsItsCandy()
         {
             StartInTheRoom();

@@ -119,6 +119,7 @@ namespace Selririx.Pocoran.Brains {
 
         private void Start() {
             SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
+            header.Init(OnBack, () => IsIdle);
         }
 
         protected override IEnumerator EndOfInitialize() {

@@ -78,6 +78,7 @@ namespace Selririx.Pocoran.Brains
         void Start()
         {
             SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
+            header.Init(OnBack, () => IsIdle);
 
             if (SceneManager.Instance.currentScene == null)
             {

@@ -89,6 +89,7 @@ namespace Selririx.Pocoran.Brains
         {
             // UIがタッチドラッグでもカメラ動かないようにする
             SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
+            header.Init(OnBack, () => IsIdle);
 
             if(Tutorial.Is(101L, -1L, Tutorial.Operator.Equal))
             {

@@ -43,6 +43,7 @@ namespace Selririx.Pocoran.Brains
             SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
             SceneManager.Instance.SetSceneEndCallback(FinalizeScene);
             this.tabs.Init(() => this.fsm.IsIdle());
+            this.header.Init(this.OnBack, () => this.fsm.IsIdle());
         }
 
         private void FinalizeScene()

@@ -43,6 +43,7 @@ namespace Selririx.Pocoran.Brains
             SingletonMonoBehaviour<CameraMoveManager>.Instance.stopCameraMove = true;
             SceneManager.Instance.SetSceneEndCallback(FinalizeScene);
             this.tabCategory.Init(() => IsIdle);
+            this.header.Init(() => SceneManager.Instance.Back(), () => IsIdle);
         }
 
         private void FinalizeScene()
