@@ -24,7 +24,7 @@ namespace Selririx.Pocoran.Brains {
 
         private void OnShowItemPopup() {
             SingletonMonoBehaviour<PopupManager>.Instance.Create<GardenShopConfirmPopupController>(confirmPopupPrefab)
-                .Init(selectItem, FindItem, purchase => OnConnectByItemAPI(purchase, selectItem), () => fsm.GoIdle());
+                .Init(selectItem, FindItem, purchase => { fsm.GoIdle(); OnConnectByItemAPI(purchase, selectItem); }, () => fsm.GoIdle());
         }
 
         /// <summary>
