@@ -82,6 +82,20 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void TheWateringButtonWatersAFriendsGardenReachedByTheDoor()
+        {
+            StartInTheRoom();
+            TapAndLook("ballPrefab(Clone)");
+            TapAndLook("btnPatrol");
+            Look(); // the host comes to the door and the donation popup opens
+            TapAndLook("coverView");
+            TapAndLook("103/interior_103(Clone)");
+            string screen = TapAndLook("wateringButton");
+            Assert.NotNull(Posted("/api/users/@me/friends/2/water"));
+            Assert.Contains("wateringCapacityText \"1/10\"", screen);
+        }
+
+        [Fact]
         public void RoomEditPlacesMovesRotatesAndStoresItemsThenSavesTheLayout()
         {
             StartInTheRoom();

@@ -159,6 +159,7 @@ namespace Selririx.Pocoran.Brains
 			}
 
 			gainCapacity = Instantiate(gainCapacityPrefab, transform);
+			gainCapacity.wateringButton.SetAction(button => Watering());
 			gainCapacity.Check();
 
 			if (isAutoWaterning) {
