@@ -9,7 +9,8 @@
 //   name:Class          the same, carrying the named class (one derived from the field's);
 //   Class               (a single part) a blank child named after the field, carrying the named class;
 //   .                   the object that holds the field;
-//   @Root/a/b           the part that the scene pointed at elsewhere in the same root, set once the root is built;
+//   @Root/a/b           the part that the scene pointed at elsewhere in the same root (or below the object above that
+//                       carries the class Root), set once the root is built;
 //   ... (off)           (after a made part) the scene held it inactive;
 //   ... (only)          (after a made part) it holds the class the scene named and no other part is added to it on ask.
 // The field "transform" with the value RectTransform makes the object a part of the UI. Blank applies the line when it
@@ -154,6 +155,7 @@ namespace UnityEngine.StandIn
                 while (root.parent != null) root = root.parent;
                 var names = value.Substring(1).Split('/');
                 Transform t = Plain(root.name) == names[0] ? root : null;
+                for (var a = host.transform; t == null && a != null; a = a.parent) if (a.gameObject.m_Components.Any(c => c.GetType().Name == names[0])) t = a;
                 for (int i = 1; i < names.Length && t != null; i++)
                 {
                     Transform next = null;
