@@ -125,13 +125,28 @@ namespace Pocoran.Tests
             string screen = TapAndLook("shinkaButton");
             Assert.Contains("itemNameText \"ベンチ\"", screen);
             Assert.Contains("owned1 \"所持 : 3\"", screen);
-            screen = TapAndLook("shinkaPopup(Clone)/Button0");
+            screen = TapAndLook("shinkaPopup(Clone)/btnOK");
             Assert.Contains(Host.Server.Requests, r => r.ToString().StartsWith("POST /api/users/@me/items/2005/evolve?700001=3"));
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/islands/1/items");
             Assert.Contains("txtMessage \"進化しました\"", screen);
             Assert.Contains("400006 [tap]", screen);
             Assert.DoesNotContain("400005 [tap]", screen);
             Assert.Equal(2, OwnedItemManager.Instance.GetCommodityItemCount(700001));
+        }
+
+        [Fact]
+        public void AnEvolutionWithTooFewMaterialsSendsNothing()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "items", "flower.json"), "[]");
+            StartInTheRoom(server);
+            TapAndLook("ballPrefab(Clone)");
+            HoldAndLook("104");
+            string screen = TapAndLook("shinkaButton");
+            Assert.Contains("owned1 \"所持 : 0\"", screen);
+            Assert.DoesNotContain("Button0", screen);
+            Assert.DoesNotContain("進化しました", TapAndLook("shinkaPopup(Clone)/btnOK"));
+            Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.Contains("/evolve"));
         }
 
         [Fact]
@@ -142,7 +157,7 @@ namespace Pocoran.Tests
             HoldAndLook("104");
             Assert.Equal("RoomEdit", Host.ActiveScene);
             Assert.Contains("itemNameText \"いす\"", TapAndLook("shinkaButton"));
-            string screen = TapAndLook("shinkaPopup(Clone)/Button0");
+            string screen = TapAndLook("shinkaPopup(Clone)/btnOK");
             Assert.Contains(Host.Server.Requests, r => r.ToString().StartsWith("POST /api/users/@me/items/1004/evolve?700001=3"));
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/rooms/all/items");
             Assert.Contains("txtMessage \"進化しました\"", screen);
