@@ -82,7 +82,7 @@ namespace Pocoran.Tests
         {
             server = WithStatus("diamond", 100);
             OpenTheGacha();
-            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            TapAndLook("confirmPopupPrefab(Clone)/objDiamond");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/diamond");
             string screen = TapAndLook("seaPrefab(Clone)");
             Assert.Contains("txtName \"いちごのリボン\"", screen);
@@ -94,7 +94,7 @@ namespace Pocoran.Tests
         public void AGachaTicketRollsTheGachaAndIsSpent()
         {
             OpenTheGacha();
-            TapAndLook("confirmPopupPrefab(Clone)/Button1");
+            TapAndLook("confirmPopupPrefab(Clone)/objTicket");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/gachaTicket" && r.Body.Contains("ticketType=common"));
             Assert.Contains("txtName \"いちごのリボン\"", TapAndLook("seaPrefab(Clone)"));
             Assert.Empty(UserDataManager.Instance.GetTicket());
@@ -104,7 +104,7 @@ namespace Pocoran.Tests
         public void ATrialRollIsReservedAndItsPrizeBoughtWithDiamonds()
         {
             OpenTheGacha();
-            string screen = TapAndLook("confirmPopupPrefab(Clone)/Button3");
+            string screen = TapAndLook("confirmPopupPrefab(Clone)/objTrial");
             Assert.Contains("purchaseConfirmText \"30 ダイヤで購入しますか？\"", screen);
             TapAndLook("trialConfirmPopupPrefab(Clone)/Button0");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gacha/receive/9001");
@@ -117,7 +117,7 @@ namespace Pocoran.Tests
         public void AGachaRollWithoutEnoughDiamondsOffersToBuyThemAndSendsNothing()
         {
             OpenTheGacha();
-            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            TapAndLook("confirmPopupPrefab(Clone)/objDiamond");
             Assert.True(Host.Tap("DiamondShortPopup(Clone)/Button1"));
             Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/v2/users/@me/gacha/"));
         }
