@@ -42,6 +42,19 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void ThePresentBoxListsThreePresentsAtOnce()
+        {
+            server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "presents.json"), "[{\"id\":1,\"kind\":\"candy\",\"point\":100},"
+                + "{\"id\":2,\"kind\":\"diamond\",\"point\":10},{\"id\":3,\"kind\":\"item\",\"itemId\":301,\"point\":1}]");
+            StartInTheRoom(server);
+            string screen = TapAndLook("btnPresent");
+            Assert.Contains("present:キャンディ", screen);
+            Assert.Contains("present:ダイヤ", screen);
+            Assert.Contains("present:クッキー", screen);
+        }
+
+        [Fact]
         public void TakingAllPresentsEmptiesTheBox()
         {
             StartInTheRoom();
