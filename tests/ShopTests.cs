@@ -231,7 +231,6 @@ namespace Pocoran.Tests
             StartInTheRoom();
             TapAndLook("bottomMenu/btnShop");
             TapAndLook("ShopTop/GachaRecycle");
-            TapAndLook("switchItemTypeButton");
             TapAndLook("いちごのリボン");
             TapAndLook("GiftItemSelectPopup(Clone)/Button0");
             TapAndLook("secondItemBGBtn");

@@ -256,6 +256,9 @@ namespace Selririx.Pocoran.Brains
                 })
                 .AddTo(gameObject);
 
+            // 最初の一覧を開く
+            SetItemTableController(isFasionItemDefault ? (ItemTableController)fashionItemTableController : interiorItemTableController);
+
             yield return base.EndOfReady();
         }
 
