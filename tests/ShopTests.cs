@@ -54,6 +54,19 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void ThePresentBoxListsThreePresentsAtOnce()
+        {
+            server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "GET", "api", "users", "@me", "presents.json"), "[{\"id\":1,\"kind\":\"candy\",\"point\":100},"
+                + "{\"id\":2,\"kind\":\"diamond\",\"point\":10},{\"id\":3,\"kind\":\"item\",\"itemId\":301,\"point\":1}]");
+            StartInTheRoom(server);
+            string screen = TapAndLook("btnPresent");
+            Assert.Contains("present:キャンディ", screen);
+            Assert.Contains("present:ダイヤ", screen);
+            Assert.Contains("present:クッキー", screen);
+        }
+
+        [Fact]
         public void TakingAllPresentsEmptiesTheBox()
         {
             StartInTheRoom();
@@ -94,7 +107,7 @@ namespace Pocoran.Tests
         {
             server = WithStatus("diamond", 100);
             OpenTheGacha();
-            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            TapAndLook("confirmPopupPrefab(Clone)/objDiamond");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/diamond");
             string screen = TapAndLook("seaPrefab(Clone)");
             Assert.Contains("txtName \"いちごのリボン\"", screen);
@@ -106,7 +119,7 @@ namespace Pocoran.Tests
         public void AGachaTicketRollsTheGachaAndIsSpent()
         {
             OpenTheGacha();
-            TapAndLook("confirmPopupPrefab(Clone)/Button1");
+            TapAndLook("confirmPopupPrefab(Clone)/objTicket");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/gachaTicket" && r.Body.Contains("ticketType=common"));
             Assert.Contains("txtName \"いちごのリボン\"", TapAndLook("seaPrefab(Clone)"));
             Assert.Empty(UserDataManager.Instance.GetTicket());
@@ -116,7 +129,7 @@ namespace Pocoran.Tests
         public void ATrialRollIsReservedAndItsPrizeBoughtWithDiamonds()
         {
             OpenTheGacha();
-            string screen = TapAndLook("confirmPopupPrefab(Clone)/Button3");
+            string screen = TapAndLook("confirmPopupPrefab(Clone)/objTrial");
             Assert.Contains("purchaseConfirmText \"30 ダイヤで購入しますか？\"", screen);
             TapAndLook("trialConfirmPopupPrefab(Clone)/Button0");
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/gacha/receive/9001");
@@ -129,7 +142,7 @@ namespace Pocoran.Tests
         public void AGachaRollWithoutEnoughDiamondsOffersToBuyThemAndSendsNothing()
         {
             OpenTheGacha();
-            TapAndLook("confirmPopupPrefab(Clone)/Button0");
+            TapAndLook("confirmPopupPrefab(Clone)/objDiamond");
             Assert.True(Host.Tap("DiamondShortPopup(Clone)/Button1"));
             Assert.DoesNotContain(Host.Server.Requests, r => r.PathAndQuery.StartsWith("/api/v2/users/@me/gacha/"));
         }
@@ -230,7 +243,6 @@ namespace Pocoran.Tests
             StartInTheRoom();
             TapAndLook("bottomMenu/btnShop");
             TapAndLook("ShopTop/GachaRecycle");
-            TapAndLook("switchItemTypeButton");
             TapAndLook("いちごのリボン");
             TapAndLook("GiftItemSelectPopup(Clone)/Button0");
             TapAndLook("secondItemBGBtn");
