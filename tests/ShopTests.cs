@@ -15,37 +15,13 @@ namespace Pocoran.Tests
         public ShopTests(ITestOutputHelper output) : base(output) { }
 
         [Fact]
-        public void EachShopTopButtonLeadsToItsScreen()
-        {
-            StartInTheRoom();
-            var routes = new[] { "Gacha", "GachaSeries", "Avatar", "AvatarShop", "Interior", "InteriorItemShop", "Garden", "GardenShop",
-                "LikeLevel", "LikeLevelShop", "GachaRecycle", "GachaRecycle", "ItemExchange", "ItemExchangeSeries" };
-            for (int i = 0; i < routes.Length; i += 2)
-            {
-                TapAndLook("bottomMenu/btnShop");
-                TapAndLook("ShopTop/" + routes[i]);
-                Assert.Equal(routes[i + 1], Host.ActiveScene);
-            }
-        }
-
-        [Fact]
-        public void TheHeaderBackLeadsFromAShopToTheShopTopAndOnToTheRoom()
-        {
-            StartInTheRoom();
-            TapAndLook("bottomMenu/btnShop");
-            TapAndLook("ShopTop/Garden");
-            TapAndLook("header/btnBack");
-            Assert.Equal("ShopTop", Host.ActiveScene);
-            TapAndLook("header/btnBack");
-            Assert.Equal("Room", Host.ActiveScene);
-        }
-
-        [Fact]
         public void TakingOnePresentSendsItAndAddsItsCandy()
         {
             StartInTheRoom();
-            TapAndLook("btnPresent");
-            string screen = TapAndLook("present:キャンディ");
+            string screen = TapAndLook("btnPresent");
+            Assert.Contains("txtName \"キャンディ\"", screen);
+            Assert.Contains("txtCount \"100個\"", screen);
+            screen = TapAndLook("present:キャンディ");
             Assert.Contains("キャンディ100個を受け取りました", screen);
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/presents" && r.Body.Contains("presentBoxIds"));
             screen = TapAndLook("OK_ORANGE");

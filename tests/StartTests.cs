@@ -34,15 +34,6 @@ namespace Pocoran.Tests
         }
 
         [Fact]
-        public void PresentsFromTheServerShowInThePresentBox()
-        {
-            StartInTheRoom();
-            string screen = TapAndLook("btnPresent");
-            Assert.Contains("txtName \"キャンディ\"", screen);
-            Assert.Contains("txtCount \"100個\"", screen);
-        }
-
-        [Fact]
         public void PatrolWithNobodyToVisitSaysSoAndStaysInTheRoom()
         {
             string server = Copy("server");
