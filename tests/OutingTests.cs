@@ -181,9 +181,6 @@ namespace Pocoran.Tests
             Assert.Contains("txtMessage \"☆ヒアウィーゴー★\"", screen);
             Assert.Equal("Athletic_Trampoline2", Motion(figure));
             Host.TapAt(at);
-            EngineLoop.RunFrames(2);
-            // the bounce's art marks its end with an event (the trampoline jumps there)
-            figure.SkeletonAnimation.state.StandInRaiseEvent(0, new Spine.Event(0, new Spine.EventData("end") { String = "end" }));
             Look();
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/field-objects/103/resolve" && r.Body.Contains("status=fieldobject3_status01"));
             Assert.True(OutingBrain.Instance.IsIdle);

@@ -1,6 +1,7 @@
 // Stand-in for the Spine runtime (Spine.AnimationState, TrackEntry, AnimationStateData): keeps each track's animation,
-// advances it by the time it is given, raises Start, Complete (each loop) and End (when replaced or cleared, or when a
-// non-looping animation with nothing queued has reached its end); poses nothing.
+// advances it by the time it is given, raises Start, the animation's keyed events as its time passes them, Complete (each
+// loop) and End (when replaced or cleared, or when a non-looping animation with nothing queued has reached its end); poses
+// nothing.
 using System.Collections.Generic;
 
 namespace Spine
@@ -79,6 +80,7 @@ namespace Spine
                 current.lastTime = prev;
                 current.time += d;
                 float end = current.EndTime;
+                RaiseKeyed(i, current, prev);
                 if (end > 0)
                 {
                     bool done = current.Loop ? (int)(current.time / end) > (int)(prev / end) : prev < end && current.time >= end;
@@ -160,7 +162,19 @@ namespace Spine
 
         public TrackEntry GetCurrent(int trackIndex) => trackIndex < tracks.Count ? tracks[trackIndex] : null;
 
-        /// <summary>Raises a Spine event on the track (the stand-in's data has no event keys; tests and hosts may call this).</summary>
+        // the events keyed at times that the track passed from prev to its time (each pass of a loop), as the runtime fires them
+        void RaiseKeyed(int i, TrackEntry current, float prev)
+        {
+            if (current.Animation == null) return;
+            float end = current.EndTime;
+            foreach (var e in current.Animation.Events)
+            {
+                int passes = current.Loop ? (int)System.Math.Floor((current.time - e.Time) / end) - (int)System.Math.Floor((prev - e.Time) / end) : prev < e.Time && current.time >= e.Time ? 1 : 0;
+                for (int n = 0; n < passes; n++) { current.OnEvent(this, i, e); Event?.Invoke(this, i, e); }
+            }
+        }
+
+        /// <summary>Raises a Spine event on the track (one that the shipped data does not key; tests and hosts may call this).</summary>
         public void StandInRaiseEvent(int trackIndex, Event e)
         {
             GetCurrent(trackIndex)?.OnEvent(this, trackIndex, e);

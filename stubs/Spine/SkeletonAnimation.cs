@@ -61,15 +61,18 @@ public class SkeletonRenderer : MonoBehaviour
     public float zSpacing;
     [NonSerialized] public bool valid;
     [NonSerialized] public Skeleton skeleton;
+    [NonSerialized] string shippedName;
 
     public Skeleton Skeleton { get { if (skeleton == null) Reset(); return skeleton; } }
 
     /// <summary>Builds the skeleton from skeletonDataAsset; where that holds no skeleton (the asset a scene held), from the
-    /// skeleton JSON that ships as Resources/Spine/&lt;object name&gt;.json when there is one, else a blank skeleton.</summary>
+    /// skeleton JSON that ships as Resources/Spine/&lt;object name&gt;.json when there is one (the name it had when first built:
+    /// the code may rename it), else a blank skeleton.</summary>
     public virtual void Reset()
     {
         bool held = skeletonDataAsset != null && (skeletonDataAsset.copyData != null || (skeletonDataAsset.skeletonJSON != null && skeletonDataAsset.skeletonJSON.text.Length > 0));
-        string shipped = held ? "" : Resources.Load<TextAsset>("Spine/" + name).text;
+        if (shippedName == null) shippedName = name;
+        string shipped = held ? "" : Resources.Load<TextAsset>("Spine/" + shippedName).text;
         var data = shipped.Length > 0 || skeletonDataAsset == null ? SkeletonData.FromJson(shipped) : skeletonDataAsset.GetSkeletonData(false);
         skeleton = new Skeleton(data);
         if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
@@ -125,7 +128,7 @@ public class SkeletonAnimation : SkeletonRenderer
     public override void Reset()
     {
         base.Reset();
-        var stateData = skeletonDataAsset != null ? skeletonDataAsset.GetAnimationStateData() : new AnimationStateData(skeleton.Data);
+        var stateData = skeletonDataAsset != null && skeletonDataAsset.GetSkeletonData(true) == skeleton.Data ? skeletonDataAsset.GetAnimationStateData() : new AnimationStateData(skeleton.Data);
         state = new Spine.AnimationState(stateData);
         if (!string.IsNullOrEmpty(_animationName)) state.SetAnimation(0, _animationName, loop);
     }

@@ -1,5 +1,6 @@
 // Stand-in for the Spine runtime (namespace Spine: SkeletonData, Skeleton, Bone, Slot, Skin, Animation, Event...):
-// holds the skeleton's named parts; reads animation names and lengths from the skeleton JSON when it has any; draws nothing.
+// holds the skeleton's named parts; reads animation names, lengths and keyed events from the skeleton JSON when it has any;
+// draws nothing.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
@@ -12,6 +13,8 @@ namespace Spine
         public float Duration { get; set; }
         public float duration { get { return Duration; } set { Duration = value; } }
         public string name { get { return Name; } }
+        /// <summary>The events keyed in the animation (their Time within it), raised as a track's time passes them.</summary>
+        public readonly List<Event> Events = new List<Event>();
         public Animation(string name, float duration) { Name = name; Duration = duration; }
         public override string ToString() => Name;
     }
@@ -99,7 +102,7 @@ namespace Spine
         }
         public EventData FindEvent(string name) => Events.Find(e => e.Name == name);
 
-        /// <summary>Reads bones, slots, skins, events and animations (length = last key time) from Spine JSON; a blank or unreadable text gives a skeleton with a root bone.</summary>
+        /// <summary>Reads bones, slots, skins, events and animations (length = last key time; their event keys) from Spine JSON; a blank or unreadable text gives a skeleton with a root bone.</summary>
         public static SkeletonData FromJson(string json, float scale = 1)
         {
             var d = new SkeletonData();
@@ -123,7 +126,17 @@ namespace Spine
                     foreach (var p in events.Properties())
                         d.Events.Add(new EventData(p.Name) { Int = (int?)p.Value["int"] ?? 0, Float = (float?)p.Value["float"] ?? 0, String = (string)p.Value["string"] });
                 if (o["animations"] is JObject anims)
-                    foreach (var p in anims.Properties()) d.Animations.Add(new Animation(p.Name, LastTime(p.Value)));
+                    foreach (var p in anims.Properties())
+                    {
+                        var a = new Animation(p.Name, LastTime(p.Value));
+                        if (p.Value["events"] is JArray keys)
+                            foreach (var k in keys)
+                            {
+                                var ed = d.FindEvent((string)k["name"]) ?? new EventData((string)k["name"]);
+                                a.Events.Add(new Event((float?)k["time"] ?? 0, ed) { Int = (int?)k["int"] ?? ed.Int, Float = (float?)k["float"] ?? ed.Float, String = (string)k["string"] ?? ed.String });
+                            }
+                        d.Animations.Add(a);
+                    }
             }
             if (d.Bones.Count == 0) d.Bones.Add(new BoneData("root", null));
             d.DefaultSkin = d.Skins.Find(s => s.Name == "default");
