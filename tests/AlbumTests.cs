@@ -49,6 +49,14 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void ALockedOutfitsDeleteButtonTakesNoTap()
+        {
+            OpenTheAlbum();
+            TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/optionMenuBtn");
+            Assert.DoesNotContain("コーデを削除してもよろしいでしょうか？", TapAndLook("deleteBtn"));
+        }
+
+        [Fact]
         public void AFailedDeleteIsAnsweredWithTheErrorPopupAndTheOutfitStays()
         {
             string server = Copy("server");

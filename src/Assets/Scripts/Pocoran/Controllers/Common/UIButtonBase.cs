@@ -52,7 +52,7 @@ namespace Selririx.Pocoran.Controllers.Common
 		public void Click()
 		{
 			if (!isActiveAndEnabled) return;
-			if (btn != null && !btn.interactable) return;
+			if (btn != null && (!btn.enabled || !btn.interactable)) return;
 			if (enableFunc != null && !enableFunc()) return;
 
 			if (clickSound != null)
