@@ -49,8 +49,8 @@ namespace Selririx.Pocoran.Manager
 
 		public bool IsShow { get; private set; }
 
-		/// <summary>通知を出して、しばらくしたら消す</summary>
-		public void ShowAlert(string message, bool isBottom = true)
+		/// <summary>通知を出して、しばらくしたら消す(confirm: 確認を促す通知. 出し方は同じ)</summary>
+		public void ShowAlert(string message, bool isBottom = true, bool confirm = false)
 		{
 			Show(message, isBottom ? ShowAnchor.CenterBottom : ShowAnchor.CenterTop);
 			hideCoroutine = StartCoroutine(HideLater());

@@ -22,6 +22,8 @@ namespace Selririx.Pocoran.Controllers.Common
 		{
 			public ButtonType type;
 			public Action action;
+			/// <summary>押された時のアクション(action と同じ)</summary>
+			public Action onClickedAction { get { return action; } }
 			/// <summary>true なら閉じ終わってから、false なら押した時にアクションを実行する</summary>
 			public bool isActionAfterClose;
 

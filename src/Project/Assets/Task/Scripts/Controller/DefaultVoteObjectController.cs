@@ -75,7 +75,7 @@ namespace Selririx.Pocoran.Controller
 
 				this.EventCollider.OnPointerClickEventAsObservable().Where( _ => ( this.input == null || !this.input.InArea.Value ) ).Subscribe( _ => {
 					
-					AlertManager.Instance.ShowAlert( this.hintMessage );
+					AlertManager.Instance.ShowAlert( this.hintMessage, confirm: true );
 
 				} );
 			}   

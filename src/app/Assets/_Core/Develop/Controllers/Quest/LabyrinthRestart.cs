@@ -37,7 +37,7 @@ namespace Selririx.Pocoran.Controllers.Quest
                 var cancelInfo = new BasicPopup.ButtonInfo(BasicPopup.ButtonType.CANCEL, () => { }, true);
                 var okInfo =
                     new BasicPopup.ButtonInfo(BasicPopup.ButtonType.OK, () => { labyrinthStart.StartTeleporter.Fly(null); }, true);
-                PopupManager.Instance.CreateBasicPopup(restartMessage, cancelInfo.action, cancelInfo, okInfo).AdjustCloseButtonPosition();
+                PopupManager.Instance.CreateBasicPopup(restartMessage, cancelInfo.onClickedAction, cancelInfo, okInfo).AdjustCloseButtonPosition();
             }
             else
             {
