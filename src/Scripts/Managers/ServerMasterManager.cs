@@ -615,6 +615,9 @@ namespace Selririx.Pocoran.Managers
         // ガチャ
         public List<GachaSeries>                GetGachaSeries()                
         { return gachaSeries; }
+        // 開催期間中のガチャ
+        public List<GachaSeries>                GetGachaSeries(DateTime now)    
+        { return gachaSeries.FindAll(s => s.IsPeriod(now)); }
         // ガチャカタログ
 		public List<GachaSeriesCatalog>         GetGachaSeriesCatalog()         
         { return gachaSeriesCatalog; }

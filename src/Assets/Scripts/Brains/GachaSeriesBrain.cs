@@ -140,7 +140,7 @@ namespace Selririx.Pocoran.Brains {
             }
 
             createButtonsCoroutine = CreateButtons(
-                ApplicationMonoBehaviour<ServerMasterManager>.Instance.GetGachaSeries());
+                ApplicationMonoBehaviour<ServerMasterManager>.Instance.GetGachaSeries(now: now));
             yield return null;
         }
 
