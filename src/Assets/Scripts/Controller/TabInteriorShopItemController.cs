@@ -16,16 +16,19 @@ namespace Selririx.Pocoran.Controller
         public GameObject objSpecial;
         public GameObject objEvolution;
         public Material grayScale;
+        public bool isHasItem;
 
         public static Dictionary<string, List<Dictionary<string, object>>> itemArgs = new Dictionary<string, List<Dictionary<string, object>>>();
         public static List<Dictionary<string, object>> recommendItemArgs = new List<Dictionary<string, object>>();
         private static List<long> newItemIds = new List<long>();
+        public static Dictionary<InteriorItem, bool> hasItems = new Dictionary<InteriorItem, bool>();
 
         protected override void OnInit()
         {
             base.OnInit();
 
             imgNew.enabled = newItemIds.Contains(itemId);
+            isHasItem = hasItems.ContainsKey(GetShopItem()) && hasItems[GetShopItem()];
             txtDiamond.text = GetShopItem().GetDiamond().ToCommaString();
             imgItem.spriteImage.material = GetShopItem().requirement.IsLevelEnough() ? null : grayScale;
             ItemModelTerritory itemModel = ServerMasterManager.Instance.GetItemModel<ItemModelTerritory>(itemId);

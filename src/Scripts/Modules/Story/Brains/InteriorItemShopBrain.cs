@@ -86,6 +86,10 @@ namespace Selririx.Pocoran.Brains
                 recommend.AddRange(showcase.shopItems);
             }
             
+            foreach (InteriorItem interiorItem in itemVal)
+            {
+                TabInteriorShopItemController.hasItems[interiorItem] = ownedItems.IndexOf(interiorItem) > -1;
+            }
             TabInteriorShopItemController.Setup(this.interiorItemShowcase, this.recommendItemShowcase);
             Action<TabInteriorShopItemController> onTap = (btn) => { this.tappedButton = btn; this.fsm.TapItem(); };
             this.itemContainer.Init<TabInteriorShopItemController>(TabInteriorShopItemController.itemArgs, onTap, null);
