@@ -80,7 +80,7 @@ namespace Selririx.Pocoran.Dao
                         url = url + RequiredItems[i].itemId + "=" + num;
                     }
                 }
-                url += "&fromId=" + gridItem.itemId;
+                url += (url.IndexOf("?", StringComparison.Ordinal) == -1 ? "?" : "&") + "fromId=" + gridItem.itemId;
             }
 
             var postData = new Dictionary<string, string>();
