@@ -132,10 +132,7 @@ namespace Pocoran.Tests
         [Fact]
         public void EachActionObjectOfTheFieldDoesWhatItsControllerDoes()
         {
-            string server = Copy("server");
-            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
-                "{\"result\":{\"obtainedCommodity\":{\"itemId\":602,\"quantity\":1,\"obtainedAt\":\"2026-12-10T09:00:00\"}},\"requirement\":{\"candy\":20,\"diamond\":0}}");
-            EnterTheField(server);
+            EnterTheField();
             var figure = OutingPlayerManager.Instance.PlayerController;
             Vector3 at = Camera.main.WorldToScreenPoint(figure.CurrentPosition);
             Assert.True(Host.Tap("slide"));

@@ -157,8 +157,6 @@ namespace Pocoran.Tests
         public void TheLikeLevelShopListsItsLevelsItemsAndTradesOne()
         {
             server = WithStatus("likeLevelId", 2); // the rookie shop is the second like level's
-            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
-                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6002,\"itemId\":1612}},\"requirement\":{\"candy\":20}}");
             StartInTheRoom(server);
             TapAndLook("bottomMenu/btnShop");
             TapAndLook("ShopTop/LikeLevel");
@@ -242,9 +240,6 @@ namespace Pocoran.Tests
         [Fact]
         public void TheInteriorShopBuysFurnitureWithDiamondsAndOffersToPlaceIt()
         {
-            server = Copy("server");
-            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
-                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6003,\"itemId\":1611}},\"requirement\":{\"diamond\":20}}");
             OpenTheInteriorShop();
             Assert.Contains("txtItemName \"木のいす\"", TapAndLook("木のいす"));
             string screen = TapAndLook("buyPopupPrefab(Clone)/Button0");
@@ -267,9 +262,6 @@ namespace Pocoran.Tests
         [Fact]
         public void TheAvatarShopTriesOnAnItemSellsItForDiamondsAndOffersTheWardrobe()
         {
-            server = Copy("server");
-            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
-                "{\"result\":{\"obtainedIdentifiedItem\":{\"id\":6004,\"itemId\":1603}},\"requirement\":{\"diamond\":20}}");
             StartInTheRoom(server);
             TapAndLook("bottomMenu/btnShop");
             TapAndLook("ShopTop/Avatar");
