@@ -130,11 +130,7 @@ namespace Spine
                     {
                         var a = new Animation(p.Name, LastTime(p.Value));
                         if (p.Value["events"] is JArray keys)
-                            foreach (var k in keys)
-                            {
-                                var ed = d.FindEvent((string)k["name"]) ?? new EventData((string)k["name"]);
-                                a.Events.Add(new Event((float?)k["time"] ?? 0, ed) { Int = (int?)k["int"] ?? ed.Int, Float = (float?)k["float"] ?? ed.Float, String = (string)k["string"] ?? ed.String });
-                            }
+                            foreach (var k in keys) a.Events.Add(new Event((float?)k["time"] ?? 0, d.FindEvent((string)k["name"]) ?? new EventData((string)k["name"])));
                         d.Animations.Add(a);
                     }
             }
