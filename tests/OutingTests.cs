@@ -132,10 +132,7 @@ namespace Pocoran.Tests
         [Fact]
         public void EachActionObjectOfTheFieldDoesWhatItsControllerDoes()
         {
-            string server = Copy("server");
-            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "shop", "purchase.json"),
-                "{\"result\":{\"obtainedCommodity\":{\"itemId\":602,\"quantity\":1,\"obtainedAt\":\"2026-12-10T09:00:00\"}},\"requirement\":{\"candy\":20,\"diamond\":0}}");
-            EnterTheField(server);
+            EnterTheField();
             var figure = OutingPlayerManager.Instance.PlayerController;
             Vector3 at = Camera.main.WorldToScreenPoint(figure.CurrentPosition);
             Assert.True(Host.Tap("slide"));
@@ -181,9 +178,6 @@ namespace Pocoran.Tests
             Assert.Contains("txtMessage \"☆ヒアウィーゴー★\"", screen);
             Assert.Equal("Athletic_Trampoline2", Motion(figure));
             Host.TapAt(at);
-            EngineLoop.RunFrames(2);
-            // the bounce's art marks its end with an event (the trampoline jumps there)
-            figure.SkeletonAnimation.state.StandInRaiseEvent(0, new Spine.Event(0, new Spine.EventData("end") { String = "end" }));
             Look();
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/field-objects/103/resolve" && r.Body.Contains("status=fieldobject3_status01"));
             Assert.True(OutingBrain.Instance.IsIdle);
