@@ -11,9 +11,7 @@ namespace com.adjust.sdk
     {
         public readonly string appToken;
         public readonly AdjustEnvironment environment;
-        public AdjustLogLevel logLevel = AdjustLogLevel.Info;
         public AdjustConfig(string appToken, AdjustEnvironment environment) { this.appToken = appToken; this.environment = environment; }
-        public void setLogLevel(AdjustLogLevel level) => logLevel = level;
     }
 
     public class AdjustEvent
@@ -21,15 +19,9 @@ namespace com.adjust.sdk
         public readonly string eventToken;
         public double? revenue;
         public string currency;
-        public string transactionId;
-        public readonly Dictionary<string, string> callbackParameters = new Dictionary<string, string>();
-        public readonly Dictionary<string, string> partnerParameters = new Dictionary<string, string>();
 
         public AdjustEvent(string eventToken) { this.eventToken = eventToken; }
         public void setRevenue(double amount, string currency) { revenue = amount; this.currency = currency; }
-        public void setTransactionId(string transactionId) => this.transactionId = transactionId;
-        public void addCallbackParameter(string key, string value) => callbackParameters[key] = value;
-        public void addPartnerParameter(string key, string value) => partnerParameters[key] = value;
         public override string ToString() => eventToken + (revenue.HasValue ? " " + revenue + " " + currency : "");
     }
 
@@ -39,10 +31,6 @@ namespace com.adjust.sdk
         public static readonly List<AdjustEvent> TrackedEvents = new List<AdjustEvent>();
         public static AdjustConfig Config { get; private set; }
         public static bool Enabled { get; private set; } = true;
-
-        public static void start(AdjustConfig adjustConfig) => Config = adjustConfig;
         public static void trackEvent(AdjustEvent adjustEvent) { if (adjustEvent != null && Enabled) lock (TrackedEvents) TrackedEvents.Add(adjustEvent); }
-        public static void setEnabled(bool enabled) => Enabled = enabled;
-        public static bool isEnabled() => Enabled;
     }
 }

@@ -8,7 +8,6 @@ using UnityEngine;
 public static class CriAtomEx
 {
     public const float DefaultCueLength = 1f;
-    public enum ResumeMode { AllPlayback = 0, PausedPlayback = 1, PreparedPlayback = 2 }
 
     public struct CueInfo
     {
@@ -42,13 +41,7 @@ public static class CriAtomEx
         if (i < 0) gameVariables.Add(new GameVariableInfo(name, (uint)gameVariables.Count, value));
         else gameVariables[i] = new GameVariableInfo(name, gameVariables[i].id, value);
     }
-    public static void SetGameVariable(uint id, float value)
-    {
-        int i = gameVariables.FindIndex(v => v.id == id);
-        if (i >= 0) gameVariables[i] = new GameVariableInfo(gameVariables[i].name, id, value);
-    }
     public static void RegisterAcf(CriFsBinder binder, string path) { acfPath = path; }
-    public static void RegisterAcf(byte[] data) { acfPath = "<memory>"; }
     public static void UnregisterAcf() { acfPath = null; }
 }
 
@@ -57,15 +50,12 @@ public class CriAtomExAcb : IDisposable
 {
     internal readonly List<CriAtomEx.CueInfo> cues = new List<CriAtomEx.CueInfo>();
     public CriAtomEx.CueInfo[] GetCueInfoList() => cues.ToArray();
-    public bool Exists(string cueName) => cues.Exists(c => c.name == cueName);
     public bool GetCueInfo(string cueName, out CriAtomEx.CueInfo info)
     {
         int i = cues.FindIndex(c => c.name == cueName);
         info = i >= 0 ? cues[i] : default(CriAtomEx.CueInfo);
         return i >= 0;
     }
-    /// <summary>Stand-in only: declares a cue and its length (tests, hosts).</summary>
-    public void StandInAddCue(string cueName, float lengthSeconds) => cues.Add(new CriAtomEx.CueInfo(cues.Count, cueName, (long)(lengthSeconds * 1000)));
     internal float LengthOf(string cueName) => GetCueInfo(cueName, out var i) && i.length > 0 ? i.length / 1000f : CriAtomEx.DefaultCueLength;
     public void Dispose() { }
 }
@@ -76,13 +66,10 @@ public class CriAtomCueSheet
     public string acbFile = "";
     public string awbFile = "";
     public CriAtomExAcb acb;
-    public bool IsLoading => false;
 }
 
 public class CriAtom : MonoBehaviour
 {
-    public string acfFile = "";
-    public CriAtomCueSheet[] cueSheets = new CriAtomCueSheet[0];
     static readonly Dictionary<string, CriAtomCueSheet> sheets = new Dictionary<string, CriAtomCueSheet>();
     static CriAtom() { UnityEngine.StandIn.EngineLoop.OnReset += () => sheets.Clear(); }
 
@@ -96,29 +83,20 @@ public class CriAtom : MonoBehaviour
     public static CriAtomCueSheet GetCueSheet(string name) => name != null && sheets.TryGetValue(name, out var s) ? s : null;
     /// <summary>The cue sheet's ACB; a sheet not added (the scenes' CriAtom declared them) is added blank.</summary>
     public static CriAtomExAcb GetAcb(string cueSheetName) => (GetCueSheet(cueSheetName) ?? AddCueSheet(cueSheetName, "", "")).acb;
-    public static bool CueSheetsAreLoading => false;
 }
 
 public class CriAtomEx3dListener : IDisposable { public void Dispose() { } }
-public class CriAtomEx3dSource : IDisposable { public void Dispose() { } }
 
 public class CriAtomListener : MonoBehaviour
 {
     public static CriAtomEx3dListener sharedNativeListener { get; } = new CriAtomEx3dListener();
-    public CriAtomEx3dListener nativeListener => sharedNativeListener;
 }
 
 public struct CriAtomExPlayback
 {
-    public enum Status { Prep, Playing, Removed }
     readonly CriAtomExPlayer player;
     public readonly uint id;
     internal CriAtomExPlayback(CriAtomExPlayer player, uint id) { this.player = player; this.id = id; }
-    public Status status => player != null && player.playbackId == id && player.GetStatus() == CriAtomExPlayer.Status.Playing ? Status.Playing : Status.Removed;
-    public Status GetStatus() => status;
-    public void Stop() { if (player != null && player.playbackId == id) player.Stop(); }
-    public void Pause() { if (player != null && player.playbackId == id) player.Pause(); }
-    public void Resume() { if (player != null && player.playbackId == id) player.Resume(CriAtomEx.ResumeMode.AllPlayback); }
 }
 
 /// <summary>Plays one cue at a time silently: Playing for the cue's length on the engine's unscaled clock, then PlayEnd.</summary>
@@ -133,27 +111,18 @@ public class CriAtomExPlayer : IDisposable
     bool paused;
     Status state = Status.Stop;
     public bool loop;
-    public float volume = 1f, pitch;
+    public float volume = 1f;
     public int fadeInTimeMs, fadeOutTimeMs, fadeInStartOffsetMs;
     public bool hasFader { get; private set; }
     public long startTimeMs;
 
     public void SetCue(CriAtomExAcb acb, string name) { this.acb = acb; cueName = name; }
-    public void SetCue(CriAtomExAcb acb, int id) { this.acb = acb; cueName = acb?.cues.Find(c => c.id == id).name; }
-    public void Loop(bool sw) => loop = sw;
-    public void SetVolume(float v) => volume = v;
-    public void SetPitch(float p) => pitch = p;
-    public void SetStartTime(long ms) => startTimeMs = ms;
     public void Set3dListener(CriAtomEx3dListener listener) { }
-    public void Set3dSource(CriAtomEx3dSource source) { }
     public void AttachFader() => hasFader = true;
-    public void DetachFader() => hasFader = false;
     public void SetFadeInStartOffset(int ms) => fadeInStartOffsetMs = ms;
     public void SetFadeInTime(int ms) => fadeInTimeMs = ms;
     public void SetFadeOutTime(int ms) => fadeOutTimeMs = ms;
     public void Update(CriAtomExPlayback playback) { }
-    public void UpdateAll() { }
-    public string CueName => cueName;
 
     public CriAtomExPlayback Start()
     {
@@ -164,17 +133,12 @@ public class CriAtomExPlayer : IDisposable
         return new CriAtomExPlayback(this, playbackId);
     }
     public void Stop() { state = Status.Stop; paused = false; }
-    public void Stop(bool ignoresReleaseTime) => Stop();
-    public void StopWithoutReleaseTime() => Stop();
-    public void Pause() => Pause(true);
     public void Pause(bool sw)
     {
         if (sw == paused) return;
         if (sw) pausedAt = Time.unscaledTime; else startedAt += Time.unscaledTime - pausedAt;
         paused = sw;
     }
-    public void Resume(CriAtomEx.ResumeMode mode) => Pause(false);
-    public bool IsPaused() => paused;
 
     public Status GetStatus()
     {
@@ -193,7 +157,6 @@ public class CriAtomSource : MonoBehaviour
     public bool playOnStart;
     public bool loop;
     public float volume = 1f;
-    public float pitch;
     public bool use3dPositioning = true;
     public bool androidUseLowLatencyVoicePool;
     public int startTime;
@@ -210,14 +173,6 @@ public class CriAtomSource : MonoBehaviour
         player.loop = loop; player.volume = volume; player.startTimeMs = startTime;
         return player.Start();
     }
-    public CriAtomExPlayback Play(int cueId)
-    {
-        player.SetCue(CriAtom.GetAcb(cueSheet), cueId);
-        player.loop = loop; player.volume = volume; player.startTimeMs = startTime;
-        return player.Start();
-    }
-    public void Stop() => player.Stop();
     public void Pause(bool sw) => player.Pause(sw);
-    public bool IsPaused() => player.IsPaused();
     void OnDestroy() => player.Stop();
 }

@@ -11,8 +11,6 @@ using UnityEngine;
 public static class CriWare
 {
     public static string installTargetPath => Application.persistentDataPath;
-    public static string streamingAssetsPath => Application.streamingAssetsPath;
-    public static bool IsStreamingAssetsPath(string path) => !Path.IsPathRooted(path) && path.IndexOf("://", StringComparison.Ordinal) < 0;
 }
 
 public class CriFsBinder : IDisposable
@@ -184,29 +182,9 @@ public class CriFsInstallRequest : CriFsRequest
     }
 }
 
-public class CriFsLoadFileRequest : CriFsRequest
-{
-    public string path { get; }
-    public byte[] bytes { get; private set; }
-
-    internal CriFsLoadFileRequest(CriFsBinder binder, string path)
-    {
-        this.path = path;
-        if (binder == null) { Fetch(path); return; }
-        bytes = binder.Read(path);
-        if (bytes == null) Fail("File not found in the bound files: " + path); else done = true;
-    }
-
-    protected override string Arrived(byte[] data) { bytes = data; return null; }
-}
-
 public static class CriFsUtility
 {
     public static CriFsBindRequest BindCpk(CriFsBinder binder, string srcPath) => new CriFsBindRequest(binder, srcPath, CriFsBindRequest.BindType.Cpk);
-    public static CriFsBindRequest BindDirectory(CriFsBinder binder, string srcPath) => new CriFsBindRequest(binder, srcPath, CriFsBindRequest.BindType.Directory);
     public static CriFsBindRequest BindFile(CriFsBinder binder, string srcPath) => new CriFsBindRequest(binder, srcPath, CriFsBindRequest.BindType.File);
-    public static CriFsInstallRequest Install(string srcPath, string dstPath) => new CriFsInstallRequest(null, srcPath, dstPath);
     public static CriFsInstallRequest Install(CriFsBinder srcBinder, string srcPath, string dstPath) => new CriFsInstallRequest(srcBinder, srcPath, dstPath);
-    public static CriFsLoadFileRequest LoadFile(string path) => new CriFsLoadFileRequest(null, path);
-    public static CriFsLoadFileRequest LoadFile(CriFsBinder binder, string path) => new CriFsLoadFileRequest(binder, path);
 }

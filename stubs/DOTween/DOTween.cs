@@ -12,7 +12,6 @@ namespace DG.Tweening
 
     public static class DOTween
     {
-        public static readonly string Version = "1.1.0";
         public static bool useSafeMode = true;
         public static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
         public static float timeScale = 1f;
@@ -36,8 +35,6 @@ namespace DG.Tweening
             return new Init_();
         }
 
-        public static void SetTweensCapacity(int tweenersCapacity, int sequencesCapacity) { }
-
         public static Sequence Sequence() { return new Sequence(); }
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
@@ -59,13 +56,6 @@ namespace DG.Tweening
                 if (t.active && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) { if (complete) t.Complete(); t.Kill(); n++; }
             return n;
         }
-
-        public static int KillAll(bool complete = false)
-        {
-            int n = 0;
-            foreach (var t in TweenManager.Active()) { if (complete) t.Complete(); t.Kill(); n++; }
-            return n;
-        }
     }
 
     public static class DOVirtual
@@ -77,11 +67,6 @@ namespace DG.Tweening
             s.onStepComplete = callback;
             s.isIndependentUpdate = ignoreTimeScale;
             return s;
-        }
-
-        public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
-        {
-            return new ValueTweener<float>(() => from, v => onVirtualUpdate(v), to, duration, Lerp.Float);
         }
     }
 

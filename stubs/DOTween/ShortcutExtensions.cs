@@ -135,17 +135,14 @@ namespace DG.Tweening
         public static Tweener DOMove(this Transform t, Vector3 endValue, float duration, bool snapping = false) { return Shortcut.Vec3(t, () => t.position, v => t.position = v, endValue, duration, snapping); }
         public static Tweener DOMoveX(this Transform t, float endValue, float duration, bool snapping = false) { return Shortcut.Float(t, () => t.position.x, v => { var p = t.position; p.x = v; t.position = p; }, endValue, duration, snapping); }
         public static Tweener DOMoveY(this Transform t, float endValue, float duration, bool snapping = false) { return Shortcut.Float(t, () => t.position.y, v => { var p = t.position; p.y = v; t.position = p; }, endValue, duration, snapping); }
-        public static Tweener DOMoveZ(this Transform t, float endValue, float duration, bool snapping = false) { return Shortcut.Float(t, () => t.position.z, v => { var p = t.position; p.z = v; t.position = p; }, endValue, duration, snapping); }
         public static Tweener DOLocalMove(this Transform t, Vector3 endValue, float duration, bool snapping = false) { return Shortcut.Vec3(t, () => t.localPosition, v => t.localPosition = v, endValue, duration, snapping); }
         public static Tweener DOLocalMoveX(this Transform t, float endValue, float duration, bool snapping = false) { return Shortcut.Float(t, () => t.localPosition.x, v => { var p = t.localPosition; p.x = v; t.localPosition = p; }, endValue, duration, snapping); }
         public static Tweener DOLocalMoveY(this Transform t, float endValue, float duration, bool snapping = false) { return Shortcut.Float(t, () => t.localPosition.y, v => { var p = t.localPosition; p.y = v; t.localPosition = p; }, endValue, duration, snapping); }
-        public static Tweener DOLocalMoveZ(this Transform t, float endValue, float duration, bool snapping = false) { return Shortcut.Float(t, () => t.localPosition.z, v => { var p = t.localPosition; p.z = v; t.localPosition = p; }, endValue, duration, snapping); }
 
         public static Tweener DOScale(this Transform t, Vector3 endValue, float duration) { return Shortcut.Vec3(t, () => t.localScale, v => t.localScale = v, endValue, duration); }
         public static Tweener DOScale(this Transform t, float endValue, float duration) { return DOScale(t, new Vector3(endValue, endValue, endValue), duration); }
         public static Tweener DOScaleX(this Transform t, float endValue, float duration) { return Shortcut.Float(t, () => t.localScale.x, v => { var s = t.localScale; s.x = v; t.localScale = s; }, endValue, duration); }
         public static Tweener DOScaleY(this Transform t, float endValue, float duration) { return Shortcut.Float(t, () => t.localScale.y, v => { var s = t.localScale; s.y = v; t.localScale = s; }, endValue, duration); }
-        public static Tweener DOScaleZ(this Transform t, float endValue, float duration) { return Shortcut.Float(t, () => t.localScale.z, v => { var s = t.localScale; s.z = v; t.localScale = s; }, endValue, duration); }
 
         public static Tweener DORotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) { return Shortcut.Rotate(t, () => t.eulerAngles, q => t.rotation = q, endValue, duration, mode); }
         public static Tweener DOLocalRotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) { return Shortcut.Rotate(t, () => t.localEulerAngles, q => t.localRotation = q, endValue, duration, mode); }
@@ -163,34 +160,17 @@ namespace DG.Tweening
             return Shortcut.Waypoints(t, () => t.localScale, v => t.localScale = v, Shortcut.Punch(punch, duration, vibrato, elasticity), duration);
         }
 
-        public static Tweener DOPunchPosition(this Transform t, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f, bool snapping = false)
-        {
-            return Shortcut.Waypoints(t, () => t.localPosition, v => t.localPosition = v, Shortcut.Punch(punch, duration, vibrato, elasticity), duration, snapping);
-        }
-
-        public static Tweener DOShakePosition(this Transform t, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true)
-        {
-            return Shortcut.Waypoints(t, () => t.localPosition, v => t.localPosition = v, Shortcut.Shake(new Vector3(strength, strength, strength), duration, vibrato, randomness, fadeOut, false), duration, snapping);
-        }
-
         public static int DOKill(this Component target, bool complete = false) { return DOTween.Kill(target, complete); }
-        public static int DOKill(this Material target, bool complete = false) { return DOTween.Kill(target, complete); }
-
-        public static Tweener DOColor(this Material m, Color endValue, float duration) { return Shortcut.Color(m, () => m.color, c => m.color = c, endValue, duration); }
-        public static Tweener DOFade(this Material m, float endValue, float duration) { return Shortcut.Alpha(m, () => m.color, c => m.color = c, endValue, duration); }
     }
 
     public static class ShortcutExtensions43
     {
-        public static Tweener DOColor(this SpriteRenderer r, Color endValue, float duration) { return Shortcut.Color(r, () => r.color, c => r.color = c, endValue, duration); }
         public static Tweener DOFade(this SpriteRenderer r, float endValue, float duration) { return Shortcut.Alpha(r, () => r.color, c => r.color = c, endValue, duration); }
     }
 
     public static class ShortcutExtensions46
     {
         public static Tweener DOAnchorPos(this RectTransform t, Vector2 endValue, float duration, bool snapping = false) { return Shortcut.Vec2(t, () => t.anchoredPosition, v => t.anchoredPosition = v, endValue, duration, snapping); }
-        public static Tweener DOAnchorPosX(this RectTransform t, float endValue, float duration, bool snapping = false) { return Shortcut.Float(t, () => t.anchoredPosition.x, v => { var p = t.anchoredPosition; p.x = v; t.anchoredPosition = p; }, endValue, duration, snapping); }
-        public static Tweener DOAnchorPosY(this RectTransform t, float endValue, float duration, bool snapping = false) { return Shortcut.Float(t, () => t.anchoredPosition.y, v => { var p = t.anchoredPosition; p.y = v; t.anchoredPosition = p; }, endValue, duration, snapping); }
         public static Tweener DOSizeDelta(this RectTransform t, Vector2 endValue, float duration, bool snapping = false) { return Shortcut.Vec2(t, () => t.sizeDelta, v => t.sizeDelta = v, endValue, duration, snapping); }
 
         public static Tweener DOShakeAnchorPos(this RectTransform t, float duration, float strength = 100f, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true)
@@ -200,7 +180,6 @@ namespace DG.Tweening
 
         public static Tweener DOColor(this Graphic g, Color endValue, float duration) { return Shortcut.Color(g, () => g.color, c => g.color = c, endValue, duration); }
         public static Tweener DOFade(this Graphic g, float endValue, float duration) { return Shortcut.Alpha(g, () => g.color, c => g.color = c, endValue, duration); }
-        public static Tweener DOFillAmount(this Image i, float endValue, float duration) { return Shortcut.Float(i, () => i.fillAmount, v => i.fillAmount = v, Mathf.Clamp01(endValue), duration); }
         public static Tweener DOFade(this CanvasGroup g, float endValue, float duration) { return Shortcut.Float(g, () => g.alpha, v => g.alpha = v, endValue, duration); }
 
         public static Tweener DOText(this Text t, string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null)

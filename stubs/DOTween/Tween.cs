@@ -11,7 +11,7 @@ namespace DG.Tweening
         public object id;
         public float timeScale = 1f;
         public bool isIndependentUpdate;
-        public TweenCallback onPlay, onPause, onRewind, onUpdate, onStepComplete, onComplete, onKill;
+        public TweenCallback onPlay, onRewind, onUpdate, onStepComplete, onComplete, onKill;
         internal TweenCallback onStart;
 
         internal float duration, delay;

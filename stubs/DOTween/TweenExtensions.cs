@@ -13,24 +13,6 @@ namespace DG.Tweening
             t.Kill();
         }
 
-        public static void Complete(this Tween t) { if (t != null && !t.isSequenced) t.Complete(); }
-
-        public static void Play(this Tween t)
-        {
-            if (t == null || !t.active || t.isSequenced || t.isComplete) return;
-            if (!t.isPlaying && t.onPlay != null) t.onPlay();
-            t.isPlaying = true;
-        }
-
-        public static void Pause(this Tween t)
-        {
-            if (t == null || !t.active || t.isSequenced || !t.isPlaying) return;
-            t.isPlaying = false;
-            if (t.onPause != null) t.onPause();
-        }
-
-        public static void TogglePause(this Tween t) { if (t != null && t.isPlaying) t.Pause(); else t.Play(); }
-
         public static void Restart(this Tween t, bool includeDelay = true)
         {
             if (t == null || !t.active || t.isSequenced) return;
@@ -39,27 +21,10 @@ namespace DG.Tweening
             if (t.startupDone) t.ApplyCurrent();
             t.isPlaying = true;
         }
-
-        public static void Rewind(this Tween t, bool includeDelay = true)
-        {
-            if (t == null || !t.active || t.isSequenced) return;
-            t.Reset();
-            t.elapsedDelay = includeDelay ? 0f : t.delay;
-            if (t.startupDone) t.ApplyCurrent();
-            t.isPlaying = false;
-            if (t.onRewind != null) t.onRewind();
-        }
-
-        public static bool IsActive(this Tween t) { return t != null && t.active; }
         public static bool IsPlaying(this Tween t) { return t != null && t.active && t.isPlaying; }
-        public static bool IsComplete(this Tween t) { return t != null && t.active && t.isComplete; }
-        public static float Duration(this Tween t, bool includeLoops = true) { return t == null ? 0f : includeLoops ? t.FullDuration : t.duration; }
-        public static float Elapsed(this Tween t, bool includeLoops = true) { return t == null ? 0f : includeLoops ? t.FullPosition : t.position; }
-        public static int CompletedLoops(this Tween t) { return t == null ? 0 : t.completedLoops; }
 
         /// <summary>For coroutines: waits while the tween is alive and not complete.</summary>
         public static CustomYieldInstruction WaitForCompletion(this Tween t) { return new WaitWhile(() => t != null && t.active && !t.isComplete); }
-        public static CustomYieldInstruction WaitForKill(this Tween t) { return new WaitWhile(() => t != null && t.active); }
     }
 
     public static class TweenSettingsExtensions
@@ -75,12 +40,6 @@ namespace DG.Tweening
         public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween
         {
             if (Open(t)) { t.easeType = ease; t.customEase = null; t.easeOvershootOrAmplitude = overshoot; }
-            return t;
-        }
-
-        public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween
-        {
-            if (Open(t)) { t.easeType = ease; t.customEase = null; t.easeOvershootOrAmplitude = amplitude; t.easePeriod = period; }
             return t;
         }
 
@@ -121,34 +80,15 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween
-        {
-            if (Open(t)) t.autoKill = autoKillOnCompletion;
-            return t;
-        }
-
         public static T SetId<T>(this T t, object id) where T : Tween { if (Open(t)) t.id = id; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { if (Open(t)) t.target = target; return t; }
 
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { if (Open(t)) t.isIndependentUpdate = isIndependentUpdate; return t; }
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween { if (Open(t)) t.isIndependentUpdate = isIndependentUpdate; return t; }
-
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { if (Open(t)) t.onStart = action; return t; }
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { if (Open(t)) t.onPlay = action; return t; }
-        public static T OnPause<T>(this T t, TweenCallback action) where T : Tween { if (Open(t)) t.onPause = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { if (Open(t)) t.onUpdate = action; return t; }
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { if (Open(t)) t.onStepComplete = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (Open(t)) t.onComplete = action; return t; }
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { if (Open(t)) t.onKill = action; return t; }
         public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween { if (Open(t)) t.onRewind = action; return t; }
 
         public static Sequence Append(this Sequence s, Tween t) { return Open(s) ? s.DoAppend(t) : s; }
-        public static Sequence Prepend(this Sequence s, Tween t) { return Open(s) ? s.DoPrepend(t) : s; }
-        public static Sequence Join(this Sequence s, Tween t) { return Open(s) ? s.DoJoin(t) : s; }
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) { return Open(s) ? s.DoInsert(atPosition, t) : s; }
         public static Sequence AppendInterval(this Sequence s, float interval) { return Open(s) ? s.DoAppendInterval(interval) : s; }
-        public static Sequence PrependInterval(this Sequence s, float interval) { return Open(s) ? s.DoPrependInterval(interval) : s; }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { return Open(s) ? s.DoInsertCallback(s.duration, callback) : s; }
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) { return Open(s) ? s.DoInsertCallback(atPosition, callback) : s; }
     }
 }

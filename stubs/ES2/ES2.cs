@@ -52,27 +52,4 @@ public static class ES2
             throw new IOException("ES2: no data at " + identifier);
         return value.ToObject<T>();
     }
-
-    public static T[] LoadArray<T>(string identifier) { return Load<T[]>(identifier); }
-    public static List<T> LoadList<T>(string identifier) { return Load<List<T>>(identifier); }
-    public static Dictionary<K, V> LoadDictionary<K, V>(string identifier) { return Load<Dictionary<K, V>>(identifier); }
-
-    public static bool Exists(string identifier)
-    {
-        string path, tag;
-        Split(identifier, out path, out tag);
-        if (tag == NoTag) return File.Exists(path);
-        var file = Read(path);
-        return file != null && file[tag] != null;
-    }
-
-    public static void Delete(string identifier)
-    {
-        string path, tag;
-        Split(identifier, out path, out tag);
-        if (tag == NoTag) { if (File.Exists(path)) File.Delete(path); return; }
-        var file = Read(path);
-        if (file == null || !file.Remove(tag)) return;
-        File.WriteAllText(path, file.ToString(Formatting.None));
-    }
 }

@@ -65,8 +65,6 @@ namespace Pocoran.StandIn
             }
         }
 
-        public void ClearRequests() { lock (requests) requests.Clear(); }
-
         async Task Loop()
         {
             while (listener.IsListening)

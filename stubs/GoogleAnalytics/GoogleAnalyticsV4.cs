@@ -8,12 +8,8 @@ public class GoogleAnalyticsV4 : MonoBehaviour
     public enum DebugMode { ERROR, WARNING, INFO, VERBOSE }
 
     public string androidTrackingCode = "", IOSTrackingCode = "", otherTrackingCode = "";
-    public string productName = "", bundleIdentifier = "", bundleVersion = "";
-    public int dispatchPeriod = 5;
-    public int sampleFrequency = 100;
+    public string bundleVersion = "";
     public DebugMode logLevel = DebugMode.WARNING;
-    public bool anonymizeIP, dryRun;
-    public int sessionTimeout = 1800;
 
     static GoogleAnalyticsV4 current;
     /// <summary>The tracker of the scene; one is made when there is none.</summary>
@@ -34,37 +30,24 @@ public class GoogleAnalyticsV4 : MonoBehaviour
     protected virtual void Awake() { if (current == null) current = this; }
 
     void Keep(object hit) { lock (Hits) Hits.Add(hit); }
-    public void StartSession() { }
-    public void StopSession() { }
-    public void DispatchHits() { }
     public void SetUserIDOverride(string userId) => UserIdOverride = userId;
-    public void SetOnTracker(string fieldName, object value) { }
-    public void LogScreen(string title) => Keep(new AppViewHitBuilder().SetScreenName(title));
     public void LogScreen(AppViewHitBuilder builder) => Keep(builder);
-    public void LogEvent(string eventCategory, string eventAction, string eventLabel, long value) =>
-        Keep(new EventHitBuilder().SetEventCategory(eventCategory).SetEventAction(eventAction).SetEventLabel(eventLabel).SetEventValue(value));
     public void LogEvent(EventHitBuilder builder) => Keep(builder);
     public void LogTransaction(TransactionHitBuilder builder) => Keep(builder);
     public void LogItem(ItemHitBuilder builder) => Keep(builder);
     public void LogTiming(TimingHitBuilder builder) => Keep(builder);
-    public void LogException(ExceptionHitBuilder builder) => Keep(builder);
-    public void LogSocial(SocialHitBuilder builder) => Keep(builder);
 }
 
 public abstract class HitBuilder<T> where T : HitBuilder<T>
 {
     public readonly Dictionary<int, string> customDimensions = new Dictionary<int, string>();
-    public readonly Dictionary<int, string> customMetrics = new Dictionary<int, string>();
     public T SetCustomDimension(int index, string value) { customDimensions[index] = value; return (T)this; }
-    public T SetCustomMetric(int index, string value) { customMetrics[index] = value; return (T)this; }
-    public Dictionary<int, string> GetCustomDimensions() => customDimensions;
 }
 
 public class AppViewHitBuilder : HitBuilder<AppViewHitBuilder>
 {
     public string screenName = "";
     public AppViewHitBuilder SetScreenName(string name) { screenName = name; return this; }
-    public string GetScreenName() => screenName;
     public override string ToString() => "screen " + screenName;
 }
 
@@ -81,29 +64,26 @@ public class EventHitBuilder : HitBuilder<EventHitBuilder>
 
 public class TransactionHitBuilder : HitBuilder<TransactionHitBuilder>
 {
-    public string transactionID = "", affiliation = "", currencyCode = "";
+    public string transactionID = "", affiliation = "";
     public double revenue, tax, shipping;
     public TransactionHitBuilder SetTransactionID(string v) { transactionID = v; return this; }
     public TransactionHitBuilder SetAffiliation(string v) { affiliation = v; return this; }
     public TransactionHitBuilder SetRevenue(double v) { revenue = v; return this; }
     public TransactionHitBuilder SetTax(double v) { tax = v; return this; }
     public TransactionHitBuilder SetShipping(double v) { shipping = v; return this; }
-    public TransactionHitBuilder SetCurrencyCode(string v) { currencyCode = v; return this; }
     public override string ToString() => "transaction " + transactionID + " " + revenue;
 }
 
 public class ItemHitBuilder : HitBuilder<ItemHitBuilder>
 {
-    public string transactionID = "", name = "", SKU = "", category = "", currencyCode = "";
+    public string transactionID = "", name = "", SKU = "", category = "";
     public double price;
     public long quantity;
     public ItemHitBuilder SetTransactionID(string v) { transactionID = v; return this; }
     public ItemHitBuilder SetName(string v) { name = v; return this; }
     public ItemHitBuilder SetSKU(string v) { SKU = v; return this; }
-    public ItemHitBuilder SetCategory(string v) { category = v; return this; }
     public ItemHitBuilder SetPrice(double v) { price = v; return this; }
     public ItemHitBuilder SetQuantity(long v) { quantity = v; return this; }
-    public ItemHitBuilder SetCurrencyCode(string v) { currencyCode = v; return this; }
     public override string ToString() => "item " + transactionID + " " + name + " " + price + "x" + quantity;
 }
 
@@ -116,20 +96,4 @@ public class TimingHitBuilder : HitBuilder<TimingHitBuilder>
     public TimingHitBuilder SetTimingName(string v) { timingName = v; return this; }
     public TimingHitBuilder SetTimingLabel(string v) { timingLabel = v; return this; }
     public override string ToString() => "timing " + timingCategory + "/" + timingName + "/" + timingLabel + " " + timingInterval;
-}
-
-public class ExceptionHitBuilder : HitBuilder<ExceptionHitBuilder>
-{
-    public string exceptionDescription = "";
-    public bool fatal;
-    public ExceptionHitBuilder SetExceptionDescription(string v) { exceptionDescription = v; return this; }
-    public ExceptionHitBuilder SetFatal(bool v) { fatal = v; return this; }
-}
-
-public class SocialHitBuilder : HitBuilder<SocialHitBuilder>
-{
-    public string socialNetwork = "", socialAction = "", socialTarget = "";
-    public SocialHitBuilder SetSocialNetwork(string v) { socialNetwork = v; return this; }
-    public SocialHitBuilder SetSocialAction(string v) { socialAction = v; return this; }
-    public SocialHitBuilder SetSocialTarget(string v) { socialTarget = v; return this; }
 }

@@ -19,10 +19,6 @@ namespace JsonFx.Json
 
         public JsonReader(string input) { this.input = input; }
 
-        public object Deserialize() { return Deserialize(input); }
-        public T Deserialize<T>() { return Deserialize<T>(input); }
-        public object Deserialize(Type type) { return JsonFxContract.Read(input, type); }
-
         public static object Deserialize(string value) { return JsonFxContract.Read(value, typeof(object)); }
         public static T Deserialize<T>(string value) { return (T)JsonFxContract.Read(value, typeof(T)); }
 

@@ -13,16 +13,6 @@ namespace MiniJSON
     /// Serialize writes dictionaries, lists, strings, numbers and bools, anything else as its ToString().</summary>
     public static class Json
     {
-        public static object Deserialize(string json)
-        {
-            if (json == null) return null;
-            try
-            {
-                using (var reader = new JsonTextReader(new System.IO.StringReader(json)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Double })
-                    return Plain(JToken.ReadFrom(reader));
-            }
-            catch (JsonException) { return null; }
-        }
 
         static object Plain(JToken t)
         {

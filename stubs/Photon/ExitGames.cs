@@ -10,13 +10,11 @@ namespace ExitGames.Client.Photon
     public class Hashtable : Dictionary<object, object>
     {
         public Hashtable() { }
-        public Hashtable(int capacity) : base(capacity) { }
         public new object this[object key]
         {
             get { object v; return key != null && TryGetValue(key, out v) ? v : null; }
             set { base[key] = value; }
         }
-        public object Clone() { var h = new Hashtable(); foreach (var kv in this) h[kv.Key] = kv.Value; return h; }
         public override string ToString()
         {
             var parts = new List<string>();
@@ -24,9 +22,6 @@ namespace ExitGames.Client.Photon
             return "{" + string.Join(", ", parts) + "}";
         }
     }
-
-    public delegate byte[] SerializeMethod(object customObject);
-    public delegate object DeserializeMethod(byte[] serializedCustomObject);
     public delegate short SerializeStreamMethod(MemoryStream outStream, object customObject);
     public delegate object DeserializeStreamMethod(MemoryStream inStream, short length);
 
@@ -36,7 +31,6 @@ namespace ExitGames.Client.Photon
     public class PhotonPeer
     {
         internal static readonly Dictionary<Type, byte> CustomTypes = new Dictionary<Type, byte>();
-        public static bool RegisterType(Type customType, byte code, SerializeMethod serializeMethod, DeserializeMethod constructor) => Register(customType, code);
         public static bool RegisterType(Type customType, byte code, SerializeStreamMethod serializeMethod, DeserializeStreamMethod constructor) => Register(customType, code);
         static bool Register(Type t, byte code)
         {
@@ -48,10 +42,6 @@ namespace ExitGames.Client.Photon
 
     public static class Protocol
     {
-        public static void Serialize(short value, byte[] target, ref int targetOffset)
-        {
-            target[targetOffset++] = (byte)(value >> 8); target[targetOffset++] = (byte)value;
-        }
         public static void Serialize(int value, byte[] target, ref int targetOffset)
         {
             target[targetOffset++] = (byte)(value >> 24); target[targetOffset++] = (byte)(value >> 16);
@@ -59,10 +49,6 @@ namespace ExitGames.Client.Photon
         }
         public static void Serialize(float value, byte[] target, ref int targetOffset)
             => Serialize(BitConverter.SingleToInt32Bits(value), target, ref targetOffset);
-        public static void Deserialize(out short value, byte[] source, ref int offset)
-        {
-            value = (short)((source[offset] << 8) | source[offset + 1]); offset += 2;
-        }
         public static void Deserialize(out int value, byte[] source, ref int offset)
         {
             value = (source[offset] << 24) | (source[offset + 1] << 16) | (source[offset + 2] << 8) | source[offset + 3]; offset += 4;

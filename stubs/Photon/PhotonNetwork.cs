@@ -37,7 +37,6 @@ public class NetworkingPeer
 
 public static class PhotonNetwork
 {
-    public const string versionPUN = "1.80";
     public const int MAX_VIEW_IDS = 1000;
     public delegate void EventCallback(byte eventCode, object content, int senderId);
     public static EventCallback OnEventCall;
@@ -45,33 +44,19 @@ public static class PhotonNetwork
     public static NetworkingPeer networkingPeer { get; private set; } = new NetworkingPeer();
     public static ServerSettings PhotonServerSettings => settings ?? (settings = ScriptableObject.CreateInstance<ServerSettings>());
     public static bool autoJoinLobby = true;
-    public static bool automaticallySyncScene;
     public static bool autoCleanUpPlayerObjects = true;
     public static bool isMessageQueueRunning { get; set; } = true;
-    public static int sendRate = 20, sendRateOnSerialize = 10;
     public static string gameVersion { get; set; }
-    public static bool offlineMode { get; set; }
 
     public static bool connected { get; private set; }
-    public static bool connecting => !connected && pendingConnect;
-    public static bool connectedAndReady => connected;
     public static bool insideLobby { get; private set; }
     public static bool inRoom => room != null;
     public static Room room { get; private set; }
-    public static TypedLobby lobby { get; set; } = TypedLobby.Default;
     public static PhotonPlayer player { get; private set; } = new PhotonPlayer(true, -1, "");
-    public static string playerName { get { return player.name; } set { player.name = value; } }
     public static PhotonPlayer masterClient => room == null ? null : PhotonPlayer.Find(networkingPeer.mMasterClientId);
     public static bool isMasterClient => inRoom && networkingPeer.mMasterClientId == player.ID;
-    public static bool isNonMasterClientInRoom => inRoom && !isMasterClient;
     public static PhotonPlayer[] playerList => room == null ? new PhotonPlayer[0] : room.players.ToArray();
     public static PhotonPlayer[] otherPlayers => room == null ? new PhotonPlayer[0] : room.players.Where(p => !p.isLocal).ToArray();
-    public static int countOfPlayers => room == null ? 1 : room.playerCount;
-    public static int countOfRooms => rooms.Count;
-    public static ClientState connectionStateDetailed =>
-        room != null ? ClientState.Joined : insideLobby ? ClientState.JoinedLobby : connected ? ClientState.ConnectedToMaster : ClientState.Disconnected;
-    public static double time => networkingPeer.ServerTimeInMilliSeconds / 1000.0;
-    public static int ServerTimestamp => networkingPeer.ServerTimeInMilliSeconds;
 
     static ServerSettings settings;
     static bool pendingConnect;
@@ -158,29 +143,12 @@ public static class PhotonNetwork
         });
         return true;
     }
-    public static bool ConnectToBestCloudServer(string gameVersion) => ConnectUsingSettings(gameVersion);
-    public static bool ConnectToRegion(object region, string gameVersion) => ConnectUsingSettings(gameVersion);
-    public static bool ConnectToMaster(string masterServerAddress, int port, string appID, string gameVersion) => ConnectUsingSettings(gameVersion);
-    public static bool Reconnect() => ConnectUsingSettings(gameVersion);
 
     static void EnterLobby()
     {
         insideLobby = true;
         SendMonoMessage("OnJoinedLobby");
         SendMonoMessage("OnReceivedRoomListUpdate");
-    }
-
-    public static bool JoinLobby() => JoinLobby(TypedLobby.Default);
-    public static bool JoinLobby(TypedLobby typedLobby)
-    {
-        lobby = typedLobby ?? TypedLobby.Default;
-        Post(() => { if (connected && !inRoom && !insideLobby) EnterLobby(); });
-        return connected;
-    }
-    public static bool LeaveLobby()
-    {
-        Post(() => { if (insideLobby) { insideLobby = false; SendMonoMessage("OnLeftLobby"); } });
-        return true;
     }
 
     public static void Disconnect()
@@ -198,8 +166,6 @@ public static class PhotonNetwork
     // ---- rooms ----
 
     public static RoomInfo[] GetRoomList() => rooms.Where(r => r.visible && r != room).Cast<RoomInfo>().ToArray();
-
-    public static bool CreateRoom(string roomName) => CreateRoom(roomName, new RoomOptions(), TypedLobby.Default);
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby) => CreateRoom(roomName, roomOptions, typedLobby, null);
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby, string[] expectedUsers)
     {
@@ -228,31 +194,6 @@ public static class PhotonNetwork
         });
         return true;
     }
-    public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
-    {
-        if (rooms.Exists(x => x.name == roomName)) return JoinRoom(roomName);
-        return CreateRoom(roomName, roomOptions, typedLobby);
-    }
-
-    /// <summary>Joins an open room whose properties match; with none, makes one with those properties and joins it.</summary>
-    public static bool JoinRandomRoom() => JoinRandomRoom(null, 0);
-    public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
-    {
-        Post(() =>
-        {
-            if (!connected || room != null) { SendMonoMessage("OnPhotonRandomJoinFailed", (object)new object[] { (short)32760, "No match found" }); return; }
-            var r = rooms.Find(x => x.open && (expectedMaxPlayers == 0 || x.maxPlayers == expectedMaxPlayers)
-                && (expectedCustomRoomProperties == null || expectedCustomRoomProperties.All(kv => Equals(x.customProperties[kv.Key], kv.Value)))
-                && (x.maxPlayers == 0 || x.playerCount < x.maxPlayers));
-            if (r == null)
-            {
-                r = new Room(Guid.NewGuid().ToString(), new RoomOptions { maxPlayers = expectedMaxPlayers, customRoomProperties = expectedCustomRoomProperties });
-                rooms.Add(r);
-            }
-            EnterRoom(r, false);
-        });
-        return true;
-    }
 
     static void EnterRoom(Room r, bool created)
     {
@@ -267,18 +208,6 @@ public static class PhotonNetwork
         SendMonoMessage("OnJoinedRoom");
     }
 
-    public static bool LeaveRoom()
-    {
-        Post(() =>
-        {
-            if (room == null) return;
-            LeaveRoomNow();
-            if (connected && autoJoinLobby) EnterLobby();
-            else if (connected) SendMonoMessage("OnConnectedToMaster");
-        });
-        return true;
-    }
-
     static void LeaveRoomNow()
     {
         var r = room;
@@ -289,28 +218,6 @@ public static class PhotonNetwork
         networkingPeer.mActors.Clear();
         networkingPeer.mMasterClientId = 0;
         SendMonoMessage("OnLeftRoom");
-    }
-
-    // ---- players (a test may add others) ----
-
-    public static bool SetPlayerCustomProperties(Hashtable customProperties)
-    {
-        if (customProperties == null) { player.customProperties.Clear(); return true; }
-        player.SetCustomProperties(customProperties);
-        return true;
-    }
-    public static void RemovePlayerCustomProperties(string[] customPropertiesToDelete)
-    {
-        if (customPropertiesToDelete == null) { player.customProperties.Clear(); return; }
-        foreach (var k in customPropertiesToDelete) player.customProperties.Remove(k);
-    }
-
-    public static bool SetMasterClient(PhotonPlayer masterClientPlayer)
-    {
-        if (room == null || masterClientPlayer == null) return false;
-        networkingPeer.mMasterClientId = masterClientPlayer.ID;
-        Post(() => SendMonoMessage("OnMasterClientSwitched", masterClientPlayer));
-        return true;
     }
 
     /// <summary>Stand-in only: another player enters the current room (OnPhotonPlayerConnected on the next frame).</summary>
@@ -355,17 +262,9 @@ public static class PhotonNetwork
 
     public static int AllocateViewID() => Math.Max(player.ID, 0) * MAX_VIEW_IDS + (++lastUsedViewSubId % MAX_VIEW_IDS);
     public static int AllocateSceneViewID() => ++lastUsedSceneViewSubId % MAX_VIEW_IDS;
-    public static void UnAllocateViewID(int viewID) { }
 
     public static void RemoveRPCs(PhotonPlayer targetPlayer) { }
     public static void RemoveRPCs(PhotonView targetPhotonView) { }
-    public static void RemoveRPCsInGroup(int targetGroup) { }
-    public static void DestroyPlayerObjects(PhotonPlayer targetPlayer) { }
-    public static void Destroy(PhotonView targetView) { if (targetView != null) Object.Destroy(targetView.gameObject); }
-    public static void Destroy(GameObject targetGo) { if (targetGo != null) Object.Destroy(targetGo); }
-
-    public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
-        => networkingPeer.OpRaiseEvent(eventCode, eventContent, sendReliable, options);
 
     /// <summary>Makes the prefab of Resources at prefabName (with a PhotonView owned by this client) and sends it OnPhotonInstantiate.</summary>
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group) => Instantiate(prefabName, position, rotation, group, null);
@@ -388,12 +287,6 @@ public static class PhotonNetwork
         view.instantiationId = view.viewID;
         view.instantiationData = data;
         go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(owner, networkingPeer.ServerTimeInMilliSeconds, view), SendMessageOptions.DontRequireReceiver);
-        return go;
-    }
-    public static GameObject InstantiateSceneObject(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)
-    {
-        var go = Instantiate(prefabName, position, rotation, group, data);
-        if (go != null) { var v = go.GetComponent<PhotonView>(); v.viewID = AllocateSceneViewID(); v.ownerId = 0; }
         return go;
     }
 }

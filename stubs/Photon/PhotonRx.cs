@@ -48,17 +48,13 @@ public static class PhotonTriggerExtensions
         return t != null ? t : c.gameObject.AddComponent<PhotonRx.ObservablePhotonTrigger>();
     }
     public static IObservable<Unit> OnConnectedToPhotonAsObservable(this Component c) => T(c).connectedToPhoton;
-    public static IObservable<Unit> OnConnectedToMasterAsObservable(this Component c) => T(c).connectedToMaster;
     public static IObservable<Unit> OnJoinedLobbyAsObservable(this Component c) => T(c).joinedLobby;
     public static IObservable<Unit> OnLeftLobbyAsObservable(this Component c) => T(c).leftLobby;
-    public static IObservable<Unit> OnCreatedRoomAsObservable(this Component c) => T(c).createdRoom;
     public static IObservable<Unit> OnJoinedRoomAsObservable(this Component c) => T(c).joinedRoom;
     public static IObservable<Unit> OnLeftRoomAsObservable(this Component c) => T(c).leftRoom;
     public static IObservable<Unit> OnDisconnectedFromPhotonAsObservable(this Component c) => T(c).disconnected;
     public static IObservable<Unit> OnReceivedRoomListUpdateAsObservable(this Component c) => T(c).roomListUpdate;
     public static IObservable<Unit> OnPhotonJoinRoomFailedAsObservable(this Component c) => T(c).joinRoomFailed;
-    public static IObservable<Unit> OnPhotonRandomJoinFailedAsObservable(this Component c) => T(c).randomJoinFailed;
-    public static IObservable<Unit> OnPhotonCreateRoomFailedAsObservable(this Component c) => T(c).createRoomFailed;
     public static IObservable<PhotonPlayer> OnPhotonPlayerConnectedAsObservable(this Component c) => T(c).playerConnected;
     public static IObservable<PhotonPlayer> OnPhotonPlayerDisconnectedAsObservable(this Component c) => T(c).playerDisconnected;
     public static IObservable<PhotonPlayer> OnMasterClientSwitchedAsObservable(this Component c) => T(c).masterSwitched;

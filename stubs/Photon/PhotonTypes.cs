@@ -22,18 +22,6 @@ public enum DisconnectCause
     Exception = 1026, InvalidAuthentication = 0x7FFF - 2, MaxCcuReached = 0x7FFF - 10, InvalidRegion = 0x7FFF - 11,
     SecurityExceptionOnConnect = 1022, DisconnectByClientTimeout = 1040, InternalReceiveException = 1039, AuthenticationTicketExpired = 0x7FFF - 13
 }
-public enum ClientState
-{
-    Uninitialized, PeerCreated, Queued, Authenticated, JoinedLobby, DisconnectingFromMasterserver, ConnectingToGameserver,
-    ConnectedToGameserver, Joining, Joined, Leaving, DisconnectingFromGameserver, ConnectingToMasterserver, QueuedComingFromGameserver,
-    Disconnecting, Disconnected, ConnectedToMaster, ConnectingToNameServer, ConnectedToNameServer, DisconnectingFromNameServer, Authenticating
-}
-public enum PeerState
-{
-    Uninitialized, PeerCreated, Queued, Authenticated, JoinedLobby, DisconnectingFromMasterserver, ConnectingToGameserver,
-    ConnectedToGameserver, Joining, Joined, Leaving, DisconnectingFromGameserver, ConnectingToMasterserver, QueuedComingFromGameserver,
-    Disconnecting, Disconnected, ConnectedToMaster, ConnectingToNameServer, ConnectedToNameServer, DisconnectingFromNameServer, Authenticating
-}
 
 public class TypedLobby
 {
@@ -41,8 +29,6 @@ public class TypedLobby
     public LobbyType Type;
     public static readonly TypedLobby Default = new TypedLobby();
     public TypedLobby() { Name = string.Empty; Type = LobbyType.Default; }
-    public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
-    public bool IsDefault => string.IsNullOrEmpty(Name) && Type == LobbyType.Default;
 }
 
 public class RoomOptions
@@ -50,22 +36,16 @@ public class RoomOptions
     public bool isVisible = true;
     public bool isOpen = true;
     public byte maxPlayers;
-    public bool cleanupCacheOnLeave = true;
     public Hashtable customRoomProperties;
     public string[] customRoomPropertiesForLobby = new string[0];
-    public bool publishUserId;
 }
 
 public class RaiseEventOptions
 {
     public static readonly RaiseEventOptions Default = new RaiseEventOptions();
     public EventCaching CachingOption;
-    public byte InterestGroup;
     public int[] TargetActors;
     public ReceiverGroup Receivers;
-    public byte SequenceChannel;
-    public bool ForwardToWebhook;
-    public bool Encrypt;
 }
 
 public class ServerSettings : ScriptableObject
@@ -73,12 +53,6 @@ public class ServerSettings : ScriptableObject
     public enum HostingOption { NotSet = 0, PhotonCloud = 1, SelfHosted = 2, OfflineMode = 3, BestRegion = 4 }
     public HostingOption HostType = HostingOption.NotSet;
     public string AppID = "";
-    public string VoiceAppID = "";
-    public string ServerAddress = "";
-    public int ServerPort = 5055;
-    public bool JoinLobby;
-    public bool EnableLobbyStatistics;
-    public List<string> RpcList = new List<string>();
 }
 
 public class PhotonPlayer : IComparable<PhotonPlayer>
@@ -86,36 +60,15 @@ public class PhotonPlayer : IComparable<PhotonPlayer>
     public int ID { get; internal set; }
     public readonly bool isLocal;
     public string name;
-    public string userId;
-    public bool isInactive;
     public Hashtable customProperties { get; internal set; } = new Hashtable();
-    public object TagObject;
 
     public PhotonPlayer(bool isLocal, int actorID, string name) { this.isLocal = isLocal; ID = actorID; this.name = name ?? ""; }
-
-    public string NickName { get { return name; } set { name = value; } }
-    public string UserId { get { return userId; } set { userId = value; } }
-    public bool IsLocal => isLocal;
-    public Hashtable CustomProperties => customProperties;
-    public Hashtable allProperties { get { var h = (Hashtable)customProperties.Clone(); h[(byte)255] = name; return h; } }
-    public bool isMasterClient => PhotonNetwork.networkingPeer.mMasterClientId == ID && ID > 0;
-    public bool IsMasterClient => isMasterClient;
-
-    /// <summary>Merges the properties (a null value removes its key) and tells the objects (OnPhotonPlayerPropertiesChanged).</summary>
-    public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
-    {
-        if (propertiesToSet == null) return;
-        PhotonNetwork.MergeProperties(customProperties, propertiesToSet);
-        if (PhotonNetwork.inRoom) PhotonNetwork.Post(() => PhotonNetwork.SendMonoMessage("OnPhotonPlayerPropertiesChanged", (object)new object[] { this, propertiesToSet }));
-    }
 
     public static PhotonPlayer Find(int ID)
     {
         PhotonPlayer p;
         return PhotonNetwork.networkingPeer.mActors.TryGetValue(ID, out p) ? p : null;
     }
-    public PhotonPlayer Get(int id) => Find(id);
-    public PhotonPlayer GetNext() => PhotonNetwork.playerList.Length > 0 ? PhotonNetwork.playerList[0] : null;
     public int CompareTo(PhotonPlayer other) => other == null ? -1 : ID.CompareTo(other.ID);
     public override bool Equals(object p) => p is PhotonPlayer pp && pp.ID == ID && pp.isLocal == isLocal;
     public override int GetHashCode() => ID;
@@ -128,7 +81,6 @@ public class RoomInfo
     protected Hashtable customPropertiesField = new Hashtable();
     protected byte maxPlayersField;
     protected bool openField = true, visibleField = true;
-    public bool removedFromList;
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
 
     internal RoomInfo(string roomName, Hashtable properties)
@@ -138,15 +90,8 @@ public class RoomInfo
     }
 
     public string name => nameField;
-    public string Name => nameField;
     public Hashtable customProperties => customPropertiesField;
-    public Hashtable CustomProperties => customPropertiesField;
     public int playerCount => players.Count;
-    public int PlayerCount => players.Count;
-    public byte maxPlayers => maxPlayersField;
-    public bool open => openField;
-    public bool visible => visibleField;
-    public bool isLocalClientInside => players.Exists(p => p.isLocal);
     public override string ToString() => "Room: '" + nameField + "' " + (visibleField ? "visible" : "hidden") + "," + (openField ? "open" : "closed") + " " + maxPlayersField + " players. customProps: " + customPropertiesField;
 }
 
@@ -162,19 +107,8 @@ public class Room : RoomInfo
     }
 
     public new string name { get { return nameField; } internal set { nameField = value; } }
-    public new bool open { get { return openField; } set { openField = value; } }
     public new bool visible { get { return visibleField; } set { visibleField = value; } }
-    public new int maxPlayers { get { return maxPlayersField; } set { maxPlayersField = (byte)value; } }
     public string[] propertiesListedInLobby { get; private set; } = new string[0];
-    public new int playerCount => players.Count;
-
-    public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
-    {
-        if (propertiesToSet == null) return;
-        PhotonNetwork.MergeProperties(customPropertiesField, propertiesToSet);
-        PhotonNetwork.Post(() => PhotonNetwork.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", propertiesToSet));
-    }
-    public void SetPropertiesListedInLobby(string[] propsListedInLobby) { propertiesListedInLobby = propsListedInLobby ?? new string[0]; }
 }
 
 public struct PhotonMessageInfo

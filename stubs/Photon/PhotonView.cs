@@ -11,67 +11,24 @@ namespace Photon
     public class MonoBehaviour : UnityEngine.MonoBehaviour
     {
         PhotonView view;
-        public PhotonView photonView { get { if (view == null) view = PhotonView.Get(this); return view; } }
-    }
-
-    public class PunBehaviour : MonoBehaviour
-    {
-        public virtual void OnConnectedToPhoton() { }
-        public virtual void OnConnectedToMaster() { }
-        public virtual void OnJoinedLobby() { }
-        public virtual void OnLeftLobby() { }
-        public virtual void OnCreatedRoom() { }
-        public virtual void OnJoinedRoom() { }
-        public virtual void OnLeftRoom() { }
-        public virtual void OnDisconnectedFromPhoton() { }
-        public virtual void OnReceivedRoomListUpdate() { }
-        public virtual void OnPhotonPlayerConnected(PhotonPlayer newPlayer) { }
-        public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer) { }
-        public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient) { }
-        public virtual void OnPhotonJoinRoomFailed(object[] codeAndMsg) { }
-        public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
-        public virtual void OnPhotonCreateRoomFailed(object[] codeAndMsg) { }
-        public virtual void OnFailedToConnectToPhoton(DisconnectCause cause) { }
-        public virtual void OnConnectionFail(DisconnectCause cause) { }
-        public virtual void OnPhotonInstantiate(PhotonMessageInfo info) { }
     }
 }
-
-public enum ViewSynchronization { Off, ReliableDeltaCompressed, Unreliable, UnreliableOnChange }
-public enum OwnershipOption { Fixed, Takeover, Request }
 
 public class PhotonView : Photon.MonoBehaviour
 {
     public int ownerId;
-    public int group;
     public int prefix = -1;
     public int instantiationId;
     public object[] instantiationData;
-    public bool isRuntimeInstantiated;
-    public ViewSynchronization synchronization;
-    public OwnershipOption ownershipTransfer = OwnershipOption.Fixed;
-    public List<Component> ObservedComponents = new List<Component>();
     [SerializeField] int viewIdField;
 
     public int viewID { get { return viewIdField; } set { ownerId = value / PhotonNetwork.MAX_VIEW_IDS; viewIdField = value; } }
     public bool isSceneView => ownerId == 0;
     public PhotonPlayer owner => PhotonPlayer.Find(ownerId);
-    public int OwnerActorNr => ownerId;
     public bool isOwnerActive => ownerId != 0 && PhotonNetwork.networkingPeer.mActors.ContainsKey(ownerId);
-    public int CreatorActorNr => viewIdField / PhotonNetwork.MAX_VIEW_IDS;
     public bool isMine => ownerId == PhotonNetwork.player.ID || (!isOwnerActive && PhotonNetwork.isMasterClient);
 
     public static PhotonView Get(Component component) => component == null ? null : component.GetComponent<PhotonView>();
-    public static PhotonView Get(GameObject gameObj) => gameObj == null ? null : gameObj.GetComponent<PhotonView>();
-    public static PhotonView Find(int viewID)
-    {
-        foreach (var v in FindObjectsOfType<PhotonView>()) if (v.viewID == viewID) return v;
-        return null;
-    }
-
-    public void TransferOwnership(PhotonPlayer newOwner) { TransferOwnership(newOwner == null ? 0 : newOwner.ID); }
-    public void TransferOwnership(int newOwnerId) { ownerId = newOwnerId; }
-    public void RequestOwnership() { ownerId = PhotonNetwork.player.ID; }
 
     /// <summary>Calls the RPC on this client's object when the targets include this client (ViaServer: on the next frame).</summary>
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
@@ -98,9 +55,6 @@ public class PhotonView : Photon.MonoBehaviour
     {
         if (targetPlayer != null && targetPlayer.isLocal) ExecuteRpc(methodName, parameters, PhotonNetwork.player);
     }
-
-    public void RpcSecure(string methodName, PhotonTargets target, bool encrypt, params object[] parameters) => RPC(methodName, target, parameters);
-    public void RpcSecure(string methodName, PhotonPlayer targetPlayer, bool encrypt, params object[] parameters) => RPC(methodName, targetPlayer, parameters);
 
     /// <summary>Invokes the [PunRPC] method so named on each component of this object (an extra last PhotonMessageInfo parameter is filled).</summary>
     public void ExecuteRpc(string methodName, object[] parameters, PhotonPlayer sender)

@@ -27,7 +27,6 @@ namespace HutongGames.PlayMaker
     {
         public string Name { get; }
         public FsmEvent(string name) { Name = name; }
-        public static FsmEvent GetFsmEvent(string name) => new FsmEvent(name);
         public override string ToString() => Name;
     }
 
@@ -42,26 +41,12 @@ namespace HutongGames.PlayMaker
             vars[name] = t;
             return t;
         }
-        public FsmInt GetFsmInt(string name) => Get<FsmInt>(name);
-        public FsmFloat GetFsmFloat(string name) => Get<FsmFloat>(name);
-        public FsmBool GetFsmBool(string name) => Get<FsmBool>(name);
-        public FsmString GetFsmString(string name) => Get<FsmString>(name);
-        public FsmGameObject GetFsmGameObject(string name) => Get<FsmGameObject>(name);
-        public FsmObject GetFsmObject(string name) => Get<FsmObject>(name);
-        public FsmInt FindFsmInt(string name) => Get<FsmInt>(name);
-        public FsmFloat FindFsmFloat(string name) => Get<FsmFloat>(name);
-        public FsmBool FindFsmBool(string name) => Get<FsmBool>(name);
-        public FsmString FindFsmString(string name) => Get<FsmString>(name);
         public FsmGameObject FindFsmGameObject(string name) => Get<FsmGameObject>(name);
-        public FsmObject FindFsmObject(string name) => Get<FsmObject>(name);
-        public NamedVariable GetVariable(string name) => vars.TryGetValue(name, out var v) ? v : null;
-        public NamedVariable[] GetAllNamedVariables() { var a = new NamedVariable[vars.Count]; vars.Values.CopyTo(a, 0); return a; }
     }
 
     public class Fsm
     {
         public const string InitState = "Init", IdleState = "Idle";
-        public string Name { get; set; } = "FSM";
         public string ActiveStateName { get; private set; } = "";
         public string LastTransitionEvent { get; private set; }
         public FsmVariables Variables { get; } = new FsmVariables();
@@ -87,7 +72,6 @@ namespace HutongGames.PlayMaker
             string state = owner != null ? owner.StateOf(fsmEventName) : StateNameOf(fsmEventName);
             if (state.Length > 0) EnterState(state);
         }
-        public void Event(FsmEvent fsmEvent) { if (fsmEvent != null) Event(fsmEvent.Name); }
 
         /// <summary>IDLE -> Idle, TAP_ITEM -> TapItem, GoNext -> GoNext.</summary>
         public static string StateNameOf(string eventName)
@@ -167,8 +151,6 @@ public class PlayMakerFSM : MonoBehaviour
     }
 
     public HutongGames.PlayMaker.Fsm Fsm { get { fsm.Owner = this; return fsm; } }
-    public string FsmName { get { return fsm.Name; } set { fsm.Name = value; } }
-    public string FsmDescription { get; set; }
     public string ActiveStateName => fsm.ActiveStateName;
     public HutongGames.PlayMaker.FsmVariables FsmVariables => fsm.Variables;
 
@@ -176,6 +158,5 @@ public class PlayMakerFSM : MonoBehaviour
     void Start() { Fsm.Start(); }
 
     public void SendEvent(string eventName) => Fsm.Event(eventName);
-    public void SetState(string stateName) => Fsm.EnterState(stateName);
     public override string ToString() => name + " (PlayMakerFSM " + fsm.ActiveStateName + ")";
 }

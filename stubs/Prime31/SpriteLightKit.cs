@@ -6,9 +6,6 @@ namespace Prime31
 {
     public class SpriteLightKit : MonoBehaviour
     {
-        public int lightLayer;
-        public Color multiplicativeColor = Color.white;
-        public Color additiveColor = Color.black;
     }
 
     public class SpriteLightKitImageEffect : MonoBehaviour

@@ -13,16 +13,13 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         public Transform TargetTransform;
         public float TargetInfluenceH = 1f;
         public float TargetInfluenceV = 1f;
-        public float TargetInfluence { set { TargetInfluenceH = value; TargetInfluenceV = value; } }
         public Vector2 TargetOffset;
-        public Vector3 TargetPosition => TargetTransform != null ? TargetTransform.position : Vector3.zero;
     }
 
     public class ProCamera2D : MonoBehaviour
     {
         static ProCamera2D instance;
         public static ProCamera2D Instance { get { if (instance == null) instance = FindObjectOfType<ProCamera2D>(); return instance; } }
-        public static bool Exists => Instance != null;
 
         public List<CameraTarget> CameraTargets = new List<CameraTarget>();
         public bool FollowHorizontal = true, FollowVertical = true;
@@ -52,16 +49,7 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             IsMoving = p != cam.position;
             cam.position = p;
         }
-
-        public CameraTarget AddCameraTarget(Transform targetTransform, float targetInfluenceH = 1f, float targetInfluenceV = 1f, float duration = 0f, Vector2 targetOffset = default(Vector2))
-        {
-            var t = new CameraTarget { TargetTransform = targetTransform, TargetInfluenceH = targetInfluenceH, TargetInfluenceV = targetInfluenceV, TargetOffset = targetOffset };
-            CameraTargets.Add(t);
-            return t;
-        }
         public void RemoveCameraTarget(Transform targetTransform, float duration = 0f) => CameraTargets.RemoveAll(t => t.TargetTransform == targetTransform);
-        public void RemoveAllCameraTargets(float duration = 0f) => CameraTargets.Clear();
-        public CameraTarget GetCameraTarget(Transform targetTransform) => CameraTargets.Find(t => t.TargetTransform == targetTransform);
 
         public void MoveCameraInstantlyToPosition(Vector2 cameraPos)
         {
@@ -69,7 +57,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             transform.position = new Vector3(cameraPos.x, cameraPos.y, p.z);
         }
         public void Reset(bool centerOnTargets = true, bool resetSize = true, bool resetExtensions = true) { }
-        public void CenterOnTargets() { }
     }
 
     public abstract class BasePC2D : MonoBehaviour

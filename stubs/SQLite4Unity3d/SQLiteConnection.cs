@@ -30,8 +30,6 @@ namespace SQLite4Unity3d
     /// carry [PrimaryKey] and [Ignore] on fields); errors come as SQLite4Unity3d.SQLiteException.</summary>
     public class SQLiteConnection : SQLite.SQLiteConnection
     {
-        public SQLiteConnection(string databasePath, bool storeDateTimeAsTicks = false)
-            : this(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, storeDateTimeAsTicks) { }
 
         public SQLiteConnection(string databasePath, SQLiteOpenFlags openFlags, bool storeDateTimeAsTicks = false)
             : base(CheckOpen(databasePath, openFlags), (SQLite.SQLiteOpenFlags)openFlags, storeDateTimeAsTicks) { }
@@ -63,8 +61,6 @@ namespace SQLite4Unity3d
             lock (cache) cache[type.FullName] = map;
             return map;
         }
-
-        public new SQLite.TableMapping GetMapping<T>(SQLite.CreateFlags createFlags = SQLite.CreateFlags.None) { return GetMapping(typeof(T)); }
 
         static readonly FieldInfo columnMember = typeof(SQLite.TableMapping.Column).GetField("_member", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -130,10 +126,7 @@ namespace SQLite4Unity3d
         public new void RunInTransaction(Action action) { Run(() => { base.RunInTransaction(action); return 0; }); }
         public new SQLite.TableQuery<T> Table<T>() where T : new() { GetMapping(typeof(T)); return base.Table<T>(); }
         public new T Find<T>(object pk) where T : new() { GetMapping(typeof(T)); return Run(() => base.Find<T>(pk)); }
-        public new T Get<T>(object pk) where T : new() { GetMapping(typeof(T)); return Run(() => base.Get<T>(pk)); }
         public new int Execute(string query, params object[] args) { return Run(() => base.Execute(query, args)); }
-        public new List<T> Query<T>(string query, params object[] args) where T : new() { GetMapping(typeof(T)); return Run(() => base.Query<T>(query, args)); }
-        public new int Insert(object obj) { Prepare(obj); return Run(() => base.Insert(obj)); }
         public new int InsertOrReplace(object obj) { Prepare(obj); return Run(() => base.InsertOrReplace(obj)); }
         public new int InsertAll(IEnumerable objects, bool runInTransaction = true)
         {
@@ -141,7 +134,6 @@ namespace SQLite4Unity3d
             return Run(() => base.InsertAll(objects, runInTransaction));
         }
         public new int Update(object obj) { Prepare(obj); return Run(() => base.Update(obj)); }
-        public new int Delete(object obj) { Prepare(obj); return Run(() => base.Delete(obj)); }
         public new int Delete<T>(object primaryKey) { GetMapping(typeof(T)); return Run(() => base.Delete<T>(primaryKey)); }
         public new int DeleteAll<T>() { GetMapping(typeof(T)); return Run(() => base.DeleteAll<T>()); }
 

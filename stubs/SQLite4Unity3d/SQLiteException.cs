@@ -9,8 +9,6 @@ namespace SQLite4Unity3d
 
         public SQLiteException(SQLite3.Result r, string message) : base(message) { Result = r; }
 
-        public static SQLiteException New(SQLite3.Result r, string message) { return new SQLiteException(r, message); }
-
         internal static SQLiteException From(SQLite.SQLiteException e) { return new SQLiteException((SQLite3.Result)(int)e.Result, e.Message); }
     }
 

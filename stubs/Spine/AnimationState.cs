@@ -9,12 +9,10 @@ namespace Spine
     public class AnimationStateData
     {
         public SkeletonData skeletonData;
-        public SkeletonData SkeletonData => skeletonData;
         public float DefaultMix;
         readonly Dictionary<(string, string), float> mix = new Dictionary<(string, string), float>();
         public AnimationStateData(SkeletonData skeletonData) { this.skeletonData = skeletonData; }
         public void SetMix(string fromName, string toName, float duration) => mix[(fromName, toName)] = duration;
-        public void SetMix(Animation from, Animation to, float duration) => mix[(from.Name, to.Name)] = duration;
         public float GetMix(Animation from, Animation to) => from != null && to != null && mix.TryGetValue((from.Name, to.Name), out var d) ? d : DefaultMix;
     }
 
@@ -30,14 +28,9 @@ namespace Spine
         /// <summary>Time within the track (seconds); Time is the same value.</summary>
         public float time;
         public float Time { get { return time; } set { time = value; } }
-        public float TrackTime { get { return time; } set { time = value; } }
-        public float LastTime { get { return lastTime; } set { lastTime = value; } }
         public float EndTime { get; set; }
         public float TimeScale { get; set; } = 1;
-        public float Mix { get; set; } = 1;
         public float MixDuration { get; set; }
-        public float Alpha { get; set; } = 1;
-        public bool IsComplete => !Loop && time >= EndTime;
 
         public event AnimationState.StartEndDelegate Start, End;
         public event AnimationState.EventDelegate Event;
@@ -59,7 +52,6 @@ namespace Spine
         readonly List<TrackEntry> tracks = new List<TrackEntry>();
         public AnimationStateData Data { get; }
         public float TimeScale { get; set; } = 1;
-        public List<TrackEntry> Tracks => tracks;
 
         public event StartEndDelegate Start, End;
         public event EventDelegate Event;

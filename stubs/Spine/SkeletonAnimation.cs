@@ -57,8 +57,6 @@ public class SkeletonRenderer : MonoBehaviour
 
     public SkeletonDataAsset skeletonDataAsset;
     public string initialSkinName;
-    public bool calculateNormals, calculateTangents, immutableTriangles, addNormals;
-    public float zSpacing;
     [NonSerialized] public bool valid;
     [NonSerialized] public Skeleton skeleton;
     [NonSerialized] string shippedName;
@@ -82,12 +80,6 @@ public class SkeletonRenderer : MonoBehaviour
         var filter = GetComponent<MeshFilter>();
         if (filter != null && filter.mesh == null) filter.mesh = new Mesh { name = name, bounds = new Bounds(Vector3.zero, new Vector3(0.64f, 0.64f, 0f)) };
         OnReset?.Invoke(this);
-    }
-
-    public virtual void Initialize(bool overwrite)
-    {
-        if (valid && !overwrite) return;
-        Reset();
     }
 
     public virtual void Awake() { if (skeleton == null) Reset(); }
@@ -151,8 +143,4 @@ public class SkeletonAnimation : SkeletonRenderer
 public static class SkeletonExtensions
 {
     public static void SetColor(this Skeleton skeleton, Color color) { skeleton.R = color.r; skeleton.G = color.g; skeleton.B = color.b; skeleton.A = color.a; }
-    public static void SetColor(this Skeleton skeleton, Color32 color) => SetColor(skeleton, (Color)color);
-    public static Color GetColor(this Skeleton skeleton) => new Color(skeleton.R, skeleton.G, skeleton.B, skeleton.A);
-    public static void SetColor(this Slot slot, Color color) { slot.R = color.r; slot.G = color.g; slot.B = color.b; slot.A = color.a; }
-    public static Color GetColor(this Slot slot) => new Color(slot.R, slot.G, slot.B, slot.A);
 }

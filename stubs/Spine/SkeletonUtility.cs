@@ -14,7 +14,6 @@ public class SkeletonUtility : MonoBehaviour
         get { if (renderer_ == null) renderer_ = GetComponent<SkeletonRenderer>(); return renderer_; }
         set { renderer_ = value; }
     }
-    public SkeletonAnimation skeletonAnimation => skeletonRenderer as SkeletonAnimation;
     public Transform boneRoot;
 
     /// <summary>Makes "SkeletonUtility-Root" under this object with a child object (SkeletonUtilityBone) for each bone.</summary>
@@ -59,7 +58,7 @@ public class SkeletonUtilityBone : MonoBehaviour
     public enum Mode { Follow, Override }
     public string boneName;
     public Mode mode;
-    public bool position = true, rotation = true, scale = true, zPosition = true;
+    public bool position = true, rotation = true, scale = true;
     [NonSerialized] public Bone bone;
     [NonSerialized] public SkeletonUtility skeletonUtility;
 

@@ -73,14 +73,12 @@ namespace Spine
     public class SkeletonData
     {
         public const float DefaultDuration = 1f;
-        public string Name;
         public List<BoneData> Bones = new List<BoneData>();
         public List<SlotData> Slots = new List<SlotData>();
         public List<Skin> Skins = new List<Skin>();
         public Skin DefaultSkin;
         public List<EventData> Events = new List<EventData>();
         public List<Animation> Animations = new List<Animation>();
-        public float Width, Height;
 
         public Animation FindAnimation(string name)
         {
@@ -90,9 +88,6 @@ namespace Spine
             return a;
         }
         public BoneData FindBone(string name) => Bones.Find(b => b.Name == name);
-        public int FindBoneIndex(string name) => Bones.FindIndex(b => b.Name == name);
-        public SlotData FindSlot(string name) => Slots.Find(s => s.Name == name);
-        public int FindSlotIndex(string name) => Slots.FindIndex(s => s.Name == name);
         public Skin FindSkin(string name)
         {
             if (name == null) return null;
@@ -195,10 +190,7 @@ namespace Spine
         public List<Slot> DrawOrder { get; } = new List<Slot>();
         public Skin Skin { get; set; }
         public float R = 1, G = 1, B = 1, A = 1;
-        public float X, Y, Time;
-        public bool FlipX, FlipY;
-        public float ScaleX { get { return FlipX ? -1 : 1; } set { FlipX = value < 0; } }
-        public float ScaleY { get { return FlipY ? -1 : 1; } set { FlipY = value < 0; } }
+        public float Time;
         public Bone RootBone => Bones.Count > 0 ? Bones[0] : null;
 
         public Skeleton(SkeletonData data)
@@ -217,7 +209,6 @@ namespace Spine
             if (b == null) { var bd = new BoneData(name, RootBone?.Data); b = new Bone(bd, this, RootBone); Bones.Add(b); }
             return b;
         }
-        public int FindBoneIndex(string name) { FindBone(name); return Bones.FindIndex(x => x.Data.Name == name); }
 
         /// <summary>The slot so named; a slot missing from the data is added on the root bone.</summary>
         public Slot FindSlot(string name)
@@ -227,15 +218,9 @@ namespace Spine
             if (s == null) { s = new Slot(new SlotData(name, RootBone?.Data), RootBone); Slots.Add(s); DrawOrder.Add(s); }
             return s;
         }
-        public int FindSlotIndex(string name) { FindSlot(name); return Slots.FindIndex(x => x.Data.Name == name); }
 
         public void SetSkin(string skinName) => Skin = Data.FindSkin(skinName);
-        public void SetSkin(Skin newSkin) => Skin = newSkin;
-        public Attachment GetAttachment(string slotName, string attachmentName) => attachmentName == null ? null : new Attachment(attachmentName);
-        public Attachment GetAttachment(int slotIndex, string attachmentName) => attachmentName == null ? null : new Attachment(attachmentName);
         public void SetAttachment(string slotName, string attachmentName) => FindSlot(slotName).Attachment = attachmentName == null ? null : new Attachment(attachmentName);
-        public void SetToSetupPose() { SetBonesToSetupPose(); SetSlotsToSetupPose(); }
-        public void SetBonesToSetupPose() { foreach (var b in Bones) b.SetToSetupPose(); }
         public void SetSlotsToSetupPose()
         {
             DrawOrder.Clear(); DrawOrder.AddRange(Slots);

@@ -9,13 +9,6 @@ namespace UniRx
 {
     public static class DisposableExtensions
     {
-        public static T AddTo<T>(this T disposable, ICollection<IDisposable> container) where T : IDisposable
-        {
-            if (disposable == null) throw new ArgumentNullException("disposable");
-            if (container == null) throw new ArgumentNullException("container");
-            container.Add(disposable);
-            return disposable;
-        }
 
         public static T AddTo<T>(this T disposable, GameObject gameObject) where T : IDisposable
         {
@@ -50,16 +43,6 @@ namespace UniRx
                 return disposable;
             }
             return AddTo(disposable, gameObjectComponent.gameObject);
-        }
-
-        public static T AddTo<T>(this T disposable, ICollection<IDisposable> container, GameObject gameObject) where T : IDisposable
-        {
-            return AddTo(AddTo(disposable, container), gameObject);
-        }
-
-        public static T AddTo<T>(this T disposable, ICollection<IDisposable> container, Component gameObjectComponent) where T : IDisposable
-        {
-            return AddTo(AddTo(disposable, container), gameObjectComponent);
         }
     }
 }

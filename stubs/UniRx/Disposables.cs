@@ -42,7 +42,6 @@ namespace UniRx
         public bool IsDisposed { get; private set; }
         public CompositeDisposable() { }
         public CompositeDisposable(params IDisposable[] disposables) { items.AddRange(disposables); }
-        public CompositeDisposable(IEnumerable<IDisposable> disposables) { items.AddRange(disposables); }
         public int Count { get { return items.Count; } }
         public bool IsReadOnly { get { return false; } }
 

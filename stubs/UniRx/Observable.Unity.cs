@@ -173,11 +173,6 @@ namespace UniRx
             return FromCoroutine<Unit>((o, ct) => WithUnit(coroutine(), o, publishEveryYield));
         }
 
-        public static IObservable<Unit> FromCoroutine(Func<CancellationToken, IEnumerator> coroutine, bool publishEveryYield = false)
-        {
-            return FromCoroutine<Unit>((o, ct) => WithUnit(coroutine(ct), o, publishEveryYield));
-        }
-
         static IEnumerator WithUnit(IEnumerator routine, IObserver<Unit> observer, bool publishEveryYield)
         {
             while (routine.MoveNext())
@@ -202,16 +197,6 @@ namespace UniRx
                 var safe = new GuardObserver<T>(o, cancel);
                 return RunCoroutine(coroutine(safe, new CancellationToken(cancel)), safe.OnError, cancel);
             });
-        }
-
-        public static IObservable<Unit> FromMicroCoroutine(Func<IEnumerator> coroutine, bool publishEveryYield = false, FrameCountType frameCountType = FrameCountType.Update)
-        {
-            return FromMicroCoroutine<Unit>((o, ct) => WithUnit(coroutine(), o, publishEveryYield), frameCountType);
-        }
-
-        public static IObservable<Unit> FromMicroCoroutine(Func<CancellationToken, IEnumerator> coroutine, bool publishEveryYield = false, FrameCountType frameCountType = FrameCountType.Update)
-        {
-            return FromMicroCoroutine<Unit>((o, ct) => WithUnit(coroutine(ct), o, publishEveryYield), frameCountType);
         }
 
         public static IObservable<T> FromMicroCoroutine<T>(Func<IObserver<T>, IEnumerator> coroutine, FrameCountType frameCountType = FrameCountType.Update)
@@ -256,11 +241,6 @@ namespace UniRx
             public void OnCompleted() { if (stopped || cancel.IsDisposed) return; stopped = true; inner.OnCompleted(); }
         }
 
-        public static IObservable<Unit> ToObservable(this IEnumerator coroutine, bool publishEveryYield = false)
-        {
-            return FromCoroutine(() => coroutine, publishEveryYield);
-        }
-
         /// <summary>Runs the routine that each value selects; gives a Unit when it ends.</summary>
         public static IObservable<Unit> SelectMany<T>(this IObservable<T> source, Func<T, IEnumerator> selector)
         {
@@ -269,57 +249,6 @@ namespace UniRx
 
         public static ObservableYieldInstruction<T> ToYieldInstruction<T>(this IObservable<T> source) { return new ObservableYieldInstruction<T>(source, true, CancellationToken.None); }
         public static ObservableYieldInstruction<T> ToYieldInstruction<T>(this IObservable<T> source, bool throwOnError) { return new ObservableYieldInstruction<T>(source, throwOnError, CancellationToken.None); }
-        public static ObservableYieldInstruction<T> ToYieldInstruction<T>(this IObservable<T> source, CancellationToken cancel) { return new ObservableYieldInstruction<T>(source, true, cancel); }
-        public static ObservableYieldInstruction<T> ToYieldInstruction<T>(this IObservable<T> source, bool throwOnError, CancellationToken cancel) { return new ObservableYieldInstruction<T>(source, throwOnError, cancel); }
-
-        /// <summary>A routine that waits for the source to end, then hands on its last value (or its error).</summary>
-        public static IEnumerator StartAsCoroutine<T>(this IObservable<T> source, Action<T> onResult = null, Action<Exception> onError = null, CancellationToken cancel = default(CancellationToken))
-        {
-            var yi = new ObservableYieldInstruction<T>(source, false, cancel);
-            while (yi.MoveNext()) yield return null;
-            if (cancel.IsCancellationRequested) yield break;
-            if (yi.HasError)
-            {
-                if (onError != null) onError(yi.Error); else throw yi.Error;
-            }
-            else if (yi.HasResult && onResult != null) onResult(yi.Result);
-        }
-
-        public static IEnumerator StartAsCoroutine<T>(this IObservable<T> source, Action<T> onResult, CancellationToken cancel)
-        {
-            return StartAsCoroutine(source, onResult, null, cancel);
-        }
-
-        // ---- events ----
-        public static IObservable<Unit> FromEvent(Action<Action> addHandler, Action<Action> removeHandler)
-        {
-            return Rx.Create<Unit>(o =>
-            {
-                Action h = () => o.OnNext(Unit.Default);
-                addHandler(h);
-                return Disposable.Create(() => removeHandler(h));
-            });
-        }
-
-        public static IObservable<T> FromEvent<T>(Action<Action<T>> addHandler, Action<Action<T>> removeHandler)
-        {
-            return Rx.Create<T>(o =>
-            {
-                Action<T> h = o.OnNext;
-                addHandler(h);
-                return Disposable.Create(() => removeHandler(h));
-            });
-        }
-
-        public static IObservable<Unit> FromEvent<TDelegate>(Func<Action, TDelegate> conversion, Action<TDelegate> addHandler, Action<TDelegate> removeHandler)
-        {
-            return Rx.Create<Unit>(o =>
-            {
-                var h = conversion(() => o.OnNext(Unit.Default));
-                addHandler(h);
-                return Disposable.Create(() => removeHandler(h));
-            });
-        }
 
         public static IObservable<TEventArgs> FromEvent<TDelegate, TEventArgs>(Func<Action<TEventArgs>, TDelegate> conversion, Action<TDelegate> addHandler, Action<TDelegate> removeHandler)
         {

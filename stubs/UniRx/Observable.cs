@@ -10,8 +10,6 @@ namespace UniRx
 {
     public static partial class Observable
     {
-        // ---- factories ----
-        public static IObservable<T> Create<T>(Func<IObserver<T>, IDisposable> subscribe) { return Rx.Create(subscribe); }
         public static IObservable<T> Return<T>(T value) { return Rx.Return(value, ImmediateScheduler.Instance); }
         public static IObservable<T> Empty<T>() { return Rx.Empty<T>(ImmediateScheduler.Instance); }
         public static IObservable<T> Throw<T>(Exception error) { return Rx.Throw<T>(error, ImmediateScheduler.Instance); }
@@ -20,7 +18,6 @@ namespace UniRx
         // ---- time (main-thread scheduler) ----
         public static IObservable<long> Timer(TimeSpan dueTime) { return Rx.Timer(dueTime, Scheduler.MainThread); }
         public static IObservable<long> Timer(TimeSpan dueTime, TimeSpan period) { return Rx.Timer(dueTime, period, Scheduler.MainThread); }
-        public static IObservable<long> Timer(DateTimeOffset dueTime) { return Rx.Timer(dueTime, Scheduler.MainThread); }
         public static IObservable<long> Interval(TimeSpan period) { return Rx.Interval(period, Scheduler.MainThread); }
 
         public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime) { return Rx.Delay(source, dueTime, Scheduler.MainThread); }
@@ -49,17 +46,11 @@ namespace UniRx
         // ---- combining ----
         public static IObservable<T> Merge<T>(params IObservable<T>[] sources) { return Rx.Merge(sources); }
         public static IObservable<T> Merge<T>(this IEnumerable<IObservable<T>> sources) { return Rx.Merge(sources); }
-        public static IObservable<T> Merge<T>(this IObservable<IObservable<T>> sources) { return Rx.Merge(sources); }
         public static IObservable<T> Merge<T>(this IObservable<T> first, params IObservable<T>[] seconds) { return Rx.Merge(new[] { first }.Concat(seconds)); }
-        public static IObservable<T> Concat<T>(params IObservable<T>[] sources) { return Rx.Concat(sources); }
         public static IObservable<T> Concat<T>(this IEnumerable<IObservable<T>> sources) { return Rx.Concat(sources); }
-        public static IObservable<T> Concat<T>(this IObservable<IObservable<T>> sources) { return Rx.Concat(sources); }
         public static IObservable<T> Concat<T>(this IObservable<T> first, params IObservable<T>[] seconds) { return Rx.Concat(new[] { first }.Concat(seconds)); }
         public static IObservable<TR> Zip<TL, TRight, TR>(this IObservable<TL> left, IObservable<TRight> right, Func<TL, TRight, TR> selector) { return Rx.Zip(left, right, selector); }
         public static IObservable<T> Switch<T>(this IObservable<IObservable<T>> sources) { return Rx.Switch(sources); }
-
-        /// <summary>Waits for every source to end and gives the last value of each.</summary>
-        public static IObservable<T[]> WhenAll<T>(params IObservable<T>[] sources) { return WhenAll((IEnumerable<IObservable<T>>)sources); }
         public static IObservable<T[]> WhenAll<T>(this IEnumerable<IObservable<T>> sources)
         {
             var list = sources.ToArray();
@@ -74,24 +65,15 @@ namespace UniRx
 
         // ---- projection and filtering ----
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector) { return Rx.Select(source, selector); }
-        public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, int, TR> selector) { return Rx.Select(source, selector); }
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.Where(source, predicate); }
-        public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, int, bool> predicate) { return Rx.Where(source, predicate); }
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, IObservable<TR> other) { return Rx.SelectMany(source, other); }
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) { return Rx.SelectMany(source, selector); }
-        public static IObservable<TR> SelectMany<T, TC, TR>(this IObservable<T> source, Func<T, IObservable<TC>> collectionSelector, Func<T, TC, TR> resultSelector) { return Rx.SelectMany(source, collectionSelector, resultSelector); }
-        public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IEnumerable<TR>> selector) { return Rx.SelectMany(source, selector); }
-        public static IObservable<TR> SelectMany<T, TC, TR>(this IObservable<T> source, Func<T, IEnumerable<TC>> collectionSelector, Func<T, TC, TR> resultSelector) { return Rx.SelectMany(source, collectionSelector, resultSelector); }
         public static IObservable<TR> Cast<T, TR>(this IObservable<T> source) { return Rx.Select(source, x => (TR)(object)x); }
         public static IObservable<TR> Cast<T, TR>(this IObservable<T> source, TR witness) { return Cast<T, TR>(source); }
         public static IObservable<Unit> AsUnitObservable<T>(this IObservable<T> source) { return Rx.Select(source, _ => Unit.Default); }
         public static IObservable<T> AsObservable<T>(this IObservable<T> source) { return Rx.AsObservable(source); }
         public static IObservable<T> Distinct<T>(this IObservable<T> source) { return Rx.Distinct(source); }
-        public static IObservable<T> Distinct<T, TKey>(this IObservable<T> source, Func<T, TKey> keySelector) { return Rx.Distinct(source, keySelector); }
         public static IObservable<T> DistinctUntilChanged<T>(this IObservable<T> source) { return Rx.DistinctUntilChanged(source); }
-        public static IObservable<T> DistinctUntilChanged<T>(this IObservable<T> source, IEqualityComparer<T> comparer) { return Rx.DistinctUntilChanged(source, comparer); }
-        public static IObservable<T> DistinctUntilChanged<T, TKey>(this IObservable<T> source, Func<T, TKey> keySelector) { return Rx.DistinctUntilChanged(source, keySelector); }
-        public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count) { return Rx.Buffer(source, count); }
         public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count, int skip) { return Rx.Buffer(source, count, skip); }
         public static IObservable<Pair<T>> Pairwise<T>(this IObservable<T> source)
         {
@@ -106,54 +88,26 @@ namespace UniRx
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) { return Rx.Take(source, count); }
         public static IObservable<T> TakeLast<T>(this IObservable<T> source, int count) { return Rx.TakeLast(source, count); }
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.TakeWhile(source, predicate); }
-        public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, int, bool> predicate) { return Rx.TakeWhile(source, predicate); }
         public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) { return Rx.TakeUntil(source, other); }
         public static IObservable<T> Skip<T>(this IObservable<T> source, int count) { return Rx.Skip(source, count); }
         public static IObservable<T> SkipWhile<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.SkipWhile(source, predicate); }
-        public static IObservable<T> SkipWhile<T>(this IObservable<T> source, Func<T, int, bool> predicate) { return Rx.SkipWhile(source, predicate); }
         public static IObservable<T> SkipUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) { return Rx.SkipUntil(source, other); }
-
-        // ---- single values (asynchronous, as UniRx's are) ----
-        public static IObservable<T> First<T>(this IObservable<T> source) { return Rx.FirstAsync(source); }
-        public static IObservable<T> First<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.FirstAsync(source, predicate); }
         public static IObservable<T> FirstOrDefault<T>(this IObservable<T> source) { return Rx.FirstOrDefaultAsync(source); }
         public static IObservable<T> FirstOrDefault<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.FirstOrDefaultAsync(source, predicate); }
-        public static IObservable<T> Last<T>(this IObservable<T> source) { return Rx.LastAsync(source); }
-        public static IObservable<T> Last<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.LastAsync(source, predicate); }
-        public static IObservable<T> LastOrDefault<T>(this IObservable<T> source) { return Rx.LastOrDefaultAsync(source); }
-        public static IObservable<T> LastOrDefault<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.LastOrDefaultAsync(source, predicate); }
-        public static IObservable<T> ElementAt<T>(this IObservable<T> source, int index) { return Rx.ElementAt(source, index); }
         public static IObservable<T> DefaultIfEmpty<T>(this IObservable<T> source) { return Rx.DefaultIfEmpty(source); }
-        public static IObservable<T> DefaultIfEmpty<T>(this IObservable<T> source, T defaultValue) { return Rx.DefaultIfEmpty(source, defaultValue); }
-        public static IObservable<bool> IsEmpty<T>(this IObservable<T> source) { return Rx.IsEmpty(source); }
-        public static IObservable<bool> All<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.All(source, predicate); }
-        public static IObservable<T> Aggregate<T>(this IObservable<T> source, Func<T, T, T> accumulator) { return Rx.Aggregate(source, accumulator); }
-        public static IObservable<TA> Aggregate<T, TA>(this IObservable<T> source, TA seed, Func<TA, T, TA> accumulator) { return Rx.Aggregate(source, seed, accumulator); }
-        public static IObservable<TR> Aggregate<T, TA, TR>(this IObservable<T> source, TA seed, Func<TA, T, TA> accumulator, Func<TA, TR> resultSelector) { return Rx.Aggregate(source, seed, accumulator, resultSelector); }
 
         /// <summary>Takes the last value of the source, then goes on with the observable that it selects.</summary>
         public static IObservable<TR> ContinueWith<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) { return Rx.SelectMany(Rx.TakeLast(source, 1), selector); }
-        public static IObservable<TR> ContinueWith<T, TR>(this IObservable<T> source, IObservable<TR> other) { return ContinueWith(source, _ => other); }
-
-        /// <summary>Blocks until the source ends and gives its last value.</summary>
-        public static T Wait<T>(this IObservable<T> source) { return Rx.Wait(source); }
 
         // ---- side effects and errors ----
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext) { return Rx.Do(source, onNext); }
-        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) { return Rx.Do(source, onNext, onError); }
-        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) { return Rx.Do(source, onNext, onCompleted); }
-        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) { return Rx.Do(source, onNext, onError, onCompleted); }
-        public static IObservable<T> Do<T>(this IObservable<T> source, IObserver<T> observer) { return Rx.Do(source, observer); }
         public static IObservable<T> DoOnError<T>(this IObservable<T> source, Action<Exception> onError) { return Rx.Do(source, _ => { }, onError); }
         public static IObservable<T> DoOnCompleted<T>(this IObservable<T> source, Action onCompleted) { return Rx.Do(source, _ => { }, onCompleted); }
         public static IObservable<T> DoOnSubscribe<T>(this IObservable<T> source, Action onSubscribe) { return Rx.Defer(() => { onSubscribe(); return source; }); }
         public static IObservable<T> Finally<T>(this IObservable<T> source, Action finallyAction) { return Rx.Finally(source, finallyAction); }
         public static IObservable<T> Catch<T, TException>(this IObservable<T> source, Func<TException, IObservable<T>> errorHandler) where TException : Exception { return Rx.Catch(source, errorHandler); }
-        public static IObservable<T> Catch<T>(this IObservable<T> source, IObservable<T> second) { return Rx.Catch(source, second); }
-        public static IObservable<T> Retry<T>(this IObservable<T> source) { return Rx.Retry(source); }
         public static IObservable<T> Retry<T>(this IObservable<T> source, int retryCount) { return Rx.Retry(source, retryCount); }
         public static IObservable<T> Repeat<T>(this IObservable<T> source) { return Rx.Repeat(source); }
-        public static IObservable<T> Repeat<T>(this IObservable<T> source, int repeatCount) { return Rx.Repeat(source, repeatCount); }
 
         /// <summary>Repeats, but ends when one round ends without a value (no endless loop on a source that ends at once).</summary>
         public static IObservable<T> RepeatSafe<T>(this IObservable<T> source)
@@ -173,7 +127,6 @@ namespace UniRx
 
         // ---- sharing ----
         public static IConnectableObservable<T> Publish<T>(this IObservable<T> source) { return new ConnectableObservable<T>(Rx.Publish(source)); }
-        public static IConnectableObservable<T> Publish<T>(this IObservable<T> source, T initialValue) { return new ConnectableObservable<T>(Rx.Publish(source, initialValue)); }
         public static IConnectableObservable<T> PublishLast<T>(this IObservable<T> source) { return new ConnectableObservable<T>(Rx.PublishLast(source)); }
         public static IConnectableObservable<T> Multicast<T>(this IObservable<T> source, ISubject<T> subject) { return new ConnectableObservable<T>(Rx.Multicast(source, subject)); }
         public static IObservable<T> RefCount<T>(this IConnectableObservable<T> source) { return Rx.RefCount(source); }

@@ -29,11 +29,6 @@ namespace UniRx
             return source.Subscribe(Observer.Create(onNext, onError, Nop));
         }
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted, Overload _ = default(Overload))
-        {
-            return source.Subscribe(Observer.Create(onNext, Rethrow, onCompleted));
-        }
-
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted, Overload _ = default(Overload))
         {
             return source.Subscribe(Observer.Create(onNext, onError, onCompleted));
@@ -49,24 +44,9 @@ namespace UniRx
             return source.Subscribe(Observer.Create<T>(x => onNext(x, state), ex => onError(ex, state), Nop));
         }
 
-        public static IDisposable SubscribeWithState<T, TState>(this IObservable<T> source, TState state, Action<T, TState> onNext, Action<Exception, TState> onError, Action<TState> onCompleted)
-        {
-            return source.Subscribe(Observer.Create<T>(x => onNext(x, state), ex => onError(ex, state), () => onCompleted(state)));
-        }
-
         public static IDisposable SubscribeWithState2<T, TState1, TState2>(this IObservable<T> source, TState1 state1, TState2 state2, Action<T, TState1, TState2> onNext)
         {
             return source.Subscribe(Observer.Create<T>(x => onNext(x, state1, state2), Rethrow, Nop));
-        }
-
-        public static IDisposable SubscribeWithState2<T, TState1, TState2>(this IObservable<T> source, TState1 state1, TState2 state2, Action<T, TState1, TState2> onNext, Action<Exception, TState1, TState2> onError)
-        {
-            return source.Subscribe(Observer.Create<T>(x => onNext(x, state1, state2), ex => onError(ex, state1, state2), Nop));
-        }
-
-        public static IDisposable SubscribeWithState2<T, TState1, TState2>(this IObservable<T> source, TState1 state1, TState2 state2, Action<T, TState1, TState2> onNext, Action<Exception, TState1, TState2> onError, Action<TState1, TState2> onCompleted)
-        {
-            return source.Subscribe(Observer.Create<T>(x => onNext(x, state1, state2), ex => onError(ex, state1, state2), () => onCompleted(state1, state2)));
         }
 
     }
@@ -74,8 +54,6 @@ namespace UniRx
     public static class Observer
     {
         public static IObserver<T> Create<T>(Action<T> onNext) { return new AnonymousObserver<T>(onNext, ex => { throw ex; }, () => { }); }
-        public static IObserver<T> Create<T>(Action<T> onNext, Action<Exception> onError) { return new AnonymousObserver<T>(onNext, onError, () => { }); }
-        public static IObserver<T> Create<T>(Action<T> onNext, Action onCompleted) { return new AnonymousObserver<T>(onNext, ex => { throw ex; }, onCompleted); }
         public static IObserver<T> Create<T>(Action<T> onNext, Action<Exception> onError, Action onCompleted) { return new AnonymousObserver<T>(onNext, onError, onCompleted); }
 
         /// <summary>Stops after the first OnError or OnCompleted.</summary>

@@ -10,10 +10,6 @@ namespace UniRx
 {
     public static class ObservableWWW
     {
-        public static IObservable<string> Get(string url, Dictionary<string, string> headers = null, IProgress<float> progress = null)
-        {
-            return Observable.FromCoroutine<string>((o, ct) => Fetch(() => new WWW(url, null, headers ?? new Dictionary<string, string>()), o, w => w.text, progress, ct));
-        }
 
         public static IObservable<byte[]> GetAndGetBytes(string url, Dictionary<string, string> headers = null, IProgress<float> progress = null)
         {
@@ -25,19 +21,9 @@ namespace UniRx
             return Observable.FromCoroutine<WWW>((o, ct) => Fetch(() => new WWW(url, null, headers ?? new Dictionary<string, string>()), o, w => w, progress, ct));
         }
 
-        public static IObservable<string> Post(string url, WWWForm content, Dictionary<string, string> headers = null, IProgress<float> progress = null)
-        {
-            return Observable.FromCoroutine<string>((o, ct) => Fetch(() => new WWW(url, content.data, Merge(content.headers, headers)), o, w => w.text, progress, ct));
-        }
-
         public static IObservable<WWW> PostWWW(string url, WWWForm content, Dictionary<string, string> headers = null, IProgress<float> progress = null)
         {
             return Observable.FromCoroutine<WWW>((o, ct) => Fetch(() => new WWW(url, content.data, Merge(content.headers, headers)), o, w => w, progress, ct));
-        }
-
-        public static IObservable<WWW> PostWWW(string url, byte[] postData, Dictionary<string, string> headers = null, IProgress<float> progress = null)
-        {
-            return Observable.FromCoroutine<WWW>((o, ct) => Fetch(() => new WWW(url, postData, headers ?? new Dictionary<string, string>()), o, w => w, progress, ct));
         }
 
         static Dictionary<string, string> Merge(Dictionary<string, string> formHeaders, Dictionary<string, string> headers)

@@ -35,7 +35,6 @@ namespace UniRx
         public bool HasError { get { return error != null; } }
         public bool HasResult { get { return hasResult; } }
         public bool IsCanceled { get { return !hasResult && error == null && cancel.IsCancellationRequested; } }
-        public bool IsDone { get { return HasResult || HasError || IsCanceled; } }
         public T Result { get { return result; } }
         public Exception Error { get { return error; } }
 

@@ -44,8 +44,6 @@ namespace UniRx
         [NonSerialized] Subject<CollectionRemoveEvent<T>> collectionRemove;
 
         public ReactiveCollection() { }
-        public ReactiveCollection(IEnumerable<T> collection) { foreach (var item in collection) Add(item); }
-        public ReactiveCollection(List<T> list) : base(list != null ? new List<T>(list) : null) { }
 
         protected override void ClearItems()
         {

@@ -16,9 +16,6 @@ namespace UniRx
     public class AsyncReactiveCommand : AsyncReactiveCommand<Unit>
     {
         public AsyncReactiveCommand() { }
-        public AsyncReactiveCommand(IObservable<bool> canExecuteSource) : base(canExecuteSource) { }
-        public AsyncReactiveCommand(IReactiveProperty<bool> sharedCanExecute) : base(sharedCanExecute) { }
-        public IDisposable Execute() { return Execute(Unit.Default); }
     }
 
     public class AsyncReactiveCommand<T> : IAsyncReactiveCommand<T>, IDisposable
@@ -29,14 +26,6 @@ namespace UniRx
         bool sourceAllows = true;
 
         public AsyncReactiveCommand() { canExecute = new ReactiveProperty<bool>(true); }
-
-        public AsyncReactiveCommand(IObservable<bool> canExecuteSource)
-        {
-            canExecute = new ReactiveProperty<bool>(true);
-            sourceConnection = canExecuteSource.Subscribe(Observer.Create<bool>(x => { sourceAllows = x; canExecute.Value = x; }));
-        }
-
-        public AsyncReactiveCommand(IReactiveProperty<bool> sharedCanExecute) { canExecute = sharedCanExecute; }
 
         public IReadOnlyReactiveProperty<bool> CanExecute { get { return canExecute; } }
         public bool IsDisposed { get; private set; }

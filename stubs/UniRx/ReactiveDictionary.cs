@@ -45,8 +45,6 @@ namespace UniRx
         [NonSerialized] Subject<DictionaryRemoveEvent<TKey, TValue>> dictionaryRemove;
 
         public ReactiveDictionary() { inner = new Dictionary<TKey, TValue>(); }
-        public ReactiveDictionary(IEqualityComparer<TKey> comparer) { inner = new Dictionary<TKey, TValue>(comparer); }
-        public ReactiveDictionary(Dictionary<TKey, TValue> innerDictionary) { inner = innerDictionary; }
 
         public TValue this[TKey key]
         {
@@ -67,8 +65,6 @@ namespace UniRx
         }
 
         public int Count { get { return inner.Count; } }
-        public Dictionary<TKey, TValue>.KeyCollection Keys { get { return inner.Keys; } }
-        public Dictionary<TKey, TValue>.ValueCollection Values { get { return inner.Values; } }
         ICollection<TKey> IDictionary<TKey, TValue>.Keys { get { return inner.Keys; } }
         ICollection<TValue> IDictionary<TKey, TValue>.Values { get { return inner.Values; } }
         bool ICollection<KeyValuePair<TKey, TValue>>.IsReadOnly { get { return false; } }
@@ -99,7 +95,6 @@ namespace UniRx
 
         public bool ContainsKey(TKey key) { return inner.ContainsKey(key); }
         public bool TryGetValue(TKey key, out TValue value) { return inner.TryGetValue(key, out value); }
-        public Dictionary<TKey, TValue>.Enumerator GetEnumerator() { return inner.GetEnumerator(); }
         IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator() { return inner.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return inner.GetEnumerator(); }
 

@@ -33,11 +33,6 @@ namespace UniRx
             hasValue = true;
         }
 
-        public ReactiveProperty(IObservable<T> source)
-        {
-            sourceConnection = source.Subscribe(new SourceObserver(this));
-        }
-
         public ReactiveProperty(IObservable<T> source, T initialValue)
         {
             value = initialValue;
@@ -103,12 +98,11 @@ namespace UniRx
     }
 
     [Serializable] public class IntReactiveProperty : ReactiveProperty<int> { public IntReactiveProperty() { } public IntReactiveProperty(int initialValue) : base(initialValue) { } }
-    [Serializable] public class LongReactiveProperty : ReactiveProperty<long> { public LongReactiveProperty() { } public LongReactiveProperty(long initialValue) : base(initialValue) { } }
-    [Serializable] public class StringReactiveProperty : ReactiveProperty<string> { public StringReactiveProperty() { } public StringReactiveProperty(string initialValue) : base(initialValue) { } }
+    [Serializable] public class LongReactiveProperty : ReactiveProperty<long> { public LongReactiveProperty() { } }
+    [Serializable] public class StringReactiveProperty : ReactiveProperty<string> { public StringReactiveProperty() { } }
 
     public static class ReactivePropertyExtensions
     {
-        public static ReactiveProperty<T> ToReactiveProperty<T>(this IObservable<T> source) { return new ReactiveProperty<T>(source); }
         public static ReactiveProperty<T> ToReactiveProperty<T>(this IObservable<T> source, T initialValue) { return new ReactiveProperty<T>(source, initialValue); }
 
         /// <summary>The property's changes only, not the value it holds at subscription.</summary>

@@ -11,9 +11,6 @@ namespace UniRx
         static FrameScheduler mainThread, ignoreTimeScale;
 
         public static IScheduler MainThread { get { return mainThread ?? (mainThread = new FrameScheduler(false)); } }
-        public static IScheduler MainThreadIgnoreTimeScale { get { return ignoreTimeScale ?? (ignoreTimeScale = new FrameScheduler(true)); } }
-        public static IScheduler Immediate { get { return ImmediateScheduler.Instance; } }
-        public static IScheduler CurrentThread { get { return CurrentThreadScheduler.Instance; } }
         /// <summary>The stand-in runs no threads of its own: work handed to the pool runs on the frame loop.</summary>
         public static IScheduler ThreadPool { get { return MainThread; } }
 

@@ -24,8 +24,6 @@ namespace UniRx
         protected Exception lastError;
         protected bool isDisposed;
 
-        public bool HasObservers { get { return observers.Count > 0 && !isStopped && !isDisposed; } }
-
         protected IObserver<T>[] Snapshot() { return observers.ToArray(); }
 
         public virtual void OnNext(T value)
@@ -89,15 +87,6 @@ namespace UniRx
         T value;
         public BehaviorSubject(T defaultValue) { value = defaultValue; }
 
-        public T Value
-        {
-            get
-            {
-                if (lastError != null) throw lastError;
-                return value;
-            }
-        }
-
         public override void OnNext(T value)
         {
             if (isStopped) return;
@@ -112,19 +101,7 @@ namespace UniRx
     {
         T lastValue;
         bool hasValue;
-
-        public bool HasValue { get { return hasValue; } }
         public bool IsCompleted { get { return isStopped; } }
-
-        public T Value
-        {
-            get
-            {
-                if (!isStopped) throw new InvalidOperationException("AsyncSubject is not completed yet");
-                if (lastError != null) throw lastError;
-                return lastValue;
-            }
-        }
 
         public override void OnNext(T value)
         {

@@ -11,8 +11,6 @@ namespace UniRx
         public override bool Equals(object obj) { return obj is Unit; }
         public override int GetHashCode() { return 0; }
         public override string ToString() { return "()"; }
-        public static bool operator ==(Unit a, Unit b) { return true; }
-        public static bool operator !=(Unit a, Unit b) { return false; }
     }
 
     public struct Pair<T>
@@ -29,10 +27,8 @@ namespace UniRx
     public struct CancellationToken
     {
         readonly ICancelable source;
-        public static readonly CancellationToken Empty = new CancellationToken();
         public static readonly CancellationToken None = new CancellationToken();
         public CancellationToken(ICancelable source) { this.source = source; }
         public bool IsCancellationRequested { get { return source != null && source.IsDisposed; } }
-        public void ThrowIfCancellationRequested() { if (IsCancellationRequested) throw new OperationCanceledException(); }
     }
 }

@@ -41,8 +41,6 @@ namespace UniRx
 
         public static IObservable<Unit> OnClickAsObservable(this Button button) { return button.onClick.AsObservable(); }
 
-        public static IObservable<bool> OnValueChangedAsObservable(this Toggle toggle) { return CurrentThenChanges(() => toggle.isOn, toggle.onValueChanged); }
-
         public static IObservable<float> OnValueChangedAsObservable(this Slider slider) { return CurrentThenChanges(() => slider.value, slider.onValueChanged); }
 
         public static IObservable<Vector2> OnValueChangedAsObservable(this ScrollRect scrollRect) { return CurrentThenChanges(() => scrollRect.normalizedPosition, scrollRect.onValueChanged); }

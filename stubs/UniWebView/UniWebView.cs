@@ -63,7 +63,7 @@ public class UniWebView : MonoBehaviour
 
     public static string UserAgent { get; private set; } = "";
     public string url;
-    public bool loadOnStart, autoShowWhenLoadComplete, backButtonEnable = true, bouncesEnable, zoomEnable;
+    public bool loadOnStart, autoShowWhenLoadComplete, backButtonEnable = true;
     public UniWebViewEdgeInsets insets = new UniWebViewEdgeInsets(0, 0, 0, 0);
     public bool IsShowing { get; private set; }
     public string currentUrl { get; private set; } = "";
@@ -76,7 +76,6 @@ public class UniWebView : MonoBehaviour
 
     public static void SetUserAgent(string value) { UserAgent = value ?? ""; }
     public void AddUrlScheme(string scheme) { if (!schemes.Contains(scheme)) schemes.Add(scheme); }
-    public void RemoveUrlScheme(string scheme) { schemes.Remove(scheme); }
 
     void Start() { if (loadOnStart) Load(); }
 
@@ -105,13 +104,6 @@ public class UniWebView : MonoBehaviour
 
     /// <summary>Stand-in only: the user follows a link on the page (a message for an added scheme, else a load).</summary>
     public void StandInNavigate(string aUrl) => Load(aUrl);
-
-    /// <summary>Stand-in only: the user presses the device's back key.</summary>
-    public void StandInBackKey()
-    {
-        OnReceivedKeyCode?.Invoke(this, 4);
-        if (backButtonEnable && (OnWebViewShouldClose == null || OnWebViewShouldClose(this))) Destroy(this);
-    }
 
     bool IsScheme(string aUrl)
     {
@@ -149,19 +141,4 @@ public class UniWebView : MonoBehaviour
         IsShowing = false;
         if (finishAction != null) pending.Enqueue(finishAction);
     }
-
-    public void Reload() => Load(currentUrl);
-    public void Stop() { loading = null; }
-    public bool CanGoBack() => false;
-    public void GoBack() { }
-    public void GoForward() { }
-    public void CleanCache() { }
-    public void CleanCookie(string key = null) { }
-    public void AddJavaScript(string javaScript) { }
-    /// <summary>Scripts are not run: the result is empty.</summary>
-    public void EvaluatingJavaScript(string javaScript) => pending.Enqueue(() => OnEvalJavaScriptFinished?.Invoke(this, ""));
-    public void SetBackgroundColor(Color color) { }
-    public void SetTransparentBackground(bool transparent = true) { }
-    public void ForceResize() { }
-    public UniWebViewOrientation currentOrientation => Screen.width > Screen.height ? UniWebViewOrientation.LandScape : UniWebViewOrientation.Portrait;
 }

@@ -10,16 +10,12 @@ namespace UnityEngine.EventSystems
     {
         protected bool m_Used;
         public virtual void Reset() { m_Used = false; }
-        public virtual void Use() { m_Used = true; }
-        public virtual bool used { get { return m_Used; } }
     }
 
     public class BaseEventData : AbstractEventData
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public EventSystem eventSystem { get { return m_EventSystem; } }
-        public BaseInputModule currentInputModule { get { return null; } }
         public GameObject selectedObject
         {
             get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
@@ -30,8 +26,6 @@ namespace UnityEngine.EventSystems
     public class AxisEventData : BaseEventData
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 moveVector { get; set; }
-        public MoveDirection moveDir { get; set; }
     }
 
     public class PointerEventData : BaseEventData
@@ -65,7 +59,6 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         // the camera that sees the pressed object (none for an overlay canvas), set by StandInPointer in place of a raycaster
         internal Camera m_Camera;
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : m_Camera; } }
         public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : m_Camera; } }
 
         GameObject m_PointerPress;
@@ -74,8 +67,6 @@ namespace UnityEngine.EventSystems
             get { return m_PointerPress; }
             set { if (m_PointerPress != value) { lastPress = m_PointerPress; m_PointerPress = value; } }
         }
-
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
 
         public override string ToString()
         {
@@ -89,16 +80,11 @@ namespace UnityEngine.EventSystems
         GameObject m_GameObject;
         public GameObject gameObject { get { return m_GameObject; } set { m_GameObject = value; } }
         public BaseRaycaster module;
-        public float distance;
         public float index;
         public int depth;
-        public int sortingLayer;
-        public int sortingOrder;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
         public Vector2 screenPosition;
         public bool isValid { get { return module != null && gameObject != null; } }
-        public void Clear() { this = default(RaycastResult); }
         public override string ToString() { return isValid ? "Name: " + gameObject + "\nmodule: " + module : ""; }
     }
 
@@ -107,6 +93,4 @@ namespace UnityEngine.EventSystems
     {
         public abstract Camera eventCamera { get; }
     }
-
-    public abstract class BaseInputModule : UIBehaviour { }
 }

@@ -29,16 +29,12 @@ namespace UnityEngine.EventSystems
         bool m_SelectionGuard;
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
         public GameObject lastSelectedGameObject { get; private set; }
-        public bool alreadySelecting { get { return m_SelectionGuard; } }
-        public bool isFocused { get { return true; } }
 
         // The object under the finger that StandInPointer pressed last (null: the press was on nothing).
         internal GameObject pointerOverObject;
 
         protected override void OnEnable() { base.OnEnable(); if (s_Current == null) s_Current = this; }
         protected override void OnDisable() { if (s_Current == this) s_Current = null; base.OnDisable(); }
-
-        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
@@ -51,8 +47,6 @@ namespace UnityEngine.EventSystems
             ExecuteEvents.Execute(m_Selected, pointer, ExecuteEvents.selectHandler);
             m_SelectionGuard = false;
         }
-
-        public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
         public bool IsPointerOverGameObject(int pointerId) { return pointerOverObject != null; }
 
         // The objects under the pointer: the pressed UI object and its UI parents, nearest first, or the pressed object of the

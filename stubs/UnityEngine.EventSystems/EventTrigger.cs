@@ -29,7 +29,6 @@ namespace UnityEngine.EventSystems
 
         [SerializeField] List<Entry> m_Delegates;
         public List<Entry> triggers { get { return m_Delegates ?? (m_Delegates = new List<Entry>()); } set { m_Delegates = value; } }
-        [Obsolete] public List<Entry> delegates { get { return triggers; } set { triggers = value; } }
 
         void Execute(EventTriggerType id, BaseEventData eventData)
         {

@@ -13,9 +13,6 @@ namespace UnityEngine.EventSystems
         static PointerEventData s_Data;
         static readonly List<GameObject> s_Entered = new List<GameObject>();
 
-        // The press under way between Down and Up (null when the pointer is up).
-        public static PointerEventData Current { get { return s_Data; } }
-
         public static void Click(GameObject target)
         {
             Down(target);

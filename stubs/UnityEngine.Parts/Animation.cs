@@ -36,7 +36,6 @@ namespace UnityEngine
         public float time { get; set; }
         public float speed { get; set; } = 1f;
         public float length { get { return clip != null ? clip.length : 0f; } }
-        public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
         public int layer { get; set; }
 
         // Moves the state on by dt; false when it has run past its end and stops.
@@ -51,7 +50,6 @@ namespace UnityEngine
 
     public class TrackedReference
     {
-        public static implicit operator bool(TrackedReference exists) { return !ReferenceEquals(exists, null); }
     }
 
     public sealed class Animation : Behaviour, IEnumerable
@@ -63,8 +61,6 @@ namespace UnityEngine
         [System.NonSerialized] List<AnimationState> m_States;
 
         public AnimationClip clip { get { return m_Animation; } set { m_Animation = value; } }
-        public bool playAutomatically { get { return m_PlayAutomatically; } set { m_PlayAutomatically = value; } }
-        public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
 
         List<AnimationState> States
         {
@@ -92,7 +88,6 @@ namespace UnityEngine
         public AnimationState this[string name] { get { return StateOf(name); } }
 
         public bool isPlaying { get { foreach (var s in States) if (s.enabled) return true; return false; } }
-        public bool IsPlaying(string name) { var s = Find(name); return s != null && s.enabled; }
 
         public bool Play() { return Play(PlayMode.StopSameLayer); }
         public bool Play(PlayMode mode) { return m_Animation != null && Play(m_Animation.name, mode); }
@@ -108,25 +103,11 @@ namespace UnityEngine
             s.weight = 1f;
             return true;
         }
-
-        public void CrossFade(string animation) { Play(animation, PlayMode.StopSameLayer); }
-        public void CrossFade(string animation, float fadeLength) { Play(animation, PlayMode.StopSameLayer); }
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) { Play(animation, mode); }
-        public AnimationState PlayQueued(string animation) { return PlayQueued(animation, QueueMode.CompleteOthers, PlayMode.StopSameLayer); }
-        public AnimationState PlayQueued(string animation, QueueMode queue) { return PlayQueued(animation, queue, PlayMode.StopSameLayer); }
-        public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode)
-        {
-            if (queue == QueueMode.PlayNow || !isPlaying) { Play(animation, mode); return StateOf(animation); }
-            m_Queue.Add(new KeyValuePair<string, PlayMode>(animation, mode));
-            return StateOf(animation);
-        }
         [System.NonSerialized] readonly List<KeyValuePair<string, PlayMode>> m_Queue = new List<KeyValuePair<string, PlayMode>>();
 
 
         public void Stop() { foreach (var s in States) { s.enabled = false; s.time = 0f; } m_Queue.Clear(); }
-        public void Stop(string name) { var s = Find(name); if (s != null) { s.enabled = false; s.time = 0f; } }
         public void Rewind() { foreach (var s in States) s.time = 0f; }
-        public void Rewind(string name) { var s = Find(name); if (s != null) s.time = 0f; }
 
         public void AddClip(AnimationClip clip, string newName)
         {

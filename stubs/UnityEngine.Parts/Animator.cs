@@ -16,14 +16,7 @@ namespace UnityEngine
         internal int m_Name, m_Path, m_Full;
         internal float m_NormalizedTime, m_Length, m_Speed;
         internal bool m_Loop;
-        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_Name || h == m_Full || h == m_Path; }
-        public int fullPathHash { get { return m_Full; } }
-        public int nameHash { get { return m_Path; } }
-        public int shortNameHash { get { return m_Name; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public float length { get { return m_Length; } }
-        public float speed { get { return m_Speed; } }
-        public bool loop { get { return m_Loop; } }
     }
 
     public struct AnimatorClipInfo
@@ -31,7 +24,6 @@ namespace UnityEngine
         internal AnimationClip m_Clip;
         internal float m_Weight;
         public AnimationClip clip { get { return m_Clip; } }
-        public float weight { get { return m_Weight; } }
     }
 
     public sealed class Animator : Behaviour
@@ -60,24 +52,9 @@ namespace UnityEngine
                 return (int)~crc;
             }
         }
-
-        public void SetFloat(string name, float value) { m_Floats[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) { m_Floats[id] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id) { float v; return m_Floats.TryGetValue(id, out v) ? v : 0f; }
         public void SetInteger(string name, int value) { m_Ints[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { m_Ints[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { int v; return m_Ints.TryGetValue(id, out v) ? v : 0; }
         public void SetBool(string name, bool value) { m_Bools[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { m_Bools[id] = value; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-        public bool GetBool(int id) { bool v; return m_Bools.TryGetValue(id, out v) && v; }
         public void SetTrigger(string name) { SetBool(name, true); }
-        public void SetTrigger(int id) { SetBool(id, true); }
-        public void ResetTrigger(string name) { SetBool(name, false); }
-        public void ResetTrigger(int id) { SetBool(id, false); }
 
         AnimationClip ClipOf(string state)
         {
@@ -88,7 +65,6 @@ namespace UnityEngine
         float StateLength { get { var c = ClipOf(m_State); return c != null && c.length > 0f ? c.length : 1f; } }
 
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
         public void Play(string stateName, int layer, float normalizedTime)
         {
             string name = stateName ?? "";
@@ -99,9 +75,6 @@ namespace UnityEngine
             if (!float.IsNegativeInfinity(normalizedTime)) m_StateTime = normalizedTime * StateLength;
             else if (!same) m_StateTime = 0f;
         }
-        public void CrossFade(string stateName, float transitionDuration) { Play(stateName, -1, 0f); }
-        public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer, 0f); }
-        public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(stateName, layer, normalizedTime); }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {

@@ -18,44 +18,16 @@ namespace UnityEngine
         public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
     }
 
-    // Bounds.IntersectRay (the callers pass a camera's ray): the slab test of the ray against the box.
-    public static class BoundsRayExtensions
-    {
-        public static bool IntersectRay(this Bounds bounds, Ray ray) { float d; return IntersectRay(bounds, ray, out d); }
-        public static bool IntersectRay(this Bounds bounds, Ray ray, out float distance)
-        {
-            float t0 = float.NegativeInfinity, t1 = float.PositiveInfinity;
-            Vector3 min = bounds.min, max = bounds.max, o = ray.origin, d = ray.direction;
-            distance = 0f;
-            for (int a = 0; a < 3; a++)
-            {
-                if (Mathf.Abs(d[a]) < 1e-8f) { if (o[a] < min[a] || o[a] > max[a]) return false; continue; }
-                float ta = (min[a] - o[a]) / d[a], tb = (max[a] - o[a]) / d[a];
-                t0 = Mathf.Max(t0, Mathf.Min(ta, tb)); t1 = Mathf.Min(t1, Mathf.Max(ta, tb));
-            }
-            if (t0 > t1 || t1 < 0f) return false;
-            distance = Mathf.Max(0f, t0);
-            return true;
-        }
-    }
-
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public bool Create() { return true; }
-        public void Release() { }
-        public bool IsCreated() { return true; }
     }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
 
     public sealed class Camera : Behaviour
     {
         static readonly List<Camera> s_All = new List<Camera>();
-
-        public static Camera current { get { return main; } }
         public static Camera[] allCameras { get { return s_All.Where(c => c != null && c.isActiveAndEnabled).ToArray(); } }
 
         public static Camera main
@@ -79,11 +51,9 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; } = -1f;
         public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.30f, 0.47f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
@@ -149,7 +119,5 @@ namespace UnityEngine
             return new Ray(near, near - transform.position);
         }
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
-
-        public void Render() { }
     }
 }

@@ -19,13 +19,10 @@ namespace UnityEngine
         public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; Drive(); } }
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value > 0f ? value : 1f; Drive(); } }
 
         public bool isRootCanvas
         {
@@ -37,8 +34,6 @@ namespace UnityEngine
                 return true;
             }
         }
-
-        public static void ForceUpdateCanvases() { var h = willRenderCanvases; if (h != null) h(); }
 
         void Drive()
         {
@@ -77,16 +72,6 @@ namespace UnityEngine
         public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return blocksRaycasts; }
     }
 
-    public sealed class CanvasRenderer : Component
-    {
-        Color m_Color = Color.white;
-        float m_Alpha = 1f;
-        public void SetColor(Color color) { m_Color = color; }
-        public Color GetColor() { return m_Color; }
-        public void SetAlpha(float alpha) { m_Alpha = alpha; }
-        public float GetAlpha() { return m_Alpha; }
-    }
-
     public static class RectTransformUtility
     {
         // The ray from the camera through a screen point (without a camera: straight into the screen at that point).
@@ -117,13 +102,6 @@ namespace UnityEngine
             if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out world)) return false;
             localPoint = rect.InverseTransformPoint(world);
             return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return RectangleContainsScreenPoint(rect, screenPoint, null); }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 local;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local) && rect.rect.Contains(local);
         }
 
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)

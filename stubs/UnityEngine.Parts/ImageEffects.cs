@@ -5,8 +5,5 @@ namespace UnityStandardAssets.ImageEffects
     [UnityEngine.RequireComponent(typeof(UnityEngine.Camera))]
     public class Blur : UnityEngine.MonoBehaviour
     {
-        public int iterations = 3;
-        public float blurSpread = 0.6f;
-        public UnityEngine.Shader blurShader;
     }
 }

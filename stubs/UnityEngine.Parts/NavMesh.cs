@@ -54,14 +54,10 @@ namespace UnityEngine
         public float stoppingDistance { get; set; }
         public bool autoBraking { get; set; } = true;
         public bool updatePosition { get; set; } = true;
-        public int areaMask { get; set; } = NavMesh.AllAreas;
         public bool isStopped { get; set; }
         public bool hasPath { get { return m_HasPath; } }
         public Vector3 velocity { get; set; }
-        public Vector3 nextPosition { get { return transform.position; } set { transform.position = value; } }
         public float remainingDistance { get { return m_HasPath ? Vector3.Distance(transform.position, m_Destination) : 0f; } }
-
-        public Vector3 destination { get { return m_HasPath ? m_Destination : transform.position; } set { SetDestination(value); } }
 
         public NavMeshPath path
         {
@@ -89,13 +85,9 @@ namespace UnityEngine
             if (path == null || path.m_Corners.Length == 0) { ResetPath(); return false; }
             return SetDestination(path.m_Corners[path.m_Corners.Length - 1]);
         }
-
-        public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) { return NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path); }
         public void ResetPath() { m_HasPath = false; velocity = Vector3.zero; m_Path.ClearCorners(); }
         public bool Warp(Vector3 newPosition) { transform.position = newPosition; ResetPath(); return true; }
-        public void Move(Vector3 offset) { transform.position += offset; }
         public void Stop() { isStopped = true; velocity = Vector3.zero; }
-        public void Resume() { isStopped = false; }
 
         void Update()
         {
@@ -119,10 +111,5 @@ namespace UnityEngine
     public sealed class NavMeshObstacle : Behaviour
     {
         public float height { get; set; } = 1f;
-        public float radius { get; set; } = 0.5f;
-        public Vector3 velocity { get; set; }
-        public NavMeshObstacleShape shape { get; set; } = NavMeshObstacleShape.Capsule;
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
     }
 }

@@ -17,48 +17,28 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode { get; set; }
             public float constant { get { return constantMax; } set { constantMax = value; constantMin = value; } }
             public float constantMin { get; set; }
             public float constantMax { get; set; }
             public MinMaxCurve(float constant) : this() { this.constant = constant; }
-            public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-            public float Evaluate(float time) { return constantMax; }
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
-        }
-
-        [Serializable]
-        public struct MinMaxGradient
-        {
-            public Color color { get; set; }
-            public Color colorMin { get; set; }
-            public Color colorMax { get; set; }
-            public MinMaxGradient(Color color) : this() { this.color = color; colorMin = color; colorMax = color; }
-            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
 
         public struct Burst
         {
-            public Burst(float time, short count) : this() { this.time = time; minCount = count; maxCount = count; cycleCount = 1; }
             public Burst(float time, short minCount, short maxCount) : this() { this.time = time; this.minCount = minCount; this.maxCount = maxCount; cycleCount = 1; }
-            public Burst(float time, short minCount, short maxCount, int cycleCount, float repeatInterval) : this() { this.time = time; this.minCount = minCount; this.maxCount = maxCount; this.cycleCount = cycleCount; this.repeatInterval = repeatInterval; }
             public float time { get; set; }
             public short minCount { get; set; }
             public short maxCount { get; set; }
             public int cycleCount { get; set; }
-            public float repeatInterval { get; set; }
         }
 
         public struct Particle
         {
             public Vector3 position { get; set; }
-            public Vector3 velocity { get; set; }
             public float rotation { get; set; }
-            public float angularVelocity { get; set; }
             public float startSize { get; set; }
             public Color32 startColor { get; set; }
-            public Color32 color { get { return startColor; } set { startColor = value; } }
-            public float size { get { return startSize; } set { startSize = value; } }
             public float remainingLifetime { get; set; }
             public float lifetime { get { return remainingLifetime; } set { remainingLifetime = value; } }
             public float startLifetime { get; set; }
@@ -69,28 +49,15 @@ namespace UnityEngine
         {
             readonly ParticleSystem m_S;
             internal MainModule(ParticleSystem s) { m_S = s; }
-            public float duration { get { return m_S.m_Duration; } set { m_S.m_Duration = value; } }
-            public bool loop { get { return m_S.loop; } set { m_S.loop = value; } }
-            public bool playOnAwake { get { return m_S.playOnAwake; } set { m_S.playOnAwake = value; } }
-            public MinMaxCurve startLifetime { get { return m_S.m_StartLifetime; } set { m_S.m_StartLifetime = value; } }
-            public MinMaxCurve startDelay { get { return m_S.m_StartDelay; } set { m_S.m_StartDelay = value; } }
-            public MinMaxCurve startSpeed { get { return m_S.m_StartSpeed; } set { m_S.m_StartSpeed = value; } }
-            public MinMaxCurve startSize { get { return m_S.m_StartSize; } set { m_S.m_StartSize = value; } }
-            public MinMaxCurve gravityModifier { get { return m_S.gravityModifier; } set { m_S.gravityModifier = value.constant; } }
-            public MinMaxGradient startColor { get { return m_S.startColor; } set { m_S.startColor = value.color; } }
-            public int maxParticles { get { return m_S.maxParticles; } set { m_S.maxParticles = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get { return m_S.simulationSpace; } set { m_S.simulationSpace = value; } }
         }
 
         public struct EmissionModule
         {
             readonly ParticleSystem m_S;
             internal EmissionModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get { return m_S.m_EmissionEnabled; } set { m_S.m_EmissionEnabled = value; } }
             public MinMaxCurve rateOverTime { get { return m_S.emissionRate; } set { m_S.emissionRate = value.constant; } }
             public MinMaxCurve rate { get { return rateOverTime; } set { rateOverTime = value; } }
             public void SetBursts(Burst[] bursts) { m_S.m_Bursts = (Burst[])(bursts ?? new Burst[0]).Clone(); }
-            public void SetBursts(Burst[] bursts, int size) { m_S.m_Bursts = new Burst[size]; Array.Copy(bursts, m_S.m_Bursts, size); }
         }
 
         float m_Duration = 5f;
@@ -102,8 +69,6 @@ namespace UnityEngine
         [NonSerialized] bool m_Started;
         [NonSerialized] readonly List<Particle> m_Particles = new List<Particle>();
         [NonSerialized] float m_EmitDue;
-
-        public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
 
         public float duration { get { return m_Duration; } }
@@ -112,11 +77,8 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public float startLifetime { get { return m_StartLifetime.constant; } set { m_StartLifetime = value; } }
         public float startDelay { get { return m_StartDelay.constant; } set { m_StartDelay = value; } }
-        public float startSpeed { get { return m_StartSpeed.constant; } set { m_StartSpeed = value; } }
         public float startSize { get { return m_StartSize.constant; } set { m_StartSize = value; } }
         public Color startColor { get; set; } = Color.white;
-        public float startRotation { get; set; }
-        public float gravityModifier { get; set; }
         public int maxParticles { get; set; } = 1000;
         public float emissionRate { get; set; } = 10f;
         public float playbackSpeed { get; set; } = 1f;
@@ -124,7 +86,6 @@ namespace UnityEngine
         public float time { get; set; }
         public int particleCount { get { return m_Particles.Count; } }
         public bool isPlaying { get { return m_Playing; } }
-        public bool isStopped { get { return !m_Playing && !IsAlive(false); } }
         public bool isPaused { get; private set; }
 
         IEnumerable<ParticleSystem> With(bool withChildren)
@@ -151,10 +112,6 @@ namespace UnityEngine
                 p.m_Playing = false; p.m_Emitting = false; p.isPaused = false; p.time = 0f;
             }
         }
-        public void Pause() { Pause(true); }
-        public void Pause(bool withChildren) { foreach (var p in With(withChildren)) if (p.m_Playing) { p.m_Playing = false; p.isPaused = true; } }
-        public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { foreach (var p in With(withChildren)) p.m_EmitEnd = p.m_Emitting ? p.m_EmitEnd : float.NegativeInfinity; }
         public bool IsAlive() { return IsAlive(true); }
         public bool IsAlive(bool withChildren)
         {
@@ -174,7 +131,6 @@ namespace UnityEngine
             m_Particles.Clear();
             for (int i = 0; i < size && i < particles.Length; i++) if (particles[i].remainingLifetime > 0f) m_Particles.Add(particles[i]);
         }
-        public void SetParticles(Particle[] particles) { SetParticles(particles, particles.Length); }
 
         void Emit(int count)
         {

@@ -8,9 +8,6 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
 
     public abstract class Collider2D : Behaviour
@@ -20,7 +17,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public Rigidbody2D attachedRigidbody { get { var r = GetComponentsInParent<Rigidbody2D>(); return r.Length > 0 ? r[0] : null; } }
 
         // Whether a point in the collider's local space (offset removed) is inside the shape.
         internal abstract bool ContainsLocal(Vector2 local);
@@ -74,13 +70,6 @@ namespace UnityEngine
         List<Vector2[]> m_Paths = new List<Vector2[]> { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
 
         public Vector2[] points { get { return m_Paths.Count > 0 ? (Vector2[])m_Paths[0].Clone() : new Vector2[0]; } set { if (m_Paths.Count == 0) m_Paths.Add(null); m_Paths[0] = value ?? new Vector2[0]; } }
-        public int pathCount
-        {
-            get { return m_Paths.Count; }
-            set { while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]); if (m_Paths.Count > value) m_Paths.RemoveRange(value, m_Paths.Count - value); }
-        }
-        public Vector2[] GetPath(int index) { return (Vector2[])m_Paths[index].Clone(); }
-        public void SetPath(int index, Vector2[] points) { pathCount = Mathf.Max(pathCount, index + 1); m_Paths[index] = points ?? new Vector2[0]; }
 
         internal override bool ContainsLocal(Vector2 p)
         {
@@ -109,18 +98,9 @@ namespace UnityEngine
     public sealed class Rigidbody2D : Component
     {
         public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
         public float gravityScale { get; set; } = 1f;
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public bool isKinematic { get { return bodyType == RigidbodyType2D.Kinematic; } set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } }
-        public RigidbodyType2D bodyType { get; set; }
-        public bool simulated { get; set; } = true;
-        public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
-        public float rotation { get { return transform.eulerAngles.z; } set { transform.eulerAngles = new Vector3(0f, 0f, value); } }
-        public void MovePosition(Vector2 position) { this.position = position; }
-        public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
-        public void AddForce(Vector2 force, ForceMode2D mode) { if (mode == ForceMode2D.Impulse && mass > 0f) velocity += force / mass; }
     }
 
     public struct RaycastHit2D
@@ -132,9 +112,7 @@ namespace UnityEngine
         public float fraction { get; set; }
         public Vector2 centroid { get; set; }
         public Collider2D collider { get { return m_Collider; } }
-        public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-        public static implicit operator bool(RaycastHit2D hit) { return hit.m_Collider != null; }
     }
 
     public static class Physics2D
@@ -151,10 +129,6 @@ namespace UnityEngine
                 .Where(c => (queriesHitTriggers || !c.isTrigger) && InMask(c, layerMask) && c.transform.position.z >= minDepth && c.transform.position.z <= maxDepth && c.OverlapPoint(point))
                 .OrderBy(c => c.transform.position.z);
         }
-
-        public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, DefaultRaycastLayers); }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return OverlapPoint(point, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask, float minDepth, float maxDepth) { return At(point, layerMask, minDepth, maxDepth).FirstOrDefault(); }
         public static Collider2D[] OverlapPointAll(Vector2 point) { return OverlapPointAll(point, DefaultRaycastLayers); }
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask) { return OverlapPointAll(point, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask, float minDepth, float maxDepth) { return At(point, layerMask, minDepth, maxDepth).ToArray(); }
@@ -162,16 +136,12 @@ namespace UnityEngine
         // A ray along the plane: tested at short steps up to its distance (at most 1000 units); a ray with no extent in
         // the plane (say a camera's ray straight into the screen) tests its origin.
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) { return Raycast(origin, direction, distance, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth, float maxDepth)
         {
             var all = RaycastAll(origin, direction, distance, layerMask, minDepth, maxDepth);
             return all.Length > 0 ? all[0] : new RaycastHit2D();
         }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return RaycastAll(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) { return RaycastAll(origin, direction, distance, DefaultRaycastLayers); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask) { return RaycastAll(origin, direction, distance, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth, float maxDepth)
         {
             var hits = new List<RaycastHit2D>();

@@ -15,7 +15,6 @@ namespace UnityEngine
         string m_SortingLayerName = "Default";
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public bool isVisible { get { return m_Enabled && gameObject != null && gameObject.activeInHierarchy; } }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value ?? "Default"; sortingLayerID = m_SortingLayerName == "Default" ? 0 : m_SortingLayerName.GetHashCode() & 0x7fffffff; } }
         public int sortingLayerID { get; set; }
@@ -69,8 +68,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
         protected override Bounds LocalBounds()
@@ -100,7 +97,6 @@ namespace UnityEngine
     {
         readonly List<Vector3> m_Positions = new List<Vector3>();
         public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
@@ -113,27 +109,18 @@ namespace UnityEngine
         }
         public void SetVertexCount(int count) { positionCount = count; }
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }
 
     public sealed class TrailRenderer : Renderer
     {
-        public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public void Clear() { }
     }
 
     public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
-        public ParticleSystemRenderMode renderMode { get; set; }
-        public Mesh mesh { get; set; }
     }
 }
 
@@ -141,8 +128,5 @@ namespace UnityEngine.Rendering
 {
     public sealed class SortingGroup : Behaviour
     {
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
     }
 }

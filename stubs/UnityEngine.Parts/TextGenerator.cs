@@ -35,7 +35,6 @@ namespace UnityEngine
         Rect m_Extents;
 
         public TextGenerator() { }
-        public TextGenerator(int initialCapacity) { }
 
         public int lineCount { get { return m_Lines.Count; } }
         public int fontSizeUsedForBestFit { get; private set; }
@@ -114,7 +113,6 @@ namespace UnityEngine
     public class RectOffset
     {
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
         public int left { get; set; }
         public int right { get; set; }
         public int top { get; set; }

@@ -9,6 +9,5 @@ namespace UnityEngine.Serialization
     {
         readonly string m_oldName;
         public FormerlySerializedAsAttribute(string oldName) { m_oldName = oldName; }
-        public string oldName { get { return m_oldName; } }
     }
 }

@@ -35,23 +35,19 @@ namespace UnityEngine.UI
 
         public virtual void SetAllDirty() { }
         public virtual void SetNativeSize() { }
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return isActiveAndEnabled && raycastTarget; }
 
         [System.Obsolete("Use OnPopulateMesh(VertexHelper vh) instead.")]
         protected virtual void OnPopulateMesh(Mesh m) { }
-        protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
         [SerializeField] bool m_Maskable = true;
-        public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
     }
 
     // The mesh builder that Graphic.OnPopulateMesh fills: nothing is built or drawn.
     public class VertexHelper : System.IDisposable
     {
-        public void Clear() { }
         public void Dispose() { }
     }
 }

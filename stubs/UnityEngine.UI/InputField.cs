@@ -31,23 +31,15 @@ namespace UnityEngine.UI
         int m_Caret;
 
         public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
-        public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; if (value == ContentType.Password) m_InputType = InputType.Password; } }
-        public InputType inputType { get { return m_InputType; } set { m_InputType = value; } }
-        public TouchScreenKeyboardType keyboardType { get { return m_KeyboardType; } set { m_KeyboardType = value; } }
-        public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        [Obsolete("onValueChange has been renamed to onValueChanged")]
-        public OnChangeEvent onValueChange { get { return onValueChanged; } set { onValueChanged = value; } }
         public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
         public bool isFocused { get { return m_Focused; } }
         public bool wasCanceled { get; private set; }
         public int caretPosition { get { return m_Caret; } set { m_Caret = Mathf.Clamp(value, 0, text.Length); } }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void SetText(string value, bool sendCallback)
         {

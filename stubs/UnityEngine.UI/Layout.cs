@@ -57,8 +57,6 @@ namespace UnityEngine.UI
             if (v < 0f) v = axis == 0 ? rect.rect.width : rect.rect.height;
             return Mathf.Max(GetMinSize(rect, axis), v);
         }
-        public static float GetPreferredWidth(RectTransform rect) { return GetPreferredSize(rect, 0); }
-        public static float GetPreferredHeight(RectTransform rect) { return GetPreferredSize(rect, 1); }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -75,17 +73,14 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
         public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
         public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
-        public virtual int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; } }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
-        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
 
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-        public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
         protected List<RectTransform> rectChildren { get { return LayoutUtility.Children(rectTransform); } }
 
@@ -98,15 +93,12 @@ namespace UnityEngine.UI
         public virtual float minHeight { get { return Measure(1, false); } }
         public virtual float preferredHeight { get { return Measure(1, true); } }
         public virtual float flexibleHeight { get { return -1f; } }
-        public virtual int layoutPriority { get { return 0; } }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         [SerializeField] protected float m_Spacing;
         [SerializeField] protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true;
-
-        public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
         public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
 
@@ -128,7 +120,6 @@ namespace UnityEngine.UI
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override bool isVertical { get { return false; } } }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override bool isVertical { get { return true; } } }
 
     public class GridLayoutGroup : LayoutGroup
     {
@@ -140,7 +131,6 @@ namespace UnityEngine.UI
         [SerializeField] protected int m_ConstraintCount = 2;
 
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
-        public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
         public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
 

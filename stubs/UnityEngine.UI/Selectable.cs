@@ -49,9 +49,6 @@ namespace UnityEngine.UI
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
-
-        public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
-        public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 
@@ -81,12 +78,6 @@ namespace UnityEngine.UI
         }
 
         protected override void OnDisable() { isPointerDown = false; isPointerInside = false; hasSelection = false; base.OnDisable(); }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
 
         public virtual void OnMove(AxisEventData eventData) { }
 

@@ -5,8 +5,6 @@ namespace UnityEngine.UI
 {
     public abstract class BaseMeshEffect : UIBehaviour
     {
-        protected Graphic graphic { get { Graphic g; return TryGetComponent(out g) ? g : null; } }
-        public virtual void ModifyMesh(Mesh mesh) { }
         public abstract void ModifyMesh(VertexHelper vh);
     }
 
@@ -17,10 +15,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_UseGraphicAlpha = true;
 
         public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
-        public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
-        public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
         public override void ModifyMesh(VertexHelper vh) { }
     }
-
-    public class Outline : Shadow { }
 }

@@ -54,8 +54,6 @@ namespace UnityEngine
         AndroidJavaObject(string className, bool _) { m_Class = className; }
         public AndroidJavaObject(string className, params object[] args) { m_Class = className; }
 
-        public string ClassName { get { return m_Class; } }
-
         object Invoke(string method, object[] args)
         {
             Func<AndroidJavaObject, object[], object> body;
@@ -73,7 +71,6 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { Invoke(methodName, args); }
         public ReturnType Call<ReturnType>(string methodName, params object[] args) { return As<ReturnType>(Invoke(methodName, args)); }
-        public void CallStatic(string methodName, params object[] args) { Invoke(methodName, args); }
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return As<ReturnType>(Invoke(methodName, args)); }
 
         public FieldType Get<FieldType>(string fieldName)
@@ -82,7 +79,6 @@ namespace UnityEngine
             if (!m_Fields.TryGetValue(fieldName, out v)) throw new AndroidJavaException("java.lang.NoSuchFieldError: no field with name='" + fieldName + "' in class L" + m_Class.Replace('.', '/') + ";", "");
             return As<FieldType>(v);
         }
-        public void Set<FieldType>(string fieldName, FieldType val) { m_Fields[fieldName] = val; }
 
         public FieldType GetStatic<FieldType>(string fieldName)
         {
@@ -90,7 +86,6 @@ namespace UnityEngine
             if (!Host.StaticFields.TryGetValue(m_Class + "." + fieldName, out v)) throw new AndroidJavaException("java.lang.NoSuchFieldError: no static field with name='" + fieldName + "' in class L" + m_Class.Replace('.', '/') + ";", "");
             return As<FieldType>(v);
         }
-        public void SetStatic<FieldType>(string fieldName, FieldType val) { Host.StaticFields[m_Class + "." + fieldName] = val; }
 
         // the Java reference is let go; the Java object itself lives on (others may hold it)
         public void Dispose() { }

@@ -44,59 +44,23 @@ namespace UnityEngine
         }
         static string Sub(string name) { var p = Path.Combine(StandInDataRoot, name); Directory.CreateDirectory(p); return p; }
         public static string persistentDataPath { get { return Sub("persistent"); } }
-        public static string temporaryCachePath { get { return Sub("cache"); } }
         public static string dataPath { get { return Sub("data"); } }
         public static string streamingAssetsPath { get { return Sub("streaming"); } }
-        public static string consoleLogPath { get { return Path.Combine(StandInDataRoot, "player.log"); } }
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-        public static bool isConsolePlatform { get { return false; } }
-        public static bool isFocused { get; set; } = true;
         public static string version { get; set; } = "1.0.0";
-        public static string unityVersion { get { return "2017.4.0f1"; } }
         public static string identifier { get; set; } = "jp.selririx.pocoran";
-        public static string bundleIdentifier { get { return identifier; } set { identifier = value; } }
-        public static string productName { get; set; } = "Pocoran";
-        public static string companyName { get; set; } = "Selririx";
-        public static string cloudProjectId { get { return ""; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Japanese;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static ApplicationInstallMode installMode { get { return ApplicationInstallMode.DeveloperBuild; } }
-        public static bool genuine { get { return true; } }
-        public static bool genuineCheckAvailable { get { return true; } }
-        public static int levelCount { get { return SceneManagement.SceneManager.sceneCountInBuildSettings; } }
-        public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
-        public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
-        public static bool isLoadingLevel { get { return false; } }
 
         // Stand-in only: the URLs given to OpenURL, and whether Quit was called.
         public static readonly List<string> OpenedUrls = new List<string>();
         public static bool QuitRequested { get; private set; }
         public static void OpenURL(string url) { OpenedUrls.Add(url); Debug.Log("OpenURL " + url); }
-        public static void Quit() { if (QuitRequested) return; QuitRequested = true; EngineLoop.SendApplicationQuit(); }
-        public static void Quit(int exitCode) { Quit(); }
-        public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
-        public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(index); }
         public static AsyncOperation LoadLevelAsync(string name) { return SceneManagement.SceneManager.LoadSceneAsync(name); }
-        public static AsyncOperation LoadLevelAsync(int index) { return SceneManagement.SceneManager.LoadSceneAsync(index); }
-        public static AsyncOperation LoadLevelAdditiveAsync(string name) { return SceneManagement.SceneManager.LoadSceneAsync(name, SceneManagement.LoadSceneMode.Additive); }
-        public static void LoadLevelAdditive(string name) { SceneManagement.SceneManager.LoadScene(name, SceneManagement.LoadSceneMode.Additive); }
-        public static bool CanStreamedLevelBeLoaded(string name) { return SceneManagement.SceneManager.BuildIndex(name) >= 0; }
-        public static bool HasUserAuthorization(UserAuthorization mode) { return true; }
-        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) { var op = new AsyncOperation(); op.Finish(); return op; }
-        public static void ExternalCall(string functionName, params object[] args) { }
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static void RegisterLogCallback(LogCallback handler) { logMessageReceived += handler; }
-        public static void RegisterLogCallbackThreaded(LogCallback handler) { logMessageReceivedThreaded += handler; }
         public static event Action quitting;
         public static event Action<bool> focusChanged;
         public static event Action lowMemory;

@@ -11,20 +11,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        internal AssetBundle m_Bundle;
-        public AssetBundle assetBundle { get { return m_Bundle; } }
-        internal override bool Tick() { Finish(); return true; }
-    }
-    public class AssetBundleRequest : AsyncOperation
-    {
-        internal Object m_Asset;
-        internal Object[] m_All;
-        public Object asset { get { return m_Asset; } }
-        public Object[] allAssets { get { return m_All ?? (m_Asset != null ? new[] { m_Asset } : new Object[0]); } }
-        internal override bool Tick() { Finish(); return true; }
-    }
 
     public sealed class AssetBundle : Object
     {
@@ -32,8 +18,6 @@ namespace UnityEngine
         readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>();
         byte[] m_Data;
         readonly List<string> m_Scenes = new List<string>();
-        public bool isStreamedSceneAssetBundle { get { return m_Scenes.Count > 0; } }
-        public Object mainAsset { get { return LoadAsset(name, typeof(GameObject)); } }
 
         internal static AssetBundle FromBytes(string name, byte[] data)
         {
@@ -71,28 +55,11 @@ namespace UnityEngine
             }
         }
         public static AssetBundle LoadFromFile(string path) { return LoadFromFile(path, 0, 0); }
-        public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path, crc, 0); }
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
         {
             if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
             return FromBytes(Path.GetFileName(path), File.ReadAllBytes(path));
         }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return LoadFromFileAsync(path, 0, 0); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path, crc, 0); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset)
-        {
-            var r = new AssetBundleCreateRequest { m_Bundle = LoadFromFile(path, crc, offset) }; r.Begin(); return r;
-        }
-        public static AssetBundle LoadFromMemory(byte[] binary) { return FromBytes("memory", binary); }
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) { return FromBytes("memory", binary); }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { var r = new AssetBundleCreateRequest { m_Bundle = LoadFromMemory(binary) }; r.Begin(); return r; }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) { return LoadFromMemoryAsync(binary); }
-        public static AssetBundle[] GetAllLoadedAssetBundles() { return s_Loaded.ToArray(); }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in s_Loaded.ToArray()) b.Unload(unloadAllObjects); }
-
-        public bool Contains(string name) { return true; }
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object LoadAsset(string name, Type type)
         {
             if (type == null || type == typeof(Object)) type = typeof(GameObject);
@@ -103,16 +70,7 @@ namespace UnityEngine
             if (o != null && typeof(Component).IsAssignableFrom(type)) return ((GameObject)o).GetComponent(type);
             return o;
         }
-        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
-        public AssetBundleRequest LoadAssetAsync(string name, Type type) { var r = new AssetBundleRequest { m_Asset = LoadAsset(name, type) }; r.Begin(); return r; }
         public Object[] LoadAllAssets() { return m_Assets.Values.Where(a => a).ToArray(); }
-        public T[] LoadAllAssets<T>() where T : Object { return m_Assets.Values.OfType<T>().Where(a => a).ToArray(); }
-        public Object[] LoadAllAssets(Type type) { return m_Assets.Values.Where(a => a && type.IsInstanceOfType(a)).ToArray(); }
-        public AssetBundleRequest LoadAllAssetsAsync() { var r = new AssetBundleRequest { m_All = LoadAllAssets() }; r.Begin(); return r; }
-        public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { var r = new AssetBundleRequest { m_All = LoadAllAssets<T>() }; r.Begin(); return r; }
-        public string[] GetAllAssetNames() { return m_Assets.Keys.Select(k => k.Substring(k.IndexOf('|') + 1)).Distinct().ToArray(); }
-        public string[] GetAllScenePaths() { return m_Scenes.Select(n => "Assets/Scenes/" + n + ".unity").ToArray(); }
         public void Unload(bool unloadAllLoadedObjects)
         {
             StandIn.Life.RemoveRef(s_Loaded, this);

@@ -20,10 +20,6 @@ namespace UnityEngine
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public Vector2 texelSize { get { return new Vector2(1f / m_Width, 1f / m_Height); } }
         public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
     }
 
@@ -31,49 +27,30 @@ namespace UnityEngine
     {
         Color32[] m_Pixels;
         public TextureFormat format { get; private set; }
-        public int mipmapCount { get { return 1; } }
-        public bool alphaIsTransparency { get; set; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) { m_Width = Math.Max(1, width); m_Height = Math.Max(1, height); this.format = format; m_Pixels = new Color32[m_Width * m_Height]; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height, format, mipmap) { }
 
         static Texture2D s_White, s_Black;
         public static Texture2D whiteTexture { get { return s_White ?? (s_White = Solid(Color.white, "UnityWhite")); } }
-        public static Texture2D blackTexture { get { return s_Black ?? (s_Black = Solid(Color.black, "UnityBlack")); } }
         static Texture2D Solid(Color c, string name) { var t = new Texture2D(4, 4); t.name = name; t.SetPixels(Fill(16, c)); return t; }
         static Color[] Fill(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
 
         internal override Object CloneObject() { var t = (Texture2D)base.CloneObject(); t.m_Pixels = (Color32[])m_Pixels.Clone(); return t; }
         public override int width { get { return m_Width; } set { } }
         public override int height { get { return m_Height; } set { } }
-        public Color GetPixel(int x, int y) { return m_Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)]; }
-        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * m_Width), (int)(v * m_Height)); }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = c; }
         public Color[] GetPixels() { var r = new Color[m_Pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i]; return r; }
-        public Color[] GetPixels(int x, int y, int w, int h)
-        {
-            var r = new Color[w * h];
-            for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) r[j * w + i] = GetPixel(x + i, y + j);
-            return r;
-        }
-        public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
         public void SetPixels(Color[] colors) { for (int i = 0; i < m_Pixels.Length && i < colors.Length; i++) m_Pixels[i] = colors[i]; }
         public void SetPixels(int x, int y, int w, int h, Color[] colors)
         {
             for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) SetPixel(x + i, y + j, colors[j * w + i]);
         }
-        public void SetPixels32(Color32[] colors) { Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length)); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Resize(int w, int h) { m_Width = Math.Max(1, w); m_Height = Math.Max(1, h); m_Pixels = new Color32[m_Width * m_Height]; return true; }
-        public bool Resize(int w, int h, TextureFormat f, bool mipmap) { format = f; return Resize(w, h); }
-        public void Compress(bool highQuality) { }
-        public byte[] GetRawTextureData() { var b = new byte[m_Pixels.Length * 4]; for (int i = 0; i < m_Pixels.Length; i++) { b[i * 4] = m_Pixels[i].r; b[i * 4 + 1] = m_Pixels[i].g; b[i * 4 + 2] = m_Pixels[i].b; b[i * 4 + 3] = m_Pixels[i].a; } return b; }
         public void LoadRawTextureData(byte[] data) { for (int i = 0; i < m_Pixels.Length && i * 4 + 3 < data.Length; i++) m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]); }
-        public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 
         // Reads a PNG (pixels) or a JPEG (size only); false for other data, as Unity does.
         public bool LoadImage(byte[] data) { return LoadImage(data, false); }
@@ -90,29 +67,18 @@ namespace UnityEngine
             return true;
         }
         public byte[] EncodeToPNG() { return StandIn.Png.Encode(m_Width, m_Height, m_Pixels); }
-        public byte[] EncodeToJPG() { return EncodeToPNG(); }
-        public byte[] EncodeToJPG(int quality) { return EncodeToPNG(); }
     }
 
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
         public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); } }
-        public bool packed { get { return false; } }
-        public Texture2D associatedAlphaSplitTexture { get { return null; } }
-        public Vector2[] uv { get { return new[] { Vector2.zero, new Vector2(0, 1), Vector2.one, new Vector2(1, 0) }; } }
-        public Vector2[] vertices { get { return new Vector2[4]; } }
-        public ushort[] triangles { get { return new ushort[] { 0, 1, 2, 2, 3, 0 }; } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) { return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) { return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero); }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
             if (texture == null) return null;
@@ -135,8 +101,6 @@ namespace UnityEngine
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes ?? new byte[0]; }
         public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
-        public byte[] bytes { get { return m_Bytes; } }
-        public long dataSize { get { return m_Bytes.Length; } }
         public override string ToString() { return text; }
     }
 
@@ -145,21 +109,8 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         float m_Length = 1f;
-        public float length { get { return m_Length; } }
-        public int samples { get { return (int)(m_Length * frequency); } }
         public int channels { get; private set; } = 2;
         public int frequency { get; private set; } = 44100;
-        public bool preloadAudioData { get { return true; } }
-        public bool loadInBackground { get { return false; } }
-        public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
-        public bool LoadAudioData() { return true; }
-        public bool UnloadAudioData() { return true; }
-        public bool GetData(float[] data, int offsetSamples) { return true; }
-        public bool SetData(float[] data, int offsetSamples) { return true; }
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            return new AudioClip { name = name, channels = channels, frequency = frequency, m_Length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
-        }
         // Stand-in only: a blank clip of the given length in seconds.
         public static AudioClip Blank(string name, float seconds) { return new AudioClip { name = name, m_Length = seconds }; }
     }
@@ -174,13 +125,7 @@ namespace UnityEngine
             if (!s_Shaders.TryGetValue(name, out s)) s_Shaders[name] = s = new Shader { name = name };
             return s;
         }
-        public static int PropertyToID(string name) { int id; if (!s_Ids.TryGetValue(name, out id)) s_Ids[name] = id = s_Ids.Count + 1; return id; }
         internal static string NameOf(int id) { foreach (var p in s_Ids) if (p.Value == id) return p.Key; return "#" + id; }
-        public bool isSupported { get { return true; } }
-        public int renderQueue { get { return 2000; } }
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static void SetGlobalTexture(string name, Texture value) { }
     }
 
     public class Material : Object
@@ -190,49 +135,19 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source) { shader = source.shader; name = source.name; foreach (var p in source.m_Props) m_Props[p.Key] = p.Value; m_Keywords.UnionWith(source.m_Keywords); renderQueue = source.renderQueue; }
-        public Material(string contents) { shader = Shader.Find("Standard"); }
         internal override Object CloneObject() { return new Material(this); }
         T Get<T>(string n, T d) { object v; return m_Props.TryGetValue(n, out v) && v is T ? (T)v : d; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
         public int renderQueue { get; set; } = 2000;
-        public string[] shaderKeywords { get { return new List<string>(m_Keywords).ToArray(); } set { m_Keywords.Clear(); if (value != null) m_Keywords.UnionWith(value); } }
-        public int passCount { get { return 1; } }
         public bool HasProperty(string n) { return m_Props.ContainsKey(n) || n == "_Color" || n == "_MainTex"; }
-        public bool HasProperty(int id) { return HasProperty(Shader.NameOf(id)); }
         public void SetFloat(string n, float v) { m_Props[n] = v; }
-        public void SetFloat(int id, float v) { SetFloat(Shader.NameOf(id), v); }
-        public float GetFloat(string n) { return Get(n, 0f); }
-        public float GetFloat(int id) { return GetFloat(Shader.NameOf(id)); }
-        public void SetInt(string n, int v) { m_Props[n] = (float)v; }
-        public void SetInt(int id, int v) { SetInt(Shader.NameOf(id), v); }
-        public int GetInt(string n) { return (int)Get(n, 0f); }
-        public int GetInt(int id) { return GetInt(Shader.NameOf(id)); }
         public void SetColor(string n, Color v) { m_Props[n] = v; }
-        public void SetColor(int id, Color v) { SetColor(Shader.NameOf(id), v); }
         public Color GetColor(string n) { return Get(n, Color.white); }
-        public Color GetColor(int id) { return GetColor(Shader.NameOf(id)); }
-        public void SetVector(string n, Vector4 v) { m_Props[n] = v; }
-        public void SetVector(int id, Vector4 v) { SetVector(Shader.NameOf(id), v); }
-        public Vector4 GetVector(string n) { return Get(n, Vector4.zero); }
-        public Vector4 GetVector(int id) { return GetVector(Shader.NameOf(id)); }
         public void SetTexture(string n, Texture v) { m_Props[n] = v; }
-        public void SetTexture(int id, Texture v) { SetTexture(Shader.NameOf(id), v); }
         public Texture GetTexture(string n) { return Get<Texture>(n, null); }
-        public Texture GetTexture(int id) { return GetTexture(Shader.NameOf(id)); }
         public void SetTextureOffset(string n, Vector2 v) { m_Props[n + "_ST_offset"] = v; }
         public Vector2 GetTextureOffset(string n) { return Get(n + "_ST_offset", Vector2.zero); }
-        public void SetTextureScale(string n, Vector2 v) { m_Props[n + "_ST_scale"] = v; }
-        public Vector2 GetTextureScale(string n) { return Get(n + "_ST_scale", Vector2.one); }
-        public void SetFloatArray(string n, float[] v) { m_Props[n] = v; }
-        public void SetMatrix(string n, Matrix4x4 v) { m_Props[n] = v; }
-        public void EnableKeyword(string k) { m_Keywords.Add(k); }
-        public void DisableKeyword(string k) { m_Keywords.Remove(k); }
-        public bool IsKeywordEnabled(string k) { return m_Keywords.Contains(k); }
-        public void CopyPropertiesFromMaterial(Material m) { foreach (var p in m.m_Props) m_Props[p.Key] = p.Value; }
-        public bool SetPass(int pass) { return true; }
     }
 
     public sealed class Font : Object
@@ -240,19 +155,7 @@ namespace UnityEngine
         public Font() { }
         public Font(string name) { this.name = name; }
         public Material material { get; set; }
-        public string[] fontNames { get; set; } = new string[0];
-        public bool dynamic { get { return true; } }
-        public int fontSize { get { return 14; } }
-        public int ascent { get { return 12; } }
-        public int lineHeight { get { return 16; } }
         public static event Action<Font> textureRebuilt;
-        public bool HasCharacter(char c) { return true; }
-        public void RequestCharactersInTexture(string characters) { }
-        public void RequestCharactersInTexture(string characters, int size) { }
-        public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
-        public static string[] GetOSInstalledFontNames() { return new string[0]; }
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname); }
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) { return new Font(fontnames.Length > 0 ? fontnames[0] : ""); }
     }
 
     public sealed class Mesh : Object
@@ -264,20 +167,7 @@ namespace UnityEngine
         public Color32[] colors32 { get; set; } = new Color32[0];
         public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
-        public int vertexCount { get { return vertices.Length; } }
-        public int subMeshCount { get; set; } = 1;
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; colors32 = new Color32[0]; triangles = new int[0]; }
-        public void Clear(bool keepVertexLayout) { Clear(); }
-        public void RecalculateBounds() { var b = new Bounds(vertices.Length > 0 ? vertices[0] : Vector3.zero, Vector3.zero); foreach (var v in vertices) b.Encapsulate(v); bounds = b; }
-        public void RecalculateNormals() { }
-        public void MarkDynamic() { }
-        public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) uv = v.ToArray(); }
-        public void SetColors(List<Color32> c) { colors32 = c.ToArray(); }
-        public void SetColors(List<Color> c) { colors = c.ToArray(); }
-        public void SetTriangles(List<int> t, int submesh) { triangles = t.ToArray(); }
-        public void SetTriangles(int[] t, int submesh) { triangles = t; }
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { triangles = indices; }
     }
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 }

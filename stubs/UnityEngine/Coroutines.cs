@@ -69,13 +69,7 @@ namespace UnityEngine
         Action<AsyncOperation> m_Completed;
         public bool isDone { get { return m_IsDone; } }
         public float progress { get { return m_IsDone ? 1f : m_Progress; } }
-        public int priority { get; set; }
         public bool allowSceneActivation { get { return m_AllowSceneActivation; } set { m_AllowSceneActivation = value; } }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_IsDone) value(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
         internal AsyncOperation() { }
         internal void Begin() { StandIn.EngineLoop.AddOperation(this); }
         // returns true once done

@@ -6,20 +6,10 @@ namespace UnityEngine
 
     public sealed class Event
     {
-        public static Event current { get; set; }
-        public EventType type { get; set; }
-        public Vector2 mousePosition { get; set; }
-        public KeyCode keyCode { get; set; }
-        public int button { get; set; }
-        public int clickCount { get; set; }
-        public void Use() { type = EventType.Used; }
     }
 
     public static class GUI
     {
-        public static Color color { get; set; } = Color.white;
-        public static bool enabled { get; set; } = true;
-        public static int depth { get; set; }
         public static void Label(Rect position, string text) { }
     }
 }

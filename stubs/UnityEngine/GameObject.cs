@@ -64,12 +64,9 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public string tag { get { return m_Tag; } set { m_Tag = value ?? "Untagged"; } }
         public int layer { get; set; }
-        public bool isStatic { get; set; }
-        public Scene scene { get { return m_Scene; } }
         public bool CompareTag(string t) { return m_Tag == t; }
 
         public bool activeSelf { get { return m_ActiveSelf; } }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public bool activeInHierarchy
         {
             get
@@ -129,7 +126,6 @@ namespace UnityEngine
             if (activeInHierarchy) Life.Awaken(c);
             return c;
         }
-        public Component AddComponent(string className) { return AddComponent(Blank.FindType(className)); }
 
         internal Component Blankly(Component found, Type type)
         {
@@ -148,16 +144,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return Blankly(Find(type), type); }
-        public Component GetComponent(string type)
-        {
-            var t = Blank.FindType(type);
-            if (t != null) return GetComponent(t);
-            foreach (var c in m_Components) if (c.GetType().Name == type) return c;
-            return null;
-        }
         public bool TryGetComponent<T>(out T component) { component = (T)(object)Find(typeof(T)); return component != null; }
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type)
         {
             var r = m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
@@ -167,7 +155,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             var found = InChildren(type, includeInactive).FirstOrDefault();
@@ -175,9 +162,6 @@ namespace UnityEngine
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren(typeof(T), false).Cast<T>().ToArray(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren<T>(false, results); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return InChildren(type, includeInactive).ToArray(); }
 
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
@@ -192,12 +176,9 @@ namespace UnityEngine
         }
 
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T), false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
         public Component GetComponentInParent(Type type, bool includeInactive) { return Blankly(InParent(type, includeInactive).FirstOrDefault(), type); }
         public T[] GetComponentsInParent<T>() { return InParent(typeof(T), false).Cast<T>().ToArray(); }
         public T[] GetComponentsInParent<T>(bool includeInactive) { return InParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) { return InParent(type, includeInactive).ToArray(); }
         IEnumerable<Component> InParent(Type type, bool includeInactive)
         {
             for (var t = m_Transform; t != null; t = t.m_Parent)
@@ -207,33 +188,10 @@ namespace UnityEngine
                 foreach (var c in g.m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
-
-        // ---- messages ----
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!Life.SendTo(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (var g in Life.Subtree(this).ToArray()) if (g.activeInHierarchy) any |= Life.SendTo(g, methodName, parameter);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool any = false;
-            for (var t = m_Transform; t != null; t = t.m_Parent) any |= Life.SendTo(t.m_GameObject, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
         }
 
         // ---- finding ----
@@ -260,6 +218,5 @@ namespace UnityEngine
         {
             return EngineLoop.LiveGameObjects().Where(g => g.activeInHierarchy && g.CompareTag(tag)).ToArray();
         }
-        public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
     }
 }

@@ -12,13 +12,6 @@ namespace UnityEngine
         // Stand-in only: the movies "played".
         public static readonly List<string> PlayedMovies = new List<string>();
         public static bool PlayFullScreenMovie(string path) { PlayedMovies.Add(path); return true; }
-        public static bool PlayFullScreenMovie(string path, Color bgColor) { return PlayFullScreenMovie(path); }
-        public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode) { return PlayFullScreenMovie(path); }
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode) { return PlayFullScreenMovie(path); }
-        public static void Vibrate() { }
-        public static void SetActivityIndicatorStyle(int style) { }
-        public static void StartActivityIndicator() { }
-        public static void StopActivityIndicator() { }
-        public static bool use32BitDisplayBuffer { get; set; }
     }
 }

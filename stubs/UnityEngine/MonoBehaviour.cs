@@ -9,19 +9,8 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; }
-        public bool runInEditMode { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return StartCo(routine, null); }
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Life.FindMethod(GetType(), methodName, value);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            var e = m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }) as IEnumerator;
-            return StartCo(e, methodName);
-        }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
         Coroutine StartCo(IEnumerator routine, string name)
         {
             if (routine == null) return null;
@@ -37,16 +26,5 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, c => c.m_Root == routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
-        public void StopCoroutine(string methodName) { Coroutines.Stop(this, c => c.m_MethodName == methodName); }
-        public void StopAllCoroutines() { Coroutines.Stop(this, c => true); }
-
-        public void Invoke(string methodName, float time) { Invoker.Add(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Invoker.Add(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Invoker.Cancel(this, null); }
-        public void CancelInvoke(string methodName) { Invoker.Cancel(this, methodName); }
-        public bool IsInvoking() { return Invoker.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return Invoker.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -48,7 +48,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) { var v = Get(key); return v is string ? (string)v : defaultValue; }
         public static bool HasKey(string key) { return Get(key) != null; }
         public static void DeleteKey(string key) { lock (s_Lock) { if (Values.Remove(key)) Write(); } }
-        public static void DeleteAll() { lock (s_Lock) { Values.Clear(); Write(); } }
         public static void Save() { lock (s_Lock) Write(); }
         // Stand-in only: forgets the cache so the file is read again on next use.
         internal static void Reset() { lock (s_Lock) s_Values = null; }

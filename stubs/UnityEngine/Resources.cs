@@ -10,12 +10,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public class ResourceRequest : AsyncOperation
-    {
-        internal Object m_Asset;
-        public Object asset { get { return m_Asset; } }
-        internal override bool Tick() { Finish(); return true; }
-    }
 
     public static class Resources
     {
@@ -74,24 +68,9 @@ namespace UnityEngine
             if (!Directory.Exists(dir)) return null;
             return Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault();
         }
-
-        public static Object[] LoadAll(string path) { return new Object[0]; }
-        public static Object[] LoadAll(string path, Type type) { return (Object[])Array.CreateInstance(type, 0); }
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var r = new ResourceRequest { m_Asset = Load(path, type) };
-            r.Begin();
-            return r;
-        }
         public static T GetBuiltinResource<T>(string path) where T : Object { return (T)GetBuiltinResource(typeof(T), path); }
         public static Object GetBuiltinResource(Type type, string path) { return Load("builtin/" + path, type); }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Begin(); return op; }
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfTypeAll(type); }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray(); }
         internal static void Reset() { s_Cache.Clear(); }
     }
 }

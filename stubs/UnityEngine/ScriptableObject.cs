@@ -11,7 +11,6 @@ namespace UnityEngine
         internal static readonly List<ScriptableObject> s_Live = new List<ScriptableObject>();
 
         public static ScriptableObject CreateInstance(Type type) { return Create(type, true); }
-        public static ScriptableObject CreateInstance(string className) { return CreateInstance(Blank.FindType(className)); }
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 
         internal static ScriptableObject Create(Type type, bool blank)
@@ -33,6 +32,5 @@ namespace UnityEngine
             Life.CallByName(c, "OnEnable");
             return c;
         }
-        public void SetDirty() { }
     }
 }

@@ -13,15 +13,11 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get; internal set; }
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         internal static float levelLoadTime;
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedTime { get; internal set; }
         public static float fixedUnscaledTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static int renderedFrameCount { get { return frameCount; } }
         public static int captureFramerate { get; set; }
         public static bool inFixedTimeStep { get; internal set; }
 

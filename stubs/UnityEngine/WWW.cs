@@ -22,10 +22,6 @@ namespace UnityEngine
         AssetBundle m_Bundle;
 
         public WWW(string url) : this(url, (byte[])null, (Dictionary<string, string>)null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null) { }
-        public WWW(string url, byte[] postData, Hashtable headers)
-            : this(url, postData, headers == null ? null : headers.Keys.Cast<object>().ToDictionary(k => k.ToString(), k => Convert.ToString(headers[k]))) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             m_Url = url;
@@ -46,14 +42,10 @@ namespace UnityEngine
         public string url { get { return m_Url; } }
         public bool isDone { get { return m_Done; } }
         public float progress { get { return m_Done ? 1f : 0f; } }
-        public float uploadProgress { get { return m_Done ? 1f : 0f; } }
-        public int bytesDownloaded { get { return m_Bytes.Length; } }
         public string error { get { return m_Error; } }
         public byte[] bytes { get { return m_Bytes; } }
-        public int size { get { return m_Bytes.Length; } }
         public string text { get { return m_Done ? Encoding.UTF8.GetString(m_Bytes) : ""; } }
         public Dictionary<string, string> responseHeaders { get { return m_Headers; } }
-        public ThreadPriority threadPriority { get; set; }
         public Texture2D texture
         {
             get
@@ -63,12 +55,6 @@ namespace UnityEngine
             }
         }
         public Texture2D textureNonReadable { get { return texture; } }
-        public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(m_Bytes); }
-        public AudioClip audioClip { get { return AudioClip.Blank(m_Url, 1f); } }
-        public AudioClip GetAudioClip() { return audioClip; }
-        public AudioClip GetAudioClip(bool threeD) { return audioClip; }
-        public AudioClip GetAudioClip(bool threeD, bool stream) { return audioClip; }
-        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) { return audioClip; }
         public AssetBundle assetBundle
         {
             get
@@ -81,10 +67,6 @@ namespace UnityEngine
 
         public static string EscapeURL(string s) { return EscapeURL(s, Encoding.UTF8); }
         public static string EscapeURL(string s, Encoding e) { return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+"); }
-        public static string UnEscapeURL(string s) { return UnEscapeURL(s, Encoding.UTF8); }
-        public static string UnEscapeURL(string s, Encoding e) { return s == null ? null : Uri.UnescapeDataString(s.Replace("+", " ")); }
-        public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
     }
 
     public class WWWForm
@@ -96,9 +78,6 @@ namespace UnityEngine
 
         public void AddField(string fieldName, string value) { AddField(fieldName, value, Encoding.UTF8); }
         public void AddField(string fieldName, string value, Encoding e) { Add(fieldName, e.GetBytes(value ?? ""), null, null); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
         public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
             m_Multipart = true;

@@ -28,18 +28,8 @@ public class WebViewObject : MonoBehaviour
         Url = loadingUrl = url;
         loading = new WWW(url);
     }
-
-    public void LoadHTML(string html, string baseUrl) { StandInPageText = html ?? ""; Url = baseUrl ?? ""; onLoaded?.Invoke(Url); }
-    public void EvaluateJS(string js) { }
     public void SetMargins(int left, int top, int right, int bottom) { marginLeft = left; marginTop = top; marginRight = right; marginBottom = bottom; }
     public void SetVisibility(bool v) { visibility = v; }
-    public bool GetVisibility() => visibility;
-    public bool CanGoBack() => false;
-    public bool CanGoForward() => false;
-    public void GoBack() { }
-    public void GoForward() { }
-    /// <summary>Stand-in only: the page's script calls Unity.call(message).</summary>
-    public void CallFromJS(string message) { onJS?.Invoke(message); }
 
     void Update()
     {

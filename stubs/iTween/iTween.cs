@@ -7,13 +7,6 @@ using UnityEngine;
 
 public class iTween
 {
-    public enum EaseType
-    {
-        easeInQuad, easeOutQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic, easeInQuart, easeOutQuart, easeInOutQuart,
-        easeInQuint, easeOutQuint, easeInOutQuint, easeInSine, easeOutSine, easeInOutSine, easeInExpo, easeOutExpo, easeInOutExpo,
-        easeInCirc, easeOutCirc, easeInOutCirc, linear, spring, easeInBounce, easeOutBounce, easeInOutBounce,
-        easeInBack, easeOutBack, easeInOutBack, easeInElastic, easeOutElastic, easeInOutElastic, punch
-    }
 
     public enum LoopType { none, loop, pingPong }
 
@@ -50,9 +43,6 @@ public class iTween
         else tw.duration = Get(args, "time", 1f);
         Setup(tw, target, args);
     }
-
-    public static void Stop(GameObject target) { if (target != null) DOTween.Kill(target.transform); }
-    public static void Stop() { DOTween.Kill(Id); }
 
     static void Setup(Tweener tw, GameObject target, Hashtable args)
     {

@@ -12,8 +12,6 @@ namespace UniRx.Operators
             this.isRequiredSubscribeOnCurrentThread = isRequiredSubscribeOnCurrentThread;
         }
 
-        public bool IsRequiredSubscribeOnCurrentThread() { return isRequiredSubscribeOnCurrentThread; }
-
         public IDisposable Subscribe(IObserver<T> observer)
         {
             var subscription = new SingleAssignmentDisposable();

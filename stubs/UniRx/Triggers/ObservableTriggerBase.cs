@@ -19,22 +19,10 @@ namespace UniRx.Triggers
             if (awake != null) { awake.OnNext(Unit.Default); awake.OnCompleted(); }
         }
 
-        public IObservable<Unit> AwakeAsObservable()
-        {
-            if (calledAwake) return Observable.Return(Unit.Default);
-            return awake ?? (awake = new Subject<Unit>());
-        }
-
         void Start()
         {
             calledStart = true;
             if (start != null) { start.OnNext(Unit.Default); start.OnCompleted(); }
-        }
-
-        public IObservable<Unit> StartAsObservable()
-        {
-            if (calledStart) return Observable.Return(Unit.Default);
-            return start ?? (start = new Subject<Unit>());
         }
 
         void OnDestroy()
@@ -42,13 +30,6 @@ namespace UniRx.Triggers
             calledDestroy = true;
             if (onDestroy != null) { onDestroy.OnNext(Unit.Default); onDestroy.OnCompleted(); }
             RaiseOnCompletedOnDestroy();
-        }
-
-        public IObservable<Unit> OnDestroyAsObservable()
-        {
-            if (this == null) return Observable.Return(Unit.Default);
-            if (calledDestroy) return Observable.Return(Unit.Default);
-            return onDestroy ?? (onDestroy = new Subject<Unit>());
         }
 
         protected abstract void RaiseOnCompletedOnDestroy();

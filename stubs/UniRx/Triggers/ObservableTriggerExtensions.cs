@@ -42,22 +42,10 @@ namespace UniRx.Triggers
             return GetOrAddComponent<ObservableUpdateTrigger>(component.gameObject).UpdateAsObservable();
         }
 
-        public static IObservable<Unit> LateUpdateAsObservable(this GameObject gameObject)
-        {
-            if (gameObject == null) return Observable.Empty<Unit>();
-            return GetOrAddComponent<ObservableLateUpdateTrigger>(gameObject).LateUpdateAsObservable();
-        }
-
         public static IObservable<Unit> LateUpdateAsObservable(this Component component)
         {
             if (Dead(component)) return Observable.Empty<Unit>();
             return GetOrAddComponent<ObservableLateUpdateTrigger>(component.gameObject).LateUpdateAsObservable();
-        }
-
-        public static IObservable<Unit> FixedUpdateAsObservable(this GameObject gameObject)
-        {
-            if (gameObject == null) return Observable.Empty<Unit>();
-            return GetOrAddComponent<ObservableFixedUpdateTrigger>(gameObject).FixedUpdateAsObservable();
         }
 
         public static IObservable<Unit> FixedUpdateAsObservable(this Component component)

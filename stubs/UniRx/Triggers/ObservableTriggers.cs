@@ -145,24 +145,12 @@ namespace UniRx.Triggers
         void IMoveHandler.OnMove(AxisEventData e) { Raise(onMove, e); }
         void ISubmitHandler.OnSubmit(BaseEventData e) { Raise(onSubmit, e); }
         void ICancelHandler.OnCancel(BaseEventData e) { Raise(onCancel, e); }
-
-        public IObservable<PointerEventData> OnPointerEnterAsObservable() { return onPointerEnter ?? (onPointerEnter = new Subject<PointerEventData>()); }
-        public IObservable<PointerEventData> OnPointerExitAsObservable() { return onPointerExit ?? (onPointerExit = new Subject<PointerEventData>()); }
         public IObservable<PointerEventData> OnPointerDownAsObservable() { return onPointerDown ?? (onPointerDown = new Subject<PointerEventData>()); }
         public IObservable<PointerEventData> OnPointerUpAsObservable() { return onPointerUp ?? (onPointerUp = new Subject<PointerEventData>()); }
         public IObservable<PointerEventData> OnPointerClickAsObservable() { return onPointerClick ?? (onPointerClick = new Subject<PointerEventData>()); }
-        public IObservable<PointerEventData> OnInitializePotentialDragAsObservable() { return onInitializePotentialDrag ?? (onInitializePotentialDrag = new Subject<PointerEventData>()); }
         public IObservable<PointerEventData> OnBeginDragAsObservable() { return onBeginDrag ?? (onBeginDrag = new Subject<PointerEventData>()); }
         public IObservable<PointerEventData> OnDragAsObservable() { return onDrag ?? (onDrag = new Subject<PointerEventData>()); }
         public IObservable<PointerEventData> OnEndDragAsObservable() { return onEndDrag ?? (onEndDrag = new Subject<PointerEventData>()); }
-        public IObservable<PointerEventData> OnDropAsObservable() { return onDrop ?? (onDrop = new Subject<PointerEventData>()); }
-        public IObservable<PointerEventData> OnScrollAsObservable() { return onScroll ?? (onScroll = new Subject<PointerEventData>()); }
-        public IObservable<BaseEventData> OnUpdateSelectedAsObservable() { return onUpdateSelected ?? (onUpdateSelected = new Subject<BaseEventData>()); }
-        public IObservable<BaseEventData> OnSelectAsObservable() { return onSelect ?? (onSelect = new Subject<BaseEventData>()); }
-        public IObservable<BaseEventData> OnDeselectAsObservable() { return onDeselect ?? (onDeselect = new Subject<BaseEventData>()); }
-        public IObservable<AxisEventData> OnMoveAsObservable() { return onMove ?? (onMove = new Subject<AxisEventData>()); }
-        public IObservable<BaseEventData> OnSubmitAsObservable() { return onSubmit ?? (onSubmit = new Subject<BaseEventData>()); }
-        public IObservable<BaseEventData> OnCancelAsObservable() { return onCancel ?? (onCancel = new Subject<BaseEventData>()); }
 
         protected override void RaiseOnCompletedOnDestroy()
         {

@@ -19,20 +19,15 @@ namespace UnityEngine.SceneManagement
         internal int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
         internal SceneManager.Info Info { get { SceneManager.Info i; return SceneManager.s_Scenes.TryGetValue(m_Handle, out i) ? i : null; } }
-        public int handle { get { return m_Handle; } }
         public string name { get { var i = Info; return i != null ? i.Name : null; } set { var i = Info; if (i != null) i.Name = value; } }
         public string path { get { var i = Info; return i != null ? "Assets/Scenes/" + i.Name + ".unity" : null; } }
-        public int buildIndex { get { var i = Info; return i != null ? SceneManager.BuildIndex(i.Name) : -1; } }
         public bool isLoaded { get { var i = Info; return i != null && i.Loaded; } }
-        public bool isDirty { get { return false; } }
         public bool IsValid() { return Info != null; }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         public GameObject[] GetRootGameObjects()
         {
             int h = m_Handle;
             return EngineLoop.LiveGameObjects().Where(g => g.m_Transform.m_Parent == null && g.m_Scene.m_Handle == h).ToArray();
         }
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
         public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
         public bool Equals(Scene o) { return m_Handle == o.m_Handle; }
@@ -62,7 +57,6 @@ namespace UnityEngine.SceneManagement
             var e = new KeyValuePair<string, Type>(name, brain);
             if (i >= 0) s_Registered[i] = e; else s_Registered.Add(e);
         }
-        public static IList<string> RegisteredScenes { get { return s_Registered.Select(p => p.Key).ToList(); } }
         internal static int BuildIndex(string name) { return s_Registered.FindIndex(p => p.Key == name); }
         internal static Scene DontDestroyScene
         {
@@ -89,45 +83,25 @@ namespace UnityEngine.SceneManagement
             foreach (var a in p)
                 try { a(); } catch (Exception e) { Debug.LogException(e); }
         }
-
-        // ---- Unity API ----
-        public static int sceneCount { get { return s_Scenes.Count(p => p.Key != s_DontDestroy.m_Handle && p.Value.Loaded); } }
-        public static int sceneCountInBuildSettings { get { return s_Registered.Count; } }
         public static Scene GetActiveScene()
         {
             if (s_Active.m_Handle == 0) s_Active = NewScene("");   // objects made before any load live in an untitled scene
             return s_Active;
-        }
-        public static bool SetActiveScene(Scene s)
-        {
-            if (!s.isLoaded) return false;
-            var old = s_Active; s_Active = s;
-            if (old != s && activeSceneChanged != null) activeSceneChanged(old, s);
-            return true;
         }
         public static Scene GetSceneByName(string name)
         {
             foreach (var p in s_Scenes) if (p.Value.Name == name && p.Value.Loaded) return new Scene(p.Key);
             return default(Scene);
         }
-        public static Scene GetSceneByBuildIndex(int i) { return i >= 0 && i < s_Registered.Count ? GetSceneByName(s_Registered[i].Key) : default(Scene); }
-        public static Scene GetSceneAt(int index)
-        {
-            return s_Scenes.Where(p => p.Key != s_DontDestroy.m_Handle && p.Value.Loaded).Select(p => new Scene(p.Key)).ElementAt(index);
-        }
         static string NameOf(int buildIndex) { return buildIndex >= 0 && buildIndex < s_Registered.Count ? s_Registered[buildIndex].Key : null; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(NameOf(sceneBuildIndex), mode); }
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (!Check(sceneName)) return;
             s_Pending.Add(() => LoadNow(sceneName, mode));
         }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return LoadSceneAsync(NameOf(sceneBuildIndex), mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             if (!Check(sceneName)) return null;
@@ -135,17 +109,6 @@ namespace UnityEngine.SceneManagement
             op.Begin();
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            var op = new AsyncOperation();
-            if (scene.isLoaded) Unload(scene);
-            op.Finish();
-            return op;
-        }
-        public static bool UnloadScene(string sceneName) { var s = GetSceneByName(sceneName); if (!s.isLoaded) return false; Unload(s); return true; }
-        public static bool UnloadScene(Scene scene) { if (!scene.isLoaded) return false; Unload(scene); return true; }
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
             if (go == null) throw new ArgumentException("Object to move is null");

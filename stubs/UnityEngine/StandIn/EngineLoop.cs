@@ -30,7 +30,6 @@ namespace UnityEngine.StandIn
 
         public static bool InFrame { get; private set; }
         public static bool IsFrameThread { get { return Thread.CurrentThread.ManagedThreadId == s_FrameThread; } }
-        public static int FrameThreadId { get { return s_FrameThread; } }
 
         // ---- registry ----
         internal static void Register(GameObject g) { s_GameObjects.Add(g); }
@@ -102,18 +101,6 @@ namespace UnityEngine.StandIn
             finally { InFrame = false; }
         }
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
-        // Runs frames until cond holds (checked before each frame); false if maxFrames ran out first.
-        public static bool RunUntil(Func<bool> cond, int maxFrames = 10000)
-        {
-            for (int i = 0; i < maxFrames; i++)
-            {
-                if (cond()) return true;
-                Frame();
-            }
-            return cond();
-        }
-        // Runs frames for the given seconds of game time.
-        public static void RunSeconds(float seconds) { int n = (int)Math.Ceiling(seconds / Step); RunFrames(n); }
 
         static void Guard(Action a) { try { a(); } catch (Exception e) { Debug.LogException(e); } }
         static void Raise(Action h)
@@ -128,12 +115,6 @@ namespace UnityEngine.StandIn
             var due = s_DestroyQueue.Where(p => p.Value <= Time.time).ToList();
             s_DestroyQueue.RemoveAll(p => p.Value <= Time.time);
             foreach (var p in due) Life.DestroyNow(p.Key);
-        }
-
-        // Stand-in only: sends OnApplicationPause(paused) / OnApplicationFocus(!paused) to every live component.
-        public static void SendApplicationPause(bool paused)
-        {
-            foreach (var c in LiveComponents()) { Life.CallByName(c, "OnApplicationPause", paused); Life.CallByName(c, "OnApplicationFocus", !paused); }
         }
         internal static void SendApplicationQuit()
         {
