@@ -28,7 +28,7 @@ namespace Selririx.Pocoran.Controller
             base.OnInit();
 
             imgNew.enabled = newItemIds.Contains(itemId);
-            isHasItem = hasItems.ContainsKey(GetShopItem()) && hasItems[GetShopItem()];
+            hasItems.TryGetValue(GetShopItem(), out isHasItem);
             txtDiamond.text = GetShopItem().GetDiamond().ToCommaString();
             imgItem.spriteImage.material = GetShopItem().requirement.IsLevelEnough() ? null : grayScale;
             ItemModelTerritory itemModel = ServerMasterManager.Instance.GetItemModel<ItemModelTerritory>(itemId);
