@@ -124,6 +124,7 @@ namespace Selririx.Pocoran.Controller {
 
             }, (error) => {
                 Debug.LogError("SaveOkigae Save error");
+                this.FinishOkigae(false);
             }, null, this.outfitAlbumId);
         }
         private void SetupManekin(ManekinController manekin)
@@ -144,6 +145,7 @@ namespace Selririx.Pocoran.Controller {
                 this.UpdateAvatarThumbnail();
             }, (er) => {
                 Debug.LogError("SetupManekin LoadPlayerAvaterTexture error");
+                this.FinishOkigae(false);
             });
 
 
