@@ -22,6 +22,7 @@ namespace Selririx.Pocoran.Controllers
         private IEnumerator InnerWatering(long userId, System.Action onSuccess, System.Action onAnimationComplete)
         {
             UserActivityResponse response = null;
+            bool failed = false;
             var dao = new FriendWateringResponseDao();
             dao.RequestWatering(userId, success =>
             {
@@ -30,9 +31,15 @@ namespace Selririx.Pocoran.Controllers
             }, error =>
             {
                 Debug.Log("ERROR");
+                failed = true;
             });
 
-            yield return new WaitWhile(() => response == null);
+            yield return new WaitWhile(() => response == null && !failed);
+            if (response == null)
+            {
+                if (onAnimationComplete != null) onAnimationComplete();
+                yield break;
+            }
 
             GameObject wateringInstance = GameObject.Instantiate(wateringEffectPrefab);
             wateringInstance.transform.SetParent(wateringRect, false);
