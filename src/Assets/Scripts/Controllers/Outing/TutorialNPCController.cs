@@ -140,6 +140,10 @@ namespace Selririx.Pocoran.Controllers
                         {
                             CollectibleManager.Instance.GetStatusGain(transform.position, x.result.statusGain);
                         }
+                    }, ex =>
+                    {
+                        greetingResponse.Remove(userId);
+                        Debug.LogException(ex);
                     });    
                 }
        

@@ -684,6 +684,10 @@ namespace Selririx.Pocoran.Managers.Outing
 						  	{
 						  		SingletonMonoBehaviour<CollectibleManager>.Instance.GetStatusGain(adventPos, x.result.statusGain);
 						  	}
+						  }, ex =>
+						  {
+						  	greetingResponse.Remove(greetedId);
+						  	Debug.LogException(ex);
 						  });
 					}
 				}
