@@ -290,7 +290,7 @@ namespace Selririx.Pocoran.Managers.Quest
 				observer => JoinRoomCoroutine(observer, roomKey))
 				.Where(_ =>
 				{
-					return PhotonNetwork.insideLobby;
+					return PhotonNetwork.inRoom;
 				});
 		}
 
