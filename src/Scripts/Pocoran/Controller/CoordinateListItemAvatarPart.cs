@@ -155,6 +155,7 @@ namespace Selririx.Pocoran.Controller
         {
             if(this.model != null)
             {
+                this.isHostUser = isHostUser;
                 ReBind(model);
                 return;
             }

@@ -71,6 +71,7 @@ namespace Selririx.Pocoran.Controller
         {
             if (this.model != null)
             {
+                this.isHostUser = isHostUser;
                 ReBind(model);
                 return;
             }
@@ -197,6 +198,7 @@ namespace Selririx.Pocoran.Controller
             likeCountText.gameObject.SetActive(isHostUser);
             optionMenuBtn.gameObject.SetActive(isHostUser);
 
+            lockImage.SetActive(false);
             if (isHostUser && !model.IsOnEntry)
             {
                 optionMenuBtn.gameObject.SetActive(true);
@@ -209,10 +211,7 @@ namespace Selririx.Pocoran.Controller
 
             commentNewImg.SetActive(model.isNewComment);
 
-            if (isHostUser || model.isLiked)
-            {
-                likeButtonNode.SetActive(false);
-            }
+            likeButtonNode.SetActive(!(isHostUser || model.isLiked));
 
             UpdateHearts();
         }
@@ -227,6 +226,22 @@ namespace Selririx.Pocoran.Controller
             {
                 this.model = model;
                 currentLikeCount = -1;
+
+                likeButtonController.SetInfo(
+                    outfitAlbumId: this.model.id,
+                    isNonLiked: !this.model.isLiked,
+                    onClickTerm: () => APIManager.Instance.IsIdle(),
+                    onLikeCompleted: (ex) => {
+                        if (CoordinateAlbumOkigae.IsBusyOkigae())
+                        {
+                            return;
+                        }
+
+                        if (ex == null)
+                        {
+                            OnLiked.OnNext(this);
+                        }
+                    });
 
                 UpdateView();
             }
