@@ -250,10 +250,10 @@ namespace Selririx.Pocoran.Controller
         public CommonTextBalloon SetFittable
             (bool isFittableWidth = true, bool isFittableHeight = true) {
             if (isFittableWidth) {
-                sizeFitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+                SizeFitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
             };
             if (isFittableHeight) {
-                sizeFitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+                SizeFitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             }
             return this;
         }
