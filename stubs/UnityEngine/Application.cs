@@ -46,6 +46,7 @@ namespace UnityEngine
         public static string persistentDataPath { get { return Sub("persistent"); } }
         public static string dataPath { get { return Sub("data"); } }
         public static string streamingAssetsPath { get { return Sub("streaming"); } }
+        public static string temporaryCachePath { get { return Sub("cache"); } }
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static string version { get; set; } = "1.0.0";

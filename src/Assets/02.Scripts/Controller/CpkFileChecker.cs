@@ -71,7 +71,7 @@ namespace Selririx.Pocoran.Controller
 
                     bool resultShare = false;
                     this.cpkFileManager.ExtractFile (item, destPath, (request) => {
-                        string outPath = Application.streamingAssetsPath + "/" + item;
+                        string outPath = Application.temporaryCachePath + "/" + item;
                         File.Copy (request.destinationPath, outPath, true);
 
                         resultShare = true;
@@ -87,26 +87,26 @@ namespace Selririx.Pocoran.Controller
                 CriAtom.RemoveCueSheet ("JINGLE");
 
                 // ACFを登録
-                string acfPath = Application.streamingAssetsPath + "/selririx.acf";
+                string acfPath = Application.temporaryCachePath + "/selririx.acf";
                 CriAtomEx.UnregisterAcf ();
                 CriAtomEx.RegisterAcf (cpkFileManager.binder, acfPath);
 
                 // キューシートを追加
                 CriAtom.AddCueSheet (
                     "BGM",
-                    Application.streamingAssetsPath + "/BGM.acb",
-                    Application.streamingAssetsPath + "/BGM.awb",
+                    Application.temporaryCachePath + "/BGM.acb",
+                    Application.temporaryCachePath + "/BGM.awb",
                     cpkFileManager.binder
                 );
                 CriAtom.AddCueSheet (
                     "SE",
-                    Application.streamingAssetsPath + "/SE.acb",
+                    Application.temporaryCachePath + "/SE.acb",
                     null,
                     null
                 );
                 CriAtom.AddCueSheet (
                     "JINGLE",
-                    Application.streamingAssetsPath + "/JINGLE.acb",
+                    Application.temporaryCachePath + "/JINGLE.acb",
                     null,
                     null
                 );
