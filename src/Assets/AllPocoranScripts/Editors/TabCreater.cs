@@ -54,7 +54,7 @@ namespace Selririx.Pocoran.Edit
         {
             datas.Clear();
             char[] kugiri = new char[] { ',', ';', '\t' };
-            foreach (var str in csv.text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var str in csv.text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 var line = str.Split(kugiri);
                 var c = new CsvData(line);
