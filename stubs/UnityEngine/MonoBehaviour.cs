@@ -26,5 +26,6 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, c => c.m_Root == routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
+        public void StopAllCoroutines() { Coroutines.Stop(this, c => true); }
     }
 }

@@ -76,6 +76,7 @@ namespace Selririx.Pocoran.Animations {
                 }
                 if (gameObject.GetActive())
                 {
+                    StopAllCoroutines();
                     StartCoroutine(InnerStartAnimation(isDelayStart));
                 }
                 
@@ -118,6 +119,9 @@ namespace Selririx.Pocoran.Animations {
 
         IEnumerator RunAnimation() {
             bool isDone = this.duration == 0f;
+            if (isDone) {
+                this.UpdateAlpha(this.isNormalDirection ? 1f : 0f);
+            }
             this.time = 0.0f;
             this.prevTime = Time.fixedTime;
             float duration = this.isNormalDirection ? this.duration : this.duration / 1.5f;
