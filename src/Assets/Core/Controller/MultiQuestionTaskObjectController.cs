@@ -226,6 +226,8 @@ namespace Selririx.Pocoran.Controller
 				}
 				else
 				{
+					preparedAnswerItemCount++;
+
 					if (answerItem.itemObject == null)
 					{
 						continue;
@@ -237,7 +239,6 @@ namespace Selririx.Pocoran.Controller
 					{
 						continue;
 					}
-					preparedAnswerItemCount++;
 
 					answerItemControllers[answerItem.id] = answerItemObject;
 				}
@@ -300,25 +301,20 @@ namespace Selririx.Pocoran.Controller
 			var halfLimitTime = questionData.IntervalTime;
 			var answerItemId = question.answer.answerItemId;
 
-			if (answerItemControllers.ContainsKey(answerItemId))
+			if (CurrentCorrectAnswerItem != null)
 			{
-				if (CurrentCorrectAnswerItem != null)
-				{
-					CurrentCorrectAnswerItem.SetCorrect(false);
-				}
-				var answerItemController = answerItemControllers[answerItemId];
-
-				CurrentCorrectAnswerItem = answerItemController;
+				CurrentCorrectAnswerItem.SetCorrect(false);
 			}
+			CurrentCorrectAnswerItem = answerItemControllers.ContainsKey(answerItemId) ? answerItemControllers[answerItemId] : null;
 
 			var remainingTime = TimeSpan.FromSeconds(remainingSeconds);
 			currentQuestion.Value = new QuestionProgress(question, totalCount, number, remainingTime);
 
 			if (remainingSeconds > (questionData.LimitTime - halfLimitTime))
 			{
-				Observable.Timer(TimeSpan.FromSeconds(halfLimitTime)).Subscribe(_ => { CurrentCorrectAnswerItem.SetCorrect(true); }).AddTo(gameObject);
+				Observable.Timer(TimeSpan.FromSeconds(halfLimitTime)).Subscribe(_ => { if (CurrentCorrectAnswerItem != null) CurrentCorrectAnswerItem.SetCorrect(true); }).AddTo(gameObject);
 			}
-			else
+			else if (CurrentCorrectAnswerItem != null)
 			{
 				CurrentCorrectAnswerItem.SetCorrect(true);
 			}
