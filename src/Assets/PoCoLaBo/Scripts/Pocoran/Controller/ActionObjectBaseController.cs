@@ -595,7 +595,7 @@ namespace Selririx.Pocoran.Controller
             {
                 for (int i = 0; i < renderers.Length; i++)
                 {
-                    renderers[i].sortingOrder += sortingOrder;
+                    renderers[i].sortingOrder = sortingOrder;
                 }
             }
         }
