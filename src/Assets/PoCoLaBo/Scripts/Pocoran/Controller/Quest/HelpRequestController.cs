@@ -50,7 +50,7 @@ namespace Selririx.Pocoran.Controllers.Quest
             var helpBalloon = PlayerBalloonController.Create<PlayerBalloonController>(helpBalloonPrefab, helpBalloonParent);
             helpBalloon.SetPosition(adventPoint);
 			
-			onTapHelpBalloon.TakeUntilDestroy(helpBalloon.gameObject);
+			OnTapHelpBalloonAsObservable().TakeUntilDestroy(helpBalloon.gameObject);
 			helpBalloon.OnTapBalloonObservable.Multicast(onTapHelpBalloon).Connect();
         }
 		
