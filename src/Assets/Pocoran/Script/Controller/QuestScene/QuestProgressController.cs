@@ -87,8 +87,13 @@ namespace Selririx.Pocoran.Controller
 
             } else if( rootObject.activeSelf && animCurrent != null ) {
                 AnimatorStateInfo info = animCurrent.GetCurrentAnimatorStateInfo( 0 );
-                if( info.normalizedTime >= 1f && !ShowQueue() ) {
-                    Hide( false );
+                if( info.normalizedTime >= 1f ) {
+                    System.Action func = endCallback;
+                    if( !ShowQueue() ) {
+                        Hide( false );
+                    } else if( func != null ) {
+                        func();
+                    }
                 }
             }
         }
@@ -266,7 +271,7 @@ namespace Selririx.Pocoran.Controller
                     continue;
                 }
                 
-				if( cv.gameObject.layer == LayerMask.NameToLayer( "UI" ) && cv.transform.parent.name == "UICanvas" ) {
+				if( cv.gameObject.layer == LayerMask.NameToLayer( "UI" ) && cv.transform.parent != null && cv.transform.parent.name == "UICanvas" ) {
                     currentCanvas = cv;
                     break;
                 }
