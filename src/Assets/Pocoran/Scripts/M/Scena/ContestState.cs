@@ -62,7 +62,7 @@ namespace Selririx.Pocoran.Model
 			
             var target = (ContestState) obj;
             if (this.contest.contestId != target.contest.contestId || this.phase != target.phase ||
-                this.round.contestRoundId != target.round.contestRoundId) {
+                (this.round == null ? target.round != null : target.round == null || this.round.contestRoundId != target.round.contestRoundId)) {
                 return false;
             }
 			
@@ -70,7 +70,7 @@ namespace Selririx.Pocoran.Model
         }
 		
         public override int GetHashCode() {
-            return (int) (this.contest.contestId *this.round.contestRoundId * phase.GetHashCode());
+            return (int) (this.contest.contestId *(this.round == null ? 1 : this.round.contestRoundId) * phase.GetHashCode());
         }
     }
 }
