@@ -43,8 +43,8 @@ public class MstRecord
             var hashFileName = string.Empty;
             if (mainKeyLevel.Value != string.Empty)
             {
-                jsonFileName = mainKeyLevel.Key.Replace("/", "_").Replace("?", "_").ToString();
-                hashFileName = mainKeyLevel.Key.Replace("/", "_").Replace("?", "_").ToString() + ".rec";
+                jsonFileName = mainKeyLevel.Value.Replace("/", "_").Replace("?", "_").ToString();
+                hashFileName = mainKeyLevel.Value.Replace("/", "_").Replace("?", "_").ToString() + ".rec";
             }
             DeleteLocalSaveFileOfCache(dbFileName, jsonFileName, hashFileName);
         }
