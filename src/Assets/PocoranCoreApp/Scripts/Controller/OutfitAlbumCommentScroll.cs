@@ -130,6 +130,8 @@ namespace Selririx.Pocoran.Controllers
 			}, delegate(Exception err)
 			{
 				Debug.LogError(err);
+				base.Scroll.enabled = true;
+				popup.Idle = true;
 			});
 		}
 
