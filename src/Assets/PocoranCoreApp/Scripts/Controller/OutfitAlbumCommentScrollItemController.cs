@@ -141,7 +141,7 @@ namespace Selririx.Pocoran.Controllers
 			this.friendIconObj.SetActive(data.commentInfo.isFriend);
 			Action<Texture2D> setTextureCallback = delegate(Texture2D texture)
 			{
-				if (texture != null)
+				if (texture != null && commentData == data)
 				{
 					this.userThumbnailImage.texture = texture;
 					this.userThumbnailImage.enabled = true;
