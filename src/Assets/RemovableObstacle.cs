@@ -106,6 +106,7 @@ namespace Selririx.Pocoran.Controller
 			// Navmeshから排除
 			SingletonMonoBehaviour<FieldMapController>.Instance.
 				RemoveStaticObstacle (_navMeshObstacle.gameObject.GetInstanceID ());
+			onRemove.OnNext (this);
 		}
 
 		private bool IsSatisfyConditions()
