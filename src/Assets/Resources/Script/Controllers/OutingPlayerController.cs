@@ -1069,7 +1069,7 @@ namespace Selririx.Pocoran.Controllers
 
 		public void OtherInitSync(PhotonPlayer targetPlayer)
 		{
-			photonView.RPC("OtherInitRpc", targetPlayer, manekinPlacementNode.transform.position, manekinPlacementNode.transform.localScale, manekinController.MeshRenderer.sortingOrder, sortingOrderOffset);
+			photonView.RPC("OtherInitRpc", targetPlayer, manekinPlacementNode.transform.position, manekinPlacementNode.transform.localScale, GetSortingOrder(), sortingOrderOffset);
 		}
 
 		public void SortingOrderOffsetSync(PhotonPlayer targetPlayer)
