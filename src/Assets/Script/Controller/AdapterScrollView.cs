@@ -446,6 +446,7 @@ namespace Selririx.Pocoran.Controller{
 					Destroy(contentTransform.GetChild(i).gameObject);
 				}
 			}
+			views.Clear();
 			foreach (var queue in this.recycleViews.Values) {
 				while (queue.Count != 0) {
 					Destroy(queue.Dequeue().gameObject);
