@@ -94,7 +94,10 @@ namespace Selririx.Pocoran.Controller
 			}
 			onClickAnimation.Play();
 			yield return new WaitWhile(() => lastError == null && onClickAnimation.isPlaying);
-			NotifyLikeComplete();
+			if (lastError == null)
+			{
+				NotifyLikeComplete();
+			}
 		}
 
 		private void NotifyLikeComplete()
