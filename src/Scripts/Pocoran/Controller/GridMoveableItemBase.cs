@@ -67,6 +67,7 @@ namespace Selririx.Pocoran.Controllers
 				if(a)
 				{
 					undoPosition = transform.position;
+					isPlaceable = true;
 				}
 			});
 

@@ -63,7 +63,12 @@ namespace Selririx.Pocoran.Controllers {
           .Select(_ => gridTileController.WorldToIsometricPoint((Vector2) Camera.main.ScreenToWorldPoint(Input.mousePosition), 0))
           .Publish().RefCount();
 
-        LongPressObservable.Subscribe(x => IsEditing.Value = true);
+        LongPressObservable.Subscribe(x =>
+        {
+          if (!IsEditing.Value)
+            isPlaceable = true;
+          IsEditing.Value = true;
+        });
         DragObservable
           .Where(i => i.x != gridTileController.Min.x || i.y != gridTileController.Min.y)
           .Subscribe(i => MoveAlongGrid(i));
