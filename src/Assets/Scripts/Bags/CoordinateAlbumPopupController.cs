@@ -272,6 +272,7 @@ namespace Selririx.Pocoran.Brains
 				model.isLocked = pair.Item2;
 
 				var orig = rdb.GetDataSync<OutfitAlbumResponse>(null).Find(x => x.outfitAlbumId == model.id);
+				var origStatus = orig.outfitAlbumStatus;
 				var response = orig;
 				response.outfitAlbumStatus = !pair.Item2 ? Selririx.Pocoran.Dao.OutfitAlbumLockDao.LockKind.unlocked.ToString() : Selririx.Pocoran.Dao.OutfitAlbumLockDao.LockKind.locked.ToString();
 				rdb.RegistrationDataAtLocalDB(response, true);
@@ -284,6 +285,7 @@ namespace Selririx.Pocoran.Brains
 				}, (error) =>
 				{
 					model.isLocked = !pair.Item2;
+					orig.outfitAlbumStatus = origStatus;
 					rdb.RegistrationDataAtLocalDB(orig, true);
 					this.coordinateListController.UpdateItemView(model);
 				}, null);
@@ -427,7 +429,7 @@ namespace Selririx.Pocoran.Brains
 
 		private IEnumerator InnerGoBack()
 		{
-			yield return new WaitUntil(() => !APIManager.Instance.IsIdle());
+			yield return new WaitUntil(() => APIManager.Instance.IsIdle());
 			SceneManager.Instance.Back();
 		}
 
@@ -438,7 +440,7 @@ namespace Selririx.Pocoran.Brains
 
 		private IEnumerator InnerReload()
 		{
-			yield return new WaitUntil(() => !APIManager.Instance.IsIdle());
+			yield return new WaitUntil(() => APIManager.Instance.IsIdle());
 			this.coordinateListController.ClearAllView();
 			this.StartInitCoordinateAlbum();
 		}
@@ -556,6 +558,7 @@ namespace Selririx.Pocoran.Brains
 				Close();
 			}, error =>
 			{
+				Close();
 			});
 		}
 

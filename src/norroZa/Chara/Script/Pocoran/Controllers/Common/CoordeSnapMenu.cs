@@ -70,6 +70,7 @@ namespace Selririx.Pocoran.Controllers.Common
               finishedAction();
             }, delegate (Exception error)
             {
+              finishedAction();
             });
           });
         }, () => true);
