@@ -318,7 +318,7 @@ namespace Selririx.Pocoran.Controller {
                           }
                       });
             if (ps2Instanse != null) {
-                Destroy(ps2Instanse);
+                Destroy(ps2Instanse.gameObject);
             }
         }
 
