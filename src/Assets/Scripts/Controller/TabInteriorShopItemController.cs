@@ -73,7 +73,7 @@ namespace Selririx.Pocoran.Controller
             recommend.AddRange(recommendItems);
             if (recommend.Count > 3)
             {
-                List<InteriorItem> buyable = recommend.FindAll((a) => !a.requirement.IsLevelEnough());
+                List<InteriorItem> buyable = recommend.FindAll((a) => a.requirement.IsLevelEnough());
                 if (buyable.Count > 3)
                 {
                     while (buyable.Count > 3)
@@ -149,7 +149,7 @@ namespace Selririx.Pocoran.Controller
             recommend.AddRange(recommendItems);
             if (recommend.Count > 3)
             {
-                List<InteriorItem> buyable = recommend.FindAll((a) => !a.requirement.IsLevelEnough());
+                List<InteriorItem> buyable = recommend.FindAll((a) => a.requirement.IsLevelEnough());
                 if (buyable.Count > 3)
                 {
                     while (buyable.Count > 3)
