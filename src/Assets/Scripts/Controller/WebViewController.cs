@@ -150,7 +150,7 @@ namespace Selririx.Pocoran.Controller
 			}
 			
 			var headers = APIManager.CreateCommonHeader();
-			if (withToken && refreshTokenResponse != null)
+			if (withToken && refreshTokenResponse != null && accessTokenResponse != null)
 			{
 				headers["Authorization"] = string.Format("{0} {1}", accessTokenResponse.token_type, refreshTokenResponse.access_token);
 			}
