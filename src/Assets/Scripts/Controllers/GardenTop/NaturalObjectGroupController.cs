@@ -48,6 +48,7 @@ namespace Selririx.Pocoran.Controllers
 		{
 			if (naturalObjects.Count == 0)
 			{
+				IsInit = true;
 				yield break;
 			}
 
