@@ -56,6 +56,7 @@ namespace Selririx.Pocoran.Controller
             this.info = info;
             datas.Clear();
             itemIdsIndex.Clear();
+            index = -1;
             
             if (info.modelRooms != null)
             {
