@@ -98,7 +98,8 @@ namespace Selririx.Pocoran.Controllers
                                 TryApplyWalkEffect(otherProfile, anyPlayer);
                             }, Debug.LogException);
                     }
-                });
+                })
+                .AddTo(gameObject);
             
             var otherPlayers = OutingPlayerManager.Instance.OtherPlayerControllers;
             for (int i = 0; i < otherPlayers.Count; i++)
