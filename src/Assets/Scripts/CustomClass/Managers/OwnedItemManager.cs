@@ -63,6 +63,7 @@ namespace Selririx.Pocoran.Managers {
 			for (int i = fashionItemCnt - 1; i >= 0; --i) {
 				OwnedFashionItem item = fashionItem[i];
 				{
+					latestIndex = Mathf.Max((int)item.id, latestIndex);
 					identified.Add(item);
 					if (!item.Used())
 					{
@@ -88,6 +89,7 @@ namespace Selririx.Pocoran.Managers {
 			for (int i = interiorItemCnt - 1; i >= 0; --i) {
 				OwnedInteriorItem item = interiorItem[i];
 				{
+					latestIndex = Mathf.Max((int)item.id, latestIndex);
 					identified.Add(item);
 					if (!item.Used())
 					{
@@ -112,6 +114,7 @@ namespace Selririx.Pocoran.Managers {
 			for (int i = gardenItemCnt - 1; i >= 0; --i) {
 				OwnedGardenItem item = gardenItem[i];
 				{
+					latestIndex = Mathf.Max((int)item.id, latestIndex);
 					identified.Add(item);
 					if (!item.Used())
 					{
