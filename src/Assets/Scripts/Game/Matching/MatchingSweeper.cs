@@ -81,7 +81,7 @@ public class MatchingSweeper : CustomMonoBehaviour
         var player = OutingPlayerManager.Instance.PlayerController;
 
         var isPlay = matchingSystem.IsPlayingMyPlayer;
-        if (isPlay == true)
+        if (isPlay == true || player == null)
         {
             return false;
         }
