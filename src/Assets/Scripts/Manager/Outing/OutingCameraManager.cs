@@ -32,10 +32,11 @@ namespace Selririx.Pocoran.Managers
 
             OnTouchObservable
                             .Where(x => x.All(y => y.Length >= 2))
-                            .Select(x => x.Select(y => GetDistance(y)).Aggregate(0.0f, (p, c) => c - p))
+                            .Select(x => GetDistance(x[0]) / GetDistance(x[1]))
+                            .Where(x => x > 0.0f && !float.IsInfinity(x))
                             .Subscribe(x =>
                             {
-                                targetCamera.orthographicSize += x;
+                                targetCamera.orthographicSize *= x;
                             });
         }
 
