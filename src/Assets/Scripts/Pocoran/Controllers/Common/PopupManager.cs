@@ -35,7 +35,7 @@ namespace Selririx.Pocoran.Managers
         currentPopupContainer = container;
       }
       T obj = Instantiate(prefab) as T;
-      Attach(obj);
+      Attach(obj, container);
       return obj;
     }
 
@@ -113,7 +113,7 @@ namespace Selririx.Pocoran.Managers
           onClosedAction();
         }
       });
-      CreateBasicCoverPopup(text, onClosedAction, buttonInfo);
+      popup = CreateBasicCoverPopup(text, onClosedAction, buttonInfo);
     }
 
     public void ShowInfoPopup(string text, Action onClosedAction){
@@ -127,7 +127,7 @@ namespace Selririx.Pocoran.Managers
           onClosedAction();
         }
       });
-      CreateBasicCoverPopup(text, onClosedAction, buttonInfo);
+      popup = CreateBasicCoverPopup(text, onClosedAction, buttonInfo);
     }
 
     public LoginBonusPopupController CreateLoginBonusPopup(LoginBonusResult info,Action onClosedAction) {
