@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.UI.Mask, RectMask2D): hold their settings; nothing is clipped or drawn.
+// Stand-in for the Unity engine (UnityEngine.UI.Mask, RectMask2D, GraphicRaycaster): hold their settings; nothing is
+// clipped or drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -11,6 +12,11 @@ namespace UnityEngine.UI
 
     [RequireComponent(typeof(RectTransform))]
     public class RectMask2D : UIBehaviour
+    {
+    }
+
+    [RequireComponent(typeof(Canvas))]
+    public class GraphicRaycaster : UIBehaviour
     {
     }
 }

@@ -71,6 +71,10 @@ namespace Selririx.Pocoran.Controllers.Common
 				}
 				canvas.overrideSorting = true;
 				canvas.sortingOrder = (parentCanvas != null ? parentCanvas.sortingOrder : 0) + 1;
+				if (GetComponent<GraphicRaycaster>() == null)
+				{
+					gameObject.AddComponent<GraphicRaycaster>();
+				}
 			}
 		}
 
