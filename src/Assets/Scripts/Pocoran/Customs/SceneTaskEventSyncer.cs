@@ -116,6 +116,7 @@ namespace Selririx.Pocoran
 					{
 						sceneTaskObject = notInitializeSceneTaskObjects[mappedId];
 						notInitializeSceneTaskObjects.Remove(mappedId);
+						initializedSceneTaskObjects[mappedId] = sceneTaskObject;
 					}
 
 					if (initializedSceneTaskObjects.ContainsKey(mappedId))
