@@ -421,7 +421,7 @@ public abstract class MatchingGameSystem : Selririx.Framework.CustomMonoBehaviou
             PhotonManager.Instance.OnMasterClientSwitchObservable
                 .Where( _ => PhotonNetwork.isMasterClient )
                 .TakeUntil( OnEndGameAsObservable )
-                .TakeUntil( isPlaying.Where( x => !x ) )
+                .TakeUntil( IsPlaying.Where( x => !x ) )
                 .Subscribe( _ => EndGame() );
         }
     }
@@ -563,9 +563,21 @@ public abstract class MatchingGameSystem : Selririx.Framework.CustomMonoBehaviou
         // タイミング悪く削除リクエストが来ていた場合は削除リクエストを見ながら削除していく
         if ( removeEntryPlayers != null ) {
             waitingPlayerIds = waitingPlayerIds.Where( x => !removeEntryPlayers.Contains( x ) ).ToArray();
+            foreach ( var player in entryPlayers.Where( x => removeEntryPlayers.Contains( x.photonView.ownerId ) ).ToList() ) {
+                if ( player.photonView.isMine ) {
+                    IsWaitingMyPlayer = false;
+                }
+                entryPlayers.Remove( player );
+            }
         }
         if ( removePlayingPlayers != null ) {
             playingPlayerIds = playingPlayerIds.Where( x => !removePlayingPlayers.Contains( x ) ).ToArray();
+            foreach ( var player in playingPlayers.Where( x => removePlayingPlayers.Contains( x.photonView.ownerId ) ).ToList() ) {
+                if ( player.photonView.isMine ) {
+                    IsPlayingMyPlayer = false;
+                }
+                playingPlayers.Remove( player );
+            }
         }
 
         // IDから実体に置き換え・自分が参加しているかどうかのチェック
