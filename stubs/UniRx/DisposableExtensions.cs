@@ -1,5 +1,5 @@
 // Replacement for UniRx (DisposableExtensions.AddTo): written from the program's calls. AddTo an engine object
-// disposes when the object is destroyed, through a hidden ObservableDestroyTrigger on it.
+// disposes when the object is destroyed, through a hidden ObservableDestroyTrigger on it; AddTo a composite adds to it.
 using System;
 using System.Collections.Generic;
 using UniRx.Triggers;
@@ -43,6 +43,12 @@ namespace UniRx
                 return disposable;
             }
             return AddTo(disposable, gameObjectComponent.gameObject);
+        }
+
+        public static T AddTo<T>(this T disposable, ICollection<IDisposable> container) where T : IDisposable
+        {
+            container.Add(disposable);
+            return disposable;
         }
     }
 }

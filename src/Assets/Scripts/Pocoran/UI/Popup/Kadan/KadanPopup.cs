@@ -44,6 +44,7 @@ namespace Selririx.Pocoran.Controller
         private float flickAfterInvalidSec = 0f; // フリック誤認対策
 
         private readonly Subject<SeedButton> onDrag = new Subject<SeedButton>();
+        private readonly CompositeDisposable seedButtonDisposables = new CompositeDisposable(); // 種ボタンの購読
 
         public Kadan SelectedKadan
         {
@@ -67,6 +68,7 @@ namespace Selririx.Pocoran.Controller
         public void Init(Kadan kadan)
         {
             this.selectedKadan = kadan;
+            this.seedButtonDisposables.AddTo(this.gameObject);
             StartCoroutine(InnerInit());
         }
 
@@ -136,6 +138,7 @@ namespace Selririx.Pocoran.Controller
         /// <param name="ownedSeedList">所持アイテムリスト</param>
         private void SetSeedButon(List<OwnedFlowerSeed> ownedSeedList)
         {
+            this.seedButtonDisposables.Clear();
             int startIndex = seedButtonList.Count * currentPage;
             int endIndex = seedButtonList.Count * (currentPage + 1);
             int realEndIndex = Mathf.Min(endIndex, ownedSeedList.Count);
@@ -175,7 +178,7 @@ namespace Selririx.Pocoran.Controller
                                     KadanManager.Instance.Seeding(a, btn);
                                 }
                             })
-                        .AddTo(this.gameObject);
+                        .AddTo(this.seedButtonDisposables);
 
 
                         // 設置
@@ -189,7 +192,8 @@ namespace Selririx.Pocoran.Controller
                                                     ColomeGAEvent.Action.Seeding.ToString(),
                                                     btn.ownedSeed.itemId.ToString()
                                                 );
-                            });
+                            })
+                            .AddTo(this.seedButtonDisposables);
                     }
 
                 }
