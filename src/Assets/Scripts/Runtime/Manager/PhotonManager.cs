@@ -286,10 +286,10 @@ namespace Selririx.Pocoran.Manager
                 RoomInfo[] suffleRoomList = (from i in roomList
                                              orderby Guid.NewGuid()
                                              select i).ToArray();
-                RoomInfo roomInfo = suffleRoomList.FirstOrDefault((RoomInfo x) => x != null && x.playerCount <= this.idealPlayerValue);
+                RoomInfo roomInfo = suffleRoomList.FirstOrDefault((RoomInfo x) => x != null && x.playerCount <= this.idealPlayerValue && this.IsMatchingRoomKey(x, roomKey));
                 if (roomInfo == null)
                 {
-                    roomInfo = suffleRoomList.FirstOrDefault((RoomInfo x) => x != null && x.playerCount < this.MaxPlayerValue);
+                    roomInfo = suffleRoomList.FirstOrDefault((RoomInfo x) => x != null && x.playerCount < this.MaxPlayerValue && this.IsMatchingRoomKey(x, roomKey));
                 }
                 if (roomInfo != null && this.IsMatchingRoomKey(roomInfo, roomKey))
                 {
