@@ -132,7 +132,8 @@ namespace Selririx.Pocoran.Manager
             // maxValを参照してSlider設定
             foreach (var slider in fingers)
             {
-                if (slider.Value.IsEnable && slider.Value.info.Priority == maxVal)
+                if (slider.Key != null && slider.Key.gameObject.activeInHierarchy
+                    && slider.Value.IsEnable && slider.Value.info.Priority == maxVal)
                 {
                     var updatePackage = ApplicationMonoBehaviour<UserDataManager>
                         .Instance.GetStory(104);
@@ -178,9 +179,9 @@ namespace Selririx.Pocoran.Manager
             if (fingers.ContainsKey(navi))
             {
                 var finger = fingers[navi];
+                fingers.Remove(navi);
                 if (finger != null)
                 {
-                    fingers.Remove(navi);
                     Destroy(finger.gameObject);
                 }
             }
