@@ -51,7 +51,7 @@ namespace Selririx.Pocoran.Controllers.ItemTop {
                 pagerList.Add(pagerButton);
             }
 
-            content.sizeDelta = new Vector2(content.sizeDelta.x, width);
+            content.sizeDelta = new Vector2(width, content.sizeDelta.y);
         }
     }
 }
