@@ -316,7 +316,7 @@ namespace Selririx.Pocoran.Manager {
 
         private IEnumerator InnerLoadOtherGarden(Dictionary<string, object> args) {
             //hostUserIdがない場合自室へ帰る
-            if (args["hostUserId"] == null) GoBackMyRoom();
+            if (args["hostUserId"] == null) { GoBackMyRoom(); yield break; }
 
             bool finish = false;
             LoadingPunyuController punyu = CreateLoadingPunyu(GetTotalAssetBundleDonwloadSize(), getProgressMethod, loadingTerm);
@@ -460,7 +460,7 @@ namespace Selririx.Pocoran.Manager {
 
         private IEnumerator InnerLoadOtherRoom(Dictionary<string, object> args) {
 
-            if (args["roomHostUserId"] == null || args["roomTerritoryId"] == null) GoBackMyRoom();
+            if (args["roomHostUserId"] == null || args["roomTerritoryId"] == null) { GoBackMyRoom(); yield break; }
 
             bool finish = false;
             LoadingPunyuController punyu = CreateLoadingPunyu(GetTotalAssetBundleDonwloadSize(), getProgressMethod, loadingTerm);
