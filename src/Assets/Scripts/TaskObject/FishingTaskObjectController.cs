@@ -146,6 +146,7 @@ namespace Selririx.Pocoran.Controller
             {
                 if (x == null)
                 {
+                    onComplete();
                     return;
                 }
 
