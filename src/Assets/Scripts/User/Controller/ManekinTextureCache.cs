@@ -340,6 +340,7 @@ namespace Selririx.Pocoran.Controller
 						this.checkAvatarTextureWait = false;
 					}, err => {
 						Debug.LogError("CheckAvatarTextureWait LoadSelf error");
+						this.checkAvatarTextureGet = false;
 					});
 				}
 			}
