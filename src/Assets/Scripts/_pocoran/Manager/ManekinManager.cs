@@ -311,7 +311,10 @@ namespace Selririx.Pocoran.Manager
 
 					StartCoroutine(CreatePlayerManekin (endCallback: onComplete));
 					StartCoroutine(CreateProfileManekin ());
-				}, onError);
+				}, (e) => {
+					isChecking = false;
+					onError(e);
+				});
 		}
 
 		private void CreateOthers(Action onComplete
