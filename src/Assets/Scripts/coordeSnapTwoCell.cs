@@ -150,7 +150,10 @@ namespace Selririx.Pocoran.Controller {
 				tex.LoadImage(bin);
 				imageAvatar.texture	= tex;
 				imageAvatar.enabled	= true;
-			}, error => Debug.LogError("GetAndGetBytes error. specifiedOutfitAlbum.url = " + url));
+			}, error => {
+				loadTumbnail	= false;
+				Debug.LogError("GetAndGetBytes error. specifiedOutfitAlbum.url = " + url);
+			});
 		}
 
 		private IEnumerator UpdateTumbnail() {
@@ -173,7 +176,7 @@ namespace Selririx.Pocoran.Controller {
 
 			releaseTumbnail = true;
 			if ( loadTumbnail == true ) {
-				while ( imageAvatar.enabled == false ) yield return null;
+				while ( loadTumbnail == true && imageAvatar.enabled == false ) yield return null;
 			}
 			if ( releaseTumbnail == true ) {
 				imageAvatar.enabled = false;
