@@ -139,7 +139,7 @@ namespace Selririx.Pocoran.Controllers.Common
 				manager.MenuAnnouncementStatus = false;
 				btn.ShowNotice = manager.MenuAnnouncementStatus;
 				btnSwitch.ShowNotice = manager.MenuBellStatus;
-			}, () => IsShow && onClickedTerm());
+			}, () => IsShow && (onClickedTerm == null || onClickedTerm()));
 
 
 			this.btnFriend.SetAction((btn) =>
@@ -162,7 +162,7 @@ namespace Selririx.Pocoran.Controllers.Common
 						onPopupClosedAction();
 					}
 				});
-			}, () => IsShow && onClickedTerm());
+			}, () => IsShow && (onClickedTerm == null || onClickedTerm()));
 
 			this.btnConfig.SetAction((btn) =>
 			{
@@ -174,7 +174,7 @@ namespace Selririx.Pocoran.Controllers.Common
 						onPopupClosedAction();
 					}
 				});
-			}, () => IsShow && onClickedTerm());
+			}, () => IsShow && (onClickedTerm == null || onClickedTerm()));
 
 			this.StartCoroutine(this.InnerInit(onTouchedAction, onPopupClosedAction, onClickedTerm));
 		}
@@ -202,7 +202,7 @@ namespace Selririx.Pocoran.Controllers.Common
 					if (onPopupClosedAction != null)
 						onPopupClosedAction();
 				});
-			}, () => IsShow && onClickedTerm());
+			}, () => IsShow && (onClickedTerm == null || onClickedTerm()));
 
 			if(this.gameObject != null){
 
