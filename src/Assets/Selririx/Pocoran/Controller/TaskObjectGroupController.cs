@@ -878,8 +878,8 @@ namespace Selririx.Pocoran.Controller
                     )
                 ).SubscribeWithState(currentTaskObject, (r, x) =>
                 {
-                    var candy = currentTaskObject.FieldObject.requirement.candy;
-                    var diamond = currentTaskObject.FieldObject.requirement.diamond;
+                    var candy = (currentTaskObject.FieldObject.requirement == null) ? 0 : currentTaskObject.FieldObject.requirement.candy;
+                    var diamond = (currentTaskObject.FieldObject.requirement == null) ? 0 : currentTaskObject.FieldObject.requirement.diamond;
 
                     // 消費時は候補報酬グループがないためココで画面表示
                     if (candy > 0)
@@ -1238,6 +1238,10 @@ namespace Selririx.Pocoran.Controller
 							}
 							, true
 						);
+					}
+					else
+					{
+						onCompleted();
 					}
 				}
 			}
