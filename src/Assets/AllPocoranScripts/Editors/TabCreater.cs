@@ -81,9 +81,9 @@ namespace Selririx.Pocoran.Edit
 
         public void Create()
         {
-            foreach (Transform t in transform)
+            for (int i = transform.childCount - 1; i >= 0; i--)
             {
-                DestroyImmediate(t.gameObject);
+                DestroyImmediate(transform.GetChild(i).gameObject);
             }
             int groupHeight = tabDatas.TrueForAll(a => a.tabs.Count == 0) ? 1 : 2;
             GameObject groupParent = new GameObject("TabGroup");

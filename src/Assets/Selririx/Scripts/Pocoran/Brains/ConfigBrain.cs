@@ -82,8 +82,8 @@ namespace Selririx.Pocoran.Brains
                 return;
 
             // コンテナの中身を削除
-            foreach (Transform i in container)
-                GameObject.DestroyImmediate(i.gameObject);
+            for (int n = container.childCount - 1; n >= 0; n--)
+                GameObject.DestroyImmediate(container.GetChild(n).gameObject);
 
             // 前のリストをクリア
             cells.Clear();
