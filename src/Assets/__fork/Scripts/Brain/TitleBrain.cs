@@ -564,7 +564,16 @@ namespace Selririx.Pocoran.Brain
 					dao.Download(null);
 					PopupCover.Instance.Show("del");
 					string absoluteCachePath = PersistenceUtility.GetAbsoluteCachePath();
-					Directory.Delete(absoluteCachePath, true);
+					try
+					{
+						Directory.Delete(absoluteCachePath, true);
+					}
+					catch (Exception e)
+					{
+						Debug.LogException(e);
+						PopupCover.Instance.Hide("del");
+						return;
+					}
 					ServerMasterManager.Instance.Invalidate();
 					UserDataManager.Instance.Invalidate();
 					PersistenceUtility.ClearOthersSaveFiles();

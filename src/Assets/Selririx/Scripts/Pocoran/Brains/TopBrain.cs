@@ -97,11 +97,18 @@ namespace Selririx.Pocoran.Brains
             btnStart.imgButton.enabled = false;
             yield return new WaitForSeconds(0.5f);
 
-            Support.Instance.InitDataManagers(true, (error) => { fsm.GoIdle(); });
+            bool initFailed = false;
+            Support.Instance.InitDataManagers(true, (error) => { initFailed = true; fsm.GoIdle(); });
 
             // マネージャーが初期化されているかをチェック
             while (! Support.CheckDataManagersInit())
             {
+                if (initFailed)
+                {
+                    objLoading.enabled = false;
+                    btnStart.imgButton.enabled = true;
+                    yield break;
+                }
                 yield return null;
                 continue;
             }
@@ -133,7 +140,16 @@ namespace Selririx.Pocoran.Brains
                 new BasicPopup.ButtonInfo(BasicPopup.ButtonType.OK, () => {
                     SingletonMonoBehaviour<PopupCover>.Instance.Show("del");
                     string path = PersistenceUtility.GetAbsoluteCachePath();
-                    System.IO.Directory.Delete(path, true);
+                    try
+                    {
+                        System.IO.Directory.Delete(path, true);
+                    }
+                    catch (System.Exception e)
+                    {
+                        Debug.LogException(e);
+                        SingletonMonoBehaviour<PopupCover>.Instance.Hide("del");
+                        return;
+                    }
                     SingletonMonoBehaviour<PopupManager>.Instance.CreateBasicPopup(
                         "データを消去しました",
                         () => SingletonMonoBehaviour<PopupCover>.Instance.Hide("del"),
