@@ -368,7 +368,7 @@ namespace Selririx.Pocoran.Brains {
         void OnSendGift() {
 			var arg = new Dictionary<string, object>();
 			SendGiftBrain.PackSceneParam (arg, true);
-			GoScene(SceneManager.SceneName.SendGift, new Dictionary<string, object>());
+			GoScene(SceneManager.SceneName.SendGift, arg);
 		}
 
         // アイテムが押されたら着る・脱ぐ
