@@ -341,6 +341,7 @@ namespace Selririx.Pocoran.Brain
 		{
 			List<Field> fields = ServerMasterManager.Instance.GetField();
 			int fieldsCnt = fields.Count;
+			bool failed = false;
 			for (int i = 0; i < fieldsCnt; ++i)
 			{
 				Dictionary<string, object> param = PhotonUtil.PackSceneParameter(fields[i]);
@@ -350,9 +351,14 @@ namespace Selririx.Pocoran.Brain
 				param.Add("noCheckTexture", true);
 				PreloadManager.Instance.Load("field", param, (Exception e) =>
 				{
+					failed = true;
 					onError(e);
 				});
 				yield return new WaitWhile(() => PreloadManager.Instance.IsLoading);
+				if (failed)
+				{
+					yield break;
+				}
 			}
 
 			SceneManager.Instance.Load(SceneManager.SceneName.Room, new Dictionary<string, object>(), SceneManager.SceneAnimation.None, (p) =>
