@@ -37,7 +37,7 @@ namespace Selririx.Pocoran.Controllers
             float time = 0.0f;
             var observable = this.gameObject.AddComponent<UniRx.Triggers.ObservableEventTrigger>();
             this.UpdateAsObservable()
-                .SkipUntil(observable.OnPointerDownAsObservable())
+                .SkipUntil(observable.OnPointerDownAsObservable().Do(_ => time = 0.0f))
                 .TakeUntil(observable.OnPointerUpAsObservable())
                 .RepeatSafe()
                 .Where(_ =>
