@@ -28,8 +28,20 @@ namespace Selririx.Pocoran.Controller
 		{
 			get
 			{
-				return this.targetTransform ?? (this.targetTransform = GetComponentInChildren<RectTransform>());
+				return this.targetTransform ?? (this.targetTransform = FindChildRectTransform());
 			}
+		}
+
+		private RectTransform FindChildRectTransform()
+		{
+			foreach (var rt in GetComponentsInChildren<RectTransform>())
+			{
+				if (rt != transform)
+				{
+					return rt;
+				}
+			}
+			return null;
 		}
 
 		public FittableOption FittableOption
