@@ -229,6 +229,9 @@ namespace Selririx.Pocoran.Controller
                 reusingScrollDisposable.Dispose();
             }
 
+            currentItemNo = 0;
+            diffPreFramePosition = 0;
+
             if (scrollItemList == null)
                 return;
 
