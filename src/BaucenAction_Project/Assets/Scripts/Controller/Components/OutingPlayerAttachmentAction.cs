@@ -242,7 +242,8 @@ namespace Selririx.Pocoran.Controller
             }
             if (targetPlayer != null)
             {
-                targetPlayer.speed = context.oldPlayerSpeed;
+                if (0 < context.oldPlayerSpeed)
+                    targetPlayer.speed = context.oldPlayerSpeed;
 
                 if (targetPlayer.IsLoginUser && !string.IsNullOrEmpty(messageOnDetach))
                 {
