@@ -221,7 +221,7 @@ namespace Selririx.Pocoran.Managers
                 {
                     // オーディオソース生成
                     audioSource = gameObject.GetComponent<CriAtomSource>();
-                    if (audioSource == null || (audioSource != null && audioSource.cueName.Equals(audioName.ToString())))
+                    if (audioSource == null || (audioSource != null && !audioSource.cueName.Equals(audioName.ToString())))
                     {
                         audioSource = gameObject.AddComponent<CriAtomSource>();
                     }
@@ -465,7 +465,6 @@ namespace Selririx.Pocoran.Managers
             {
                 if (mainBgm != null)
                 {
-                    Instantiate(mainBgm);
                     SoundManager bgmPrefab = Instantiate(mainBgm);
                     if (!bgmPrefab.playOnStart) bgmPrefab.Play();
                 }
