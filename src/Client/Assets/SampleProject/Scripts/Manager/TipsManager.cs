@@ -241,8 +241,15 @@ namespace Selririx.Pocoran.Manager
             }
 
             //Background画像
+            var foundIndex = 0;
+            if (validLoadingViewTipsList.Count == 0)
+            {
+                onCompleted?.Call();
+            }
+            else
+            {
             isLoadingTipsTexture = true;
-            var foundIndex = UnityEngine.Random.Range(0, validLoadingViewTipsList.Count);
+            foundIndex = UnityEngine.Random.Range(0, validLoadingViewTipsList.Count);
             var selectedTipsLV = validLoadingViewTipsList[foundIndex];
             selectedTipsLV.Init(
             () =>
@@ -269,6 +276,7 @@ namespace Selririx.Pocoran.Manager
                 onCompleted?.Call();
             }
             );
+            }
 
             // バナー画像
             var validBannerLVs = targetList.FindAll(lv => lv.IsInPeriod(period) && lv.GetImageType() == Model.LoadingViewModel.ImageType.banner);
@@ -354,6 +362,7 @@ namespace Selririx.Pocoran.Manager
 
         private void OnDestroy()
         {
+            Dispose();
             // メモリ開放
             if (_texture != null)
             {
