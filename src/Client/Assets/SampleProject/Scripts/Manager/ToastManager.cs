@@ -12,12 +12,13 @@ namespace Selririx.Pocoran.Managers
 
         public void Create<T>(T prefab, string text, float second, Action onClosedAction = null, Canvas containerCanvas = null) where T : Controllers.Common.BasicToast
         {
+            Canvas targetCanvas = toastCanvas;
             if (containerCanvas != null)
             {
-                toastCanvas = containerCanvas;
+                targetCanvas = containerCanvas;
             }
 
-            Controllers.Common.BasicToast.Create(prefab, text, second, toastCanvas, onClosedAction);
+            Controllers.Common.BasicToast.Create(prefab, text, second, targetCanvas, onClosedAction);
         }
 
         public void Create(string text, float second = 1f, Action onClosedAction = null, Canvas containerCanvas = null)
