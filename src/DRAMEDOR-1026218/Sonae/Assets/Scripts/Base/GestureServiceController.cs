@@ -22,7 +22,7 @@ namespace Selririx.Pocoran.Controller
         {
             balloon.Close();
             MessageBroker.Default.Receive<GestureCloseOrder>()
-                                 .Subscribe(_ => balloon.Close());
+                                 .Subscribe(_ => balloon.Close()).AddTo(this.gameObject);
         }
 
         public void Initialize(OutingPlayerController myPlayer, Func<bool> canExecutePredicate)
