@@ -67,7 +67,7 @@ namespace Selririx.Pocoran.Controller
         // ポップアップを表示する.
         public virtual void ShowPopup(Action onClickedAction, Action onFinishAction)
         {
-            Selririx.Pocoran.Brains.OutingBrain.Instance.outingShopController.Show(this.itemId, null, null);
+            Selririx.Pocoran.Brains.OutingBrain.Instance.outingShopController.Show(this.itemId, onClickedAction, onFinishAction);
         }
     }
 }
