@@ -105,7 +105,7 @@ namespace Pocoran.Tests
             Assert.Equal(OutingPlayerManager.Instance.PlayerController.Overhead.position.x, balloon.transform.position.x);
             AddPlayer(3, out var otherFigure);
             otherFigure.GetComponent<PhotonView>().ExecuteRpc("ExecuteGestureRpc", new object[] { "gesture_500002_command_asset" }, PhotonNetwork.otherPlayers[0]);
-            Look();
+            EngineLoop.RunFrames(10);
             var stamp = GameObject.Find("uiPrefab(Clone)");
             Assert.Equal(otherFigure.GetComponent<Selririx.Pocoran.Controllers.OutingPlayerController>().Overhead.position, stamp.transform.position);
         }

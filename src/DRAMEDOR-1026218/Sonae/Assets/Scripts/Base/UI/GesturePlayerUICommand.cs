@@ -28,7 +28,7 @@ namespace Selririx.Pocoran.Controller
                                   .SubscribeWithState(instance, (x, i) => i.position = x)
                                   .AddTo(instance.gameObject);
 
-            if (!autoDestroy)
+            if (autoDestroy)
             {
                 // 指定時間後に Destroy する
                 Observable.Timer(TimeSpan.FromSeconds(lifeDuration))
