@@ -121,7 +121,7 @@ namespace Selririx.Pocoran.Manager
                 datas = a;
             }, error =>
             {
-                InnerLoadFromUserCaches();
+                Observable.Timer(TimeSpan.FromSeconds(1)).Subscribe(_ => InnerLoadFromUserCaches()).AddTo(gameObject);
             });
         }
 
