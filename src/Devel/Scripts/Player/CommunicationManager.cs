@@ -108,7 +108,7 @@ namespace Selririx.Pocoran.Managers
 
 				for (int j = 0; j < players.Count; j++)
 				{
-					if (players[i] == players[j])
+					if (players[j] == null || players[i] == players[j])
 					{
 						continue;
 					}
