@@ -28,6 +28,7 @@ namespace Selririx.Pocoran.Controllers.Friend
 
         }
         bool isLoadRequested;
+        Coroutine loadCoroutine;
         public int TotalResults { get; private set; }
 
         Action<UserThumbnailController> onCreateCellAction;
@@ -44,12 +45,14 @@ namespace Selririx.Pocoran.Controllers.Friend
 
         public void StartLoadRecommend(Action<int> onFirstLoaded)
         {
-            StartCoroutine(InnerLoadRecommend(sessionObject, onFirstLoaded));
+            if (loadCoroutine != null) StopCoroutine(loadCoroutine);
+            loadCoroutine = StartCoroutine(InnerLoadRecommend(sessionObject, onFirstLoaded));
         }
 
         public void StartLoadUserSearch(string keyword, Action<int> onFirstLoaded)
         {
-            StartCoroutine(InnerLoadUserSearch(sessionObject, keyword, onFirstLoaded));
+            if (loadCoroutine != null) StopCoroutine(loadCoroutine);
+            loadCoroutine = StartCoroutine(InnerLoadUserSearch(sessionObject, keyword, onFirstLoaded));
         }
 
         protected override void OnMove(UserThumbnailController cell, int index)
@@ -143,14 +146,14 @@ namespace Selririx.Pocoran.Controllers.Friend
         List<Selririx.Pocoran.Model.UserAvatarTextureSqliteForThumb> tmpThumb = new List<UserAvatarTextureSqliteForThumb>();
         List<Selririx.Pocoran.Model.UserAvatarTextureSqliteForMaskedThumb> tmpMaskedThumb = new List<UserAvatarTextureSqliteForMaskedThumb>();
 
-        private void RecommendResult(UserSearchResult[] searchResponse)
+        private void RecommendResult(UserSearchResult[] searchResponse, bool isRecommend = true)
         {
             for (int i = 0, max = searchResponse.Length; i < max; i++)
             {
                 searchResponse[i].userAccountId = searchResponse[i].userProfile.userAccountId;
                 if (searchResponse[i].thumb != null) searchResponse[i].thumb.userAccountId = searchResponse[i].userProfile.userAccountId;
                 if (searchResponse[i].maskedThumb != null) searchResponse[i].maskedThumb.userAccountId = searchResponse[i].userProfile.userAccountId;
-                tmpUserSearchRes.Add(searchResponse[i]);
+                if (isRecommend) tmpUserSearchRes.Add(searchResponse[i]);
                 tmpUserProfileRecommend.Add(searchResponse[i].userProfile);
                 if (searchResponse[i].thumb != null) tmpThumb.Add(searchResponse[i].thumb);
                 if (searchResponse[i].maskedThumb != null) tmpMaskedThumb.Add(searchResponse[i].maskedThumb);
@@ -205,7 +208,7 @@ namespace Selririx.Pocoran.Controllers.Friend
                    response =>
                    {
                        userSearchResponse = response;
-                       RecommendResult(response.userSearchResult);
+                       RecommendResult(response.userSearchResult, false);
                        isApiCompleted = true;
                    },
                    ex =>
