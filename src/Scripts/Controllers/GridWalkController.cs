@@ -147,7 +147,7 @@ namespace Selririx.Pocoran.Controllers
                 }
 
                 float step = Time.deltaTime * (nextIso.z == CurrentPosition.z ? speed : speed/2f) ;
-                transform.position = Vector2.MoveTowards(pivot.position, next, step);
+                transform.position += (Vector3)(Vector2.MoveTowards(pivot.position, next, step) - (Vector2)pivot.position);
             }
             else
             {
@@ -161,7 +161,7 @@ namespace Selririx.Pocoran.Controllers
 
 
                     float step = Time.deltaTime * (nextIso.z == CurrentPosition.z ? speed : speed/2f);
-                    transform.position = Vector2.MoveTowards(pivot.position, next, step);
+                    transform.position += (Vector3)(Vector2.MoveTowards(pivot.position, next, step) - (Vector2)pivot.position);
                 }
                 else
                 {

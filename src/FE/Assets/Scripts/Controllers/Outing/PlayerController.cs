@@ -70,14 +70,14 @@ namespace Selririx.Pocoran.Controllers
         {
             if (next.x != pivot.position.x || next.y != pivot.position.y)
             {
-                this.transform.position = Vector2.MoveTowards(pivot.position, next, Time.deltaTime * speed);
+                this.transform.position += (Vector3)(Vector2.MoveTowards(pivot.position, next, Time.deltaTime * speed) - (Vector2)pivot.position);
             }
             else
             {
                 if (path.Count > 0)
                 {
                     next = gridTileData.IsometricToWorldPoint(path.Dequeue());
-                    this.transform.position = Vector2.MoveTowards(pivot.position, next, Time.deltaTime * speed);
+                    this.transform.position += (Vector3)(Vector2.MoveTowards(pivot.position, next, Time.deltaTime * speed) - (Vector2)pivot.position);
                 }
                 else 
                 {
