@@ -110,6 +110,8 @@ namespace Selririx.Pocoran.Controller
 					}
 				});
 
+			if (disappearanceTimerDisposable != null) { disappearanceTimerDisposable.Dispose(); }
+
 			if (appearingDuration > 0) { disappearanceTimerDisposable = Observable.Timer(TimeSpan.FromSeconds(appearingDuration)).Subscribe(_ => Disappear()).AddTo(gameObject); }
 		}
 
