@@ -302,6 +302,7 @@ namespace Selririx.Pocoran.Controller
 			if (isVisibleLikeButton)
 			{
 				LikeButtonController newLikeButtonController = LikeButtonController.CreateLikeButton(likeButtonNode);
+				long likeAlbumId = otherUserInfo.outfitAlbumId;
 				newLikeButtonController.SetInfo
 					(
 						otherUserInfo.outfitAlbumId,
@@ -322,7 +323,7 @@ namespace Selririx.Pocoran.Controller
 						() =>
 						{
 							likeButtonController = null;
-							OnLike(otherUserInfo.outfitAlbumId);
+							OnLike(likeAlbumId);
 						} // いいね！ボタンタッチ・通信完了
 					);
 				likeButtonController = newLikeButtonController;
@@ -408,7 +409,7 @@ namespace Selririx.Pocoran.Controller
 		void OnLike(long albumId)
 		{
 			// いいね！を押された場合は、IsLikedをtrue、いいね！した累計回数をインクリメント(ユーザー毎)
-			if (otherUserInfo.outfitAlbumId == albumId && !otherUserInfo.IsLiked)
+			if (otherUserInfo != null && otherUserInfo.outfitAlbumId == albumId && !otherUserInfo.IsLiked)
 			{
 				otherUserInfo.CountUpLikeCount();
 				otherUserInfo.SetStatusLiked();
