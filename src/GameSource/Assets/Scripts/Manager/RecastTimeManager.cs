@@ -270,7 +270,7 @@ namespace Selririx.Pocoran.Manager
 
     public TimeSpan GetTimeLeft()
     {
-      return endTime - startTime;
+      return endTime - ApplicationMonoBehaviour<DateTimeManager>.Instance.GetManagedTime();
     }
 
     public string GetTimeLeftToString()
