@@ -115,6 +115,7 @@ namespace Selririx.Pocoran.Controller {
                 UserAvatarTextureManager.Instance.ReloadSelfTexture ((ManekinTextureCacheData tex) => {
                     StartCoroutine (PlayOutAnim(Destroy));
                 }, (System.Exception error) => {
+                    StartCoroutine (PlayOutAnim(Destroy));
                 });
             }
         }
@@ -236,6 +237,9 @@ namespace Selririx.Pocoran.Controller {
                 }
             }, (System.Exception error) => {
                 Debug.Log("OutfitAlbumRankingDao().GetInfo error. page=" + page);
+                if(page == 1){
+                    InitCell ();
+                }
                 downloadWait = false;
             }, () => {
                 downloadWait = false;
