@@ -184,7 +184,7 @@ namespace Selririx.Pocoran.Controllers.Friend
                     ex => isApiCompleted = true);
                 yield return new WaitWhile(() => !isApiCompleted && this.sessionObject != null);
 
-                if (this.sessionObject != null)
+                if (this.sessionObject != null && activityHistoryResponse != null)
                 {
                     if (isSaveCache)
                     {
@@ -193,7 +193,7 @@ namespace Selririx.Pocoran.Controllers.Friend
                     }
                 }
 
-                if (isFirstLoad)
+                if (isFirstLoad && activityHistoryResponse != null)
                 {
                     // キャッシュがあった場合があるので、最初のデータ受信時にクリア
                     this.activityHistories.Clear();
