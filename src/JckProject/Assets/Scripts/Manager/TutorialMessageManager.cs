@@ -104,9 +104,11 @@ public void Init(List<NaviMessageModel> infos, Action<Exception> onError, Action
     if(PreloadManager.Instance.IsAssetBundleLoading) {
         var punyu = PreloadManager.Instance.CreateLoadingPunyu(PreloadManager.Instance.GetTotalAssetBundleDonwloadSize(), PreloadManager.Instance.GetAssetBundleProgress, () => { return loading; });
         Observable.Interval(TimeSpan.FromSeconds(0.5f)).Subscribe(_ => {
-            loading = PreloadManager.Instance.GetAssetBundleProgress() >= 1f;
-            Init(ids);
-            Destroy(punyu.gameObject);
+            loading = PreloadManager.Instance.GetAssetBundleProgress() < 1f;
+            if(!loading) {
+                Init(ids);
+                Destroy(punyu.gameObject);
+            }
         }).AddTo(punyu.gameObject);
     } else {
         Destroy(PreloadManager.Instance.gameObject);
@@ -118,6 +120,7 @@ void Init(List<string> bundleIds) {
 }
 IEnumerator InnerInit(List<string> bundleIds) {
     sks.Clear();
+    var finished = 0;
     foreach(var id in bundleIds) {
         var key = id; //varをforeachの外に退避しておかないとクロージャが効かないので外に書く
         SingleAssetBundleManager.Instance.Load<GameObject>(key, false).Subscribe(prefab => {
@@ -129,9 +132,10 @@ IEnumerator InnerInit(List<string> bundleIds) {
 			animObject.gameObject.SetLayerRecursive(gameObject.layer);
 			sks[key] = animObject;
 			instance.gameObject.SetActive(false);
-        });
+			finished++;
+        }, error => { finished++; });
     }
-    yield return new WaitUntil(() => { return sks.Count == bundleIds.Count; });
+    yield return new WaitUntil(() => { return finished >= bundleIds.Count; });
 
     SetIndex(0);
 
@@ -156,7 +160,7 @@ void SetIndex(int index) {
 	var chara = current.GetCharaceterModel();
 	SkeletonAnimation sk;
 	foreach(KeyValuePair<string, SkeletonAnimation> kvp in sks) {
-		if(kvp.Key == chara.BundleId) {
+		if(chara != null && kvp.Key == chara.BundleId) {
 			sk = kvp.Value;
 			sk.gameObject.SetActive(true);
 			sk.transform.localScale = new Vector3(current.X, current.Y, 0f);
