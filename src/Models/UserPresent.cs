@@ -100,7 +100,8 @@ public class UserPresent : ISerializationCallbackReceiver
         {
             return "キャンディ";
         }
-        return GetMasterData().name;
+        ItemModel data = GetMasterData();
+        return data != null ? data.name : string.Empty;
     }
 
     /// <summary>
