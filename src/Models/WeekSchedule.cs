@@ -70,7 +70,7 @@ namespace Selririx.Pocoran.Model
       {
         var nextSchedule = todayTimes[0].GetValue();
         var date = now.AddDays(recursionCount);
-        return new DateTime(date.Year, date.Month, date.Day, nextSchedule.Hours, nextSchedule.Minutes, nextSchedule.Milliseconds);
+        return new DateTime(date.Year, date.Month, date.Day, nextSchedule.Hours, nextSchedule.Minutes, nextSchedule.Seconds);
       }
 
       var firstSchedule = todayTimes[0].GetValue();
@@ -79,7 +79,7 @@ namespace Selririx.Pocoran.Model
       {
         if (firstSchedule + sectionTotalTime > nowTimeOfDay)
         {
-          return new DateTime(now.Year, now.Month, now.Day, firstSchedule.Hours, firstSchedule.Minutes, firstSchedule.Milliseconds);
+          return new DateTime(now.Year, now.Month, now.Day, firstSchedule.Hours, firstSchedule.Minutes, firstSchedule.Seconds);
         }
       }
       else
@@ -98,10 +98,10 @@ namespace Selririx.Pocoran.Model
 
         if (lastTime - TimeSpan.FromDays(1) + sectionTotalTime > nowTimeOfDay)
         {
-          return new DateTime(date.Year, date.Month, date.Day, lastTime.Hours, lastTime.Minutes, lastTime.Milliseconds);
+          return new DateTime(date.Year, date.Month, date.Day, lastTime.Hours, lastTime.Minutes, lastTime.Seconds);
         }
 
-        return new DateTime(now.Year, now.Month, now.Day, firstSchedule.Hours, firstSchedule.Minutes, firstSchedule.Milliseconds);
+        return new DateTime(now.Year, now.Month, now.Day, firstSchedule.Hours, firstSchedule.Minutes, firstSchedule.Seconds);
       }
 
       // firstSchedule + sectionTotalTime <= nowTimeOfDay
@@ -113,12 +113,12 @@ namespace Selririx.Pocoran.Model
         {
           if (schedule + sectionTotalTime > nowTimeOfDay)
           {
-            return new DateTime(now.Year, now.Month, now.Day, schedule.Hours, schedule.Minutes, schedule.Milliseconds);
+            return new DateTime(now.Year, now.Month, now.Day, schedule.Hours, schedule.Minutes, schedule.Seconds);
           }
         }
         else
         {
-          return new DateTime(now.Year, now.Month, now.Day, schedule.Hours, schedule.Minutes, schedule.Milliseconds);
+          return new DateTime(now.Year, now.Month, now.Day, schedule.Hours, schedule.Minutes, schedule.Seconds);
         }
       }
 
@@ -128,24 +128,24 @@ namespace Selririx.Pocoran.Model
       {
         if (lastSchedule + sectionTotalTime > nowTimeOfDay)
         {
-          return new DateTime(now.Year, now.Month, now.Day, lastSchedule.Hours, lastSchedule.Minutes, lastSchedule.Milliseconds);
+          return new DateTime(now.Year, now.Month, now.Day, lastSchedule.Hours, lastSchedule.Minutes, lastSchedule.Seconds);
         }
 
         var nextDaysSchedule = FindNextDaySchedule(now);
 
         if (nextDaysSchedule == null)
         {
-          return now + lastSchedule;
+          return now.Date + lastSchedule;
         }
 
         var nextDaysTimes = nextDaysSchedule.SortedTimes;
         var nextDaysFirst = nextDaysTimes[0].GetValue();
 
         var nextDate = now.AddDays(1);
-        return new DateTime(nextDate.Year, nextDate.Month, nextDate.Day, nextDaysFirst.Hours, nextDaysFirst.Minutes, nextDaysFirst.Milliseconds);
+        return new DateTime(nextDate.Year, nextDate.Month, nextDate.Day, nextDaysFirst.Hours, nextDaysFirst.Minutes, nextDaysFirst.Seconds);
       }
 
-      return new DateTime(now.Year, now.Month, now.Day, lastSchedule.Hours, lastSchedule.Minutes, lastSchedule.Milliseconds);
+      return new DateTime(now.Year, now.Month, now.Day, lastSchedule.Hours, lastSchedule.Minutes, lastSchedule.Seconds);
     }
 
     private TimesPerDayOfWeek FindNextDaySchedule(DateTime now)
@@ -167,7 +167,7 @@ namespace Selririx.Pocoran.Model
       if (schedule == null || schedule.SortedTimes.Length == 0)
       {
         recursionCount++;
-        return recursionCount < 6 ?
+        return recursionCount < 7 ?
           FindAvailableSchedule(date.AddDays(next ? 1 : -1), next, ref recursionCount) :
           null;
       }
