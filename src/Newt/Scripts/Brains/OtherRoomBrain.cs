@@ -237,7 +237,10 @@ namespace Selririx.Pocoran.Brains
             dao.GreetAtRoom(roomHostUserId, (response) =>
             {
                 isGreeted = true;
-                gainCapacity.AddGreeting(otherUserInformation.IsFriend);
+                if (gainCapacity != null)
+                {
+                    gainCapacity.AddGreeting(otherUserInformation.IsFriend);
+                }
 
                 otherRoomHostPlayer.isGreetingBalloonOff = true;
                 otherRoomHostPlayer.StopPlayer();
