@@ -97,6 +97,10 @@ namespace Selririx.Pocoran.Triggers
                     isEntering = false;
                 }
 
+                if ((touch.phase == TouchPhase.Ended) || (touch.phase == TouchPhase.Canceled))
+                {
+                    isEntering = false;
+                }
             }
 
             if (raiseTime != null)
