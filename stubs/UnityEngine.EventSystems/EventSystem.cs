@@ -48,6 +48,7 @@ namespace UnityEngine.EventSystems
             m_SelectionGuard = false;
         }
         public bool IsPointerOverGameObject(int pointerId) { return pointerOverObject != null; }
+        public bool IsPointerOverGameObject() { return pointerOverObject != null; }
 
         // The objects under the pointer: the pressed UI object and its UI parents, nearest first, or the pressed object of the
         // world (a physics raycaster's hit); no geometry is kept.

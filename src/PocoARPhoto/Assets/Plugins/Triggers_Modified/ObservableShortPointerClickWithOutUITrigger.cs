@@ -19,7 +19,9 @@ namespace Selririx.Pocoran.Trigger
 			}
 
 			if (Input.GetMouseButtonDown (0)) {
-				_onTapUI = UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
+				_onTapUI = Input.touchCount > 0
+					? UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId)
+					: UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject();
 				downPosition = Input.mousePosition;
 				raiseTime = Time.realtimeSinceStartup + intervalSecond;
 			}
