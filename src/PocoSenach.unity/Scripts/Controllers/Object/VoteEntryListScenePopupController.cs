@@ -44,7 +44,7 @@ namespace Selririx.Pocoran.Controller
 
 			CultureInfo ci = new CultureInfo("ja-JP", false);
 			ci.DateTimeFormat.Calendar = new JapaneseCalendar();
-			contentText.text = string.Format(ContentTemplate, contestState.round.VoteStartAt.ToString("ddddのhh：mm", ci));
+			contentText.text = string.Format(ContentTemplate, contestState.round.VoteStartAt.ToString("ddddのHH：mm", ci));
 
 			backButton.SetAction(b => Close(onClose));
 			popupAnimation.Play(openAnimation);
