@@ -47,7 +47,7 @@ namespace Selririx.Pocoran.Controller
 			CultureInfo ci = new CultureInfo("ja-JP", false);
 			ci.DateTimeFormat.Calendar = new JapaneseCalendar();
 
-			contentText.text = string.Format(ContentTemplate,contestState.round.ResultStartAt.ToString("ddddのhh：mm", ci));
+			contentText.text = string.Format(ContentTemplate,contestState.round.ResultStartAt.ToString("ddddのHH：mm", ci));
 
 			//	ポップアップ表示
 			Open(onClose);
