@@ -18,7 +18,7 @@ namespace Selririx.Pocoran.Manager
 
         void Start() {
             PhotonUtil.OnRecievedCustomEventAsObservable<string>(100)
-            .Subscribe(x => ConfirmActivation(x.Item1))
+            .Subscribe(x => ConfirmActivation(x.Item1).Subscribe())
             .AddTo(this.gameObject);
         }
 
