@@ -316,6 +316,15 @@ namespace Selririx.Pocoran.Brains {
 				
 				friendRequestDao.CancelRequest(userProfile.userAccountId, 
 					(res) => {
+                      if (!res.Success)
+                      {
+                          SingletonMonoBehaviour<PopupManager>.Instance.CreateBasicCoverPopup(res.message, () => {
+                              Idle = true;
+                          }, new BasicPopup.ButtonInfo(BasicPopup.ButtonType.OK, () => {
+                              Idle = true;
+                          }));
+                          return;
+                      }
                       deleteDbs(userProfile.userAccountId);
 
 	                  confirmPopup = SingletonMonoBehaviour<PopupManager>.Instance.Create (thumbnailConfirmPopupPrefab, null);
@@ -362,6 +371,15 @@ namespace Selririx.Pocoran.Brains {
 
 				friendRequestDao.Refuse(userProfile.userAccountId,
 					(res) => {
+                        if (!res.Success)
+                        {
+                            SingletonMonoBehaviour<PopupManager>.Instance.CreateBasicCoverPopup(res.message, () => {
+                                Idle = true;
+                            }, new BasicPopup.ButtonInfo(BasicPopup.ButtonType.OK, () => {
+                                Idle = true;
+                            }));
+                            return;
+                        }
                       	deleteDbs(userProfile.userAccountId);
 
                         confirmPopup = SingletonMonoBehaviour<PopupManager>.Instance.Create (thumbnailConfirmPopupPrefab, null);

@@ -290,6 +290,10 @@ namespace Selririx.Pocoran.Brains
 			//ユーザー画像情報のセット
 			confirmPopup.SetInfo (tapedUserThumbnail.url, false, tapedUserProfile.GetName (), "この方への\n友だち申請を取り消しますか？", () => {
 				friendRequestDao.CancelRequest (tapedUserProfile.userAccountId, (__) => {
+					if (!__.Success) {
+						SingletonMonoBehaviour<PopupManager>.Instance.CreateBasicCoverPopup (__.message, () => fsm.Idle(), new BasicPopup.ButtonInfo (BasicPopup.ButtonType.OK, () => fsm.Idle()));
+						return;
+					}
 					confirmPopup = SingletonMonoBehaviour<PopupManager>.Instance.Create<ThumbnailConfirmPopupController> (thumbnailConfirmPopupPrefab, null);
 					confirmPopup.SetInfo (tapedUserThumbnail.url, false, "取り消し完了。", "この方への友だち申請を\n取り消しました。", () => selectedContentsController.ReOpen ((_) => fsm.Idle ()), () => selectedContentsController.ReOpen ((_) => fsm.Idle ()));
 				}, (ex) => {
@@ -312,6 +316,10 @@ namespace Selririx.Pocoran.Brains
 			//ユーザー画像情報のセット
 			confirmPopup.SetInfo (tapedUserThumbnail.url, false, tapedUserProfile.GetName (), "この方からの\n友だち申請を拒否しますか？", () => {
 				friendRequestDao.Refuse (tapedUserProfile.userAccountId, (__) => {
+					if (!__.Success) {
+						SingletonMonoBehaviour<PopupManager>.Instance.CreateBasicCoverPopup (__.message, () => fsm.Idle(), new BasicPopup.ButtonInfo (BasicPopup.ButtonType.OK, () => fsm.Idle()));
+						return;
+					}
 					confirmPopup = SingletonMonoBehaviour<PopupManager>.Instance.Create<ThumbnailConfirmPopupController> (thumbnailConfirmPopupPrefab, null);
 					confirmPopup.SetInfo (tapedUserThumbnail.url, false, "拒否完了。", "この方からの友だち申請を\n拒否しました。", () => selectedContentsController.ReOpen ((_) => fsm.Idle ()), () => selectedContentsController.ReOpen ((_) => fsm.Idle ()));
 				}, (ex) => {
