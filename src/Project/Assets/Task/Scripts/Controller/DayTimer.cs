@@ -47,6 +47,10 @@ namespace Selririx.Pocoran.Controller
 				}
 			}
 
+			if ( lightSystem == null ) {
+				return;
+			}
+
 			_currentEffect = this.GetCurrentLightEffect();
 			lightSystem.GetComponent<LightSwitchController>().Change( _currentEffect );
 
@@ -60,7 +64,7 @@ namespace Selririx.Pocoran.Controller
 					_currentEffect = newEffect;
 					lightSystem.GetComponent<LightSwitchController>().Change( _currentEffect );
 				}
-			);
+			).AddTo( this.gameObject );
 		}
 
 		private LightEffectMasterData GetCurrentLightEffect() {
