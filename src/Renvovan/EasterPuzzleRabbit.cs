@@ -204,7 +204,9 @@ namespace Selririx.Pocoran.Controller
 				.OnPointerClickEventAsObservable()
 				.Subscribe(_ => {
 					OutingBrain.Instance.fsm.GoBusy();
-					UrlSchemeUtil.Execute(currentUrl, null);
+					UrlSchemeUtil.Execute(currentUrl, () => {
+						this.RefreshOnWebViewExit();
+					}, true);
 				});
 		}
 
