@@ -131,6 +131,7 @@ namespace Selririx.Pocoran.Controller {
                 wait = false;
             }, error => {
                 Debug.LogError("PunyuQuestModelDao.Download error");
+                wait = false;
             });
             yield return new WaitUntil(() => !wait);
 
@@ -484,7 +485,9 @@ namespace Selririx.Pocoran.Controller {
                         shopItem = showcase.shopItems.FirstOrDefault(itm => itm.itemId == putItemId);
                     }
                     OpenQuestWindow();
-                }, error => { });
+                }, error => {
+                    OpenQuestWindow();
+                });
             } else {
                 OpenQuestWindow();
             }
@@ -560,7 +563,7 @@ namespace Selririx.Pocoran.Controller {
         private void PurchaseComplete() {
             // アイテム購入完了時ローカルに格納されているデータを再度参照する
             List<OwnedGardenItem> putItemList = ApplicationMonoBehaviour<UserDataManager>.Instance.GetGardenItem();
-            putItem = putItemList.Find(itm => itm.itemId == putItemId);
+            putItem = putItemList.Find(itm => itm.itemId == putItemId && !itm.Used());
 
             MoveGarden();
         }
