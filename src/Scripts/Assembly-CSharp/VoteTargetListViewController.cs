@@ -98,7 +98,7 @@ namespace Selririx.Pocoran.Controller
 				}
 
 				// ページ数の表示を初期化
-				pageText.text = "1/" + VoteTargetListPageController.maxCountPerPage;
+				pageText.text = "1/" + pageCount;
 				for (var i = 0; i < pageCount; i++) {
 					var pageController = Instantiate(voteTargetListPagePrefab);
 					pageController.gameObject.transform.SetParent(contentsRect.gameObject.transform);
@@ -108,7 +108,7 @@ namespace Selririx.Pocoran.Controller
 					pageController.OnCompleteSubjectAsObservable.Subscribe(voteEntry => {
 						_contestEntryIds.Add(voteEntry.contestEntryId);
 			
-						if (_contestEntryIds.Count >= VoteTargetListPageController.maxCountPerPage) {
+						if (_contestEntryIds.Count >= pageCount) {
 							// Request
 							var dao = new VoteDao();
 							dao.Request(contestState.round.contestRoundId, _contestVoteId, _contestEntryIds.ToArray(),
@@ -159,7 +159,7 @@ namespace Selririx.Pocoran.Controller
 							});
 						} else {
 							// ページ遷移の処理
-							pageText.text = (_contestEntryIds.Count + 1) + "/" + VoteTargetListPageController.maxCountPerPage;
+							pageText.text = (_contestEntryIds.Count + 1) + "/" + pageCount;
 							contentsRect.transform.DOLocalMoveX(-1080.0f, 0.3f).SetRelative();
 						}
 					});
