@@ -82,6 +82,7 @@ namespace Selririx.Pocoran.Common {
             /// Raises the next event.
             /// </summary>
             void OnNext() {
+                if (callback == null) return;
                 observer.OnNext(Unit.Default);
                 observer.OnCompleted();
             }
