@@ -73,7 +73,8 @@ namespace Selririx.Pocoran.Controller
 						{
 							effectAnimation.Play();
 						}
-					);
+					)
+					.AddTo(this);
 				
 				warpObject.OnPointerDownAsObservable().Where(_ => CanWarp())
 					.Subscribe(_ => Warp());
@@ -102,7 +103,7 @@ namespace Selririx.Pocoran.Controller
 
 			isWarped = true;
 
-			player.JumpSync(height, sendPositions[new System.Random().Next(0, sendPositions.Length - 1)]);
+			player.JumpSync(height, sendPositions[new System.Random().Next(0, sendPositions.Length)]);
 			
 			Observable.Timer(TimeSpan.FromSeconds(player.GetCurrentAnimationTime()))
 				.Subscribe(_ =>
@@ -110,7 +111,7 @@ namespace Selririx.Pocoran.Controller
 					this.onTapAreaAsObservable.Where(pos => !UGUIUtil.IsPointerOverUIObject() && !this.warpToArea.IsInArea(pos)).FirstOrDefault().Subscribe(b =>
 					{
 						isWarped = false;
-						player.JumpSync(0, returnPositions[new System.Random().Next(0, returnPositions.Length - 1)]);
+						player.JumpSync(0, returnPositions[new System.Random().Next(0, returnPositions.Length)]);
 					});
 				});
 		}
