@@ -51,7 +51,7 @@ namespace Selririx.Pocoran.Controller
 		{
 			var player = OutingPlayerManager.Instance.PlayerController;
 
-			var to = sendPositions[new System.Random().Next(0, sendPositions.Length - 1)];
+			var to = sendPositions[new System.Random().Next(0, sendPositions.Length)];
 			player.JumpSync(height, to);
 			
 			if (isCameraFocus)
