@@ -26,6 +26,7 @@ namespace Selririx.Pocoran.Controller {
                 .Subscribe(c => {
                     if (currentObject != null) {
                         currentObject.SetActive(false);
+                        currentObject = null;
                     }
                     for (var i = 0; i < phaseObjects.Length; i++) {
                         var pair = phaseObjects[i];
