@@ -124,8 +124,8 @@ namespace Selririx.Pocoran.Controller
 					ProcessTapFinish ();
 				});
 			} else {
-				OnTapAsObservable.Subscribe (x => ProcessTap ());
-				OnTapAsObservable.Skip (requiredTapCount - 1).Subscribe (_ => {
+				OnTapAsObservable.Take (requiredTapCount).Subscribe (x => ProcessTap ());
+				OnTapAsObservable.Skip (requiredTapCount - 1).FirstOrDefault ().Subscribe (_ => {
 					ProgressBarTweener.Kill (false);
 					ProcessTapFinish ();
 				});
