@@ -126,7 +126,8 @@ namespace Selririx.Pocoran.Controllers
             path = RemoveLast(path, nearby);
             if (path != null && path.Count > 0)
             {
-                next = IsometricUtil.IsometricToWorldPoint(path.Dequeue());
+                nextIso = path.Dequeue();
+                next = IsometricUtil.IsometricToWorldPoint(nextIso);
                 isMoving = true;
                 return true;
             }
