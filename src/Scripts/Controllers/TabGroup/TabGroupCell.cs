@@ -97,13 +97,19 @@ namespace Selririx.Pocoran.Controller
         public override void Dispose()
         {
             base.Dispose();
-            this.groups.Dispose();
+            if (this.groups != null)
+            {
+                this.groups.Dispose();
+            }
         }
 
         public override void ReleaseImages()
         {
             base.ReleaseImages();
-            this.groups.ReleaseImages();
+            if (this.groups != null)
+            {
+                this.groups.ReleaseImages();
+            }
         }
     }
 }
