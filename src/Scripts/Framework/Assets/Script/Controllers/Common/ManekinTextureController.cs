@@ -595,6 +595,9 @@ namespace Selririx.Pocoran.Controllers.Common
 								cache.skipCount++;
 								SkipLoad(onComplete);
 							}
+						} else {
+							cacheData = null;
+							SkipLoad(onComplete);
 						}
 					}, onError
 					);
@@ -835,17 +838,22 @@ namespace Selririx.Pocoran.Controllers.Common
 			// 刺さっているアイテムの削除
 			equipment.Clear();
 			equipedOwnedIds.Clear();
+			itemIds.Clear();
 			var equiped = new List<long>(equipment.Keys);
 			var defaultItemId = LayerCheck(equiped);
 			if (defaultItemId > 0) {
 				SetDefaultItem(defaultItemId, onComplete, onError);
 				return;
 			}
+			// スロットのデフォルトに戻す
+			RefreshSlot();
 			// 元に戻す
 			_equipment.Clear();
+			outfit.items.Clear();
 			foreach (var i in equipment) {
 				_equipment[i.Key] = i.Value;
 			}
+			outfit.InvalidateAttributes();
 			isComplete = true;
 			// コールバックを実行
 			if (onComplete != null) {
