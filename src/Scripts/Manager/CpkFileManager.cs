@@ -21,6 +21,7 @@ namespace Selririx.Pocoran.Manager
         private string remoteCpkPath;
         private byte[] fileInCpk;
         private string CpkFileName;
+        private string remoteSizeToSave;
 
         [HideInInspector] public bool isChecked;
 
@@ -81,8 +82,7 @@ namespace Selririx.Pocoran.Manager
                 sameSize = false;
             }
 
-            // 保存されているファイルサイズが同じでも、更新しても問題ない
-            PersistenceUtility.ESWrite(remoteSize.ToString(), key);
+            remoteSizeToSave = remoteSize.ToString();
             isChecked = true;
             yield break;
         }
@@ -99,6 +99,9 @@ namespace Selririx.Pocoran.Manager
 
             if (installRequest[requestIndex].error == null)
             {
+                // 保存されているファイルサイズが同じでも、更新しても問題ない
+                if (remoteSizeToSave != null)
+                    PersistenceUtility.ESWrite(remoteSizeToSave, PersistenceUtility.GetAbsoluteCachePath() + "/" + "cpkFileSize");
                 UnbindCpk();
                 var request = CriFsUtility.BindCpk(binder, localCpkPath);
                 yield return request.WaitForDone(this);
