@@ -22,7 +22,7 @@ namespace Selririx.Pocoran.Managers
         /// <returns>中心位置</returns>
         public Models.IsometricPosition GetCenter()
         {
-            return new IsometricPosition((width + originX) / 2, (depth + originY) / 2, 0);
+            return new IsometricPosition(originX + width / 2, originY + depth / 2, 0);
         }
         
         #region 追加情報
