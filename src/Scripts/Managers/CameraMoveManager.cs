@@ -447,6 +447,7 @@ namespace Selririx.Pocoran.Managers
         public void FixPlayer(bool enable, OutingPlayerController player = null)
         {
             stopDrag = enable;
+            invalidChangeConnectedPlayer = false;
             ConnectedPlayerTransform = enable == false ? null : player.manekinPlacementNode.transform;
             invalidChangeConnectedPlayer = enable;
         }
@@ -457,6 +458,7 @@ namespace Selririx.Pocoran.Managers
         public void FixPostion(bool enable, Vector3 pos = default(Vector3), float duration = 0.5f)
         {
             stopDrag = enable;
+            invalidChangeConnectedPlayer = false;
             ConnectedPlayerTransform = null;
             invalidChangeConnectedPlayer = enable;
 
