@@ -74,8 +74,8 @@ namespace Selririx.Pocoran.Managers
 					tapPosition =>
 					{
 						// パネリング処理
-						var state = GetState (tapPosition);
-						if (state.isExist) {
+						var state = GetStateSafe (tapPosition);
+						if (state == null || state.isExist) {
 							return false;
 						}
 
@@ -247,7 +247,7 @@ namespace Selririx.Pocoran.Managers
 
 			GridStateArray targetArray = States [indexX].array [indexY];
 			int maxHeight = targetArray.array.Length;
-			if (targetMax >= maxHeight || targetMax < 0) {
+			if (targetPosition.z >= maxHeight || targetMax < 0) {
 				return;
 			}
 
@@ -385,7 +385,7 @@ namespace Selririx.Pocoran.Managers
 		{
 			var result = new List<Tuple<IsometricPosition,float>> ();
 			var maxHeight = targetPosition.z + legLength;
-			var minHeight = targetPosition.z >= legLength ? targetPosition.z : 0;
+			var minHeight = targetPosition.z >= legLength ? targetPosition.z - legLength : 0;
 			var position = new IsometricPosition (targetPosition.x+1, targetPosition.y+1, targetPosition.z );
 			var states = GetStateArraySafe (position);
 			if (states != null) {
@@ -410,7 +410,7 @@ namespace Selririx.Pocoran.Managers
 				}
 
 				var localMaxHeight = maxHeight >= length ? length - 1 : maxHeight;
-				for (int i = minHeight; i < position.z; i++) {
+				for (int i = minHeight; i < position.z && i < length; i++) {
 					position.z = i;
 					var state = states [position.z];
 					if (state.canStandOn && !state.isExist) {
@@ -453,7 +453,7 @@ namespace Selririx.Pocoran.Managers
 				}
 
 				var localMaxHeight = maxHeight >= length ? length - 1 : maxHeight;
-				for (int i = minHeight; i < position.z; i++) {
+				for (int i = minHeight; i < position.z && i < length; i++) {
 					position.z = i;
 					var state = states [position.z];
 					if (state.canStandOn && !state.isExist) {
@@ -484,7 +484,7 @@ namespace Selririx.Pocoran.Managers
 				}
 
 				var localMaxHeight = maxHeight >= length ? length - 1 : maxHeight;
-				for (int i = minHeight; i < position.z; i++) {
+				for (int i = minHeight; i < position.z && i < length; i++) {
 					position.z = i;
 					var state = states [position.z];
 					if (state.canStandOn && !state.isExist) {
@@ -527,7 +527,7 @@ namespace Selririx.Pocoran.Managers
 				}
 
 				var localMaxHeight = maxHeight >= length ? length - 1 : maxHeight;
-				for (int i = minHeight; i < position.z; i++) {
+				for (int i = minHeight; i < position.z && i < length; i++) {
 					position.z = i;
 					var state = states [position.z];
 					if (state.canStandOn && !state.isExist) {
@@ -565,7 +565,7 @@ namespace Selririx.Pocoran.Managers
 		{
 			var list = new List<IsometricPosition> ();
 			var maxHeight = targetPos.z + 1;
-			var minHeight = targetPos.z >= 1 ? targetPos.z : 0;
+			var minHeight = targetPos.z >= 1 ? targetPos.z - 1 : 0;
 			var diff = targetPos - currentPos;
 			int range = offset + 1;
 			int halfModOfrange = range / 2;
@@ -629,8 +629,8 @@ namespace Selririx.Pocoran.Managers
 
 				var localMaxHeight = maxHeight >= length ? length - 1 : maxHeight;
 				targetPos.z = minHeight;
-				var state2 = states [targetPos.z];
-				if (state2.canStandOn && !state2.isExist) {
+				var state2 = GetStateSafe (states, targetPos.z);
+				if (state2 != null && state2.canStandOn && !state2.isExist) {
 					list.Add (targetPos);
 				}
 
