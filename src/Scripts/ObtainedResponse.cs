@@ -155,8 +155,6 @@ namespace Selririx.Pocoran.Model
 				res.requirement.candy += item.requirement.candy;
 				// 必要物品を作成して詰めておく
 				if( item.requirement != null && item.requirement.requiredItems != null && item.requirement.requiredItems.Count > 0 ) {
-					res.requirement.candy += item.requirement.candy;
-					res.requirement.diamond = item.requirement.diamond;
 					SingletonMonoBehaviour<OwnedItemManager>.Instance.GetIdentifiedItem(true);
 					res.requirement.requiredItems.AddRange( item.requirement.requiredItems );
 					foreach (RequiredItem req in item.requirement.requiredItems) {
