@@ -138,7 +138,7 @@ namespace Selririx.Pocoran.Brains {
           } else if (v.key != "face" && IsFocus) {
             animFocus.Play("body_focus");
           }
-        });
+        }).AddTo(this);
 
       // 初期タブ表示
       var firstTab = tabCategory.tabs.Find(a => a.key == "all");
