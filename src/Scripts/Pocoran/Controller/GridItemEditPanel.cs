@@ -75,6 +75,7 @@ namespace Selririx.Pocoran.Controllers
 				shinkaAction();
 			});
 
+			modeButton.onClick.RemoveAllListeners ();
 			modeButton.onClick.AddListener (() => {
 				OnModeChange ();
 			});
