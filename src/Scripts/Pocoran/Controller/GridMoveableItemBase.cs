@@ -366,6 +366,7 @@ namespace Selririx.Pocoran.Controllers
 				gridTileController.SetGridStates (_territory.height, _territory.canPutOn, _territory.canStandOn);
 				gridTileController.SetTransparency (0);
 				SetColor (Color.white);
+				SetBrightness (1f);
 				//アイテムの表示ソート順調整
 				SortingOrder.Value = -(gridTileController.Min.x + gridTileController.Min.y);
 			}
