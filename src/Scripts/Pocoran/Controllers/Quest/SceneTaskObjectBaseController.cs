@@ -119,7 +119,8 @@ namespace Selririx.Pocoran.Controllers.Quest
         {
             if (hostPlayer != null)
             {
-                return participationInfoList.Find(x => x.photonPlayer.ID == hostPlayer.ID).GetPlayerController();
+                ParticipationInfo hostInfo = participationInfoList.Find(x => x.photonPlayer.ID == hostPlayer.ID);
+                if (hostInfo != null) { return hostInfo.GetPlayerController(); }
             }
             return null;
         }
