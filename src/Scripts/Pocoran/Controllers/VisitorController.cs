@@ -252,6 +252,8 @@ namespace Selririx.Pocoran.Controllers {
                         if (canMove) {
                             gridWalkController.GoTo(startPos);
                             isInIdlingMotion = false;
+                        } else {
+                            isInIdlingMotion = false;
                         }
 
                         gridWalkController.OnMoveEndAsObservable.Where (_ => canMove).FirstOrDefault ().Subscribe (_ => {
