@@ -335,6 +335,13 @@ namespace Selririx.Pocoran.Manager
 			bool isCacheExists = this.prefabSeedCacheMap.ContainsKey (seedButton.ownedSeed.itemId);
 			if (isCacheExists) {
 				prefabSeed = this.prefabSeedCacheMap [seedButton.ownedSeed.itemId];
+			} else {
+				long currentItemId = seedButton.ownedSeed.itemId;
+				SingleAssetBundleManager.Instance.Load<GameObject>("seed" + currentItemId + "_prefab", false)
+					.Subscribe((res) => {
+					prefabSeed = res.GetComponent<Seed>();
+					this.prefabSeedCacheMap [currentItemId] = prefabSeed;
+				});
 			}
 			GameObject effectSowSeed = (GameObject)UnityEngine.Object.Instantiate (this.prefabEffectSowSeed, kadan.transform.position, Quaternion.identity);
 			effectSowSeed.GetComponentInChildren<SpriteRenderer>().sprite =  seedButton.image.spriteImage.sprite;
