@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace Selririx.Pocoran.Model
@@ -17,8 +18,8 @@ namespace Selririx.Pocoran.Model
 
 		public virtual void OnBeforeSerialize()
 		{
-			x = _x.ToString();
-			y = _y.ToString();
+			x = _x.ToString(CultureInfo.InvariantCulture);
+			y = _y.ToString(CultureInfo.InvariantCulture);
 		}
 
 		float _x;
@@ -28,9 +29,9 @@ namespace Selririx.Pocoran.Model
 		{
 			HasValue = false;
 			
-			if(float.TryParse(x, out _x))
+			if(float.TryParse(x, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _x))
 				HasValue = true;
-			if(float.TryParse(y, out _y))
+			if(float.TryParse(y, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _y))
 				HasValue = true;
 		}
 
