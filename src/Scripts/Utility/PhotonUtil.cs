@@ -448,7 +448,7 @@ namespace Selririx.Pocoran.Util
             int viewId = PhotonNetwork.AllocateSceneViewID();
             Hashtable commonHashtable = GetCommonHashtable(viewId);
             //　InstatiateType 2～2
-            int currentParam = commonHashtable.Count;
+            int currentParam = 3;
             commonHashtable[(byte)currentParam] = viewId;
             for (int i = 1; i <= param.Length; i++)
             {
@@ -466,7 +466,7 @@ namespace Selririx.Pocoran.Util
         {
             int viewId = PhotonNetwork.AllocateViewID();
             Hashtable commonHashtable = GetCommonHashtable(viewId);
-            int currentParam = commonHashtable.Count;
+            int currentParam = 3;
             // InstatiateType 2～2
             commonHashtable[(byte)currentParam] = viewId;
             for (int i = 1; i <= param.Length; i++)
