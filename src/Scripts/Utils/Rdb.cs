@@ -361,9 +361,9 @@ namespace Selririx.Pocoran.Utils {
 		/// <param name="expr">Expr.</param>
 		private Dictionary<string, object> GetColumnInfo(Expression<Func<object>> expr)
 		{
-			var unaryEx = (UnaryExpression)((LambdaExpression)(expr)).Body;
+			var unaryEx = ((LambdaExpression)(expr)).Body as UnaryExpression;
 
-			var memberEx = (MemberExpression)unaryEx.Operand;
+			var memberEx = (MemberExpression)(unaryEx != null ? unaryEx.Operand : ((LambdaExpression)(expr)).Body);
 			var colName = memberEx.Member.Name;
 
 			var value   = Expression.Lambda(memberEx)
@@ -396,7 +396,7 @@ namespace Selririx.Pocoran.Utils {
 					if (CheckField (type)) {
 						ExecuteRegistDataAtLocalDB (obj, type);
 					} else {
-						((object[])obj).ToList ().ForEach (element => {
+						((System.Collections.IEnumerable)obj).Cast<object> ().ToList ().ForEach (element => {
 							//子の値をそれぞれ チェックを通して 登録する
 							RegistrationDataAtLocalDB (element);
 						});
