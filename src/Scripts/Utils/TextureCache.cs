@@ -68,7 +68,15 @@ namespace Selririx.Pocoran.Utils
 			entry.waiting.Add(onLoaded);
 			entries[url] = entry;
 			Touch(url);
-			ObservableWWW.GetWWW(url, APIManager.CreateCommonHeader()).Subscribe(www =>
+			ObservableWWW.GetWWW(url, APIManager.CreateCommonHeader()).Finally(() =>
+			{
+				Entry current;
+				if (entry.texture == null && entries.TryGetValue(url, out current) && current == entry)
+				{
+					entries.Remove(url);
+					order.Remove(url);
+				}
+			}).Subscribe(www =>
 			{
 				entry.texture = www.texture;
 				var callbacks = new List<Action<Texture2D>>(entry.waiting);
