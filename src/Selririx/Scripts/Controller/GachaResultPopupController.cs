@@ -177,6 +177,7 @@ namespace Selririx.Pocoran.Controller
             // 色交換のメッセージ
             const string exchangeFormat = "あと{0}個で色交換が可能になります。";
             var rest = 0L;
+            var isExchangeTarget = false;
 
             // 色交換の注意喚起
             var exchangeCatalogList = ApplicationMonoBehaviour<ServerMasterManager>.Instance.GetItemExchangeSeriesCatalog(series.seriesId);
@@ -219,11 +220,16 @@ namespace Selririx.Pocoran.Controller
 
                     // 持ってない分の数計算
                     rest = exchangeCatalog.requirement.requiredItems[0].quantity - nowHaveNum;
+                    isExchangeTarget = true;
                     break;
                 }
             }
 
-            if (rest > 0)
+            if (!isExchangeTarget)
+            {
+                exchangeText.text = string.Empty;
+            }
+            else if (rest > 0)
             {
                 exchangeText.text = string.Format(exchangeFormat, rest);
             }
