@@ -12,7 +12,7 @@ namespace Selririx.Pocoran.Models
 
         public Color GetColor()
         {
-            return new Color(r,g,b);
+            return new Color(r / 255f, g / 255f, b / 255f);
         }
     }
 }
