@@ -316,6 +316,10 @@ namespace Selririx.Pocoran.Controllers
                             gridWalkController.GoTo(startPos);
 
                         }
+                        else
+                        {
+                            isInIdlingMotion = false;
+                        }
                         //予め到着判定する箇所に近づく {TargetItemController}
                         gridWalkController.OnMoveEndAsObservable.Where(a => move).FirstOrDefault().Subscribe(a =>
                         {
