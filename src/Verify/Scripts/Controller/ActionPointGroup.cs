@@ -89,6 +89,11 @@ namespace Selririx.Pocoran.Controller
                 {
                     return c;
                 }
+                if (controller != null
+                    && !controller.IsReachable(PointToWorld(c.joinPoint)))
+                {
+                    return p;
+                }
 
                 var pDistance = CalcDistance(p.joinPoint, worldPoint);
                 var cDistance = CalcDistance(c.joinPoint, worldPoint);
@@ -116,6 +121,10 @@ namespace Selririx.Pocoran.Controller
                 if (player != null && player.IsReachable(PointToWorld(p.actionPoint)))
                 {
                     return c;
+                }
+                if (player != null && player.IsReachable(PointToWorld(c.actionPoint)))
+                {
+                    return p;
                 }
                 var pDistance = CalcDistance(p.actionPoint, worldPoint);
                 var cDistance = CalcDistance(c.actionPoint, worldPoint);
