@@ -162,6 +162,7 @@ namespace Selririx.Pocoran.Controllers.Quest
             if (playerController.photonView.isMine)
             {
 
+                animationTrigger = null;
                 playerController.SkeletonAnimation.state.Event += SetTrigger;
 
                 this.OnInputMouseClickAsObservable()
