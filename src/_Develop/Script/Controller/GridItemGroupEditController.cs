@@ -324,7 +324,6 @@ namespace Selririx.Pocoran.Controller
             
             var controller = Create(gridItem, true, null);
             arrangeItemIds.Add(ownedIdentifiedItemId);
-            gridItemControllers.Add(controller);
             Select(controller);
 
             {
