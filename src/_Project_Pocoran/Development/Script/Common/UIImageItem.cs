@@ -22,6 +22,8 @@ namespace Selririx.Pocoran.Controllers.Common {
 
         private GameObject loader;
 
+        private Texture2D urlTexture;
+
         /// <summary>
         /// Gets or sets a value indicating whether this instance is load completed.
         /// </summary>
@@ -94,9 +96,8 @@ namespace Selririx.Pocoran.Controllers.Common {
             if (this.loader != null) {
                 MonoBehaviour.Destroy(this.loader);
             }
-            this.isLoadCompleted = false;
-
             this.CreateLoader(filename);
+            this.isLoadCompleted = false;
 
             if (this.rawImage != null) {
                 this.rawImage.enabled = false;
@@ -157,7 +158,11 @@ namespace Selririx.Pocoran.Controllers.Common {
             this.rawImage.enabled = false;
             
             ObservableWWW.GetAndGetBytes( url , APIManager.CreateCommonHeader( 0 ) ).Subscribe( ( a ) => {
+                if( this.urlTexture != null ) {
+                    MonoBehaviour.Destroy( this.urlTexture );
+                }
                 var texture = new Texture2D( 0 , 0 , TextureFormat.ARGB32 , true );
+                this.urlTexture = texture;
                 texture.LoadImage( a );
                 this.rawImage.enabled = true;
                 rawImage.texture = texture;
