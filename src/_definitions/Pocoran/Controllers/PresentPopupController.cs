@@ -90,6 +90,8 @@ namespace Selririx.Pocoran.Controller
 			this.currentShow = index;
 			if (this.current.Count > 0)
 			{
+				this.objEmpty.SetActive(false);
+				this.scroll.Scroll.content.gameObject.SetActive(true);
 				this.scroll.SetInfos(this.current);
 				this.scroll.Refresh();
 			}
