@@ -65,7 +65,7 @@ namespace Selririx.Pocoran.Controller
 					this.hintBundleNameList.Add(hint.icon);
 				}
 			}
-			for (int j = 0; j < presents.Count; j++)
+			for (int j = 0; j < Mathf.Max(presents.Count, this.presentList.Count); j++)
 			{
 				QuestPresentCellController present = this.GetPresent(j);
 				if (j < presents.Count)
@@ -175,7 +175,7 @@ namespace Selririx.Pocoran.Controller
 				{
 					ShortcutExtensions46.DOText(this.txtTerm, resultText, time, true, ScrambleMode.None, null);
 				}
-				int count = this.iconList.Count;
+				int count = this.hintBundleNameList.Count;
 				float interval = time / count;
 				if (showAll)
 				{
