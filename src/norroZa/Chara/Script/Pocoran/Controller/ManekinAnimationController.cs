@@ -191,6 +191,10 @@ namespace Selririx.Pocoran.Controller
       else
       {
         List<ManekinMotionModel> kigaeMotions = this.GetAnimations(ManekinAnimationController.Key.Kigae.ToString()).FindAll((ManekinMotionModel a) => a.Motion != this.beforeAnimation);
+        if (kigaeMotions.Count == 0)
+        {
+          return;
+        }
         motion = kigaeMotions[UnityEngine.Random.Range(0, kigaeMotions.Count)];
       }
       this.SetAnimation("Stop", 0, false, null, false, false, false);
