@@ -132,7 +132,6 @@ namespace Selririx.Pocoran.Controllers
             });
             //ドラッグ終わり
             observableTrigger.OnEndDragAsObservable()
-                .Where(_ => IsEdit)
                 .Subscribe(_ =>
             {
                 CameraMoveManager.Instance.stopCameraMove = false;
