@@ -110,26 +110,26 @@ namespace Selririx.Pocoran.Managers {
 									.AddTo(this));
 
             disposables.Add(
-                updateStream.Where(_ => IsDown)
-									.SelectMany(_ => touchedRenderer.OnRendererUpAsObservable())
+                touched.OnRendererUpAsObservable()
+									.Where(_ => IsDown)
 									.Subscribe(_ => fsm.SendEvent("UP"))
 									.AddTo(this));
                     
             disposables.Add(
-                updateStream.Where(_ => IsDown)
-								 	.SelectMany(_ => touchedRenderer.OnRendererExitAsObservable())
+                touched.OnRendererExitAsObservable()
+								 	.Where(_ => IsDown)
 									.Subscribe(_ => fsm.SendEvent("EXIT"))
 									.AddTo(this));
 
             disposables.Add(
-                updateStream.Where(_ => fsm.ActiveStateName == "Exit")
-                                    .SelectMany(_ => touchedRenderer.OnRendererEnterAsObservable())
+                touched.OnRendererEnterAsObservable()
+                                    .Where(_ => fsm.ActiveStateName == "Exit")
                                     .Subscribe(_ => fsm.SendEvent("ENTER"))
                                     .AddTo(this));
 
             disposables.Add( 
-                updateStream.Where(_ => fsm.ActiveStateName == "Click" && HasDoubleClickEvent)
-									.SelectMany(_ => touchedRenderer.OnRendererDownAsObservable())
+                touched.OnRendererDownAsObservable()
+									.Where(_ => fsm.ActiveStateName == "Click" && HasDoubleClickEvent)
 									.Subscribe(_ => fsm.SendEvent("DOWN"))
 									.AddTo(this));
 
@@ -173,26 +173,26 @@ namespace Selririx.Pocoran.Managers {
 
 
             disposables.Add(
-                updateStream.Where(_ => IsDown)
-									.SelectMany(_ => touchedObject.OnPointerUpAsObservable())
+                touched.OnPointerUpAsObservable()
+									.Where(_ => IsDown)
 									.Subscribe(_ => fsm.SendEvent("UP"))
 									.AddTo(this));
 
             disposables.Add(
-                updateStream.Where(_ => IsDown)
-									.SelectMany(_ => touchedObject.OnPointerExitAsObservable())
+                touched.OnPointerExitAsObservable()
+									.Where(_ => IsDown)
 									.Subscribe(_ => fsm.SendEvent("EXIT"))
 									.AddTo(this));
 
             disposables.Add(
-                updateStream.Where(_ => fsm.ActiveStateName == "Exit")
-									.SelectMany(_ => touchedObject.OnPointerEnterAsObservable())
+                touched.OnPointerEnterAsObservable()
+									.Where(_ => fsm.ActiveStateName == "Exit")
 									.Subscribe(_ => fsm.SendEvent("ENTER"))
 									.AddTo(this));
 
             disposables.Add(
-                updateStream.Where(_ => fsm.ActiveStateName == "Click" && HasDoubleClickEvent)
-									.SelectMany(_ => touchedObject.OnPointerDownAsObservable())
+                touched.OnPointerDownAsObservable()
+									.Where(_ => fsm.ActiveStateName == "Click" && HasDoubleClickEvent)
 									.Subscribe(_ => fsm.SendEvent("DOWN"))
 									.AddTo(this));
             
