@@ -71,6 +71,22 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void AFailedUnlockLeavesTheOutfitLockedWhenTheAlbumIsOpenedAgain()
+        {
+            string server = Copy("server");
+            File.Delete(Path.Combine(server, "POST", "api", "users", "@me", "outfit-album", "102", "lock", "unlocked.json"));
+            OpenTheAlbum(server);
+            TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/optionMenuBtn");
+            Assert.Contains("通信エラーが発生しました", TapAndLook("lockBtn"));
+            TapAndLook("CANCEL");
+            TapAndLook("btnBack");
+            TapAndLook("rightMenu/btnProfile");
+            TapAndLook("popupPrefab(Clone)/coordeAlbumButton");
+            TapAndLook("itemPrefab(Clone)/avatarPlacementNode/uiPart/optionMenuBtn");
+            Assert.DoesNotContain("コーデを削除してもよろしいでしょうか？", TapAndLook("deleteBtn"));
+        }
+
+        [Fact]
         public void TheTitleIsSentAndCommentsAreListedSentAndDeleted()
         {
             OpenTheAlbum();
@@ -98,6 +114,19 @@ namespace Pocoran.Tests
             Assert.Contains("ワンピース [tap]", screen);
             screen = TapAndLook("CoordinateAlbumProfile(Clone)/bgObject/avatarPlacementNode(Clone)/uiPart/okigaeButton");
             Assert.Contains("message \"このコーデに着替えますか？\"", screen);
+        }
+
+        [Fact]
+        public void AnOutfitChangeThatTheServerRefusesCanBeAskedAgain()
+        {
+            string server = Copy("server");
+            File.Delete(Path.Combine(server, "POST", "api", "users", "@me", "outfits", "1.json"));
+            OpenTheAlbum(server);
+            TapAndLook("Avatar");
+            const string okigae = "CoordinateAlbumProfile(Clone)/bgObject/avatarPlacementNode(Clone)/uiPart/okigaeButton";
+            TapAndLook(okigae);
+            TapAndLook("OK");
+            Assert.Contains("message \"このコーデに着替えますか？\"", TapAndLook(okigae));
         }
 
         [Fact]
@@ -129,6 +158,20 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void TheRankingClosesWhenItCannotBeLoaded()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "outfit-album", "ranking.json.status"), "500");
+            StartInTheRoom(server);
+            TapAndLook("leftMenu/banners/btnBanner");
+            TapAndLook("CoordeSnapMenu(Clone)/Root/buttonSnap2");
+            TapAndLook("閉じる");
+            TapAndLook("CANCEL");
+            TapAndLook("CoordeSnapTwoPopup(Clone)/buttonClose");
+            Assert.Null(UnityEngine.GameObject.Find("CoordeSnapTwoPopup(Clone)"));
+        }
+
+        [Fact]
         public void TheLikeLevelDetailShowsTheLevelAndTheLikesToTheNext()
         {
             StartInTheRoom();
@@ -157,6 +200,33 @@ namespace Pocoran.Tests
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/vote/21" && r.Body.Contains("contestVoteId=301") && r.Body.Contains("2102%2C2105%2C2108"));
             Assert.Equal(2, Selririx.Pocoran.Managers.OwnedItemManager.Instance.GetCommodityItemCount(500010));
             Assert.True(Selririx.Pocoran.Brains.OutingBrain.Instance.IsIdle);
+        }
+
+        [Fact]
+        public void TheVoteObjectTellsAnAfternoonVoteStartOnTheDaysClock()
+        {
+            string server = Copy("server");
+            string bulk = Path.Combine(server, "POST", "api", "v2", "caches", "bulk.json");
+            File.WriteAllText(bulk, File.ReadAllText(bulk).Replace("\"voteStartAt\":\"2026-12-01T00:00:00Z\"", "\"voteStartAt\":\"2026-12-20T15:00:00\""));
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnTreasure");
+            Assert.Contains("15：00からです。", TapAndLook("vote/eventCollider"));
+        }
+
+        [Fact]
+        public void AVoteOfTwoPagesIsSentAfterTheSecondPick()
+        {
+            string server = Copy("server");
+            string prepare = Path.Combine(server, "POST", "api", "users", "@me", "vote", "prepare", "21.json");
+            File.WriteAllText(prepare, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(prepare), ",\\{\"contestEntryId\":210[789][^}]*\\}", ""));
+            StartInTheRoom(server);
+            TapAndLook("bottomMenu/btnTreasure");
+            TapAndLook("vote/eventCollider");
+            TapAndLook("simpleImageConfirmPopupControllerPrefab(Clone)/Button1");
+            const string pick = "voteTargetListPagePrefab(Clone)/item2/voteButton/button";
+            TapAndLook(pick);
+            Assert.DoesNotContain("titleText", TapAndLook(pick + "#2"));
+            Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/users/@me/vote/21" && r.Body.Contains("2102%2C2105"));
         }
     }
 }

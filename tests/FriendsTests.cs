@@ -58,6 +58,19 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void AClearedSearchBringsBackTheRecommendedUsersWithoutTheFoundOnes()
+        {
+            OpenTheFriendsPopup();
+            TapAndLook("userSearchPageController/tabController/button");
+            Assert.True(Host.Type("userSearchPageController/searchField", "もも"));
+            Assert.Contains("nameText \"もも\"", Look());
+            Assert.True(Host.Type("userSearchPageController/searchField", ""));
+            string screen = Look();
+            Assert.Contains("nameText \"さくら\"", screen);
+            Assert.DoesNotContain("nameText \"もも\"", screen);
+        }
+
+        [Fact]
         public void ASentRequestIsCancelledAndAReceivedOneApprovedAndRefused()
         {
             OpenTheFriendsPopup();
@@ -75,6 +88,19 @@ namespace Pocoran.Tests
             Assert.Contains("拒否完了。", TapAndLook("thumbnailConfirmPopupPrefab(Clone)/Button1"));
             Assert.True(Asked("POST /api/users/@me/friends/4/approve"));
             Assert.True(Asked("POST /api/users/@me/friends/4/refuse"));
+        }
+
+        [Fact]
+        public void ACancelThatTheServerRefusesSaysSoAndIsNotReportedDone()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "users", "@me", "friends", "5", "cancel.json"), "{\"result\":false,\"message\":\"取り消せませんでした\"}");
+            OpenTheFriendsPopup(server);
+            TapAndLook("requestListPageController/tabController/button");
+            TapAndLook("thumbnailPrefab(Clone)/friendRequestCancelButton");
+            string screen = TapAndLook("thumbnailConfirmPopupPrefab(Clone)/Button1");
+            Assert.Contains("取り消せませんでした", screen);
+            Assert.DoesNotContain("取り消し完了。", screen);
         }
 
         [Fact]

@@ -43,6 +43,15 @@ namespace Pocoran.Tests
         }
 
         [Fact]
+        public void ThePresentsAreShownAgainAfterTheEmptyTab()
+        {
+            StartInTheRoom();
+            TapAndLook("btnPresent");
+            Assert.DoesNotContain("present:キャンディ", TapAndLook("btnRight"));
+            Assert.Contains("present:キャンディ", TapAndLook("btnLeft"));
+        }
+
+        [Fact]
         public void TakingAllPresentsEmptiesTheBox()
         {
             StartInTheRoom();
@@ -99,6 +108,14 @@ namespace Pocoran.Tests
             Assert.Contains(Host.Server.Requests, r => r.ToString() == "POST /api/v2/users/@me/gacha/1/gachaTicket" && r.Body.Contains("ticketType=common"));
             Assert.Contains("txtName \"いちごのリボン\"", TapAndLook("seaPrefab(Clone)"));
             Assert.Empty(UserDataManager.Instance.GetTicket());
+        }
+
+        [Fact]
+        public void APrizeWithNoColorExchangeSaysNothingOfOne()
+        {
+            OpenTheGacha();
+            TapAndLook("confirmPopupPrefab(Clone)/objTicket");
+            Assert.DoesNotContain("色交換", TapAndLook("seaPrefab(Clone)"));
         }
 
         [Fact]

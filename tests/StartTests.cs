@@ -57,5 +57,30 @@ namespace Pocoran.Tests
             Assert.Contains("message \"通信エラーが発生しました", screen);
             Assert.Contains("OK [tap]", screen);
         }
+
+        [Fact]
+        public void AFieldThatCannotBeReadAtTheStartKeepsTheTitle()
+        {
+            string server = Copy("server");
+            File.WriteAllText(Path.Combine(server, "POST", "api", "v2", "users", "@me", "field", "1.json.status"), "500");
+            StartInTheRoom(server);
+            string screen = TapAndLook("CANCEL");
+            Assert.Equal("Title", Host.ActiveScene);
+            Assert.Contains("btnStart [tap]", screen);
+        }
+
+        [Fact]
+        public void AnAvatarThatCouldNotBeLoadedIsMadeWhenTheStartIsTappedAgain()
+        {
+            string server = Copy("server");
+            string status = Path.Combine(server, "GET", "bundles", "android", "1", "manekin_parts.status");
+            File.WriteAllText(status, "500");
+            StartInTheRoom(server);
+            Assert.Equal("Title", Host.ActiveScene);
+            File.Delete(status);
+            TapAndLook("btnStart");
+            Assert.Equal("Room", Host.ActiveScene);
+            Assert.True(ManekinManager.Instance.IsPlayerInit());
+        }
     }
 }
