@@ -106,7 +106,7 @@ namespace Selririx.Pocoran.Brains {
         private void OnShowConfirmPopup() {
             PopupCover.Instance.Show(name);
             var prefab = Resources.Load<ItemExchangeConfirmPopupController>(POPUP_CONFIRM_PATH);
-            SingletonMonoBehaviour<PopupManager>.Instance.Create(prefab).Init(tappedButton.catalog, dus, () => dup(null), () => fsm.GoIdle());
+            SingletonMonoBehaviour<PopupManager>.Instance.Create(prefab).Init(tappedButton.catalog, OnConfirmPositive, () => btnMove_OnClick(null), () => fsm.GoIdle());
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace Selririx.Pocoran.Brains {
                 var popup = SingletonMonoBehaviour<PopupManager>.Instance.Create(Resources.Load<BasePopup>(POPUP_COMPLETE_PATH));
                 popup.SetAction(() => fsm.GoIdle());
                 popup.Open();
-            }, dut);
+            }, OnExchangeError);
         }
 
         private void Sort(bool value) {
@@ -169,7 +169,7 @@ namespace Selririx.Pocoran.Brains {
 
         #region event
 
-        private void dup(UICommonButton btn) {
+        private void btnMove_OnClick(UICommonButton btn) {
             fsm.GoBusy();
 
             nextArgs.Clear();
@@ -185,18 +185,18 @@ namespace Selririx.Pocoran.Brains {
             }
         }
 
-        private void duq(UICommonButton a) {
+        private void btnCancel_OnClick(UICommonButton btn) {
             Sort(false);
         }
 
-        private void dur(UIImageButton a) {
+        private void btnSort_OnClick(UIImageButton btn) {
             Sort(!sort);
         }
 
         #endregion
 
 
-        private void dus() {
+        private void OnConfirmPositive() {
             if (!tappedButton.catalog.IsExchange()) {
                 fsm.GoIdle();
             } else {
@@ -204,7 +204,7 @@ namespace Selririx.Pocoran.Brains {
             }
         }
 
-        private void dut(Exception error) {
+        private void OnExchangeError(Exception error) {
             fsm.GoIdle();
         }
 
