@@ -670,8 +670,8 @@ namespace Selririx.Pocoran.Controller
         /// </summary>
         private void OnShinka()
         {
-            PlayMakerFSM bsq = ColomeUtil.GetCurrentBrainFsm();
-            if (bsq.IsIdle())
+            PlayMakerFSM fsm = ColomeUtil.GetCurrentBrainFsm();
+            if (fsm.IsIdle())
             {
                 var pos = Selected.gridTile.Min;
 
