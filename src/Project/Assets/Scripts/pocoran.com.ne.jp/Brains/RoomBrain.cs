@@ -236,16 +236,16 @@ namespace Selririx.Pocoran.Brains
 			var storyIdQuest = UserDataManager.Instance.GetStory(104);
 			if (storyId.PackageId != -1) {
 				var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
-				var nailmu = scene.GetRootGameObjects().First(g => "200034".Contains(g.name));
+				var rootObject = scene.GetRootGameObjects().First(g => "200034".Contains(g.name));
 				if(storyId.IsLastPackage() && storyIdQuest.IsLastPackage()){
 					return;
 				}
 
-				nailmu.SetActive(false);
+				rootObject.SetActive(false);
 				// 操作１
 				var oldTutStory = UserDataManager.Instance.GetStory(101);
 				if (oldTutStory.IsLastPackage() && !PlayerPrefs.HasKey(SaveKeys.NewTutorial)) {
-					nailmu.SetActive(true);
+					rootObject.SetActive(true);
 					return;
 				}
 
