@@ -94,10 +94,10 @@ public class NetworkAlertManager : Selririx.Framework.ApplicationMonoBehaviour<N
         container.localPosition = Vector3.zero;
 
         Text txtMsg = container.transform.FindChild("Normal").gameObject.GetComponent<Text>();
-        Text txtdow = container.transform.FindChild("Shadow").gameObject.GetComponent<Text>();
+        Text txtShadow = container.transform.FindChild("Shadow").gameObject.GetComponent<Text>();
 
         this.txtMessage = txtMsg;
-        this.txtShadow = txtdow;
+        this.txtShadow = txtShadow;
         this.messageStartFontSize = txtMessage.fontSize;
         this.shadowStartFontSize = txtShadow.fontSize;
     }
