@@ -65,7 +65,7 @@ namespace Selririx.Pocoran.Controller
         /// <summary>
         /// 次のパスインデックスの計算に使うフィールド.
         /// </summary>
-        private bool ask = true;
+        private bool isForward = true;
 
         /// <summary>
         /// 状態を設定中かのフラグ.
@@ -230,9 +230,9 @@ namespace Selririx.Pocoran.Controller
             
             if (movementState == RaidMovementState.Walk || movementState == RaidMovementState.Run)
             {
-                if (reverseProbability > random.NextDouble()) ask = !ask;
+                if (reverseProbability > random.NextDouble()) isForward = !isForward;
 
-                if (ask)
+                if (isForward)
                 {
                     if (PathIndex == Path.Length - 1)
                     {
@@ -256,14 +256,14 @@ namespace Selririx.Pocoran.Controller
                 }
             }
             
-            photonView.RPC("SetMovementInfoRpc", PhotonTargets.AllViaServer, transform.position, PathIndex, ask, movementState);
+            photonView.RPC("SetMovementInfoRpc", PhotonTargets.AllViaServer, transform.position, PathIndex, isForward, movementState);
         }
 
         /// <summary>
         /// 移動情報を同期する(RPC).
         /// </summary>
         [PunRPC]
-        private void SetMovementInfoRpc(Vector3 position, int pathIndex, bool ask, int state)
+        private void SetMovementInfoRpc(Vector3 position, int pathIndex, bool isForward, int state)
         {
             // 補正は少しでも位置がずれていた場合行う.
             if (!transform.position.AboutEqual(position, 2))
@@ -271,7 +271,7 @@ namespace Selririx.Pocoran.Controller
                 transform.position = position;
             }
 
-            this.ask = ask;
+            this.isForward = isForward;
             PathIndex = pathIndex;
             this.state.Value = (RaidMovementState)state;
             isSettingState = false;
