@@ -81,79 +81,78 @@ namespace Selririx.Pocoran.Controller
 		public static void SetUp()
 		{
 			itemArgs.Clear();
-			List<OwnedGardenItem> list = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedGardenItem>();
-			List<OwnedGardenItem> list2 = list.FindAll((OwnedGardenItem a) => a.IsFlowerBedItem());
-			List<OwnedFlowerItem> dataSync = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedFlowerItem>();
-			List<OwnedFlowerSeed> dataSync2 = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedFlowerSeed>();
-			List<OwnedFoodItem> dataSync3 = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedFoodItem>();
-			List<OwnedGardeningItem> dataSync4 = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedGardeningItem>();
-			List<OwnedAthleticItem> dataSync5 = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedAthleticItem>();
+			List<OwnedGardenItem> gardenItems = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedGardenItem>();
+			List<OwnedGardenItem> flowerBedItems = gardenItems.FindAll((OwnedGardenItem a) => a.IsFlowerBedItem());
+			List<OwnedFlowerItem> flowerItems = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedFlowerItem>();
+			List<OwnedFlowerSeed> flowerSeeds = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedFlowerSeed>();
+			List<OwnedFoodItem> foodItems = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedFoodItem>();
+			List<OwnedGardeningItem> gardeningItems = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedGardeningItem>();
+			List<OwnedAthleticItem> athleticItems = ApplicationMonoBehaviour<Rdb>.Instance.GetDataSync<OwnedAthleticItem>();
 			latestShowTime = ApplicationMonoBehaviour<BrowsStatusManager>.Instance.Get(BrowsStatusManager.Key.CommodityItem);
 			ApplicationMonoBehaviour<BrowsStatusManager>.Instance.Check(BrowsStatusManager.Key.CommodityItem);
 			Dictionary<long, DateTime> dictionary = new Dictionary<long, DateTime>();
 			int i;
-			for (i = dataSync.Count - 1; i >= 0; i--)
+			for (i = flowerItems.Count - 1; i >= 0; i--)
 			{
-				if (dataSync[i].quantity > 0)
+				if (flowerItems[i].quantity > 0)
 				{
-					dictionary[dataSync[i].itemId] = dataSync[i].ObtainedAt;
+					dictionary[flowerItems[i].itemId] = flowerItems[i].ObtainedAt;
 				}
 			}
 			int j;
-			for (j = dataSync2.Count - 1; j >= 0; j--)
+			for (j = flowerSeeds.Count - 1; j >= 0; j--)
 			{
-				if (dataSync2[j].quantity <= 0)
+				if (flowerSeeds[j].quantity <= 0)
 				{
 					continue;
 				}
-				long flowerId = dataSync2[j].GetFlowerId();
-				if (!dictionary.ContainsKey(flowerId) || dictionary[flowerId] < dataSync2[j].GetObtainedAt())
+				long flowerId = flowerSeeds[j].GetFlowerId();
+				if (!dictionary.ContainsKey(flowerId) || dictionary[flowerId] < flowerSeeds[j].GetObtainedAt())
 				{
-					dictionary[flowerId] = dataSync2[j].GetObtainedAt();
+					dictionary[flowerId] = flowerSeeds[j].GetObtainedAt();
 				}
 			}
-			List<Data> list3 = new List<Data>();
+			List<Data> dataList = new List<Data>();
 			foreach (KeyValuePair<long, DateTime> item in dictionary)
 			{
-				list3.Add(new Data(item.Key, "お花", false, item.Value, FlowerBedNewKey, FlowerBedFlowerKey, AllKey));
+				dataList.Add(new Data(item.Key, "お花", false, item.Value, FlowerBedNewKey, FlowerBedFlowerKey, AllKey));
 			}
-			for (i = dataSync3.Count - 1; i >= 0; i--)
+			for (i = foodItems.Count - 1; i >= 0; i--)
 			{
-				if (dataSync3[i].quantity > 0)
+				if (foodItems[i].quantity > 0)
 				{
-					list3.Add(new Data(dataSync3[i].itemId, "食べ物", false, dataSync3[i].GetObtainedAt(), FoodKey, AllKey));
+					dataList.Add(new Data(foodItems[i].itemId, "食べ物", false, foodItems[i].GetObtainedAt(), FoodKey, AllKey));
 				}
 			}
-			for (i = dataSync4.Count - 1; i >= 0; i--)
+			for (i = gardeningItems.Count - 1; i >= 0; i--)
 			{
-				if (dataSync4[i].quantity > 0)
+				if (gardeningItems[i].quantity > 0)
 				{
-					list3.Add(new Data(dataSync4[i].itemId, "整備アイテム", false, dataSync4[i].GetObtainedAt(), UpgrandingKey, AllKey));
+					dataList.Add(new Data(gardeningItems[i].itemId, "整備アイテム", false, gardeningItems[i].GetObtainedAt(), UpgrandingKey, AllKey));
 				}
 			}
-			for (i = dataSync5.Count - 1; i >= 0; i--)
+			for (i = athleticItems.Count - 1; i >= 0; i--)
 			{
-				if (dataSync5[i].quantity > 0)
+				if (athleticItems[i].quantity > 0)
 				{
-					list3.Add(new Data(dataSync5[i].itemId, "アスレチックアイテム", false, dataSync5[i].GetObtainedAt(), AthleticsKey, AllKey));
+					dataList.Add(new Data(athleticItems[i].itemId, "アスレチックアイテム", false, athleticItems[i].GetObtainedAt(), AthleticsKey, AllKey));
 				}
 			}
-			List<Data> list4 = list3;
-			list4.Sort((Data x, Data y) => y.obtainedAt.CompareTo(x.obtainedAt));
-			int count = list2.Count;
-			List<long> list5 = new List<long>();
+			dataList.Sort((Data x, Data y) => y.obtainedAt.CompareTo(x.obtainedAt));
+			int count = flowerBedItems.Count;
+			List<long> addedFlowerBedIds = new List<long>();
 			for (i = count - 1; i >= 0; i--)
 			{
-				if (!list5.Contains(list2[i].itemId))
+				if (!addedFlowerBedIds.Contains(flowerBedItems[i].itemId))
 				{
-					list5.Add(list2[i].itemId);
-					list3.Add(new Data(list2[i].itemId, "花壇", true, list2[i].GetObtainedAt(), list2[i].GetCategoryTabKey(), FlowerBedFlowerBedKey, AllKey));
+					addedFlowerBedIds.Add(flowerBedItems[i].itemId);
+					dataList.Add(new Data(flowerBedItems[i].itemId, "花壇", true, flowerBedItems[i].GetObtainedAt(), flowerBedItems[i].GetCategoryTabKey(), FlowerBedFlowerBedKey, AllKey));
 				}
 			}
-			int count2 = list3.Count;
-			for (int k = 0; k < count2; k++)
+			int dataCount = dataList.Count;
+			for (int k = 0; k < dataCount; k++)
 			{
-				AddDictionary(list3[k]);
+				AddDictionary(dataList[k]);
 			}
 		}
 
