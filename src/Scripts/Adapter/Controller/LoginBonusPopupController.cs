@@ -73,24 +73,24 @@ namespace Selririx.Pocoran.Controller
 			{
 				for (int j = 0; j < count; j++)
 				{
-					LoginBonusPanelController loginBonusPanelController2 = UnityEngine.Object.Instantiate<LoginBonusPanelController>(this.panelPrefab);
-					loginBonusPanelController2.transform.SetParent(this.scroll.content);
-					loginBonusPanelController2.transform.localScale = Vector2.one;
-					loginBonusPanelController2.Init(loginBonusItems[j], getItemOrdering);
-					this.panelList.Add(loginBonusPanelController2);
+					LoginBonusPanelController loginBonusPanelController = UnityEngine.Object.Instantiate<LoginBonusPanelController>(this.panelPrefab);
+					loginBonusPanelController.transform.SetParent(this.scroll.content);
+					loginBonusPanelController.transform.localScale = Vector2.one;
+					loginBonusPanelController.Init(loginBonusItems[j], getItemOrdering);
+					this.panelList.Add(loginBonusPanelController);
 				}
-				int num = count / this.MaxColumn;
+				int lastRowIndex = count / this.MaxColumn;
 				if (count % this.MaxColumn == 0)
 				{
-					num--;
+					lastRowIndex--;
 				}
-				int num2 = getItemOrdering / this.MaxColumn;
+				int getItemRowIndex = getItemOrdering / this.MaxColumn;
 				if (getItemOrdering % this.MaxColumn == 0)
 				{
-					num2--;
+					getItemRowIndex--;
 				}
-				float num3 = (float)num2 / (float)num;
-				this.scroll.verticalNormalizedPosition = Mathf.Max(0f, 1f - num3);
+				float scrollRate = (float)getItemRowIndex / (float)lastRowIndex;
+				this.scroll.verticalNormalizedPosition = Mathf.Max(0f, 1f - scrollRate);
 				this.scroll.enabled = false;
 			}
 			base.SetAction(new Action[]
