@@ -219,9 +219,9 @@ namespace Selririx.Pocoran.Controllers
 			if (isCanDelete)
 			{
 				Vector3 touchPosition = TouchUtil.GetTouchPosition();
-				float num = Mathf.Abs(contentsTapStartPos.x - touchPosition.x);
-				float num2 = Mathf.Abs(contentsTapStartPos.y - touchPosition.y);
-				float num3 = Time.time - contentsTapStartTime;
+				float distanceX = Mathf.Abs(contentsTapStartPos.x - touchPosition.x);
+				float distanceY = Mathf.Abs(contentsTapStartPos.y - touchPosition.y);
+				float pressTime = Time.time - contentsTapStartTime;
 				if (TouchUtil.GetTouch() == TouchInfo.Ended)
 				{
 					contentsTapStartTime = 0f;
@@ -230,11 +230,11 @@ namespace Selririx.Pocoran.Controllers
 				}
 				if (isPressing)
 				{
-					if (num >= checkMoveOnLongPress || num2 >= checkMoveOnLongPress)
+					if (distanceX >= checkMoveOnLongPress || distanceY >= checkMoveOnLongPress)
 					{
 						isPressing = false;
 					}
-					else if (num3 >= checkTimeOnLongPress)
+					else if (pressTime >= checkTimeOnLongPress)
 					{
 						onLongPressed(this);
 						isPressing = false;
