@@ -174,11 +174,11 @@ namespace Selririx.Pocoran.Controllers.Quest
 		private void Jump()
 		{
 			this.Player.SkeletonAnimation.state.Event -= new Spine.AnimationState.EventDelegate(this.OnTriggerUpdate);
-			bool flag = this.resultTrigger == this.normalSuccessTrigger;
-			bool flag2 = this.resultTrigger == this.rareSuccessTrigger;
-			if (flag || flag2)
+			bool isNormalSuccess = this.resultTrigger == this.normalSuccessTrigger;
+			bool isRareSuccess = this.resultTrigger == this.rareSuccessTrigger;
+			if (isNormalSuccess || isRareSuccess)
 			{
-				TrampolineJumper.Result result = (!flag2) ? this.normalSuccessResult : this.rareSuccessResult;
+				TrampolineJumper.Result result = (!isRareSuccess) ? this.normalSuccessResult : this.rareSuccessResult;
 				SyncAnimator.Instance.SetSkeleton(this.trampolineSyncKey, result.TrampolineAnime, false).Play(null);
 				this.Player.MoveToIgnoreNavMeshSync(new UnityEngine.Vector3(this.jumpPoint.x, this.jumpPoint.y, UnityEngine.Vector3.zero.z), result.PlayerAnime, false, result.JumpTime, result.JumpWaitTime, this.jumpSortingOrder, PhotonTargets.All);
 				UniRx.Observable.Timer(TimeSpan.FromSeconds((double)result.JumpTotalTime)).Subscribe(delegate(long t)
@@ -188,8 +188,8 @@ namespace Selririx.Pocoran.Controllers.Quest
 			}
 			else
 			{
-				TrampolineJumper.Result result2 = this.failResult;
-				SyncAnimator.Instance.SetSkeleton(this.trampolineSyncKey, result2.TrampolineAnime, false).SetPlayer(this.Player, result2.PlayerAnime, false).Play(delegate
+				TrampolineJumper.Result result = this.failResult;
+				SyncAnimator.Instance.SetSkeleton(this.trampolineSyncKey, result.TrampolineAnime, false).SetPlayer(this.Player, result.PlayerAnime, false).Play(delegate
 				{
 					base.FinishNotify(true, "accomplished");
 				});
