@@ -15,15 +15,15 @@ namespace Selririx.Pocoran.Controller
 
     private void Start()
     {
-      Renderer component = base.GetComponent<Renderer>();
-      if (component != null)
+      Renderer targetRenderer = base.GetComponent<Renderer>();
+      if (targetRenderer != null)
       {
-        this.material = component.material;
+        this.material = targetRenderer.material;
       }
-      Graphic component2 = base.GetComponent<Graphic>();
-      if (component2 != null)
+      Graphic targetGraphic = base.GetComponent<Graphic>();
+      if (targetGraphic != null)
       {
-        this.material = component2.material;
+        this.material = targetGraphic.material;
       }
       if (this.material.HasProperty(this.propertyName))
       {
