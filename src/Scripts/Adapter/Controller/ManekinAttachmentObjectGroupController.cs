@@ -85,8 +85,8 @@ namespace Selririx.Pocoran.Controller
 			{
 				typeof(ManekinAttachmentObjectController)
 			});
-			GameObject gameObject2 = new GameObject("Item");
-			gameObject2.transform.SetParent(gameObject.transform);
+			GameObject itemObject = new GameObject("Item");
+			itemObject.transform.SetParent(gameObject.transform);
 			gameObject.transform.SetParent(base.transform);
 			gameObject.transform.localPosition = Vector2.zero;
 			gameObject.transform.localEulerAngles = Vector2.zero;
