@@ -277,8 +277,8 @@ namespace Selririx.Pocoran.Managers
                 {
                     case DragStatus.DragStart:
                         delta = prevPos - Input.mousePosition;
-                        var mou = (Vector2)delta;
-                        if (mou.sqrMagnitude >= 15)
+                        var dragDelta = (Vector2)delta;
+                        if (dragDelta.sqrMagnitude >= 15)
                         {
                             status = DragStatus.Dragging;
                         }

@@ -233,9 +233,9 @@ namespace Selririx.Pocoran.Brains {
             tabCategory.UpdateImages = false;
 
             string key = string.Format("{0}-{1}", _parent, _name);
-            var aim = tabCategory.tabs.Find(a => a.key == _parent);
-            if(aim != null){
-                selectedCategoryTab = aim as TabGroupCellController;
+            var parentTab = tabCategory.tabs.Find(a => a.key == _parent);
+            if(parentTab != null){
+                selectedCategoryTab = parentTab as TabGroupCellController;
                 selectedCategoryTab.ShowAndSetTab(tabCategory, key);
             }else{
                 tabCategory.SetTab(tabCategory.tabs[0].key);
