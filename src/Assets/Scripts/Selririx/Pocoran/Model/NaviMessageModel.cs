@@ -1,6 +1,6 @@
 using System;
 
-#region Patch #090
+#region Usings for the character lookup
 
 using Selririx.Pocoran.Managers;
 
@@ -16,7 +16,7 @@ namespace Selririx.Pocoran.Model {
 		public int order;
 		public string message;
 
-		#region Patch #090
+		#region Character and position
 
 		public long characterId;
 		public float x;
@@ -34,7 +34,7 @@ namespace Selririx.Pocoran.Model {
 
 		public string Message { get { return message; } }
 
-		#region Patch #090
+		#region Character and position properties
 
 		public long CharacterId {
 			get { return characterId; }
@@ -46,7 +46,7 @@ namespace Selririx.Pocoran.Model {
 
 		#endregion
 
-		#region Patch #090
+		#region Character lookup
 
 		public CharacterInfoModel GetCharaceterModel()
 		{

@@ -28,7 +28,7 @@ namespace Selririx.Pocoran.Model {
 		public const string TermQuest = "quest:";
 		public const string TermPut = "put:";
 
-		#region Patch #090
+		#region Flowerbed, evolution and new item terms
 
 		public const string TermShowFlowerbed = "show_flowerbed";
 		public const string TermHideFlowerbed = "hide_flowerbed";
@@ -37,19 +37,19 @@ namespace Selririx.Pocoran.Model {
 
 		#endregion
 
-		#region Patch #0100
+		#region Patrol and coordinate album terms
 
 		public const string TermPatrol = "patrol";
 		public const string TermCoordinateAlbum = "coordinate_album";
 		
 		#endregion
 
-		#region Patch #0103
+		#region Greet term
 		public const string TermGreet = "greet";
 		
 		#endregion
 
-		#region  Patch #107
+		#region  Tutorial and remove terms
 		/// 該当ストーリーを完了させる為に必要なチュートリアル
 		public const string TermTutorial = "tutorial:";
 
@@ -189,7 +189,7 @@ namespace Selririx.Pocoran.Model {
             }
           }
 
-					#region Patch #0100
+					#region Patrol and coordinate album terms
 
 					else if (term.Contains(StoryModel.TermPatrol))
 					{
