@@ -453,7 +453,7 @@ namespace Selririx.Pocoran.Managers
             for (int i = 0; i < len; i++)
             {
                 T a = list[i];
-                mapItemModel[a.GetItemId()] = (ItemModel)a;
+                mapItemModel[a.GetItemId()] = a;
             }
         }
 
@@ -1567,7 +1567,7 @@ namespace Selririx.Pocoran.Managers
                 {"/api/caches/item/avatar/initial-choices", () =>
                 {
                     initialChoice = LocalCache.GetDatas<InitialChoiceModel>(initialChoice);
-                    initialChoice.Sort((x, y) => { return (int)(x.displayOrder - y.displayOrder); });
+                    initialChoice.Sort((x, y) => { return x.displayOrder - y.displayOrder; });
                 }},
                 {"/api/caches/banners/shop_top", () =>
                 {

@@ -230,7 +230,7 @@ namespace Selririx.Pocoran.Util
         {
             Hashtable commonHashtable = new Hashtable();
 
-            commonHashtable[(byte)0] = (int)viewId;
+            commonHashtable[(byte)0] = viewId;
             NetworkingPeer peer = PhotonNetwork.networkingPeer;
             if (peer.currentLevelPrefix > 0)
             {

@@ -361,9 +361,9 @@ namespace Selririx.Pocoran.Utils {
 		/// <param name="expr">Expr.</param>
 		private Dictionary<string, object> GetColumnInfo(Expression<Func<object>> expr)
 		{
-			var unaryEx = ((LambdaExpression)(expr)).Body as UnaryExpression;
+			var unaryEx = expr.Body as UnaryExpression;
 
-			var memberEx = (MemberExpression)(unaryEx != null ? unaryEx.Operand : ((LambdaExpression)(expr)).Body);
+			var memberEx = (MemberExpression)(unaryEx != null ? unaryEx.Operand : expr.Body);
 			var colName = memberEx.Member.Name;
 
 			var value   = Expression.Lambda(memberEx)

@@ -118,7 +118,7 @@ namespace Selririx.Pocoran.Util {
 						using(AndroidJavaClass core = new AndroidJavaClass("jp.selririx.colome.lib.ColomeNativePlugin"))
 						{
 								ret = core.CallStatic<long>("getUsedMemorySize");
-								ret = (long)(ret / 1024L);
+								ret = ret / 1024L;
 						}
 					}
 					catch {

@@ -89,7 +89,7 @@ namespace Selririx.Pocoran.Controller
 					tmpShopItem = new ShopItem[this.itemContainerView.Count];
 					this.shopItems.Add (tmpShopItem);
 				}
-				tmpShopItem[i % this.itemContainerView.Count] = (ShopItem)items[i];
+				tmpShopItem[i % this.itemContainerView.Count] = items[i];
 			}
 		}
 

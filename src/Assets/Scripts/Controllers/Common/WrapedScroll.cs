@@ -321,8 +321,8 @@ namespace Selririx.Pocoran.Controllers.Common
                 case Direction.GRID_HORIZONTAL:
                     if (id < 0)
                     {
-                        var column = (int)(id / rowCount) - 1;
-                        var row = rowCount + (int)(id % rowCount);
+                        var column = (id / rowCount) - 1;
+                        var row = rowCount + (id % rowCount);
                         if (id % rowCount == 0)
                         {
                             column ++;
@@ -333,15 +333,15 @@ namespace Selririx.Pocoran.Controllers.Common
                     }
                     else
                     {
-                        ret.x = (int)(id / rowCount) * cellSize.x;
-                        ret.y = -(int)(id % rowCount) * cellSize.y;
+                        ret.x = (id / rowCount) * cellSize.x;
+                        ret.y = -(id % rowCount) * cellSize.y;
                     }
                     break;
                 case Direction.GRID_VERTICAL:
                     if (id < 0)
                     {
-                        var column =  columnCount + (int)(id % columnCount);
-                        var row = (int)(id / columnCount) - 1;
+                        var column =  columnCount + (id % columnCount);
+                        var row = (id / columnCount) - 1;
                         if (id % columnCount == 0)
                         {
                             column = 0;
@@ -352,8 +352,8 @@ namespace Selririx.Pocoran.Controllers.Common
                     }
                     else
                     {
-                        ret.x = (int)(id % columnCount) * cellSize.x;
-                        ret.y = -(int)(id / columnCount) * cellSize.y;
+                        ret.x = (id % columnCount) * cellSize.x;
+                        ret.y = -(id / columnCount) * cellSize.y;
                     }
                     break;
                 }

@@ -1107,7 +1107,7 @@ namespace Selririx.Pocoran.Controller
 				if (candy > 0)
 				{
 					var prizeGroup = (!currentTaskObject.FieldObject.IsCandy) ? 1 : currentTaskObject.PrizeGroupCode * 3;
-					collectible.GetCandy(advPoint, candy, (int)prizeGroup);
+					collectible.GetCandy(advPoint, candy, prizeGroup);
 				}
 
 				if (diamond > 0)

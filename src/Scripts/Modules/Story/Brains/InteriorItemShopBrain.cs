@@ -169,7 +169,7 @@ namespace Selririx.Pocoran.Brains
 
         private void OnConnectBuyInteriorItemAPI()
         {
-            ShopRequestDao.ShopPurchaseItem shopPurchaseItem = new ShopRequestDao.ShopPurchaseItem((ShopItem)this.tappedButton.GetShopItem(), 1);
+            ShopRequestDao.ShopPurchaseItem shopPurchaseItem = new ShopRequestDao.ShopPurchaseItem(this.tappedButton.GetShopItem(), 1);
             ShopManager.Instance.Purchase(shopPurchaseItem, 
                 ()=> {this.fsm.Positive();}, 
                 (ex) => {this.fsm.Negative();});
