@@ -241,7 +241,7 @@ namespace Selririx.Pocoran.Controller
                         List<string> tabKeys = model.GetTabKeys();
                         foreach (string key in tabKeys)
                         {
-                            AddCategoryItem(key, null, info as Dictionary<string, object>);
+                            AddCategoryItem(key, null, info);
                         }
 
                         AddCategoryItem("all", "new", info);

@@ -177,7 +177,7 @@ namespace Selririx.Pocoran.Controllers
 			popup.transform.position = popupTemp;
 			popup.transform.localScale = Vector3.one;
 
-			popup.Init(masterItem, ownedItem as Selririx.Pocoran.Models.OwnedCommodity);
+			popup.Init(masterItem, ownedItem);
 			return popup;
 		}
 	}

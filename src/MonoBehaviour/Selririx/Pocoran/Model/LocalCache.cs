@@ -471,7 +471,7 @@ namespace Selririx.Pocoran.Model
         {
             foreach (var pair in EndPoint)
             {
-                var url = pair.Value as string;
+                var url = pair.Value;
                 if (url.StartsWith(urlPrefix))
                 {
                     Debug.Log("remove cache:" + url);

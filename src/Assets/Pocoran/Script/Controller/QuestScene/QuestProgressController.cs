@@ -163,7 +163,7 @@ namespace Selririx.Pocoran.Controller
         {
             if( questQueue.Count > 0 ) {
                 // クエスト画面に移っていたなら処理を無くす
-                QuestScenePopupController controller = GameObject.FindObjectOfType<QuestScenePopupController>() as QuestScenePopupController;
+                QuestScenePopupController controller = GameObject.FindObjectOfType<QuestScenePopupController>();
                 if( controller != null || PreloadManagerRoot.Instance.IsDisp() ) {
                     questQueue.Clear();
                     return false;

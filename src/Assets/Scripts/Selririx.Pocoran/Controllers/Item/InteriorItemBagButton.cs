@@ -45,7 +45,7 @@ namespace Selririx.Pocoran.Controllers.Item
 		public override void Init (Dictionary<string, object> data) {
 			arranged = data ["arranged"] as List<long>;
 			info = data ["info"] as OwnedInteriorItem;
-			master = info.GetMaster () as ItemModelTerritory;
+			master = info.GetMaster ();
 
 			Refresh ();
 		}

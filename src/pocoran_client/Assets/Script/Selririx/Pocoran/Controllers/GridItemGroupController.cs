@@ -170,7 +170,7 @@ namespace Selririx.Pocoran.Controller
 
         private void SetUpRendouAction(GridItemController gridItemController, ItemModelTerritory master, Func<bool> editStartFunction)
         {
-            PolygonCollider2D collison = gridItemController.GetComponentInChildren<PolygonCollider2D>() as PolygonCollider2D;
+            PolygonCollider2D collison = gridItemController.GetComponentInChildren<PolygonCollider2D>();
             var actions = master.GetRendouActions();
             var count = actions.Count;
             for (int i = count - 1; i >= 0; i--)

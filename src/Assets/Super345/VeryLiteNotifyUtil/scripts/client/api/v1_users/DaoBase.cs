@@ -78,7 +78,7 @@ namespace Selririx.Pocoran.Dao
 			Action<object> onApiNext = delegate (object obj) {
 				this.Execute (obj, (d) => {
 					if (onNext != null) {
-						onNext (d as T);
+						onNext (d);
 					}
 				});
 			};
