@@ -22,7 +22,7 @@ namespace Selririx.Pocoran.Controller
 
 		public void SetInfo(string mainText, string subText, Action positiveAction, Action cancelAction = null, Sprite image = null, bool gray = false, string underText = null)
 		{
-			if ((UnityEngine.Object)image != (UnityEngine.Object)null)
+			if (image != null)
 			{
 				this.image.sprite = image;
 				this.image.SetNativeSize();

@@ -33,10 +33,10 @@ namespace Selririx.Pocoran.Controller
 		public static LikeButtonController CreateLikeButton(GameObject parent)
 		{
 			LikeButtonController likeButtonController = UnityEngine.Object.Instantiate<LikeButtonController>(Resources.Load<LikeButtonController>(likeButtonPrefabPath));
-			((Transform)likeButtonController.transform).SetParent(parent.transform);
+			likeButtonController.transform.SetParent(parent.transform);
 			RectTransform transform = likeButtonController.transform;
-			((Transform)transform).localPosition = Vector3.zero;
-			((Transform)transform).localScale = Vector3.one;
+			transform.localPosition = Vector3.zero;
+			transform.localScale = Vector3.one;
 			return likeButtonController;
 		}
 
@@ -88,7 +88,7 @@ namespace Selririx.Pocoran.Controller
 
 		private IEnumerator InnerPlayAnimation()
 		{
-			if ((UnityEngine.Object)onClickParticle != (UnityEngine.Object)null)
+			if (onClickParticle != null)
 			{
 				onClickParticle.SetActive(true);
 			}
@@ -106,7 +106,7 @@ namespace Selririx.Pocoran.Controller
 			{
 				return;
 			}
-			if ((UnityEngine.Object)onClickParticle != (UnityEngine.Object)null)
+			if (onClickParticle != null)
 			{
 				onClickParticle.SetActive(false);
 			}
@@ -114,7 +114,7 @@ namespace Selririx.Pocoran.Controller
 			{
 				onClickAnimation.Stop();
 				onClickAnimation.Rewind();
-				onClickAnimation.clip.SampleAnimation(((Component)onClickAnimation).gameObject, 0f);
+				onClickAnimation.clip.SampleAnimation(onClickAnimation.gameObject, 0f);
 			}
 			else
 			{

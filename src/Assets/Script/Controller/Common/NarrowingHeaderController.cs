@@ -46,7 +46,7 @@ namespace Selririx.Pocoran.Controller
 
 		public void SetAction(Action<string> searchAction, Action<OrderMethod> orderAction, Action<UserSortButtonController.FilterMethod> filterAction = null)
 		{
-			((UnityEvent<string>)searchField.onEndEdit).AddListener((UnityAction<string>)delegate(string x)
+			searchField.onEndEdit.AddListener((UnityAction<string>)delegate(string x)
 			{
 				searchAction(x);
 			});
@@ -65,7 +65,7 @@ namespace Selririx.Pocoran.Controller
 
 		public void Dispose()
 		{
-			((UnityEventBase)searchField.onEndEdit).RemoveAllListeners();
+			searchField.onEndEdit.RemoveAllListeners();
 			selectSortMethodDisposable.Dispose();
 			if (selectFilterMethodDisposable != null)
 			{

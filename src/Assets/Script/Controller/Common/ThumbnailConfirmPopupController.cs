@@ -24,7 +24,7 @@ namespace Selririx.Pocoran.Controller
 
 		public void SetInfo(UserProfile profile, UserAvatarTexture uaTexture, bool isFriend, string mainText, string subText, Action positiveAction, Action cancelAction = null, string underText = null)
 		{
-			if ((UnityEngine.Object)avatarCircleThumbnailController == (UnityEngine.Object)null)
+			if (avatarCircleThumbnailController == null)
 			{
 				avatarCircleThumbnailController = AvatarCircleThumbnailController.Create(avatarThumbImageNode.transform, null);
 			}

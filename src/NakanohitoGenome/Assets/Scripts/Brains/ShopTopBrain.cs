@@ -138,7 +138,7 @@ namespace Selririx.Pocoran.Brains
                     Tutorial.SetRaycastAndColor(false, canvas);
 
                     Tutorial.SetRaycastAndColor(true, gacha);
-                    Tutorial.SetRaycastAndColor(true, ((Component) topBanner).gameObject.transform);
+                    Tutorial.SetRaycastAndColor(true, topBanner.gameObject.transform);
                 }
                 else if(story != null && story.PackageId == 1030002)
                 {

@@ -46,7 +46,7 @@ namespace Selririx.Pocoran.Controller
 			nameText.text = name;
 			biographyText.text = profile.GetBiography();
 			levelText.text = "Lv." + profile.level;
-			if ((UnityEngine.Object)avatarThumbnail == (UnityEngine.Object)null)
+			if (avatarThumbnail == null)
 			{
 				avatarThumbnail = AvatarCircleThumbnailController.Create(avatarThumbnailNode.transform, null);
 			}
@@ -58,7 +58,7 @@ namespace Selririx.Pocoran.Controller
 
 		public void Refresh()
 		{
-			if ((UnityEngine.Object)avatarThumbnail != (UnityEngine.Object)null && profileWithThumbnail != null)
+			if (avatarThumbnail != null && profileWithThumbnail != null)
 			{
 				UserProfileForFriendSqliteOnRequest profile = profileWithThumbnail.profile;
 				avatarThumbnail.Load(profile, 0u, profileWithThumbnail.maskedThumb, profileWithThumbnail.thumb, null);

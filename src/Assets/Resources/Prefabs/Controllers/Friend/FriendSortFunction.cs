@@ -32,16 +32,16 @@ namespace Selririx.Pocoran.Controller
 
 		public void SetFilterEnabled(UserSortButtonController.FilterMethod[] enabledFilters)
 		{
-			((Component)donateFilter).gameObject.SetActive(false);
-			((Component)giftFilter).gameObject.SetActive(false);
+			donateFilter.gameObject.SetActive(false);
+			giftFilter.gameObject.SetActive(false);
 			if (enabledFilters != null)
 			{
 				foreach (UserSortButtonController.FilterMethod filterMethod in enabledFilters)
 				{
 					Image imageByFilterMethod = GetImageByFilterMethod(filterMethod);
-					if ((UnityEngine.Object)imageByFilterMethod != (UnityEngine.Object)null)
+					if (imageByFilterMethod != null)
 					{
-						((Component)imageByFilterMethod).gameObject.SetActive(true);
+						imageByFilterMethod.gameObject.SetActive(true);
 					}
 				}
 			}
@@ -49,17 +49,17 @@ namespace Selririx.Pocoran.Controller
 
 		public void SetOrderEnabled(OrderMethod[] enabledOrders)
 		{
-			((Component)syllabarySort).gameObject.SetActive(false);
-			((Component)oldSort).gameObject.SetActive(false);
-			((Component)newSort).gameObject.SetActive(false);
+			syllabarySort.gameObject.SetActive(false);
+			oldSort.gameObject.SetActive(false);
+			newSort.gameObject.SetActive(false);
 			if (enabledOrders != null)
 			{
 				foreach (OrderMethod orderMethod in enabledOrders)
 				{
 					Image imageByOrderMethod = GetImageByOrderMethod(orderMethod);
-					if ((UnityEngine.Object)imageByOrderMethod != (UnityEngine.Object)null)
+					if (imageByOrderMethod != null)
 					{
-						((Component)imageByOrderMethod).gameObject.SetActive(true);
+						imageByOrderMethod.gameObject.SetActive(true);
 					}
 				}
 			}

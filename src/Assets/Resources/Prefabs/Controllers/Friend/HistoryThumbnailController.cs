@@ -64,7 +64,7 @@ namespace Selririx.Pocoran.Controller
 		{
 			get
 			{
-				if ((UnityEngine.Object)element == (UnityEngine.Object)null)
+				if (element == null)
 				{
 					element = GetComponent<LayoutElement>();
 				}
@@ -98,9 +98,9 @@ namespace Selririx.Pocoran.Controller
 
 		public void SetInfos(ActivityHistory history, TextureCache texCache, Action<UserProfile> onTapThumbnail, Action<HistoryThumbnailController> onTapDonationImage)
 		{
-			if ((object)History == (object)history)
+			if (History == history)
 			{
-				if ((UnityEngine.Object)avatarThumbnail != (UnityEngine.Object)null)
+				if (avatarThumbnail != null)
 				{
 					avatarThumbnail.LoadLikeLevelIconByProfile(history.profile);
 				}
@@ -117,7 +117,7 @@ namespace Selririx.Pocoran.Controller
 			nameText.text = name;
 			levelText.text = "Lv." + profile.level;
 			time.text = activity.actedAt.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss");
-			if ((UnityEngine.Object)avatarThumbnail == (UnityEngine.Object)null)
+			if (avatarThumbnail == null)
 			{
 				avatarThumbnail = AvatarCircleThumbnailController.Create(avatarThumbnailNode.transform, texCache);
 			}
@@ -196,9 +196,9 @@ namespace Selririx.Pocoran.Controller
 		{
 			for (int i = 0; i < historyItemObjects.Length; i++)
 			{
-				if ((UnityEngine.Object)historyItemObjects[i] != (UnityEngine.Object)null)
+				if (historyItemObjects[i] != null)
 				{
-					historyItemObjects[i].SetActive((UnityEngine.Object)historyItemObjects[i] == (UnityEngine.Object)active);
+					historyItemObjects[i].SetActive(historyItemObjects[i] == active);
 				}
 			}
 		}
@@ -206,7 +206,7 @@ namespace Selririx.Pocoran.Controller
 		private GameObject CreateOrGetHistoryItem(int index, GameObject prefab)
 		{
 			GameObject result;
-			if ((UnityEngine.Object)historyItemObjects[index] == (UnityEngine.Object)null)
+			if (historyItemObjects[index] == null)
 			{
 				result = (historyItemObjects[index] = UnityEngine.Object.Instantiate<GameObject>(prefab));
 				result.transform.SetParent(historyContainer);

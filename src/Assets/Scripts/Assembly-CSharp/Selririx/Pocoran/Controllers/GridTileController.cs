@@ -43,9 +43,9 @@ namespace Selririx.Pocoran.Controllers {
         {
           for (int y = 0; y < this.SettingParameter.depth; ++y)
           {
-            GameObject gameObject = new GameObject("GridTile" + (object) x + ":" + (object) y);
+            GameObject gameObject = new GameObject("GridTile" + x + ":" + y);
             gameObject.transform.parent = this.transform;
-            gameObject.transform.localPosition = new Vector3((float) x * IsometricUtil.Width / 2f - (float) y * IsometricUtil.Width / 2f, (float) x * IsometricUtil.Depth / 2f + (float) y * IsometricUtil.Depth / 2f);
+            gameObject.transform.localPosition = new Vector3(x * IsometricUtil.Width / 2f - y * IsometricUtil.Width / 2f, x * IsometricUtil.Depth / 2f + y * IsometricUtil.Depth / 2f);
             SpriteRenderer renderer = gameObject.AddComponent<SpriteRenderer>();
             renderer.sprite = this.gridTileData.tileImage;
             renderer.sortingLayerName = GlobalSettings.GridTileSortingLayer;
@@ -66,43 +66,43 @@ namespace Selririx.Pocoran.Controllers {
       {
         int distanceX = destination.x - this.TilePositions[0].x;
         int distanceY = destination.y - this.TilePositions[0].y;
-        ((IEnumerable<int>) Enumerable.Range(0, this.TilePositions.Count)).ToList<int>().ForEach((System.Action<int>) (index => this.TilePositions[index] = new IsometricPosition(this.TilePositions[index].x + distanceX, this.TilePositions[index].y + distanceY, destination.z)));
+        Enumerable.Range(0, this.TilePositions.Count).ToList<int>().ForEach(index => this.TilePositions[index] = new IsometricPosition(this.TilePositions[index].x + distanceX, this.TilePositions[index].y + distanceY, destination.z));
       }
 
       public void SetGridStates(int height, bool canPutOn, bool canStandOn)
       {
-        this.TilePositions.ForEach((System.Action<IsometricPosition>) (tilePosition => GridManager.Instance.SetClose(tilePosition, height, canPutOn, canStandOn)));
+        this.TilePositions.ForEach(tilePosition => GridManager.Instance.SetClose(tilePosition, height, canPutOn, canStandOn));
       }
 
       public void ClearGridStates(int height)
       {
-        this.TilePositions.ForEach((System.Action<IsometricPosition>) (tilePosition => GridManager.Instance.SetOpen(tilePosition, height)));
+        this.TilePositions.ForEach(tilePosition => GridManager.Instance.SetOpen(tilePosition, height));
       }
 
       public void ReversePosition()
       {
-        ((IEnumerable<int>) Enumerable.Range(0, this.TilePositions.Count)).ToList<int>().ForEach((System.Action<int>) (index => this.TilePositions[index] = new IsometricPosition(this.TilePositions[index].y + this.TilePositions[0].x - this.TilePositions[0].y, this.TilePositions[index].x - this.TilePositions[0].x + this.TilePositions[0].y, this.TilePositions[index].z)));
+        Enumerable.Range(0, this.TilePositions.Count).ToList<int>().ForEach(index => this.TilePositions[index] = new IsometricPosition(this.TilePositions[index].y + this.TilePositions[0].x - this.TilePositions[0].y, this.TilePositions[index].x - this.TilePositions[0].x + this.TilePositions[0].y, this.TilePositions[index].z));
         this.SettingParameter.origin.x *= -1f;
       }
 
       public void SetColor(float r, float g, float b)
       {
-        this.tileImages.ForEach((System.Action<SpriteRenderer>) (tileImage => tileImage.color = new Color(r, g, b, tileImage.color.a)));
+        this.tileImages.ForEach(tileImage => tileImage.color = new Color(r, g, b, tileImage.color.a));
       }
 
       public void SetColor(Color color)
       {
-        this.tileImages.ForEach((System.Action<SpriteRenderer>) (tileImage => tileImage.color = color));
+        this.tileImages.ForEach(tileImage => tileImage.color = color);
       }
 
       public void SetTransparency(float alpha)
       {
-        this.tileImages.ForEach((System.Action<SpriteRenderer>) (tileImage => tileImage.color = new Color(tileImage.color.r, tileImage.color.g, tileImage.color.b, alpha)));
+        this.tileImages.ForEach(tileImage => tileImage.color = new Color(tileImage.color.r, tileImage.color.g, tileImage.color.b, alpha));
       }
 
       public void SetScale(Vector3 scale)
       {
-        this.tileImages.ForEach((System.Action<SpriteRenderer>) (tileImage => tileImage.transform.localScale = scale));
+        this.tileImages.ForEach(tileImage => tileImage.transform.localScale = scale);
       }
 
       public IsometricPosition WorldToIsometricPoint(Vector2 worldPoint, int z = 0)
