@@ -41,7 +41,7 @@ namespace Selririx.Pocoran.Controller {
         {
             get {
                 if (inst == null) {
-                    inst = Instantiate(Resources.Load<CoordinateAlbumOkigae>("Prefabs/Common/CoordinateAlbumOkigae")) as CoordinateAlbumOkigae;
+                    inst = Instantiate(Resources.Load<CoordinateAlbumOkigae>("Prefabs/Common/CoordinateAlbumOkigae"));
                 }
                 return inst;
             }

@@ -50,7 +50,7 @@ namespace Selririx.Pocoran.Controller {
         public static CoordinateAlbumProfile Create(long outfit_album_id, GameObject part, GameObject snap = null)
         {
             if (inst == null) {
-                inst = Instantiate(Resources.Load<CoordinateAlbumProfile>("Prefabs/Common/CoordinateAlbumProfile")) as CoordinateAlbumProfile;
+                inst = Instantiate(Resources.Load<CoordinateAlbumProfile>("Prefabs/Common/CoordinateAlbumProfile"));
                 inst.Init(outfit_album_id, part, snap);
             }
             return inst;

@@ -283,7 +283,7 @@ namespace Selririx.Pocoran.Brains
             {
                 string gachaNaviPrefab = Path.Combine(GlobalSettings.GetNaviPrefabPath(), prefabName);
 
-                RectTransform gachaNavi = (RectTransform)Instantiate(Resources.Load<RectTransform>(gachaNaviPrefab));
+                RectTransform gachaNavi = Instantiate(Resources.Load<RectTransform>(gachaNaviPrefab));
                 gachaNavi.SetParent(uiCanvasHighPanel);
                 gachaNavi.localScale = Vector3.one;
                 gachaNavi.localPosition = Vector3.zero;
@@ -384,7 +384,7 @@ namespace Selririx.Pocoran.Brains
 
                     string naviKey = "ItemButtonNavi";
                     string itemButtonNaviPrefab = Path.Combine(GlobalSettings.GetNaviPrefabPath(), naviKey);
-                    ItemButtonNaviController itemButtonNavi = (ItemButtonNaviController)Instantiate(Resources.Load<ItemButtonNaviController>(itemButtonNaviPrefab));
+                    ItemButtonNaviController itemButtonNavi = Instantiate(Resources.Load<ItemButtonNaviController>(itemButtonNaviPrefab));
                     itemButtonNavi.transform.SetParent(uiCanvasHighPanel);
                     itemButtonNavi.transform.localScale = Vector3.one;
                     itemButtonNavi.transform.localPosition = Vector3.zero;

@@ -42,7 +42,7 @@ namespace Selririx.Pocoran.Controller.Coordinate.Popup
 
         public static MiniCoordinateAlbumPopupController CreatePopup(System.Action onCloseAction)
         {
-            var self = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<MiniCoordinateAlbumPopupController>(Prefab)) as MiniCoordinateAlbumPopupController;
+            var self = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<MiniCoordinateAlbumPopupController>(Prefab));
             self.canvasGroup.alpha = 0;
             self.SetCoverClickedAction(() => {
                 self.Close();

@@ -33,7 +33,7 @@ namespace Selririx.Pocoran.Controller
 		
 		public static CoordinateListItemOptionMenuController Create(GameObject parent)
 		{
-			var obj = (CoordinateListItemOptionMenuController)UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<CoordinateListItemOptionMenuController>(PrefabPath));
+			var obj = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<CoordinateListItemOptionMenuController>(PrefabPath));
 			var trans = obj.transform;
 			
 			trans.SetParent(parent.transform);

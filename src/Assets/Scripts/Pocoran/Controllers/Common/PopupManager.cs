@@ -34,7 +34,7 @@ namespace Selririx.Pocoran.Managers
       if (container != null) {
         currentPopupContainer = container;
       }
-      T obj = Instantiate(prefab) as T;
+      T obj = Instantiate(prefab);
       Attach(obj, container);
       return obj;
     }
@@ -53,7 +53,7 @@ namespace Selririx.Pocoran.Managers
     // 一番前に表示するUI
     //------------------------------
     public T CreateOnUIOverlay<T>(T prefab) where T : MonoBehaviour {
-      T obj = Instantiate(prefab) as T;
+      T obj = Instantiate(prefab);
       AttachOnUIOverlay(obj);
       return obj;
     }
@@ -69,7 +69,7 @@ namespace Selririx.Pocoran.Managers
     // PopupLayerベース
     //------------------------------
     public T CreateOnPopupOverlay<T>(T prefab) where T : PopupOverlayBase {
-      T obj = Instantiate(prefab) as T;
+      T obj = Instantiate(prefab);
       AttachOnPopupOverlay(obj);
       return obj;
     }

@@ -40,7 +40,7 @@ namespace Selririx.Pocoran.Controllers.Common
     {
       if (inst == null)
       {
-        inst = (Instantiate(UnityEngine.Resources.Load<CoordeSnapMenu>("Prefabs/Common/CoordeSnapMenu")) as CoordeSnapMenu);
+        inst = Instantiate(UnityEngine.Resources.Load<CoordeSnapMenu>("Prefabs/Common/CoordeSnapMenu"));
         inst.Init(parent, sync_target);
       }
       return inst;
