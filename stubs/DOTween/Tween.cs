@@ -207,8 +207,7 @@ namespace DG.Tweening
         {
             if (t == null || !t.active || t.isSequenced) return this;
             Shift(t.delay + (t.loops < 0 ? t.duration : t.FullDuration));
-            var r = DoInsert(0f, t);
-            return r;
+            return DoInsert(0f, t);
         }
 
         internal Sequence DoAppendInterval(float interval) { duration += interval; return this; }

@@ -92,8 +92,7 @@ namespace Selririx.Pocoran.Common {
     private int GetScore(IsometricPosition current, IsometricPosition goal) {
       int xDiff = Mathf.Abs(goal.x - current.x);
       int yDiff = Mathf.Abs(goal.y - current.y);
-      int ret = xDiff <= yDiff ? yDiff : xDiff;
-      return ret;
+      return xDiff <= yDiff ? yDiff : xDiff;
     }
 
     /// <summary>

@@ -94,8 +94,7 @@ namespace Selririx.Pocoran.Controller
 
         public virtual IsometricPosition SetTerritoryPosition(IsometricPosition targetPosition, bool clear = false)
         {
-            var diff = targetPosition - Min;
-            return diff;
+            return targetPosition - Min;
         }
 
         public virtual IsometricPosition UpdateTerritory(IsometricPosition targetPosition)
@@ -203,8 +202,7 @@ namespace Selririx.Pocoran.Controller
         public int GetSortingOrder()
         {
             var p = IsometricUtil.IsometricToWorldPoint(Min);
-            var order = (int)(-p.y * 100.0f);
-            return order;
+            return (int)(-p.y * 100.0f);
         }
 
         public void DrawTerritoryForDebug()

@@ -327,14 +327,12 @@ namespace Selririx.Pocoran.Model
 
         public static string GetKey(string ApiEndpointUrl)
         {
-            string key = ApiEndpointUrl.Replace("/", "_").Replace("?", "_").ToString(); ;
-            return key;
+            return ApiEndpointUrl.Replace("/", "_").Replace("?", "_");
         }
 
         public static string GetSqliteKey(string ApiEndpointUrl)
         {
-            string key = SqliteEndPoint[ApiEndpointUrl].ToString(); ;
-            return key;
+            return SqliteEndPoint[ApiEndpointUrl];
         }
 
         public string GetKey()
@@ -457,8 +455,7 @@ namespace Selririx.Pocoran.Model
 
             try
             {
-                T[] models = JsonUtilityHelper.DeserializeForArray<T>(json);
-                return models;
+                return JsonUtilityHelper.DeserializeForArray<T>(json);
             }
             catch (Exception e)
             {

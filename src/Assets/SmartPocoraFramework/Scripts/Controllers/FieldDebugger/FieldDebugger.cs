@@ -312,8 +312,7 @@ namespace Selririx.Pocoran.Controllers.Quest {
 
 				var values = Enum.GetNames(type);
 				
-				var result = Enum.Parse(type, values[0]);
-				return result;
+				return Enum.Parse(type, values[0]);
 			}
 
 			return Enum.Parse(type, value);
