@@ -165,7 +165,7 @@ namespace Selririx.Pocoran.Controller.Gift {
             if (0 <= index && index < this.giftUsers.Count) {
                 cell.gameObject.SetActive(true);
                 cell.Set(this.giftUsers[index]);
-                if (this.giftUsers.Count - index < 8) {
+                if (this.giftUsers.Count - index < SCROLL_BUFFER) {
                     this.isLoadRequested = true;
                 }
             }

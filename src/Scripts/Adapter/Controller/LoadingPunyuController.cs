@@ -318,7 +318,7 @@ namespace Selririx.Pocoran.Controller
 			}
 			else if (this.currentScale != this.defaultScale)
 			{
-				this.punyuTrans.localScale = Vector2.Lerp(this.currentScale, this.defaultScale, (float)(this.framePerScale++) / 30f);
+				this.punyuTrans.localScale = Vector2.Lerp(this.currentScale, this.defaultScale, (float)(this.framePerScale++) / REVERSE_SCALE_FRAME);
 			}
 		}
 	}

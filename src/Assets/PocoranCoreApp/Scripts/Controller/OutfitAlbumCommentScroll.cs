@@ -253,7 +253,7 @@ namespace Selririx.Pocoran.Controllers
 
 		private bool IsCanLoadNextData(int scrollIndex)
 		{
-			return !isDataDownloading && this.dataTotal > 30 && this.dataTotal > scrollDataList.Count && scrollDataList.Count - 1 - GetDataIndex(scrollIndex) < 15;
+			return !isDataDownloading && this.dataTotal > DATA_COUNT_PER_PAGE && this.dataTotal > scrollDataList.Count && scrollDataList.Count - 1 - GetDataIndex(scrollIndex) < 15;
 		}
 
 		private void RenewLastCommentDate()
