@@ -220,7 +220,7 @@ namespace Selririx.Pocoran.Controller {
         /// </summary>
         private void SetupSnapObject(GameObject snap)
         {
-            GameObject copy = Instantiate(snap) as GameObject;
+            GameObject copy = Instantiate(snap);
             copy.transform.SetParent(bgObject.transform, false);
             RectTransform rectCopy = copy.GetComponent<RectTransform>();
             rectCopy.anchorMax = new Vector2(0.5f, 1f);
