@@ -194,7 +194,7 @@ namespace Selririx.Pocoran.Controller
                         ++targetPosition.z;
                     }
                 }
-                return FindPosition(targetPosition);
+                return states != null ? FindPosition(targetPosition) : IsometricUtil.WorldToIsometricPoint(p);
             }
             return targetPosition;
         }
