@@ -71,6 +71,8 @@ namespace Selririx.Pocoran
 						var viewID = PhotonNetwork.AllocateSceneViewID();
 						sceneTaskObject.photonView.instantiationId = viewID;
 						sceneTaskObject.photonView.viewID = viewID;
+						notInitializeSceneTaskObjects.Remove(mappedId);
+						initializedSceneTaskObjects[mappedId] = sceneTaskObject;
 						SendInitInfo(senderid, sceneTaskObject);
 					}
 					break;
