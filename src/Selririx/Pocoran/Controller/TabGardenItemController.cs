@@ -125,6 +125,12 @@ namespace Selririx.Pocoran.Controller
                 argsDic[arrangedCategory].Add(dict);
             }
 
+            foreach(KeyValuePair<String, List<Dictionary<String, object>>> kv in itemArgs) {
+                if (kv.Key.EndsWith(String.Format(ArrangedFormat, String.Empty))) {
+                    kv.Value.Clear();
+                }
+            }
+
             foreach(KeyValuePair<String, List<Dictionary<String, object>>> kv in argsDic) {
                 if (!itemArgs.ContainsKey(kv.Key)) {
                     itemArgs[kv.Key] = new List<Dictionary<string, object>>();
