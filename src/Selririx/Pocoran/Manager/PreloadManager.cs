@@ -133,9 +133,9 @@ namespace Selririx.Pocoran.Manager {
                 string scName = "SceneName = " + sceneName;
                 Debug.Log(scName);
 
-                bool isDataLoading = false;
+                bool isDataLoading = true;
                 loadingTerm = delegate () {
-                    return isDataLoading && Support.CheckDataManagersInit();
+                    return isDataLoading && !Support.CheckDataManagersInit();
                 };
                 Support.Instance.InitDataManagers(false, delegate (Exception err) {
                     isDataLoading = false;
