@@ -126,13 +126,13 @@ namespace Selririx.Pocoran.Utils
 		}
 
 		/// <summary>
-		/// 上限を超えていたら、読み込み済みのものを古い順に破棄する
+		/// 上限を超えていたら、読み込み済みで使われていないものを古い順に破棄する
 		/// </summary>
 		private void Shrink()
 		{
 			for (int i = 0; entries.Count > maxCacheCount && i < order.Count;)
 			{
-				if (entries[order[i]].texture != null)
+				if (entries[order[i]].texture != null && entries[order[i]].refCount <= 0)
 				{
 					Remove(order[i]);
 				}
